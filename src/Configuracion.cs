@@ -207,7 +207,7 @@ public class Configuracion : MonoBehaviour
             }
             if(ondo)
             {
-                UnityWebRequest wCambiarContrasena = UnityWebRequest.Get(user.mainPath + "Update_Pass?codUsuario=" + user.Id + "&pass=" + Uri.EscapeDataString(pass));
+                UnityWebRequest wCambiarContrasena = UnityWebRequest.Get(user.mainPath + "Update_Pass?codUsuario=" + user.codigo + "&pass=" + Uri.EscapeDataString(pass));
                 yield return wCambiarContrasena.SendWebRequest();
                 temp = wCambiarContrasena.downloadHandler.text;
                 UnityWebRequest wGuardarConfiguracion = UnityWebRequest.Get(user.mainPath + "Update_User_Conf?codUsuario=" + user.codigo + "&notificaciones=" + notificaciones + "&soloamigos=" + soloamigos + "&idioma=" + idioma);

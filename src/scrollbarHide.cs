@@ -13,7 +13,7 @@ public class scrollbarHide : MonoBehaviour
 	}
 
 	public void ScrollEzkutatu(){
-
+		StartCoroutine(ezkutatu());
 	}
 
 	IEnumerator ezkutatu(){
