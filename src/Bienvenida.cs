@@ -57,6 +57,7 @@ public class Bienvenida : MonoBehaviour
         temp = temp.Replace("ComIlla", "\"");
 
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
+        temp = temp.Replace("ComIlla", "'");
         temp = principal.StripHTML(temp);
 
         // Line breaks become the "saltoLinea" marker so the later backslash removal does not eat

@@ -38,7 +38,6 @@ public class Principal : MonoBehaviour
 		
 		StartCoroutine(deia());
 		StartCoroutine(homeUsuario.probaChat(false));
-		StartCoroutine(homeUsuario.probaMiPerfil(false));
 		StartCoroutine(homeUsuario.probaUnion(false));
 		StartCoroutine(homeUsuario.probaUsuarios(false));
 		StartCoroutine(loadDefaultSprite());

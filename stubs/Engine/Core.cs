@@ -124,6 +124,14 @@ namespace UnityEngine
 			return null;
 		}
 		public T[] GetComponents<T>() { return components.Where(c => !c.destroyed).OfType<T>().ToArray(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+		{
+			var found = new List<T>(GetComponents<T>());
+			foreach (Transform child in transform.children)
+				if (!child.destroyed && (includeInactive || child.gameObject.activeInHierarchy))
+					found.AddRange(child.gameObject.GetComponentsInChildren<T>(includeInactive));
+			return found.ToArray();
+		}
 		public T GetComponentInChildren<T>()
 		{
 			foreach (Component c in components) if (!c.destroyed && c is T t) return t;
@@ -149,6 +157,7 @@ namespace UnityEngine
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
 	}
 
 	public class Behaviour : Component

@@ -68,7 +68,7 @@ namespace UnityEngine
 			if (t == typeof(Material)) return new Material { name = name };
 			if (typeof(Component).IsAssignableFrom(t)) return Object(name).GetComponent(t);
 			if (t == typeof(string)) return string.Empty;
-			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+			if (t.IsArray) return t.GetArrayRank() == 1 ? Array.CreateInstance(t.GetElementType(), 0) : null;
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
 			if (depth < 7 && t.IsClass && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null)
 			{

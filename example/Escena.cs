@@ -1,0 +1,97 @@
+// The host's part: the sign-in stand-in and the main scene, built as the Unity player would load it.
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Escena
+{
+	/// <summary>Panels and messages that the scene holds hidden at start.</summary>
+	public static readonly string[] Ocultos =
+	{
+		"PanelCargando", "PanelCargandoDatos", "PanelCargandoNotificaciones", "panelSinConexion", "PanelEula", "PanelBienvenida", "GoikoBarra",
+		"PanelAgenda", "PanelAmigos", "PanelBloqueado", "PanelBusqueda", "PanelComentarioNuevo", "PanelConfiguracion", "PanelConfiguracionEsp",
+		"PanelConfiguracionUsu", "PanelConsulta", "PanelConversacion", "PanelDatosUsuario", "PanelEspecialistaAmigo", "PanelFiltro",
+		"PanelInformacion", "PanelNuevaRespuesta", "PanelNuevoComentario", "PanelRespuestaNueva", "PanelUsuarioAmigo", "PanelVerFoto",
+		"PopUp", "PopUpBloquear", "PopUpDesBloquear", "PopUpTxikia", "popUpMapa", "popUpTokens", "panelMensaje", "TitleBarFoto", "TitleBarLink",
+		"BotoiakElCom", "BotoiakElComEspAmigo", "BotoiakElComUsuAmigo", "BotoiakElComUsuario", "BotoiakElPost", "BotoiakBorrarEvento",
+		"CampoVacio", "ContrasenaCorta", "ContrasenaNoCoincide", "DatosCorrecto", "EliminarPostTXT", "EliminarComTXT", "EnviarCorrecto",
+		"ErrorCondiciones", "ErrorEnviar", "ErrorGuardar", "FormatoData", "NoAceptaCondiciones", "SolicitudCancelar", "SolicitudEnviada",
+		"BorrarEventoTXT"
+	};
+
+	/// <summary>
+	/// Signs the member in against the server (base address) and builds the main scene; the first
+	/// frame then starts the app. The device's data folder is datos.
+	/// </summary>
+	public static UserData Cargar(string servidor, int miembro, string datos)
+	{
+		servidor = servidor.TrimEnd('/');
+		Player.Reset();
+		Application.persistentDataPath = datos;
+		Directory.CreateDirectory(datos);
+		Player.HostMap["maps.googleapis.com"] = servidor;
+
+		// Sign-in stand-in: the sign-in scene leaves the member's record on "User_Control".
+		var userControl = new GameObject("User_Control");
+		UserData user = userControl.AddComponent<UserData>();
+		using (var http = new HttpClient())
+			JsonUtility.FromJsonOverwrite(http.GetStringAsync(servidor + "/IniciarSesion?codigo=" + miembro).GetAwaiter().GetResult(), user);
+		user.mainPath = servidor + "/";
+		user.mainPathImagenes = servidor + "/";
+		PlayerPrefs.SetString("usuario", user.codigo);
+
+		foreach (string nombre in Ocultos) UnityEngine.Scene.Object(nombre).SetActive(false);
+
+		var idioma = new GameObject("LanguageSystem");
+		idioma.AddComponent<MenuLanguageSelect>();
+		new GameObject("Bienvenida").AddComponent<Bienvenida>();
+		new GameObject("Notificaciones").AddComponent<UTNotifications.SydarenNotifications>();
+
+		var agenda = UnityEngine.Scene.Object("PanelAgenda");
+		agenda.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(0).gameObject.AddComponent<CalendarController>();
+		Eventos eventos = agenda.transform.GetChild(1).gameObject.AddComponent<Eventos>();
+		agenda.transform.GetChild(2).gameObject.AddComponent<DetalleEvento>();
+		FiltroAgenda filtroAgenda = agenda.transform.GetChild(3).gameObject.AddComponent<FiltroAgenda>();
+		eventos.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		filtroAgenda.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+
+		// The main object is built inactive and switched on once wired, as a scene load wakes it.
+		var principal = new GameObject("CargaDatosPrincipal");
+		principal.SetActive(false);
+		principal.AddComponent<Principal>();
+		principal.AddComponent<HomeUsuario>();
+		principal.AddComponent<DatosUsuario>();
+		principal.AddComponent<HomeUsuarioAmigo>();
+		principal.AddComponent<HomeEspecialistaAmigo>();
+		UTNotifications.Chats chats = principal.AddComponent<UTNotifications.Chats>();
+		principal.AddComponent<HomePrivolor>();
+		principal.AddComponent<Afinidades>();
+		principal.AddComponent<Configuracion>();
+		principal.AddComponent<Usuarios>();
+		principal.AddComponent<Amigos>();
+		Filtro filtro = principal.AddComponent<Filtro>();
+		principal.AddComponent<FiltroEspecialistasConsultas>();
+		principal.AddComponent<UnionAlmica>();
+		principal.AddComponent<Comentarios>();
+		principal.AddComponent<DatosServicioOnline>();
+		Consultas consultas = principal.AddComponent<Consultas>();
+		principal.AddComponent<MyIAPManager>();
+		principal.AddComponent<Informacion>();
+		principal.AddComponent<IAPDemo>();
+		chats.ContainerLista = new GameObject("ContainerLista");
+		consultas.ContainerLista = new GameObject("ContainerLista");
+		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		principal.SetActive(true);
+		return user;
+	}
+
+	/// <summary>What the screen shows: the texts of the active Text components, in scene order.</summary>
+	public static string[] Pantalla()
+	{
+		return Resources.FindObjectsOfTypeAll<Text>()
+			.Where(t => t.gameObject.activeInHierarchy && t.text != string.Empty)
+			.Select(t => t.text).ToArray();
+	}
+}

@@ -1,0 +1,26 @@
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+/// <summary>Stored files, served back under /idcontent/&lt;folder&gt;/&lt;name&gt;.</summary>
+
+namespace Servicio
+{
+	public static class Archivos
+	{
+		public static void Mapear(WebApplication app, Almacen almacen)
+		{
+			app.MapGet("/idcontent/{carpeta}/{nombre}", (string carpeta, string nombre) =>
+				almacen.archivos.TryGetValue(carpeta + "/" + nombre, out byte[] datos)
+					? Results.Bytes(datos, nombre.EndsWith(".png") ? "image/png" : "image/jpeg")
+					: Results.NotFound());
+		}
+
+		/// <summary>Stores an upload under a new name in the folder and gives that name.</summary>
+		public static string Guardar(Almacen almacen, string carpeta, byte[] datos, string extension)
+		{
+			string nombre = System.Guid.NewGuid().ToString("N") + extension;
+			almacen.archivos[carpeta + "/" + nombre] = datos;
+			return nombre;
+		}
+	}
+}
