@@ -48,6 +48,8 @@ namespace Servicio
 		}
 
 		public List<Usuario> Usuarios { get { return Tabla<Usuario>("usuarios"); } }
+		public List<Relacion> Relaciones { get { return Tabla<Relacion>("relaciones"); } }
+		public List<Bloqueo> Bloqueos { get { return Tabla<Bloqueo>("bloqueos"); } }
 
 		public Usuario Usuario(int codigo)
 		{
@@ -90,5 +92,23 @@ namespace Servicio
 		public bool adminComentarios;
 		public bool vistoBienvenida;
 		public List<int> afinidades = new List<int>();
+	}
+
+	/// <summary>
+	/// Two members' relation: estado "amigo" (friends, one record for the pair) or "solicitud"
+	/// (usuario asked amigo for friendship, not answered yet).
+	/// </summary>
+	public class Relacion
+	{
+		public int usuario;
+		public int amigo;
+		public string estado = "amigo";
+	}
+
+	/// <summary>usuario has blocked bloqueado.</summary>
+	public class Bloqueo
+	{
+		public int usuario;
+		public int bloqueado;
 	}
 }
