@@ -35,6 +35,8 @@ namespace Servicio
 				try { await next(); }
 				finally { turno.Release(); }
 			});
+			// Routing after the rewrite above, so that a "//" path finds its endpoint.
+			app.UseRouting();
 			Archivos.Mapear(app, almacen);
 			RutasInicio.Mapear(app, almacen);
 			Lugares.Mapear(app, almacen);
