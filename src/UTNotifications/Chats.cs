@@ -735,9 +735,13 @@ namespace UTNotifications
         /// </summary>
         public IEnumerator loadListaChat(int startIndex)
         {
-            // Holds one avatar sprite per row built by this load, in build order. The conversation
-            // header later reads it by row index.
-            perfilIrudiLista.Clear();
+            // Holds one avatar sprite per row of the list, in build order. The conversation header
+            // later reads it by row index, so only a page-0 load starts it again; paging restarts too.
+            if (startIndex == 0)
+            {
+                perfilIrudiLista.Clear();
+                skrolZenb = 1;
+            }
 
             double batura = 0;
 
@@ -1935,8 +1939,11 @@ namespace UTNotifications
             if (listChatData != null)
             {
 
-                // Existing rows are not cleared here, so the filtered rows are added after
-                // whatever the list already holds.
+                // The rows shown so far go, so the list holds only the filtered rows.
+                for (int i = 0; i < ContainerLista.transform.childCount; i++)
+                {
+                    Destroy(ContainerLista.transform.GetChild(i).gameObject);
+                }
                 for (int i = 0; i < listChatData.d.Count; i++)
                 {
                     GameObject instChat = Instantiate(PrefabChat, transform.position, Quaternion.identity);
@@ -2141,7 +2148,7 @@ namespace UTNotifications
                     break;
                 case "bAtras":
                     principal.PanelCargandoTrue();
-                    StartCoroutine(loadListaChat(0));
+                    StartCoroutine(homeUsuario.probaChat(true));
                     break;
                 case "irekiBideoa":
                     Handheld.PlayFullScreenMovie(user.mainPathImagenes + "/idcontent/chat/" + separado[1]);
