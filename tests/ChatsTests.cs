@@ -1,0 +1,327 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using CornFlex;
+using DorleRen.FileBrowser;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using UTNotifications;
+using Xunit;
+
+/// <summary>Chats: the list, conversations, sending, uploads, blocks, search, polling and going back.</summary>
+public class ChatsTests
+{
+	private static GameObject O(string nombre) { return Escenario.O(nombre); }
+
+	/// <summary>The chat tab, as the tab bar's button asks HomeUsuario for it; the list starts scrolled to the top.</summary>
+	private static Chats Lista(Escenario e)
+	{
+		Barra().value = 1;
+		Escenario.Click(O("bChat"), e.C<HomeUsuario>().OnClick);
+		e.Hasta(() => !O("PanelCargando").activeSelf && e.C<Chats>().ContainerLista.transform.childCount > 0);
+		Player.RunFrames(2);
+		return e.C<Chats>();
+	}
+
+	private static Scrollbar Barra() { return O("listScroll").transform.GetChild(0).GetComponent<Scrollbar>(); }
+
+	private static string[] Filas(Chats chats)
+	{
+		return chats.ContainerLista.transform.Cast<Transform>().Select(t => t.GetChild(0).GetChild(0).GetComponent<Text>().text).ToArray();
+	}
+
+	private static bool Punto(Chats chats, int fila) { return chats.ContainerLista.transform.GetChild(fila).GetChild(0).GetChild(1).gameObject.activeSelf; }
+
+	/// <summary>Opens the conversation of a list row and waits until it is shown and marked read.</summary>
+	private static void Abrir(Escenario e, Chats chats, int fila)
+	{
+		chats.cod = 0;
+		Escenario.Click(chats.ContainerLista.transform.GetChild(fila).gameObject);
+		e.Hasta(() => chats.PanelConversacion.activeSelf && chats.cod > 0);
+		Player.RunFrames(2);
+	}
+
+	/// <summary>A button of the chat screen that the scene wires to Chats.OnClick.</summary>
+	private static void Pulsar(Chats chats, GameObject boton) { Escenario.Click(boton, chats.OnClick); }
+	private static void Pulsar(Chats chats, string nombre) { Pulsar(chats, O(nombre)); }
+
+	private static string[] Mensajes(Chats chats) { return Escenario.Textos(chats.ContainerMensajes); }
+
+	/// <summary>A list reply of the server, as its items.</summary>
+	private static JsonElement[] Datos(Escenario e, string ruta)
+	{
+		string d = JsonDocument.Parse(e.Get(ruta)).RootElement.GetProperty("d").GetString();
+		return JsonDocument.Parse(d).RootElement.EnumerateArray().ToArray();
+	}
+
+	private static JsonElement Fila(Escenario e, int usuario, int amigo)
+	{
+		return Datos(e, "Get_Lista_chats?codUsuario=" + usuario).First(f => f.GetProperty("codAmigo").GetInt32() == amigo);
+	}
+
+	private static byte[] Archivo(Escenario e, string ruta)
+	{
+		using (var http = new HttpClient()) return http.GetByteArrayAsync(e.direccion.TrimEnd('/') + "/" + ruta).GetAwaiter().GetResult();
+	}
+
+	[Fact]
+	public void ListShowsTenAPageTheUnreadMarksAndTheBadge()
+	{
+		using (var e = new Escenario(20))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Assert.Equal(10, chats.ContainerLista.transform.childCount);
+			Assert.Equal(new[] { "Jon Agirre", "Leire Arana", "Miren Goikoetxea" }, Filas(chats).Take(3));
+			Assert.True(Punto(chats, 0) && Punto(chats, 1) && Punto(chats, 2));
+			Assert.False(Punto(chats, 3));
+			GameObject insignia = O("PanelGeneral").transform.GetChild(1).GetChild(4).GetChild(2).gameObject;
+			Assert.True(insignia.activeSelf);
+			Assert.Equal("4", insignia.transform.GetChild(0).GetComponent<Text>().text);
+			Assert.Equal(4, Datos(e, "ultimo_mensaje?codUsuario=20").Sum(f => f.GetProperty("znbatIrakurriGabe").GetInt32()));
+
+			Barra().value = 0;
+			e.Hasta(() => chats.ContainerLista.transform.childCount == 11);
+			Player.RunFrames(5);
+			Assert.Equal("Dani Sanz", Filas(chats)[10]);
+			Assert.Equal(11, Datos(e, "Get_Lista_chats?codUsuario=20").Length);
+		}
+	}
+
+	[Fact]
+	public void OpeningFromTheListShowsThirtyMessagesThenOlderOnesAndMarksThemRead()
+	{
+		using (var e = new Escenario(20))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Assert.Equal(2, Fila(e, 20, 21).GetProperty("znbatIrakurriGabe").GetInt32());
+			Abrir(e, chats, 0);
+			Assert.Equal("Conversacion-3-21", chats.PanelConversacion.name);
+			Assert.Equal("Jon Agirre", chats.PanelConversacion.transform.GetChild(0).GetChild(1).GetComponent<Text>().text);
+			string[] mensajes = Mensajes(chats);
+			Assert.Equal(30, mensajes.Length);
+			Assert.Equal("Mensaje 3", mensajes[0]);
+			Assert.Equal("Mensaje 32", mensajes[29]);
+			Assert.True(Fila(e, 20, 21).GetProperty("leido").GetBoolean());
+			Assert.Equal(0, Fila(e, 20, 21).GetProperty("znbatIrakurriGabe").GetInt32());
+			e.Hasta(() => !Punto(chats, 0));
+
+			GameObject siguiente = chats.ContainerMensajes.transform.GetChild(0).GetChild(0).gameObject;
+			Assert.StartsWith("bSiguienteMensajes-1-0", siguiente.name);
+			Escenario.Click(siguiente);
+			e.Hasta(() => Mensajes(chats).Contains("Mensaje 1"));
+			Player.RunFrames(2);
+			Assert.Equal(new[] { "Mensaje 1", "Mensaje 2" }, Mensajes(chats));
+		}
+	}
+
+	[Fact]
+	public void SendsATextAndATextWithALink()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			chats.mezuBerria.text = "Nos vemos a las diez";
+			Pulsar(chats, "bEnviar");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("mensaje").GetString() == "Nos vemos a las diez");
+			Assert.Equal("Nos vemos a las diez", Mensajes(chats).Last());
+			Assert.Equal(string.Empty, chats.mezuBerria.text);
+
+			chats.mezuBerria.text = "El mapa";
+			chats.linkBerria.text = "www.example.org/mapa";
+			Pulsar(chats, "bEnviar");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("link").GetString() == "www.example.org/mapa");
+			JsonElement ultimo = Datos(e, "Get_conversacion?codConversacion=1")[0];
+			Assert.Equal("El mapa", ultimo.GetProperty("mensaje").GetString());
+			Assert.Equal(1, ultimo.GetProperty("codUsuario").GetInt32());
+			Transform burbuja = chats.ContainerMensajes.transform.GetChild(chats.ContainerMensajes.transform.childCount - 1);
+			Assert.Equal("www.example.org/mapa", burbuja.GetChild(0).GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal(string.Empty, chats.linkBerria.text);
+		}
+	}
+
+	[Fact]
+	public void SendsAPhotoAndAVideoAndOpensALinkAPhotoAndAVideo()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			string foto = Path.Combine(Application.persistentDataPath, "foto.png");
+			File.WriteAllBytes(foto, new Texture2D(3, 2).EncodeToPNG());
+			string video = Path.Combine(Application.persistentDataPath, "paseo.mp4");
+			File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
+			try
+			{
+				MobileKit.GalleryImage = foto;
+				Pulsar(chats, "bIgo");
+				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString() != string.Empty);
+				string imagen = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString();
+				Assert.Equal(File.ReadAllBytes(foto), Archivo(e, "idcontent/chat/" + imagen));
+				GameObject miFoto = chats.ContainerMensajes.transform.Cast<Transform>().Last(t => t.name == "bFoto").gameObject;
+				Assert.Equal(2, miFoto.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().sprite.texture.height);
+
+				SkywardFileBrowser.ChosenFiles = new[] { video };
+				Pulsar(chats, "bBideo");
+				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString() != string.Empty);
+				string nombre = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString();
+				Assert.Equal(File.ReadAllBytes(video), Archivo(e, "idcontent/chat/" + nombre));
+
+				Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "bIrekiLink-"));
+				Assert.Equal("http://www.example.org/rutas", Application.OpenedUrls.Last());
+				GameObject suFoto = Escenario.Boton(chats.ContainerMensajes, "bFotoLaguna");
+				Escenario.Click(suFoto);
+				Assert.True(chats.PanelVerFoto.activeSelf);
+				Assert.Same(suFoto.transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().sprite, chats.PanelVerFoto.transform.GetChild(1).GetComponent<Image>().sprite);
+				Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "irekiBideoa-" + nombre));
+				string pelicula = Player.Log.Last(l => l.StartsWith("PlayFullScreenMovie: ")).Substring(21);
+				Assert.EndsWith("/idcontent/chat/" + nombre, pelicula);
+				Assert.Equal(File.ReadAllBytes(video), Archivo(e, pelicula.Substring(e.direccion.TrimEnd('/').Length + 1)));
+			}
+			finally
+			{
+				MobileKit.GalleryImage = null;
+				SkywardFileBrowser.ChosenFiles = null;
+			}
+			Assert.DoesNotContain(Player.Log, l => l.StartsWith("Exception") && l.Contains("Chats"));
+		}
+	}
+
+	[Fact]
+	public void BlocksWithAReportUnblocksAndBlocksWithoutReport()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			GameObject cabecera = chats.PanelConversacion.transform.GetChild(0).GetChild(2).gameObject;
+			Assert.Equal("bBloquear-3", cabecera.name);
+			Pulsar(chats, cabecera);
+			Assert.True(chats.PopUpBloquear.activeSelf);
+			Toggle[] opciones = Enumerable.Range(0, 3).Select(i => chats.Toggles.transform.GetChild(i).GetComponent<Toggle>()).ToArray();
+			opciones[1].isOn = false;
+			opciones[2].isOn = false;
+			chats.Denuncia.text = "Mensajes molestos";
+			Pulsar(chats, "bAceptarBloquear");
+			e.Hasta(() => chats.PanelBloqueado.activeSelf && !chats.PopUpBloquear.activeSelf);
+			Assert.Equal("bDesbloquear-3", cabecera.name);
+			Assert.Contains("True", e.Get("Comprobar_Usuario?codUsuario=1&codAmigo=3"));
+
+			Pulsar(chats, cabecera);
+			Assert.True(chats.PopUpDesBloquear.activeSelf);
+			Pulsar(chats, "bAceptarDesBloquear");
+			e.Hasta(() => !chats.PanelBloqueado.activeSelf);
+			Assert.Equal("bBloquear-3", cabecera.name);
+			Assert.Contains("False", e.Get("Comprobar_Usuario?codUsuario=1&codAmigo=3"));
+
+			Pulsar(chats, cabecera);
+			opciones[1].isOn = true;
+			Pulsar(chats, "bAceptarBloquear");
+			e.Hasta(() => chats.PanelBloqueado.activeSelf);
+			Assert.Contains("True", e.Get("Comprobar_Usuario?codUsuario=1&codAmigo=3"));
+			// Only the first block filed a report, so the next one gets code 2.
+			Assert.Equal("{\"d\":2}", e.Get("Insert_Denuncia?codUsuario=2&codAmigo=3&motivo=x&tipo=1&codConversacion=0"));
+		}
+	}
+
+	[Fact]
+	public void ABlockedConversationShowsItsBannerAndSendsNothing()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Get("Bloquear_Usuario?codUsuario=3&codAmigo=1");
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			Assert.True(chats.PanelBloqueado.activeSelf);
+			Assert.False(chats.PanelConversacion.transform.GetChild(0).GetChild(2).gameObject.activeSelf);
+			int antes = Datos(e, "Get_conversacion?codConversacion=1").Length;
+			chats.mezuBerria.text = "¿Hola?";
+			Pulsar(chats, "bEnviar");
+			Player.RunFrames(40);
+			Assert.Equal(antes, Datos(e, "Get_conversacion?codConversacion=1").Length);
+			Assert.DoesNotContain("¿Hola?", Mensajes(chats));
+		}
+	}
+
+	[Fact]
+	public void SearchesConversationsByName()
+	{
+		using (var e = new Escenario(20))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Pulsar(chats, "bBilatu");
+			Assert.Equal(-200, chats.listScroll.offsetMax.y);
+			chats.inputBilaketa.text = "ar";
+			Pulsar(chats, "bBuscar");
+			e.Hasta(() => chats.ContainerLista.transform.childCount == 3);
+			Player.RunFrames(2);
+			Assert.Equal(new[] { "Leire Arana", "Nerea Ibarra", "Sara Mendoza" }, Filas(chats));
+			Assert.Equal(3, Datos(e, "Get_Lista_chats_filtro?codUsuario=20&nombre=ar").Length);
+			Abrir(e, chats, 1);
+			Assert.Equal("Conversacion-6-24", chats.PanelConversacion.name);
+			Assert.Equal(new[] { "Hola Iker, soy Nerea." }, Mensajes(chats));
+		}
+	}
+
+	[Fact]
+	public void PollingShowsTheFriendsMessageAndNotifiesAnotherConversation()
+	{
+		using (var e = new Escenario(1))
+		{
+			Manager.Instance.Notifications.Clear();
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			e.Get("Insert_Mensaje?codConversacion=1&codUsuario=3&codAmigo=1&mensaje=Te%20espero&link=&imagen=&video=");
+			e.Get("Insert_Mensaje?codConversacion=2&codUsuario=2&codAmigo=1&mensaje=Tengo%20hueco%20el%20lunes&link=&imagen=&video=");
+			e.Hasta(() => Mensajes(chats).LastOrDefault() == "Te espero" && Manager.Instance.Notifications.Count > 0, 400);
+			Manager.Posted aviso = Manager.Instance.Notifications.Single();
+			Assert.Equal("Bea López", aviso.title);
+			Assert.Equal("Tengo hueco el lunes", aviso.text);
+			e.Hasta(() => Filas(chats).FirstOrDefault() == "Bea López" && Punto(chats, 0), 400);
+			Assert.False(Punto(chats, 1));
+			Assert.Empty(Datos(e, "mensajes_sin_leer?codUsuario=1"));
+			Assert.True(Fila(e, 1, 3).GetProperty("leido").GetBoolean());
+			Assert.False(Fila(e, 1, 2).GetProperty("leido").GetBoolean());
+			Player.RunFrames(200);
+			Assert.Single(Mensajes(chats), "Te espero");
+			Assert.Single(Manager.Instance.Notifications);
+		}
+	}
+
+	[Fact]
+	public void BackShowsTheListWithTheButtonsUsableAndPagingAgain()
+	{
+		using (var e = new Escenario(20))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Barra().value = 0;
+			e.Hasta(() => chats.ContainerLista.transform.childCount == 11);
+			Player.RunFrames(5);
+			Abrir(e, chats, 10);
+			Assert.Equal("Conversacion-13-4", chats.PanelConversacion.name);
+
+			Barra().value = 1;
+			// The scene's back button also closes the conversation panel.
+			Escenario.Click(O("bAtras"), () => { chats.PanelConversacion.SetActive(false); chats.OnClick(); });
+			e.Hasta(() => !O("PanelCargando").activeSelf);
+			Player.RunFrames(5);
+			Assert.Equal(10, chats.ContainerLista.transform.childCount);
+			Transform barraPestanas = O("PanelGeneral").transform.GetChild(1);
+			Assert.All(barraPestanas.Cast<Transform>(), t => Assert.True(t.GetComponent<Button>().interactable));
+			Barra().value = 0;
+			e.Hasta(() => chats.ContainerLista.transform.childCount == 11);
+		}
+	}
+}
