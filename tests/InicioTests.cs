@@ -1,4 +1,6 @@
 using System.Linq;
+using Servicio;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -6,6 +8,15 @@ using Xunit;
 /// <summary>The start, the connection watch and the licence.</summary>
 public class InicioTests
 {
+	private static Bienvenida Bienvenida() { return GameObject.Find("Bienvenida").GetComponent<Bienvenida>(); }
+
+	private static void Pulsar(string boton)
+	{
+		GameObject b = Escenario.O(boton);
+		b.name = boton;
+		Escenario.Click(b, Bienvenida().OnClick);
+	}
+
 	[Fact]
 	public void StartShowsTheMainScreen()
 	{
@@ -15,9 +26,68 @@ public class InicioTests
 			string[] pantalla = Escenario.Pantalla();
 			Assert.Contains("Ana", pantalla);
 			Assert.False(Escenario.O("PanelCargando").activeSelf);
-			System.Console.WriteLine(string.Join("\n", Player.Log));
-			System.Console.WriteLine("==");
-			System.Console.WriteLine(string.Join("\n", pantalla));
+		}
+	}
+
+	[Fact]
+	public void OfflinePanelShowsAfterThreeFailedChecksAndHidesWhenTheServerAnswers()
+	{
+		using (var e = new Escenario(5))
+		{
+			e.Arrancar();
+			GameObject sinConexion = Escenario.O("panelSinConexion");
+			Assert.False(sinConexion.activeSelf);
+			e.servidor.StopAsync().GetAwaiter().GetResult();
+			float parada = Time.time;
+			e.Hasta(() => sinConexion.activeSelf);
+			Assert.True(Time.time - parada > 6f);
+
+			var otro = Servidor.Crear(new[] { "--urls", e.direccion });
+			otro.StartAsync().GetAwaiter().GetResult();
+			try { e.Hasta(() => !sinConexion.activeSelf); }
+			finally { otro.StopAsync().GetAwaiter().GetResult(); }
+		}
+	}
+
+	[Fact]
+	public void UnseenMemberGetsTheLicenceInTheirLanguageAndAcceptingKeepsItSeen()
+	{
+		using (var e = new Escenario(3))
+		{
+			e.Hasta(() => Escenario.O("PanelEula").activeSelf);
+			Assert.True(Escenario.O("textoEN").activeSelf);
+			Assert.False(Escenario.O("textoES").activeSelf);
+			Assert.False(Escenario.O("PanelGeneral").activeSelf);
+
+			Pulsar("bContinuar");
+			TextMeshProUGUI texto = Escenario.O("PanelBienvenida").transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<TextMeshProUGUI>();
+			e.Hasta(() => texto.text != string.Empty);
+			Assert.Contains("The team's best wishes.", texto.text);
+			Assert.False(Escenario.O("PanelEula").activeSelf);
+
+			Pulsar("bAceptar");
+			e.Hasta(() => e.Get("GetVistoBienvenida?codigo=3").Contains("true"));
+			Assert.True(Escenario.O("PanelGeneral").activeSelf);
+			Assert.False(Escenario.O("PanelBienvenida").activeSelf);
+
+			Escena.Cargar(e.direccion, 3, System.IO.Directory.CreateTempSubdirectory().FullName);
+			Player.RunFrames(20);
+			Assert.False(Escenario.O("PanelEula").activeSelf);
+		}
+	}
+
+	[Fact]
+	public void SpanishLicenceShowsForASpanishMemberAndRejectingSignsOut()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Hasta(() => Escenario.O("PanelEula").activeSelf);
+			Assert.True(Escenario.O("textoES").activeSelf);
+
+			Pulsar("bRechazar");
+			Assert.False(PlayerPrefs.HasKey("usuario"));
+			Assert.Equal(new[] { 0 }, SceneManager.LoadedScenes);
+			Assert.Contains("false", e.Get("GetVistoBienvenida?codigo=1"));
 		}
 	}
 }
