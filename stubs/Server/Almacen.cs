@@ -92,6 +92,10 @@ namespace Servicio
 		public bool adminComentarios;
 		public bool vistoBienvenida;
 		public List<int> afinidades = new List<int>();
+		/// <summary>A specialist's online consultation service is on.</summary>
+		public bool servicioOnline;
+		/// <summary>A specialist's stated response time, shown as written ("" when none).</summary>
+		public string tiempoRespuesta = string.Empty;
 	}
 
 	/// <summary>
