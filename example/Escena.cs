@@ -21,6 +21,12 @@ public static class Escena
 		"BorrarEventoTXT"
 	};
 
+	/// <summary>Badges and markers of prefabs and panels that the scene holds hidden (the scripts only switch them on), as "object/child/...".</summary>
+	public static readonly string[] PartesOcultas =
+	{
+		"PrefabUsuarios/0", "PrefabUsuarios/1", "PrefabUsuarios/2", "PrefabAfinidad/4", "PanelEspecialistaAmigo/0/0/3/0"
+	};
+
 	/// <summary>
 	/// Signs the member in against the server (base address) and builds the main scene; the first
 	/// frame then starts the app. The device's data folder is datos.
@@ -43,6 +49,13 @@ public static class Escena
 		PlayerPrefs.SetString("usuario", user.codigo);
 
 		foreach (string nombre in Ocultos) UnityEngine.Scene.Object(nombre).SetActive(false);
+		foreach (string parte in PartesOcultas)
+		{
+			string[] ruta = parte.Split('/');
+			Transform t = UnityEngine.Scene.Object(ruta[0]).transform;
+			foreach (string hijo in ruta.Skip(1)) t = t.GetChild(int.Parse(hijo));
+			t.gameObject.SetActive(false);
+		}
 
 		var idioma = new GameObject("LanguageSystem");
 		idioma.AddComponent<MenuLanguageSelect>();
@@ -57,14 +70,19 @@ public static class Escena
 		eventos.dropD = new GameObject("dropD").AddComponent<Dropdown>();
 		filtroAgenda.dropD = new GameObject("dropD").AddComponent<Dropdown>();
 
+		// The two union cards sit in the content of their two-page scroll view, three levels down.
+		Transform contenidoUnion = UnityEngine.Scene.Object("scrolWiew").transform.GetChild(0).GetChild(0);
+		UnityEngine.Scene.Object("PanelUnion").transform.SetParent(contenidoUnion, false);
+		UnityEngine.Scene.Object("PanelUnion2").transform.SetParent(contenidoUnion, false);
+
 		// The main object is built inactive and switched on once wired, as a scene load wakes it.
 		var principal = new GameObject("CargaDatosPrincipal");
 		principal.SetActive(false);
 		principal.AddComponent<Principal>();
 		principal.AddComponent<HomeUsuario>();
 		principal.AddComponent<DatosUsuario>();
-		principal.AddComponent<HomeUsuarioAmigo>();
-		principal.AddComponent<HomeEspecialistaAmigo>();
+		HomeUsuarioAmigo usuarioAmigo = principal.AddComponent<HomeUsuarioAmigo>();
+		HomeEspecialistaAmigo especialistaAmigo = principal.AddComponent<HomeEspecialistaAmigo>();
 		UTNotifications.Chats chats = principal.AddComponent<UTNotifications.Chats>();
 		principal.AddComponent<HomePrivolor>();
 		principal.AddComponent<Afinidades>();
@@ -83,6 +101,9 @@ public static class Escena
 		chats.ContainerLista = new GameObject("ContainerLista");
 		consultas.ContainerLista = new GameObject("ContainerLista");
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		filtro.ContainerAfinidades = new GameObject("ContainerAfinidades");
+		usuarioAmigo.ContainerComentarios = new GameObject("ContainerComentarios");
+		especialistaAmigo.ContainerComentarios = new GameObject("ContainerComentarios");
 		principal.SetActive(true);
 		return user;
 	}
