@@ -762,16 +762,16 @@ public class Amigos : MonoBehaviour
             case "bKendu":
                 botoiak.SetActive(true);
                 SolicitudCancelar.gameObject.SetActive(true);
-                // The popup's own name carries the friend's code until the user confirms or
-                // cancels.
-                PopUpTxikia.name = "PopUpTxikia-" + words[2];
+                // The popup's own name carries the friend's code and the row index until the user
+                // confirms or cancels.
+                PopUpTxikia.name = "PopUpTxikia-" + words[2] + "-" + words[1];
                 PopUpTxikia.SetActive(true);
                 break;
-            // Confirms removal. words[1] is the row index used to destroy the friend row. The code
-            // to remove is taken from the popup name set by "bKendu".
+            // Confirms removal. The code to remove and the row index used to destroy the friend row
+            // are taken from the popup name set by "bKendu".
             case "bAceptarAmigo":
-                Destroy(ContainerAmistades.transform.GetChild(int.Parse(words[1])).gameObject);
                 String[] words2 = PopUpTxikia.name.Split('-');
+                Destroy(ContainerAmistades.transform.GetChild(int.Parse(words2[2])).gameObject);
                 StartCoroutine(homeUsuarioAmigo.kenduLaguna(int.Parse(words2[1])));
 
                 // The friend profile's add button goes back to its "add" sprite and name, so it

@@ -1010,12 +1010,12 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 			} else {
 				PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (4).GetChild (4).GetChild (0).GetComponent<Image> ().overrideSprite = Resources.Load<Sprite> ("union");
 			}
-		} else if (uni == "lagunaUninon") {
+		} else if (uni == "lagunaUnion") {
 			PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (3).GetChild (2).gameObject.SetActive (true);
 			PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (4).GetChild (4).GetChild (0).GetComponent<Image> ().overrideSprite = Resources.Load<Sprite> ("union-lodia");
 			PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (4).GetChild (4).name = "bKenduUnion";
 		}
-		if (blok == "laguna" || uni == "lagunaUninon") {
+		if (blok == "laguna" || uni == "lagunaUnion") {
 			PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (3).GetChild (2).gameObject.SetActive (true);
 		} else {
 			PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (3).GetChild (2).gameObject.SetActive (false);
@@ -1601,7 +1601,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 				text = " years old";
 			}
 			PanelUnion.transform.GetChild (0).GetChild (2).GetChild (0).GetChild (2).GetComponent<Text>().text = string.Empty+principal.lortuUrteak(
-				principal.DateTimeParse (listUsuarioData.d[0].fechaNacimiento).Day+"/"+principal.DateTimeParse (usuarioDatos.d[0].fechaNacimiento).Month+"/"+principal.DateTimeParse (usuarioDatos.d[0].fechaNacimiento).Year)+ text;
+				principal.DateTimeParse (usuarioDatos.d[0].fechaNacimiento).Day+"/"+principal.DateTimeParse (usuarioDatos.d[0].fechaNacimiento).Month+"/"+principal.DateTimeParse (usuarioDatos.d[0].fechaNacimiento).Year)+ text;
 			PanelUnion.transform.GetChild (0).GetChild (2).GetChild (0).GetChild (3).GetChild(0).GetComponent<Text> ().text = listUsuarioData.d[0].senderoNatal+string.Empty;
 			if (spriteToUseIru != null) {
 				PanelUnion.transform.GetChild (0).GetComponent<Image> ().sprite = spriteToUseIru;

@@ -1627,7 +1627,7 @@ public class HomeUsuarioAmigo : MonoBehaviour
                 izze = " years old";
             }
 
-            PanelUnion.transform.GetChild(0).GetChild(2).GetChild(0).GetChild(2).GetComponent<Text>().text = string.Empty + principal.lortuUrteak(principal.DateTimeParse(listUsuarioData.d[0].fechaNacimiento).Day + "/" + principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Month + "/" + principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Year) + izze;
+            PanelUnion.transform.GetChild(0).GetChild(2).GetChild(0).GetChild(2).GetComponent<Text>().text = string.Empty + principal.lortuUrteak(principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Day + "/" + principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Month + "/" + principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Year) + izze;
             PanelUnion.transform.GetChild(0).GetChild(2).GetChild(0).GetChild(3).GetChild(0).GetComponent<Text>().text = listUsuarioData.d[0].senderoNatal + string.Empty;
 
             if(spriteToUseArg != null)
