@@ -70,44 +70,44 @@ public class ChatsTests
 	[Fact]
 	public void ListShowsTenAPageTheUnreadMarksAndTheBadge()
 	{
-		using (var e = new Escenario(20))
+		using (var e = new Escenario(17))
 		{
 			e.Arrancar();
 			Chats chats = Lista(e);
 			Assert.Equal(10, chats.ContainerLista.transform.childCount);
-			Assert.Equal(new[] { "Jon Agirre", "Leire Arana", "Miren Goikoetxea" }, Filas(chats).Take(3));
+			Assert.Equal(new[] { "Laura Pérez", "Mikel Urrutia", "Nerea Ibarra" }, Filas(chats).Take(3));
 			Assert.True(Punto(chats, 0) && Punto(chats, 1) && Punto(chats, 2));
 			Assert.False(Punto(chats, 3));
 			GameObject insignia = O("PanelGeneral").transform.GetChild(1).GetChild(4).GetChild(2).gameObject;
 			Assert.True(insignia.activeSelf);
 			Assert.Equal("4", insignia.transform.GetChild(0).GetComponent<Text>().text);
-			Assert.Equal(4, Datos(e, "ultimo_mensaje?codUsuario=20").Sum(f => f.GetProperty("znbatIrakurriGabe").GetInt32()));
+			Assert.Equal(4, Datos(e, "ultimo_mensaje?codUsuario=17").Sum(f => f.GetProperty("znbatIrakurriGabe").GetInt32()));
 
 			Barra().value = 0;
 			e.Hasta(() => chats.ContainerLista.transform.childCount == 11);
 			Player.RunFrames(5);
 			Assert.Equal("Dani Sanz", Filas(chats)[10]);
-			Assert.Equal(11, Datos(e, "Get_Lista_chats?codUsuario=20").Length);
+			Assert.Equal(11, Datos(e, "Get_Lista_chats?codUsuario=17").Length);
 		}
 	}
 
 	[Fact]
 	public void OpeningFromTheListShowsThirtyMessagesThenOlderOnesAndMarksThemRead()
 	{
-		using (var e = new Escenario(20))
+		using (var e = new Escenario(17))
 		{
 			e.Arrancar();
 			Chats chats = Lista(e);
-			Assert.Equal(2, Fila(e, 20, 21).GetProperty("znbatIrakurriGabe").GetInt32());
+			Assert.Equal(2, Fila(e, 17, 9).GetProperty("znbatIrakurriGabe").GetInt32());
 			Abrir(e, chats, 0);
-			Assert.Equal("Conversacion-3-21", chats.PanelConversacion.name);
-			Assert.Equal("Jon Agirre", chats.PanelConversacion.transform.GetChild(0).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal("Conversacion-3-9", chats.PanelConversacion.name);
+			Assert.Equal("Laura Pérez", chats.PanelConversacion.transform.GetChild(0).GetChild(1).GetComponent<Text>().text);
 			string[] mensajes = Mensajes(chats);
 			Assert.Equal(30, mensajes.Length);
 			Assert.Equal("Mensaje 3", mensajes[0]);
 			Assert.Equal("Mensaje 32", mensajes[29]);
-			Assert.True(Fila(e, 20, 21).GetProperty("leido").GetBoolean());
-			Assert.Equal(0, Fila(e, 20, 21).GetProperty("znbatIrakurriGabe").GetInt32());
+			Assert.True(Fila(e, 17, 9).GetProperty("leido").GetBoolean());
+			Assert.Equal(0, Fila(e, 17, 9).GetProperty("znbatIrakurriGabe").GetInt32());
 			e.Hasta(() => !Punto(chats, 0));
 
 			GameObject siguiente = chats.ContainerMensajes.transform.GetChild(0).GetChild(0).gameObject;
@@ -255,7 +255,7 @@ public class ChatsTests
 	[Fact]
 	public void SearchesConversationsByName()
 	{
-		using (var e = new Escenario(20))
+		using (var e = new Escenario(17))
 		{
 			e.Arrancar();
 			Chats chats = Lista(e);
@@ -263,13 +263,13 @@ public class ChatsTests
 			Assert.Equal(-200, chats.listScroll.offsetMax.y);
 			chats.inputBilaketa.text = "ar";
 			Pulsar(chats, "bBuscar");
-			e.Hasta(() => chats.ContainerLista.transform.childCount == 3);
+			e.Hasta(() => chats.ContainerLista.transform.childCount == 2);
 			Player.RunFrames(2);
-			Assert.Equal(new[] { "Leire Arana", "Nerea Ibarra", "Sara Mendoza" }, Filas(chats));
-			Assert.Equal(3, Datos(e, "Get_Lista_chats_filtro?codUsuario=20&nombre=ar").Length);
+			Assert.Equal(new[] { "Nerea Ibarra", "Óscar Gil" }, Filas(chats));
+			Assert.Equal(2, Datos(e, "Get_Lista_chats_filtro?codUsuario=17&nombre=ar").Length);
 			Abrir(e, chats, 1);
-			Assert.Equal("Conversacion-6-24", chats.PanelConversacion.name);
-			Assert.Equal(new[] { "Hola Iker, soy Nerea." }, Mensajes(chats));
+			Assert.Equal("Conversacion-6-12", chats.PanelConversacion.name);
+			Assert.Equal(new[] { "Hola Teresa, soy Óscar." }, Mensajes(chats));
 		}
 	}
 
@@ -302,7 +302,7 @@ public class ChatsTests
 	[Fact]
 	public void BackShowsTheListWithTheButtonsUsableAndPagingAgain()
 	{
-		using (var e = new Escenario(20))
+		using (var e = new Escenario(17))
 		{
 			e.Arrancar();
 			Chats chats = Lista(e);

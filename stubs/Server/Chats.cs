@@ -68,6 +68,8 @@ namespace Servicio
 			{
 				return almacen.Relaciones.Any(r => r.estado == "amigo" && ((r.usuario == a && r.amigo == b) || (r.usuario == b && r.amigo == a)));
 			}
+			List<RutasMiembros.Union> uniones = almacen.Tabla<RutasMiembros.Union>("uniones");
+			bool PideUnion(int de, int a) { return uniones.Any(x => x.usuario == de && x.amigo == a); }
 			string Nombre(Usuario u) { return u == null ? string.Empty : (u.nombre + " " + u.apellidos).Trim(); }
 
 			// One row a conversation of the member, the latest first; unread counts are the friend's messages
@@ -87,7 +89,7 @@ namespace Servicio
 							codAmigo = x.amigo.codigo, codConversacion = x.c.codigo, nombre = Nombre(x.amigo), x.amigo.avatar,
 							leido = sinVer == 0, ultimoMensaje = x.ultimo == null ? string.Empty : Respuesta.Fecha(x.ultimo.fecha),
 							oraingoordua = Respuesta.Fecha(ahora), x.amigo.roleCod, znbatIrakurriGabe = sinVer,
-							EGOERAUNION = almacen.Relaciones.Any(r => r.estado == "union" && ((r.usuario == codUsuario && r.amigo == x.amigo.codigo) || (r.usuario == x.amigo.codigo && r.amigo == codUsuario))) ? "lagunaUnion" : "ezlagunaUnion"
+							EGOERAUNION = PideUnion(codUsuario, x.amigo.codigo) ? (PideUnion(x.amigo.codigo, codUsuario) ? "lagunaUnion" : "eskaeraUnion") : "ezlagunaUnion"
 						};
 					}).ToList();
 			}
