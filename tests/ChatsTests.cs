@@ -12,8 +12,14 @@ using UTNotifications;
 using Xunit;
 
 /// <summary>Chats: the list, conversations, sending, uploads, blocks, search, polling and going back.</summary>
-public class ChatsTests
+public class ChatsTests : IDisposable
 {
+	/// <summary>No job of the chats ended in an exception.</summary>
+	public void Dispose()
+	{
+		Assert.DoesNotContain(Player.Log, l => l.StartsWith("Exception") && (l.Contains("Chats.") || l.Contains("loadChatAmigo")));
+	}
+
 	private static GameObject O(string nombre) { return Escenario.O(nombre); }
 
 	/// <summary>The chat tab, as the tab bar's button asks HomeUsuario for it; the list starts scrolled to the top.</summary>
@@ -60,6 +66,14 @@ public class ChatsTests
 	private static JsonElement Fila(Escenario e, int usuario, int amigo)
 	{
 		return Datos(e, "Get_Lista_chats?codUsuario=" + usuario).First(f => f.GetProperty("codAmigo").GetInt32() == amigo);
+	}
+
+	/// <summary>Opens a member's profile from the member list, as issue 5's rows do.</summary>
+	private static void Perfil(Escenario e, int codigo)
+	{
+		Escenario.Click(O("ContainerUsuarios").transform.Cast<Transform>().Select(t => t.gameObject).First(g => g.name.StartsWith("bUsuario-" + codigo + "-")));
+		e.Hasta(() => !O("PanelCargando").activeSelf);
+		Player.RunFrames(5);
 	}
 
 	private static byte[] Archivo(Escenario e, string ruta)
@@ -116,6 +130,56 @@ public class ChatsTests
 			e.Hasta(() => Mensajes(chats).Contains("Mensaje 1"));
 			Player.RunFrames(2);
 			Assert.Equal(new[] { "Mensaje 1", "Mensaje 2" }, Mensajes(chats));
+		}
+	}
+
+	[Fact]
+	public void OpensTheConversationFromAMembersAndFromASpecialistsProfile()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Get("Insert_Mensaje?codConversacion=2&codUsuario=2&codAmigo=1&mensaje=Te%20va%20bien%20el%20martes&link=&imagen=&video=");
+			e.Arrancar();
+			Chats chats = e.C<Chats>();
+			Assert.False(Fila(e, 1, 3).GetProperty("leido").GetBoolean());
+			Perfil(e, 3);
+			Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
+			e.Hasta(() => chats.PanelConversacion.activeSelf && Fila(e, 1, 3).GetProperty("leido").GetBoolean());
+			Assert.Equal("Conversacion-1-3", chats.PanelConversacion.name);
+			Assert.Equal("¿Vamos al monte el sábado?", Mensajes(chats).Last());
+			Assert.Equal(6, chats.ContainerMensajes.transform.childCount);
+
+			Perfil(e, 2);
+			Escenario.Click(O("bChatPerfilEsp"), e.C<HomeEspecialistaAmigo>().OnClick);
+			e.Hasta(() => chats.PanelConversacion.name == "Conversacion-2-2" && Fila(e, 1, 2).GetProperty("leido").GetBoolean());
+			Player.RunFrames(2);
+			Assert.Equal(new[] { "Hola Bea, quería pedirte una consulta.", "Claro, escríbeme cuando quieras.", "Te va bien el martes" }, Mensajes(chats));
+			Assert.Equal("Bea", chats.PanelConversacion.transform.GetChild(0).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal(4, O("PanelGeneral").transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage);
+		}
+	}
+
+	[Fact]
+	public void TheFirstMessageToAFriendCreatesTheConversation()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = e.C<Chats>();
+			Perfil(e, 8);
+			Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
+			e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-8");
+			Assert.Equal("{\"d\":null}", e.Get("Get_cod_conversacion?codUsuario=1&codAmigo=8"));
+			chats.mezuBerria.text = "Hola Jon";
+			Pulsar(chats, "bEnviar");
+			e.Hasta(() => Datos(e, "Get_Lista_chats?codUsuario=8").Length == 1);
+			Player.RunFrames(5);
+			Assert.Equal("Conversacion-14-8", chats.PanelConversacion.name);
+			Assert.Equal("{\"d\":14}", e.Get("Get_cod_conversacion?codUsuario=8&codAmigo=1"));
+			Assert.Equal("Hola Jon", Datos(e, "Get_conversacion?codConversacion=14").Single().GetProperty("mensaje").GetString());
+			Assert.Equal(1, Fila(e, 8, 1).GetProperty("znbatIrakurriGabe").GetInt32());
+			Assert.Equal(new[] { "Hola Jon" }, Mensajes(chats));
+			e.Hasta(() => Filas(chats).FirstOrDefault() == "Jon Agirre");
 		}
 	}
 
@@ -190,7 +254,6 @@ public class ChatsTests
 				MobileKit.GalleryImage = null;
 				SkywardFileBrowser.ChosenFiles = null;
 			}
-			Assert.DoesNotContain(Player.Log, l => l.StartsWith("Exception") && l.Contains("Chats"));
 		}
 	}
 
@@ -249,6 +312,22 @@ public class ChatsTests
 			Player.RunFrames(40);
 			Assert.Equal(antes, Datos(e, "Get_conversacion?codConversacion=1").Length);
 			Assert.DoesNotContain("¿Hola?", Mensajes(chats));
+		}
+	}
+
+	[Fact]
+	public void AnEmptyMessageSendsNothing()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			int burbujas = chats.ContainerMensajes.transform.childCount;
+			Pulsar(chats, "bEnviar");
+			Player.RunFrames(40);
+			Assert.Equal(6, Datos(e, "Get_conversacion?codConversacion=1").Length);
+			Assert.Equal(burbujas, chats.ContainerMensajes.transform.childCount);
 		}
 	}
 
