@@ -83,6 +83,7 @@ public static class Escena
 		chats.ContainerLista = new GameObject("ContainerLista");
 		consultas.ContainerLista = new GameObject("ContainerLista");
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		EscenaMuro.Montar(principal);
 		principal.SetActive(true);
 		return user;
 	}
