@@ -92,6 +92,7 @@ namespace Servicio
 		public bool adminComentarios;
 		public bool vistoBienvenida;
 		public List<int> afinidades = new List<int>();
+		public string provincia = string.Empty;
 	}
 
 	/// <summary>
