@@ -990,14 +990,13 @@ public class DatosUsuario : MonoBehaviour {
                 }
                 else {
                     if (especialista) {
-                        // The specialist home takes the avatar, but the background goes to the
-                        // user home. The user branch does the opposite, so each background is set
-                        // on the other role's panel.
+                        // The specialist home takes the avatar and the background. The user
+                        // branch does the same on the user home.
                         if (avatarBerria != null) {
                             PanelHomeEspecialista.transform.GetChild(0).GetChild(0).GetChild(2).GetComponent<Image>().sprite = avatarBerria;
                         }
                         if (fondoBerria != null) {
-                            PanelHomeUsuario.transform.GetChild(0).GetComponent<Image>().sprite = fondoBerria;
+                            PanelHomeEspecialista.transform.GetChild(0).GetComponent<Image>().sprite = fondoBerria;
                         }
                         homeUsuario.rol = 2;
                         StartCoroutine(homeUsuario.loadHomeUsuario(2+""));
@@ -1007,7 +1006,7 @@ public class DatosUsuario : MonoBehaviour {
                             PanelHomeUsuario.transform.GetChild(0).GetChild(0).GetChild(2).GetComponent<Image>().sprite = avatarBerria;
                         }
                         if (fondoBerria != null) {
-                            PanelHomeEspecialista.transform.GetChild(0).GetComponent<Image>().sprite = fondoBerria;
+                            PanelHomeUsuario.transform.GetChild(0).GetComponent<Image>().sprite = fondoBerria;
                         }
                         homeUsuario.rol = 1;
                         StartCoroutine(homeUsuario.loadHomeUsuario(1+""));
