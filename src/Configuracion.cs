@@ -224,6 +224,8 @@ public class Configuracion : MonoBehaviour
                 else
                 {
                     StartCoroutine(homeUsuario.loadHomeUsuario(homeUsuario.rol + string.Empty));
+                    user.notificaciones = notificaciones + string.Empty;
+                    user.soloamigos = soloamigos + string.Empty;
                     DatosCorrecto.gameObject.SetActive(true);
                     PopUp.SetActive(true);
                     yield return new WaitForSeconds(3);
@@ -252,6 +254,8 @@ public class Configuracion : MonoBehaviour
             else
             {
                 StartCoroutine(homeUsuario.loadHomeUsuario(homeUsuario.rol + string.Empty));
+                user.notificaciones = notificaciones + string.Empty;
+                user.soloamigos = soloamigos + string.Empty;
                 DatosCorrecto.gameObject.SetActive(true);
                 PopUp.SetActive(true);
                 yield return new WaitForSeconds(3);
