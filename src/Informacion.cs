@@ -79,9 +79,7 @@ public class Informacion : MonoBehaviour
 		temp = temp.Replace("]\"", "]");
 		temp = temp.Replace("\"[", "[");
 
-		// This replaces every "rn" pair, including ones inside ordinary words, so the two longer
-		// patterns after it never match.
-		temp = temp.Replace("rn", "saltoLinea");
+		// A "\r\n" left as a bare "rn" after a space, or doubled, becomes the line marker.
 		temp = temp.Replace(" rn", "saltoLinea");
 		temp = temp.Replace("rnrn", "saltoLinea");
 
