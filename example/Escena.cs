@@ -18,7 +18,7 @@ public static class Escena
 		"BotoiakElCom", "BotoiakElComEspAmigo", "BotoiakElComUsuAmigo", "BotoiakElComUsuario", "BotoiakElPost", "BotoiakBorrarEvento",
 		"CampoVacio", "ContrasenaCorta", "ContrasenaNoCoincide", "DatosCorrecto", "EliminarPostTXT", "EliminarComTXT", "EnviarCorrecto",
 		"ErrorCondiciones", "ErrorEnviar", "ErrorGuardar", "FormatoData", "NoAceptaCondiciones", "SolicitudCancelar", "SolicitudEnviada",
-		"BorrarEventoTXT"
+		"BorrarEventoTXT", "PanelBusquedaUsuario", "PanelBusquedaEspecialista"
 	};
 
 	/// <summary>
@@ -56,6 +56,9 @@ public static class Escena
 		FiltroAgenda filtroAgenda = agenda.transform.GetChild(3).gameObject.AddComponent<FiltroAgenda>();
 		eventos.dropD = new GameObject("dropD").AddComponent<Dropdown>();
 		filtroAgenda.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		// The hidden agenda's scripts hold their scene references from the start, as the scene keeps them.
+		agenda.SetActive(true);
+		agenda.SetActive(false);
 
 		// The main object is built inactive and switched on once wired, as a scene load wakes it.
 		var principal = new GameObject("CargaDatosPrincipal");
@@ -68,7 +71,7 @@ public static class Escena
 		UTNotifications.Chats chats = principal.AddComponent<UTNotifications.Chats>();
 		principal.AddComponent<HomePrivolor>();
 		principal.AddComponent<Afinidades>();
-		principal.AddComponent<Configuracion>();
+		Configuracion configuracion = principal.AddComponent<Configuracion>();
 		principal.AddComponent<Usuarios>();
 		principal.AddComponent<Amigos>();
 		Filtro filtro = principal.AddComponent<Filtro>();
@@ -83,6 +86,7 @@ public static class Escena
 		chats.ContainerLista = new GameObject("ContainerLista");
 		consultas.ContainerLista = new GameObject("ContainerLista");
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		configuracion.filtroAgenda = filtroAgenda;
 		principal.SetActive(true);
 		return user;
 	}
