@@ -11,7 +11,8 @@ namespace Servicio
 	{
 		public static void Mapear(WebApplication app, Almacen almacen)
 		{
-			// My data, as DatosUsuario.ItemUsuario reads it.
+			// A member's record, as DatosUsuario.ItemUsuario reads it (my data) and Consultas.Itemusuario (id, roleCod: a
+			// specialist's picture); the service has one datos_usuario for both spellings.
 			app.MapGet("/datos_usuario", (HttpRequest q) =>
 			{
 				Usuario u = almacen.Usuario(q.QI("codusuario"));
@@ -22,7 +23,7 @@ namespace Servicio
 					{
 						u.codigo, sexo = int.TryParse(u.sexo, out int sexo) ? sexo : 0, u.nombre, Email = u.email, u.apellidos, u.telefono,
 						u.ubicacion, u.fechaNacimiento, rolecod = u.roleCod, u.avatar, u.fondo, senderoNatal = SenderoNatal(u.fechaNacimiento),
-						u.pueblo, u.estado, u.provincia, u.descripcion1, u.descripcion2
+						u.pueblo, u.estado, u.provincia, u.descripcion1, u.descripcion2, id = u.codigo, roleCod = u.roleCod.ToString()
 					});
 				}
 				return Respuesta.D(lista);
