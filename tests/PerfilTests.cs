@@ -309,15 +309,25 @@ public class PerfilTests
 			Transform c = Escenario.O("PanelHomeUsuario").transform.GetChild(0).GetChild(0);
 			Assert.Equal("Ana", Texto(c.GetChild(1)));
 			Assert.Equal("1", Texto(c.GetChild(0).GetChild(3).GetChild(0)));
+			Assert.Equal("{\"d\":\"2\"}", e.Get("Get_cuantas_solicitudes?codUsuario=1"));
+			Transform solicitudes = c.GetChild(3).GetChild(0).GetChild(0).GetChild(0);
+			Assert.True(solicitudes.gameObject.activeSelf);
+			Assert.Equal("2", Texto(solicitudes.GetChild(0)));
 			Assert.Equal("2", Texto(c.GetChild(5)));
 		}
 		using (var e = new Escenario(2))
 		{
+			e.Get("Insert_Puntos_Especialista_ByUser?codEspecialista=2&codUsuario=1&puntuak=9");
 			e.Arrancar();
 			Transform c = Escenario.O("PanelHomeEspecialista").transform.GetChild(0);
-			Assert.True(c.gameObject.activeInHierarchy);
+			Assert.True(c.gameObject.activeInHierarchy && !Escenario.O("PanelHomeUsuario").activeSelf);
 			Assert.Equal("Bea", Texto(c.GetChild(0).GetChild(1)));
 			Assert.Equal("6", Texto(c.GetChild(2).GetChild(0).GetChild(0)));
+			Assert.Equal(7.5f.ToString(), Texto(Escenario.O("Media").transform));
+			Assert.Equal("2", Texto(Escenario.O("ZenbatPuntu").transform));
+			Transform estrellas = Escenario.O("Estrellas").transform;
+			Assert.True(Enumerable.Range(0, 4).All(i => estrellas.GetChild(i).gameObject.activeSelf));
+			Assert.Equal(0.75f, estrellas.GetChild(3).GetComponent<Image>().fillAmount, 3);
 		}
 	}
 
