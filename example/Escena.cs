@@ -18,7 +18,7 @@ public static class Escena
 		"BotoiakElCom", "BotoiakElComEspAmigo", "BotoiakElComUsuAmigo", "BotoiakElComUsuario", "BotoiakElPost", "BotoiakBorrarEvento",
 		"CampoVacio", "ContrasenaCorta", "ContrasenaNoCoincide", "DatosCorrecto", "EliminarPostTXT", "EliminarComTXT", "EnviarCorrecto",
 		"ErrorCondiciones", "ErrorEnviar", "ErrorGuardar", "FormatoData", "NoAceptaCondiciones", "SolicitudCancelar", "SolicitudEnviada",
-		"BorrarEventoTXT"
+		"BorrarEventoTXT", "PanelBusquedaUsuario", "PanelBusquedaEspecialista"
 	};
 
 	/// <summary>Badges and markers of prefabs and panels that the scene holds hidden (the scripts only switch them on), as "object/child/...".</summary>
@@ -69,6 +69,9 @@ public static class Escena
 		FiltroAgenda filtroAgenda = agenda.transform.GetChild(3).gameObject.AddComponent<FiltroAgenda>();
 		eventos.dropD = new GameObject("dropD").AddComponent<Dropdown>();
 		filtroAgenda.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		// The hidden agenda's scripts hold their scene references from the start, as the scene keeps them.
+		agenda.SetActive(true);
+		agenda.SetActive(false);
 
 		// The two union cards sit in the content of their two-page scroll view, three levels down.
 		Transform contenidoUnion = UnityEngine.Scene.Object("scrolWiew").transform.GetChild(0).GetChild(0);
@@ -86,7 +89,7 @@ public static class Escena
 		UTNotifications.Chats chats = principal.AddComponent<UTNotifications.Chats>();
 		principal.AddComponent<HomePrivolor>();
 		principal.AddComponent<Afinidades>();
-		principal.AddComponent<Configuracion>();
+		Configuracion configuracion = principal.AddComponent<Configuracion>();
 		principal.AddComponent<Usuarios>();
 		principal.AddComponent<Amigos>();
 		Filtro filtro = principal.AddComponent<Filtro>();
@@ -101,6 +104,7 @@ public static class Escena
 		chats.ContainerLista = new GameObject("ContainerLista");
 		consultas.ContainerLista = new GameObject("ContainerLista");
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		configuracion.filtroAgenda = filtroAgenda;
 		filtro.ContainerAfinidades = new GameObject("ContainerAfinidades");
 		EscenaMuro.Montar(principal);
 		principal.SetActive(true);
