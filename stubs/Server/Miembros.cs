@@ -210,14 +210,6 @@ namespace Servicio
 				return Respuesta.D(lista);
 			});
 
-			app.MapGet("/Datos_Usuario", (HttpRequest q) =>
-			{
-				Usuario u = almacen.Usuario(q.QI("codUsuario"));
-				var lista = new List<object>();
-				if (u != null) lista.Add(new { id = u.codigo, codigo = u.codigo.ToString(), u.nombre, u.avatar, u.fondo, roleCod = u.roleCod.ToString() });
-				return Respuesta.D(lista);
-			});
-
 			// The union candidates: members not discarded, not blocked either way and not united with me yet, best match first.
 			app.MapGet("/Get_Union_Datos", (HttpRequest q) =>
 			{
