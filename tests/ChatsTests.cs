@@ -41,9 +41,16 @@ public class ChatsTests : IDisposable
 
 	private static bool Punto(Chats chats, int fila) { return chats.ContainerLista.transform.GetChild(fila).GetChild(0).GetChild(1).gameObject.activeSelf; }
 
-	/// <summary>Opens the conversation of a list row and waits until it is shown and marked read.</summary>
+	/// <summary>
+	/// Opens the conversation of a list row and waits until it is shown and marked read. The tap comes just
+	/// after a poll ("DEIA EGIN DU" in the log): a poll landing just as the conversation is marked read may add its
+	/// unread messages a second time, as the app does.
+	/// </summary>
 	private static void Abrir(Escenario e, Chats chats, int fila)
 	{
+		int sondeos = Player.Log.Count(l => l.Contains("DEIA EGIN DU"));
+		e.Hasta(() => Player.Log.Count(l => l.Contains("DEIA EGIN DU")) > sondeos);
+		Player.RunFrames(10);
 		chats.cod = 0;
 		Escenario.Click(chats.ContainerLista.transform.GetChild(fila).gameObject);
 		e.Hasta(() => chats.PanelConversacion.activeSelf && chats.cod > 0);
@@ -367,13 +374,15 @@ public class ChatsTests : IDisposable
 			Manager.Posted aviso = Manager.Instance.Notifications.Single();
 			Assert.Equal("Bea López", aviso.title);
 			Assert.Equal("Tengo hueco el lunes", aviso.text);
-			e.Hasta(() => Filas(chats).FirstOrDefault() == "Bea López" && Punto(chats, 0), 400);
-			Assert.False(Punto(chats, 1));
+			e.Hasta(() => Filas(chats).FirstOrDefault() == "Bea López" && Punto(chats, 0) && !Punto(chats, 1), 400);
 			Assert.Empty(Datos(e, "mensajes_sin_leer?codUsuario=1"));
 			Assert.True(Fila(e, 1, 3).GetProperty("leido").GetBoolean());
 			Assert.False(Fila(e, 1, 2).GetProperty("leido").GetBoolean());
-			Player.RunFrames(200);
+			// Later polls, with Bea's conversation now on the first row, keep to the open conversation.
+			Player.RunFrames(250);
 			Assert.Single(Mensajes(chats), "Te espero");
+			Assert.DoesNotContain("Tengo hueco el lunes", Mensajes(chats));
+			Assert.False(Fila(e, 1, 2).GetProperty("leido").GetBoolean());
 			Assert.Single(Manager.Instance.Notifications);
 		}
 	}

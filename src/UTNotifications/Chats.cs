@@ -555,7 +555,7 @@ namespace UTNotifications
             if (PanelConversacion.activeSelf && PanelGeneral.transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 4)
             {
 
-                UnityWebRequest wsetVisto = UnityWebRequest.Get(user.mainPath + "Set_visto?codConversacion=" + listChatData.d[index].codConversacion + "&codUsuario=" + user.codigo);
+                UnityWebRequest wsetVisto = UnityWebRequest.Get(user.mainPath + "Set_visto?codConversacion=" + PanelConversacion.name.Split('-')[1] + "&codUsuario=" + user.codigo);
                 yield return wsetVisto.SendWebRequest();
                 string tempVisto = wsetVisto.downloadHandler.text;
 
@@ -617,7 +617,7 @@ namespace UTNotifications
             // No time zone is appended. The server reads the value as a plain local timestamp.
             string data = azkenMezua.Year + "-" +hila+ "-" +egun + "T" + ordu + ":" + minu + ":" + segu;
 
-            UnityWebRequest wloadUltimosMensajes = UnityWebRequest.Get(user.mainPath + "mensajes_no_leidos?codConversacion=" + listChatData.d[index].codConversacion + "&data=" + data + "&codUsuario=" + user.codigo);
+            UnityWebRequest wloadUltimosMensajes = UnityWebRequest.Get(user.mainPath + "mensajes_no_leidos?codConversacion=" + PanelConversacion.name.Split('-')[1] + "&data=" + data + "&codUsuario=" + user.codigo);
             yield return wloadUltimosMensajes.SendWebRequest();
             string temp = wloadUltimosMensajes.downloadHandler.text;
 
@@ -722,7 +722,7 @@ namespace UTNotifications
                 }
 
                 // After appending, the whole conversation is flagged read on the server.
-                UnityWebRequest wUpdateConv = UnityWebRequest.Get(user.mainPath + "update_conversacion_leido?codConversacion=" + listChatData.d[index].codConversacion + string.Empty);
+                UnityWebRequest wUpdateConv = UnityWebRequest.Get(user.mainPath + "update_conversacion_leido?codConversacion=" + PanelConversacion.name.Split('-')[1] + string.Empty);
                 yield return wUpdateConv.SendWebRequest();
                 string tempUpd = wUpdateConv.downloadHandler.text;
 
@@ -1023,10 +1023,6 @@ namespace UTNotifications
                         }
                     }
                 }
-
-                // index is set here, after the block checks. From now on, the polling in
-                // ultimoCambio appends messages for this row.
-                index = ind;
 
                 
                 //Getting Status && Rol
@@ -1391,6 +1387,9 @@ namespace UTNotifications
                     // Waits one frame so the destroyed children are gone before the panel is
                     // shown.
                     yield return null;
+                    // index is set here, with the panel name, once the messages are shown. From now
+                    // on, the polling in ultimoCambio appends messages to this conversation.
+                    index = ind;
                     // The panel name encodes Conversacion-<codConversacion>-<codAmigo>. The send,
                     // upload, block and poll code all read parts 1 and 2 of it.
                     PanelConversacion.name = "Conversacion-" + listChatData.d[ind].codConversacion + "-" + listChatData.d[ind].codAmigo;
