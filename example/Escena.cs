@@ -56,6 +56,27 @@ public static class Escena
 		FiltroAgenda filtroAgenda = agenda.transform.GetChild(3).gameObject.AddComponent<FiltroAgenda>();
 		eventos.dropD = new GameObject("dropD").AddComponent<Dropdown>();
 		filtroAgenda.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		// The event form and the agenda filter each hold their own interest list, town field and suggestion panel.
+		eventos.ContainerAfinidades = new GameObject("ContainerAfinidades");
+		filtroAgenda.containerAfinidades = new GameObject("containerAfinidades");
+		eventos.ciudad = new GameObject("ciudad");
+		filtroAgenda.ciudad = new GameObject("ciudad");
+		eventos.PanelBusqueda = new GameObject("PanelBusqueda");
+		filtroAgenda.PanelBusqueda = new GameObject("PanelBusqueda");
+		eventos.PanelBusqueda.SetActive(false);
+		filtroAgenda.PanelBusqueda.SetActive(false);
+		// The form's day cell: a selection marker and the day's label; its delete button; its message panel: the four messages.
+		UnityEngine.Scene.Object("botonBorrar").transform.GetChild(0).GetChild(0).name = "bBorrarEvento";
+		UnityEngine.Scene.Object("_itemCE").transform.GetChild(0).gameObject.SetActive(false);
+		UnityEngine.Scene.Object("_itemCE").transform.GetChild(1).gameObject.AddComponent<Text>();
+		string[] mensajes = { "Rellena el título, la descripción y la fecha.", "La hora de fin es anterior a la de inicio.", "Evento guardado.", "No se ha podido guardar el evento." };
+		for (int i = 0; i < mensajes.Length; i++)
+			UnityEngine.Scene.Object("panelMensaje").transform.GetChild(1).GetChild(i).gameObject.AddComponent<Text>().text = mensajes[i];
+		// Page 1 of the paged view holds its three parts (the main bar checks its last one when leaving the agenda).
+		UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetChild(2);
+		// The agenda's button bar holds eleven buttons; the form, the detail and the filter start hidden behind the calendar.
+		agenda.transform.GetChild(4).GetChild(10);
+		for (int i = 1; i <= 3; i++) agenda.transform.GetChild(i).gameObject.SetActive(false);
 
 		// The main object is built inactive and switched on once wired, as a scene load wakes it.
 		var principal = new GameObject("CargaDatosPrincipal");

@@ -424,6 +424,7 @@ public class Eventos : MonoBehaviour
                 SelectedTimeString1 = listaDetalleEventCE.d[0].inicio;
                 SelectedTimeString2 = listaDetalleEventCE.d[0].fin;
                 ciudad.GetComponent<InputField>().text = listaDetalleEventCE.d[0].ubicacion;
+                herria = listaDetalleEventCE.d[0].ubicacion;
             }
         }
         else
