@@ -24,9 +24,9 @@ public class AgendaTests
 	}
 
 	/// <summary>An event of today stored through the service; its code.</summary>
-	private static string Insertar(Escenario e, int usuario, string titulo, string ubicacion, string afinidades)
+	private static string Insertar(Escenario e, int usuario, string titulo, string ubicacion, string afinidades, int meses = 0)
 	{
-		string dia = Hoy.ToString("dd/MM/yyyy");
+		string dia = Hoy.AddMonths(meses).ToString("dd/MM/yyyy");
 		string d = e.Get("Insert_Evento?codUsuario=" + usuario + "&titulo=" + Uri.EscapeDataString(titulo) + "&data=" + dia + "&horainicio=" + dia + "%2009:00&horafin="
 			+ dia + "%2010:00&ubicacion=" + ubicacion + "&descripcion=Para%20todos&afinidades=" + afinidades);
 		return JsonDocument.Parse(d).RootElement.GetProperty("d").GetString();
@@ -99,6 +99,24 @@ public class AgendaTests
 			Assert.DoesNotContain("Taller de Bea", Listado());
 			Assert.Equal(Hoy.Year.ToString(), Calendario._yearNumText.text);
 			Assert.Equal(new[] { "ENERO", "FEBRERO", "MARZO", "ABRIL", "MAYO", "JUNIO", "JULIO", "AGOSTO", "SEPTIEMBRE", "OCTUBRE", "NOVIEMBRE", "DICIEMBRE" }[Hoy.Month - 1], Calendario._monthNumText.text);
+		}
+	}
+
+	[Fact]
+	public void TheAgendaOpensAgainAtTheCurrentMonth()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Insertar(e, 1, "Paseo por la ría", "Bilbao", "3");
+			Insertar(e, 1, "Cena del mes que viene", "Bilbao", "3", 1);
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick, "Paseo por la ría");
+			Calendario.MonthNext();
+			e.Hasta(() => Listado().Contains("Cena del mes que viene"));
+			Assert.DoesNotContain("Paseo por la ría", Listado());
+			Escenario.Click(Escenario.O("bMuro"), e.C<HomeUsuario>().OnClick);
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick, "Paseo por la ría");
+			Assert.DoesNotContain("Cena del mes que viene", Listado());
 		}
 	}
 
