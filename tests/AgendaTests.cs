@@ -135,6 +135,22 @@ public class AgendaTests
 	}
 
 	[Fact]
+	public void FromASpecialistsProfileTheAgendaShowsTheirEvents()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Insertar(e, 7, "Yoga con Irene", "Barakaldo", "4");
+			Insertar(e, 2, "Taller de Bea", "Donostia", "1");
+			Escenario.Click(Escenario.O("ContainerUsuarios").transform.Cast<Transform>().First(t => t.name.StartsWith("bUsuario-7-")).gameObject);
+			e.Hasta(() => !Escenario.O("PanelCargando").activeSelf && Escenario.O("PanelEspecialistaAmigo").activeSelf);
+			AbrirDesde(e, e.C<HomeEspecialistaAmigo>().OnClick, "Yoga con Irene");
+			Assert.Equal(DelServicio(e, "&codUsuario=7"), Listado());
+			Assert.DoesNotContain("Taller de Bea", Listado());
+		}
+	}
+
+	[Fact]
 	public void TheDetailShowsTheChosenEventWithoutEditingForOthers()
 	{
 		using (var e = new Escenario(1))
