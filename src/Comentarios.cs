@@ -268,9 +268,6 @@ public class Comentarios : MonoBehaviour
                         yield return StartCoroutine(gehituComent("HU", temp, textunormal, comentarioFoto, link));
                     }
 
-                    StartCoroutine(homePrivolor.loadComentarios(0));
-                    StartCoroutine(homePrivolor.loadComentariosTodos(0));
-
                     StartCoroutine(ResetComentario());
                     // Turning the message on and off within one frame means it is never drawn.
                     EnviarCorrecto.gameObject.SetActive(true);

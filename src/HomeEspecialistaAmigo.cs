@@ -1571,11 +1571,10 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		StartCoroutine(loadRespuestas (codComentario, k));
 		container.transform.GetChild (k).GetChild (0).GetChild (container.transform.GetChild (k).transform.GetChild (0).childCount - 1).GetChild (0).GetChild (2).GetChild (0).GetChild (0).GetComponent<Text> ().text = (int.Parse (container.transform.GetChild (k).GetChild (0).GetChild (container.transform.GetChild (k).transform.GetChild (0).childCount - 1).GetChild (0).GetChild (2).GetChild (0).GetChild (0).GetComponent<Text> ().text) - 1)+string.Empty;
 		container.transform.GetChild (k).GetChild (1).gameObject.SetActive (false);
-		// The reply button name is read at fixed child 2, so this expects the comment row to keep
-		// its text block at that position.
-		string[] words = container.transform.GetChild (k).GetChild (0).GetChild (2).GetChild(2).name.Split ('-');
-		container.transform.GetChild (k).GetChild (0).GetChild (2).GetChild(2).name = "bRespuestasTodos-" + words [1] + "-" + words [2];
-		container.transform.GetChild (k).GetChild (0).GetChild (2).GetChild(2).GetChild (0).GetChild (0).GetChild (0).GetChild (0).GetComponent<Image> ().overrideSprite = Resources.Load<Sprite> ("hiruki 1");
+		// The replies button sits in the text block's action row, as loadComentarios built it.
+		string[] words = container.transform.GetChild (k).GetChild (0).GetChild (container.transform.GetChild (k).transform.GetChild (0).childCount - 1).GetChild (0).GetChild (2).name.Split ('-');
+		container.transform.GetChild (k).GetChild (0).GetChild (container.transform.GetChild (k).transform.GetChild (0).childCount - 1).GetChild (0).GetChild (2).name = "bRespuestas-" + words [1] + "-" + words [2];
+		container.transform.GetChild (k).GetChild (0).GetChild (container.transform.GetChild (k).transform.GetChild (0).childCount - 1).GetChild (0).GetChild (2).GetChild (0).GetChild (0).GetChild (0).GetChild (0).GetComponent<Image> ().overrideSprite = Resources.Load<Sprite> ("hiruki 1");
 	}
 
 	IEnumerator CargarUsuarioUnion(){

@@ -1674,9 +1674,10 @@ public class HomePrivolor : MonoBehaviour
                 BotoiakElPost.SetActive(true);
                 EliminarPostTXT.gameObject.SetActive(true);
                 PopUpTxikia.SetActive(true);
-                // The delete button sits three levels below the post item, so the sibling index of
-                // that ancestor is the post's position in its container.
-                int j = EventSystem.current.currentSelectedGameObject.transform.parent.parent.parent.GetSiblingIndex();
+                // The delete button sits three levels below the post item (four in the posts of
+                // HomeUsuario and Comentarios, tag hu), so the sibling index of that ancestor is
+                // the post's position in its container.
+                int j = (informazioa[3] == "hu" ? EventSystem.current.currentSelectedGameObject.transform.parent.parent.parent.parent : EventSystem.current.currentSelectedGameObject.transform.parent.parent.parent).GetSiblingIndex();
                 // Popup name format: "PopUp-postCode-siblingIndex-source", which bAceptarEliminar
                 // splits back into EliminarPost's arguments.
                 PopUpTxikia.name = "PopUp-" + informazioa[1] + "-" + j + "-"+ informazioa[3];
@@ -1940,11 +1941,11 @@ public class HomePrivolor : MonoBehaviour
         // on the post at index k in the container that non selected.
         container.transform.GetChild(k).GetChild(1).gameObject.SetActive(false);
         container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).GetChild(0).childCount-1).GetChild(2).GetChild(0).GetChild(0).GetComponent<Text>().text = (int.Parse(container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).GetChild(0).childCount - 1).GetChild(2).GetChild(0).GetChild(0).GetComponent<Text>().text) - 1) + string.Empty;
-        string[] banatutakoa = container.transform.GetChild(k).GetChild(0).GetChild(2).GetChild(2).name.Split('-');
-        // The button is always renamed with the bRespuestasTodos prefix, even for posts in the
-        // organisation feed.
-        container.transform.GetChild(k).GetChild(0).GetChild(2).GetChild(2).name = "bRespuestasTodos-" + banatutakoa[1] + "-" + banatutakoa[2];
-        container.transform.GetChild(k).GetChild(0).GetChild(2).GetChild(2).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("hiruki 1");
+        string[] banatutakoa = container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).GetChild(0).childCount - 1).GetChild(2).name.Split('-');
+        // The replies button (in the action row, the body's last child) gets back its feed's
+        // bRespuestas… name, so the next click opens the remaining replies.
+        container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).GetChild(0).childCount - 1).GetChild(2).name = banatutakoa[0].Replace("bNo", "b") + "-" + banatutakoa[1] + "-" + banatutakoa[2];
+        container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).GetChild(0).childCount - 1).GetChild(2).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("hiruki 1");
     }
     /// <summary>
     /// Opens the agenda with its filter off and not in profile mode, and hides the general scroll

@@ -660,11 +660,11 @@ public class HomeUsuario : MonoBehaviour
 		// throws.
 		container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount - 1).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetComponent<Text>().text = (int.Parse(container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount - 1).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetComponent<Text>().text) - 1) + string.Empty;
 		container.transform.GetChild(k).GetChild(1).gameObject.SetActive(false);
-		string[] kod = container.transform.GetChild(k).GetChild(0).GetChild(2).GetChild(2).name.Split('-');
-		// Renames the replies button with the post's code and index from its current name. Its
-		// first part is now bRespuestasTodos.
-		container.transform.GetChild(k).GetChild(0).GetChild(2).GetChild(2).name = "bRespuestasTodos-" + kod[1] + "-" + kod[2];
-		container.transform.GetChild(k).GetChild(0).GetChild(2).GetChild(2).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("hiruki 1");
+		string[] kod = container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount - 1).GetChild(0).GetChild(2).name.Split('-');
+		// Renames the replies button with the post's code and index from its current name, back
+		// to bRespuestas so the next click opens the remaining replies.
+		container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount - 1).GetChild(0).GetChild(2).name = "bRespuestas-" + kod[1] + "-" + kod[2];
+		container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount - 1).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("hiruki 1");
 	}
 
 	/// <summary>
@@ -1179,9 +1179,12 @@ public class HomeUsuario : MonoBehaviour
                 }
 
                 // The wall lists are refreshed in every case, so the new reply count shows there
-                // too.
-                StartCoroutine(homePrivolor.loadComentariosTodos(0));
-                StartCoroutine(homePrivolor.loadComentarios(0));
+                // too; for a reply from the wall probaMuro above already reloads them.
+                if (nondik != "HBC")
+                {
+                    StartCoroutine(homePrivolor.loadComentariosTodos(0));
+                    StartCoroutine(homePrivolor.loadComentarios(0));
+                }
 
                 EnviarCorrecto.gameObject.SetActive(true);
                 PopUp.SetActive(true);

@@ -1577,10 +1577,10 @@ public class HomeUsuarioAmigo : MonoBehaviour
         container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount-1).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetComponent<Text>().text = (int.Parse(container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount-1).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetComponent<Text>().text) - 1) + string.Empty;
         container.transform.GetChild(k).GetChild(1).gameObject.SetActive(false);
 
-        string[] temmpp = container.transform.GetChild(k).GetChild(0).GetChild(2).GetChild(2).name.Split('-');
+        string[] temmpp = container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount-1).GetChild(0).GetChild(2).name.Split('-');
 
-        container.transform.GetChild(k).GetChild(0).GetChild(2).GetChild(2).name = "bRespuestasTodos-" + temmpp[1] + "-" + temmpp[2];
-        container.transform.GetChild(k).GetChild(0).GetChild(2).GetChild(2).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("hiruki 1");
+        container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount-1).GetChild(0).GetChild(2).name = "bRespuestas-" + temmpp[1] + "-" + temmpp[2];
+        container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount-1).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("hiruki 1");
     }
 
     private IEnumerator KargatuUnion(int codUsuario, string blok, string esp, string uni)
