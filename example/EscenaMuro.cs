@@ -64,6 +64,8 @@ public static class EscenaMuro
 		comentarios.PanelRespuestaNueva = UnityEngine.Scene.Object("PanelNuevaRespuesta");
 		UnityEngine.Scene.Object("Respuesta").transform.SetParent(comentarios.PanelRespuestaNueva.transform.GetChild(0).GetChild(1), false);
 
+		// The wall starts on the organisation's tab, scrolled to the top.
+		UnityEngine.Scene.Object("PanelTodos").SetActive(false);
 		foreach (string nombre in new[] { "scrollComentariosPrivolor", "scrollComentariosTodos", "scrollComentariosUsuario", "scrollComentariosEspecialista" })
 			UnityEngine.Scene.Object(nombre).transform.GetChild(0).GetComponent<Scrollbar>().value = 1f;
 	}
