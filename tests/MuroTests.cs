@@ -367,13 +367,19 @@ public class MuroTests
 		{
 			e.Arrancar();
 			Transform miembro = Perfil(e, 15, false);
-			Assert.True(Escenario.O("PanelUsuarioAmigo").activeSelf);
+			GameObject panel = Escenario.O("PanelUsuarioAmigo");
+			e.Hasta(() => !Escenario.O("PanelCargando").activeSelf);
+			Assert.True(panel.activeSelf);
+			Assert.Contains("Carlos", Escenario.Textos(panel));
+			Assert.Equal("bKendu", panel.transform.GetChild(0).GetChild(0).GetChild(3).GetChild(0).name);
 			Assert.Equal(new[] { 15, 4 }, Codigos(miembro));
 			Assert.Equal("Nueva canción terminada.", Texto(Post(miembro, 15)));
 
 			Transform especialista = Perfil(e, 13, true);
+			e.Hasta(() => !Escenario.O("PanelCargando").activeSelf);
 			Assert.True(Escenario.O("PanelEspecialistaAmigo").activeSelf);
-			Assert.False(Escenario.O("PanelUsuarioAmigo").activeSelf);
+			Assert.False(panel.activeSelf);
+			Assert.Contains("Bea", Escenario.Textos(Escenario.O("PanelEspecialistaAmigo")));
 			Assert.Equal(new[] { 13, 2 }, Codigos(especialista));
 		}
 	}

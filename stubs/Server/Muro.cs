@@ -46,7 +46,7 @@ namespace Servicio
 						Codigo = c.codigo, c.codUsuario, Comentario = c.texto, MeGustas = c.megusta.Count,
 						Respuestas = Respuestas().Count(r => r.codComentario == c.codigo), Imagen = c.imagen, Link = c.link,
 						nikMegusta = c.megusta.Contains(yo) ? 1 : 0, c.privolor, autor.nombre, autor.avatar,
-						EGOERA = Egoera(almacen, yo, c.codUsuario), EGOERAUNION = "ezlagunaUnion", rolecod = autor.roleCod
+						EGOERA = Egoera(almacen, yo, c.codUsuario), EGOERAUNION = EgoeraUnion(almacen, yo, c.codUsuario), rolecod = autor.roleCod
 					};
 				}).ToList();
 			}
@@ -70,7 +70,7 @@ namespace Servicio
 					return new
 					{
 						r.codUsuario, Respuesta = r.texto, r.codigo, autor.avatar,
-						EGOERAUNION = "ezlagunaUnion", EGOERA = Egoera(almacen, yo, r.codUsuario), rolecod = autor.roleCod
+						EGOERAUNION = EgoeraUnion(almacen, yo, r.codUsuario), EGOERA = Egoera(almacen, yo, r.codUsuario), rolecod = autor.roleCod
 					};
 				}).ToList());
 			});
@@ -143,15 +143,22 @@ namespace Servicio
 		}
 
 		/// <summary>
-		/// How member yo stands with member otro, in the words the profile buttons carry: blokeatua
-		/// (yo blocked otro), laguna (friends), eskaera (a friendship asked for, either way), ezlaguna.
+		/// How member yo stands with member otro, in the words the profile buttons carry: laguna
+		/// (friends), eskaera (a friendship asked for, either way), ezlaguna.
 		/// </summary>
 		private static string Egoera(Almacen almacen, int yo, int otro)
 		{
-			if (almacen.Bloqueos.Any(b => b.usuario == yo && b.bloqueado == otro)) return "blokeatua";
 			Relacion r = almacen.Relaciones.FirstOrDefault(x => (x.usuario == yo && x.amigo == otro) || (x.usuario == otro && x.amigo == yo));
 			if (r == null) return "ezlaguna";
 			return r.estado == "amigo" ? "laguna" : "eskaera";
+		}
+
+		/// <summary>The union state from the members' union requests: lagunaUnion (both asked), eskaeraUnion (yo asked), ezlagunaUnion.</summary>
+		private static string EgoeraUnion(Almacen almacen, int yo, int otro)
+		{
+			List<RutasMiembros.Union> uniones = almacen.Tabla<RutasMiembros.Union>("uniones");
+			if (!uniones.Any(u => u.usuario == yo && u.amigo == otro)) return "ezlagunaUnion";
+			return uniones.Any(u => u.usuario == otro && u.amigo == yo) ? "lagunaUnion" : "eskaeraUnion";
 		}
 	}
 }
