@@ -96,6 +96,7 @@ namespace Servicio
 		public bool servicioOnline;
 		/// <summary>A specialist's stated response time, shown as written ("" when none).</summary>
 		public string tiempoRespuesta = string.Empty;
+		public string provincia = string.Empty;
 	}
 
 	/// <summary>
