@@ -71,24 +71,7 @@ public class CalendarController : MonoBehaviour
 
 		UnityWebRequest wloadEventos = UnityWebRequest.Get(url);
 		yield return wloadEventos.SendWebRequest();
-		string temp = wloadEventos.downloadHandler.text;
-
-		temp = principal.DecodeEncodedNonAsciiCharacters(temp);
-		temp = principal.StripHTML(temp);
-
-		temp = temp.Replace("\r\n", "saltoLinea");
-		temp = temp.Replace("\\n", "saltoLinea");
-		temp = temp.Replace("\r", string.Empty);
-		temp = temp.Replace("\t", "tabulaZioa");
-		temp = temp.Replace("\\", string.Empty);
-		temp = temp.Replace("]\"", "]");
-		temp = temp.Replace("\"[", "[");
-
-		temp = temp.Replace("rn ", "saltoLinea");
-		temp = temp.Replace(" rn", "saltoLinea");
-		temp = temp.Replace("rnrn", "saltoLinea");
-
-		listaEventos listaEventosData = JsonUtility.FromJson<listaEventos>(temp);
+		Eventos.listaEventos listaEventosData = JsonUtility.FromJson<Eventos.listaEventos>(Limpiar(wloadEventos.downloadHandler.text));
 
 		_yearNumText.text = _dateTime.Year.ToString();
 		if (user.idioma == "1")
@@ -163,19 +146,23 @@ public class CalendarController : MonoBehaviour
 		}
 	}
 
-	[Serializable]
-	public class listaEventos
+	/// <summary>The usual clean-up of a reply before JsonUtility reads it.</summary>
+	public string Limpiar(string temp)
 	{
-		public List<itemEvento> d;
-	}
+		temp = principal.DecodeEncodedNonAsciiCharacters(temp);
+		temp = principal.StripHTML(temp);
 
-	[Serializable]
-	public class itemEvento
-	{
-		public string codigo;
-		public string titulo;
-		public string fechaini;
-		public string fechafin;
-		public string descripcion;
+		temp = temp.Replace("\r\n", "saltoLinea");
+		temp = temp.Replace("\\n", "saltoLinea");
+		temp = temp.Replace("\r", string.Empty);
+		temp = temp.Replace("\t", "tabulaZioa");
+		temp = temp.Replace("\\", string.Empty);
+		temp = temp.Replace("]\"", "]");
+		temp = temp.Replace("\"[", "[");
+
+		temp = temp.Replace("rn ", "saltoLinea");
+		temp = temp.Replace(" rn", "saltoLinea");
+		temp = temp.Replace("rnrn", "saltoLinea");
+		return temp;
 	}
 }

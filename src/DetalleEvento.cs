@@ -39,11 +39,16 @@ public class DetalleEvento : MonoBehaviour
 		}
 	}
 
+	CalendarController Calendario()
+	{
+		return panelAgenda.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<CalendarController>();
+	}
+
 	IEnumerator CargarDetalle(string codEvento)
 	{
 		UnityWebRequest wloadEvento = UnityWebRequest.Get(user.mainPath + "CargarEvento?codEvento=" + codEvento + "&idioma=" + user.idioma);
 		yield return wloadEvento.SendWebRequest();
-		listaDetalleEventos listaDetalle = JsonUtility.FromJson<listaDetalleEventos>(Limpiar(wloadEvento.downloadHandler.text));
+		Eventos.listaDetalleEventos listaDetalle = JsonUtility.FromJson<Eventos.listaDetalleEventos>(Calendario().Limpiar(wloadEvento.downloadHandler.text));
 
 		for (int j = 0; j < panelAgenda.transform.GetChild(4).childCount; j++)
 		{
@@ -53,7 +58,7 @@ public class DetalleEvento : MonoBehaviour
 
 		if (listaDetalle != null && listaDetalle.d.Count > 0)
 		{
-			itemDetalleEvento evento = listaDetalle.d[0];
+			Eventos.itemDetalleEvento evento = listaDetalle.d[0];
 			string[] dia = evento.fecha.Split('/');
 			tituloEvento.text = evento.titulo.Replace("ComIlla", "\"").Replace("saltoLinea", "\n");
 			fechaEvento.text = principal.cambiarFechaIdioma(new DateTime(int.Parse(dia[2]), int.Parse(dia[1]), int.Parse(dia[0])));
@@ -65,7 +70,7 @@ public class DetalleEvento : MonoBehaviour
 
 			UnityWebRequest wloadAfinidades = UnityWebRequest.Get(user.mainPath + "CargarAfinidadesByEvento?codEvento=" + codEvento + "&idioma=" + user.idioma);
 			yield return wloadAfinidades.SendWebRequest();
-			DataAfinidades listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(Limpiar(wloadAfinidades.downloadHandler.text));
+			Eventos.DataAfinidades listAfinidadesData = JsonUtility.FromJson<Eventos.DataAfinidades>(Calendario().Limpiar(wloadAfinidades.downloadHandler.text));
 			afinidadesEvento.text = string.Empty;
 			if (listAfinidadesData != null)
 			{
@@ -94,26 +99,6 @@ public class DetalleEvento : MonoBehaviour
 		}
 	}
 
-	/// <summary>The usual clean-up of a reply before JsonUtility reads it.</summary>
-	private string Limpiar(string temp)
-	{
-		temp = principal.DecodeEncodedNonAsciiCharacters(temp);
-		temp = principal.StripHTML(temp);
-
-		temp = temp.Replace("\r\n", "saltoLinea");
-		temp = temp.Replace("\\n", "saltoLinea");
-		temp = temp.Replace("\r", string.Empty);
-		temp = temp.Replace("\t", "tabulaZioa");
-		temp = temp.Replace("\\", string.Empty);
-		temp = temp.Replace("]\"", "]");
-		temp = temp.Replace("\"[", "[");
-
-		temp = temp.Replace("rn ", "saltoLinea");
-		temp = temp.Replace(" rn", "saltoLinea");
-		temp = temp.Replace("rnrn", "saltoLinea");
-		return temp;
-	}
-
 	public void OnClick()
 	{
 		string[] nombreGameObject = EventSystem.current.currentSelectedGameObject.name.Split('-');
@@ -137,39 +122,5 @@ public class DetalleEvento : MonoBehaviour
 				panelAgenda.transform.GetChild(2).gameObject.SetActive(false);
 				break;
 		}
-	}
-
-	[Serializable]
-	public class listaDetalleEventos
-	{
-		public List<itemDetalleEvento> d;
-	}
-
-	[Serializable]
-	public class itemDetalleEvento
-	{
-		public string codigo;
-		public string titulo;
-		public string fecha;
-		public string inicio;
-		public string fin;
-		public string descripcion;
-		public string codUsuario;
-		public string nombre;
-		public string avatar;
-		public string ubicacion;
-	}
-
-	[Serializable]
-	public class DataAfinidades
-	{
-		public List<ItemAfinidad> d;
-	}
-
-	[Serializable]
-	public class ItemAfinidad
-	{
-		public int codAfinidad;
-		public string texto;
 	}
 }
