@@ -1,0 +1,401 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Consultations with specialists, tokens and purchases, the specialist's service data and topics.</summary>
+public class ConsultasTests
+{
+	/// <summary>A controller of the current scene's "CargaDatosPrincipal".</summary>
+	private static T C<T>() { return GameObject.Find("CargaDatosPrincipal").GetComponent<T>(); }
+	private static Consultas Consultas() { return C<Consultas>(); }
+	private static GameObject Panel() { return Escenario.O("PanelConsulta"); }
+
+	/// <summary>A click on a scene button wired to the handler.</summary>
+	private static void Pulsar(string nombre, Action handler)
+	{
+		GameObject b = Escenario.O(nombre);
+		b.name = nombre;
+		Escenario.Click(b, handler);
+	}
+
+	/// <summary>Clicks a row or button the scripts built and waits for the consultation to be shown.</summary>
+	private static void Abrir(Escenario e, GameObject fila)
+	{
+		Assert.NotNull(fila);
+		Escenario.Click(fila);
+		e.Hasta(() => Panel().activeSelf && !Escenario.O("PanelCargando").activeSelf);
+	}
+
+	/// <summary>The texts of the bubbles of the open consultation, top to bottom.</summary>
+	private static string[] Burbujas(Escenario e)
+	{
+		return Consultas().ContainerMensajes.transform.Cast<Transform>().Where(t => !t.name.StartsWith("PrefabSiguiente"))
+			.Select(t => t.GetComponentsInChildren<Text>(true).Select(x => x.text).FirstOrDefault(x => x != string.Empty)).ToArray();
+	}
+
+	private static string TokensEnPantalla() { return Panel().transform.GetChild(2).GetChild(1).GetChild(1).GetChild(3).GetComponent<Text>().text; }
+
+	/// <summary>Opens the consultation with a specialist from the client's list and types a message.</summary>
+	private static void Escribir(Escenario e, string especialista, string texto)
+	{
+		e.Hasta(() => Escenario.Boton(Consultas().ContainerListaEsp, "bEspecialista-" + especialista) != null);
+		Abrir(e, Escenario.Boton(Consultas().ContainerListaEsp, "bEspecialista-" + especialista));
+		Consultas().mezuBerria.text = texto;
+	}
+
+	/// <summary>No exception of this area's classes in the log.</summary>
+	private static void SinErrores()
+	{
+		string[] clases = { "at Consultas.", "at MyIAPManager.", "at ComprasCallback.", "at DatosServicioOnline.", "at Afinidades.", "at FiltroEspecialistasConsultas." };
+		Assert.DoesNotContain(Player.Log, l => l.StartsWith("Exception") && clases.Any(l.Contains));
+	}
+
+	[Fact]
+	public void ClientSeesTheOnlineSpecialistsAndFindsOneByName()
+	{
+		using (var e = new Escenario(30))
+		{
+			e.Arrancar();
+			GameObject lista = Consultas().ContainerListaEsp;
+			Assert.Equal(new[] { "Lucía", "Marta" }, Escenario.Textos(lista).OrderBy(x => x));
+			Assert.NotNull(Escenario.Boton(lista, "bEspecialista-31").transform.GetChild(0).GetComponent<Image>().sprite);
+			Assert.Contains("\\\"tiempoRespuesta\\\":\\\"2 h\\\"", e.Get("GetEspecialistas"));
+
+			Consultas().PanelConsultasUsu.transform.GetChild(3).GetChild(0).GetChild(2).GetComponent<InputField>().text = "mar";
+			Pulsar("bBuscar", Consultas().OnClick);
+			e.Hasta(() => Escenario.Textos(lista).SequenceEqual(new[] { "Marta" }));
+
+			Abrir(e, Escenario.Boton(lista, "bConsulta-32"));
+			Assert.Equal("Marta", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal("1 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void ListsShowUnreadMarksAndOpeningARowMarksItRead()
+	{
+		using (var e = new Escenario(33))
+		{
+			e.Arrancar();
+			Pulsar("bConsultas", Consultas().OnClick);
+			GameObject lista = Consultas().ContainerListaConsultas;
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-32") != null);
+			GameObject fila = Escenario.Boton(lista, "bConsulta-32");
+			Assert.Equal("Marta", fila.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
+			Assert.True(fila.transform.GetChild(0).GetChild(1).gameObject.activeSelf);
+
+			Abrir(e, fila);
+			Assert.Equal(new[] { "Buenas tardes, quería consultar algo.", "Hola Nerea, cuéntame." }, Burbujas(e));
+			Assert.Contains("\\\"leido\\\":true", e.Get("Get_Lista_Consultas?codUsuario=33"));
+			Pulsar("bConsultas", Consultas().OnClick);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-32") != null);
+			Assert.False(Escenario.Boton(lista, "bConsulta-32").transform.GetChild(0).GetChild(1).gameObject.activeSelf);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void SpecialistOpensAConsultationThirtyMessagesAtATime()
+	{
+		using (var e = new Escenario(31))
+		{
+			for (int i = 1; i <= 32; i++) e.Get("Insert_Mensaje_Consulta?codConsulta=1&codUsuario=30&codAmigo=31&mensaje=M" + i);
+			e.Arrancar();
+			GameObject lista = Consultas().ContainerLista;
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-30") != null);
+			Assert.True(Escenario.Boton(lista, "bConsulta-30").transform.GetChild(0).GetChild(1).gameObject.activeSelf);
+
+			Abrir(e, Escenario.Boton(lista, "bConsulta-30"));
+			Assert.Equal("Iker", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal("2 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
+			string[] burbujas = Burbujas(e);
+			Assert.Equal(30, burbujas.Length);
+			Assert.Equal("M3", burbujas[0]);
+			Assert.Equal("M32", burbujas[29]);
+			Assert.Contains("\\\"znbatIrakurriGabe\\\":0", e.Get("Get_Lista_Consultas?codUsuario=31"));
+
+			Escenario.Click(Escenario.Boton(Consultas().ContainerMensajes, "bSiguienteMensajesConsulta-1-30"));
+			e.Hasta(() => Burbujas(e).Length == 35 && !Escenario.O("PanelCargando").activeSelf);
+			Assert.Equal(new[] { "Hola, ¿tienes hueco esta semana?", "Sí, el jueves por la tarde.", "Perfecto, gracias.", "M1", "M2", "M3" }, Burbujas(e).Take(6));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void ClientPaysATokenForEachMessage()
+	{
+		using (var e = new Escenario(30))
+		{
+			e.Arrancar();
+			Escribir(e, "31", "Nos vemos el jueves");
+			Pulsar("bEnviar", Consultas().OnClick);
+			e.Hasta(() => e.Get("Get_Consulta?codConsulta=1").Contains("Nos vemos el jueves"));
+			Assert.Contains("Nos vemos el jueves", Burbujas(e));
+			Assert.Equal("(2", TokensEnPantalla());
+			e.Hasta(() => e.Get("IniciarSesion?codigo=30").Contains("\"tokens\":2"));
+			Assert.Equal(string.Empty, Consultas().mezuBerria.text);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void ClientWithoutTokensGetsThePopupAndSendsNothing()
+	{
+		using (var e = new Escenario(33))
+		{
+			e.Arrancar();
+			Escribir(e, "32", "¿Sigues ahí?");
+			Pulsar("bEnviar", Consultas().OnClick);
+			Transform pagina = Consultas().PanelConsultasUsu.transform.parent;
+			Assert.NotNull(pagina.Find("PopUpTokens"));
+			Player.RunFrames(20);
+			Assert.DoesNotContain("Sigues", e.Get("Get_Consulta?codConsulta=2"));
+			Assert.DoesNotContain("Sigues", Burbujas(e));
+
+			Pulsar("bCancelarTokens", C<MyIAPManager>().OnClickCerrar);
+			Player.Frame();
+			Assert.Null(pagina.Find("PopUpTokens"));
+			Assert.Contains("\"tokens\":0", e.Get("IniciarSesion?codigo=33"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void SpecialistWritesFreeAndTheRefreshedRowOpensTheConsultation()
+	{
+		using (var e = new Escenario(32))
+		{
+			e.Arrancar();
+			GameObject lista = Consultas().ContainerLista;
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-33") != null);
+			Abrir(e, Escenario.Boton(lista, "bConsulta-33"));
+			Consultas().mezuBerria.text = "Te escucho";
+			Pulsar("bEnviar", Consultas().OnClick);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-33") != null);
+			Assert.Contains("Te escucho", e.Get("Get_Consulta?codConsulta=2"));
+			Assert.Contains("\"tokens\":0", e.Get("IniciarSesion?codigo=32"));
+
+			Abrir(e, Escenario.Boton(lista, "bConsulta-33"));
+			Assert.Equal("Te escucho", Burbujas(e).Last());
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void UnpaidPurchaseKeepsTheBalanceAndACompletedOneSendsThePendingMessage()
+	{
+		UnityPurchasing.Prices["3tokens"] = "2,99";
+		using (var e = new Escenario(33))
+		{
+			e.Arrancar();
+			MyIAPManager iap = C<MyIAPManager>();
+			Assert.Equal("2,99 EUR", iap.localPrice3.text);
+			Escribir(e, "32", "¿Sigues ahí?");
+			Pulsar("bEnviar", Consultas().OnClick);
+			Transform pagina = Consultas().PanelConsultasUsu.transform.parent;
+
+			UnityPurchasing.Purchase("3tokens", iap.Failed);
+			Assert.NotNull(GameObject.Find("temporalCallback").GetComponent<ComprasCallback>());
+			Assert.Contains("Failed Purchase", iap.IAP.text);
+			e.Hasta(() => e.Get("Get_Log?codUsuario=33").Contains("ERROR-Failed-ERROR: PaymentDeclined"));
+			Assert.Equal(0, e.user.tokens);
+			Assert.NotNull(pagina.Find("PopUpTokens"));
+
+			Assert.Equal(PurchaseProcessingResult.Complete, UnityPurchasing.CompletePurchase("3tokens"));
+			e.Hasta(() => e.Get("Get_Consulta?codConsulta=2").Contains("Sigues"));
+			Player.Frame();
+			Assert.Null(pagina.Find("PopUpTokens"));
+			Assert.Equal("(2", TokensEnPantalla());
+			Assert.Contains("¿Sigues ahí?", Burbujas(e));
+			e.Hasta(() => e.Get("IniciarSesion?codigo=33").Contains("\"tokens\":2"));
+			Assert.Contains("PROCESS-Callback-3-OK", e.Get("Get_Log?codUsuario=33"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void BlockWithAReportThenUnblock()
+	{
+		using (var e = new Escenario(30))
+		{
+			e.Arrancar();
+			Escribir(e, "31", string.Empty);
+			Consultas c = Consultas();
+			GameObject boton = Panel().transform.GetChild(1).GetChild(2).gameObject;
+			Assert.Equal("bBloquear-31", boton.name);
+			Escenario.Click(boton, c.OnClick);
+			Assert.True(c.PopUpBloquear.activeSelf);
+			c.Toggles.transform.GetChild(1).GetComponent<Toggle>().isOn = false;
+			c.Toggles.transform.GetChild(2).GetComponent<Toggle>().isOn = true;
+			c.Toggles.transform.GetChild(0).GetComponent<Toggle>().isOn = false;
+			c.Denuncia.text = "Me insulta";
+			Pulsar("bAceptarBloquear", c.OnClick);
+			e.Hasta(() => c.PanelBloqueado.activeSelf);
+			Assert.Equal("bDesbloquear-31", boton.name);
+			Assert.False(c.PopUpBloquear.activeSelf);
+			Assert.Contains("True", e.Get("Comprobar_Usuario_consulta?codUsuario=30&codAmigo=31"));
+			string denuncias = e.Get("Get_Denuncias_consulta?codUsuario=30");
+			Assert.Contains("Me insulta", denuncias);
+			Assert.Contains("\\\"tipo\\\":2", denuncias);
+
+			Escenario.Click(boton, c.OnClick);
+			Assert.True(c.PopUpDesBloquear.activeSelf);
+			Pulsar("bAceptarDesBloquear", c.OnClick);
+			e.Hasta(() => !c.PanelBloqueado.activeSelf);
+			Assert.Equal("bBloquear-31", boton.name);
+			Assert.Contains("False", e.Get("Comprobar_Usuario_consulta?codUsuario=30&codAmigo=31"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void BlockWithoutReportStopsSendingBothWays()
+	{
+		using (var e = new Escenario(30))
+		{
+			e.Arrancar();
+			Escribir(e, "31", "Hola de nuevo");
+			Consultas c = Consultas();
+			Escenario.Click(Panel().transform.GetChild(1).GetChild(2).gameObject, c.OnClick);
+			c.Toggles.transform.GetChild(1).GetComponent<Toggle>().isOn = true;
+			Pulsar("bAceptarBloquear", c.OnClick);
+			e.Hasta(() => c.PanelBloqueado.activeSelf);
+			Assert.Equal("{\"d\":\"[]\"}", e.Get("Get_Denuncias_consulta?codUsuario=30"));
+
+			Pulsar("bEnviar", c.OnClick);
+			Player.RunFrames(30);
+			Assert.DoesNotContain("Hola de nuevo", e.Get("Get_Consulta?codConsulta=1"));
+			Assert.Contains("-1", e.Get("Insert_Mensaje_Consulta?codConsulta=1&codUsuario=31&codAmigo=30&mensaje=Hola"));
+			SinErrores();
+		}
+	}
+
+	/// <summary>The form of the specialist's service and billing data.</summary>
+	private static Transform Formulario(Escenario e)
+	{
+		return C<DatosServicioOnline>().PanelConfiguracionEsp.transform.GetChild(3).GetChild(0).GetChild(0).GetChild(3).GetChild(1).GetChild(1).GetChild(0);
+	}
+
+	private static InputField Campo(Escenario e, int i) { return Formulario(e).GetChild(1).GetChild(i).GetComponent<InputField>(); }
+
+	/// <summary>Loads the specialist's service data, as the settings page does, and waits for it.</summary>
+	private static void CargarDatosServicio(Escenario e)
+	{
+		DatosServicioOnline d = C<DatosServicioOnline>();
+		d.StartCoroutine(d.CargarDatos());
+		e.Hasta(() => Campo(e, 0).text != string.Empty);
+	}
+
+	[Fact]
+	public void SpecialistSwitchesTheServiceOnAcceptsTheConditionsAndSaves()
+	{
+		using (var e = new Escenario(34))
+		{
+			e.Arrancar();
+			DatosServicioOnline d = C<DatosServicioOnline>();
+			CargarDatosServicio(e);
+			Transform interruptor = Formulario(e).GetChild(0).GetChild(1);
+			Transform condiciones = Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1);
+			Assert.Equal("bTogleServicioOnline", interruptor.name);
+			Assert.Equal("Calle Mayor 34", Campo(e, 4).text);
+			Assert.False(Formulario(e).GetChild(1).gameObject.activeSelf);
+
+			Escenario.Click(interruptor.gameObject, d.OnClick);
+			Assert.Equal("bNoTogleServicioOnline", interruptor.name);
+			Assert.True(Formulario(e).GetChild(1).gameObject.activeSelf);
+			Campo(e, 2).text = "Ruiz";
+			Campo(e, 10).text = "6 h";
+			Pulsar("bGuardar", d.OnClick);
+			Assert.True(d.NoAceptaCondiciones.gameObject.activeSelf);
+			Player.RunFrames(10);
+			Assert.Contains("\\\"servicioOnline\\\":false", e.Get("GetDatosFacturacion?codUsuario=34"));
+
+			Escenario.Click(condiciones.gameObject, d.OnClick);
+			Assert.Equal("bNoTogleCondicionesCobro", condiciones.name);
+			Pulsar("bGuardar", d.OnClick);
+			e.Hasta(() => d.DatosCorrecto.gameObject.activeSelf);
+			string guardado = e.Get("GetDatosFacturacion?codUsuario=34");
+			Assert.Contains("\\\"servicioOnline\\\":true,\\\"aceptaCondiciones\\\":true", guardado);
+			Assert.Contains("\\\"apellido2\\\":\\\"Ruiz\\\"", guardado);
+			Assert.Contains("Óscar", e.Get("GetEspecialistas"));
+
+			Escena.Cargar(e.direccion, 34, System.IO.Directory.CreateTempSubdirectory().FullName);
+			e.Arrancar();
+			CargarDatosServicio(e);
+			Assert.Equal("bNoTogleServicioOnline", Formulario(e).GetChild(0).GetChild(1).name);
+			Assert.Equal("bNoTogleCondicionesCobro", Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1).name);
+			Assert.Equal("6 h", Campo(e, 10).text);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void SpecialistChangesTheConsultationTopics()
+	{
+		using (var e = new Escenario(31))
+		{
+			e.Arrancar();
+			CargarDatosServicio(e);
+			Afinidades a = C<Afinidades>();
+			GameObject temas = a.PanelConfiguracionEsp.transform.GetChild(3).GetChild(0).GetChild(0).GetChild(4).GetChild(2).GetChild(1).gameObject;
+			e.Hasta(() => Escenario.Boton(temas, "bDesSelectAfinidadConsultas-2") != null);
+			Assert.Equal(5, temas.transform.childCount);
+			Assert.True(Escenario.Boton(temas, "bDesSelectAfinidadConsultas-1").transform.GetChild(4).gameObject.activeSelf);
+
+			Escenario.Click(Escenario.Boton(temas, "bSelectAfinidadConsultas-3"));
+			Escenario.Click(Escenario.Boton(temas, "bDesSelectAfinidadConsultas-1"));
+			Pulsar("bGuardarConsultas", a.OnClick);
+			e.Hasta(() => a.DatosCorrecto.gameObject.activeSelf);
+			string guardados = e.Get("Get_afinidades_consultas_especialistas?codUsuario=31&idioma=1");
+			Assert.Contains("Senderismo", guardados);
+			Assert.Contains("Astrolog", guardados);
+			Assert.DoesNotContain("Meditaci", guardados);
+
+			e.Hasta(() => !a.DatosCorrecto.gameObject.activeSelf && Escenario.Boton(temas, "bDesSelectAfinidadConsultas-3") != null);
+			Assert.True(Escenario.Boton(temas, "bSelectAfinidadConsultas-1").activeSelf);
+			Assert.False(Escenario.Boton(temas, "bSelectAfinidadConsultas-1").transform.GetChild(4).gameObject.activeSelf);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void TopicsOfASpecialistWithoutTheServiceAreNotSaved()
+	{
+		using (var e = new Escenario(34))
+		{
+			e.Arrancar();
+			Afinidades a = C<Afinidades>();
+			a.StartCoroutine(a.loadAfinidadesConsultas());
+			GameObject temas = a.PanelConfiguracionEsp.transform.GetChild(3).GetChild(0).GetChild(0).GetChild(4).GetChild(2).GetChild(1).gameObject;
+			e.Hasta(() => Escenario.Boton(temas, "bSelectAfinidadConsultas-4") != null);
+			Escenario.Click(Escenario.Boton(temas, "bSelectAfinidadConsultas-4"));
+			Pulsar("bGuardarConsultas", a.OnClick);
+			Assert.True(a.ErrorCondiciones.gameObject.activeSelf);
+			e.Hasta(() => !a.ErrorCondiciones.gameObject.activeSelf);
+			Player.RunFrames(10);
+			Assert.Equal("{\"d\":\"[]\"}", e.Get("Get_afinidades_consultas_especialistas?codUsuario=34&idioma=1"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void SpecialistsFilterShowsTheTopicsInTheMembersLanguage()
+	{
+		using (var e = new Escenario(30))
+		{
+			e.Arrancar();
+			FiltroEspecialistasConsultas f = C<FiltroEspecialistasConsultas>();
+			Assert.Equal(new[] { "Meditación", "Astrología", "Senderismo", "Yoga", "Música" }, f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Select(t => t.GetComponent<Text>().text));
+
+			e.user.idioma = "2";
+			f.StartCoroutine(f.loadPage());
+			e.Hasta(() => f.ContainerAfinidadesFiltroConsultas.activeSelf && f.ContainerAfinidadesFiltroConsultas.transform.childCount == 5);
+			Assert.Equal(new[] { "Meditation", "Astrology", "Hiking", "Yoga", "Music" }, f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Select(t => t.transform.GetChild(5).GetComponent<Text>().text));
+			SinErrores();
+		}
+	}
+}
