@@ -685,7 +685,7 @@ public class Consultas : MonoBehaviour
                     instChat.name = "bConsulta-" + listChatData.d[i].codAmigo + "-" + listChatData.d[i].nombre;
                     instChat.GetComponent<Button>().onClick.AddListener(() =>
                     {
-                        GameObject.Find("CargaDatosPrincipal").GetComponent<UTNotifications.Chats>().OnClick();
+                        GameObject.Find("CargaDatosPrincipal").GetComponent<Consultas>().OnClick();
                     });
 
                     string argazki = string.Empty;
@@ -768,7 +768,7 @@ public class Consultas : MonoBehaviour
                     instChat.name = "bConsulta-" + listChatData.d[i].codAmigo + "-" + listChatData.d[i].nombre;
                     instChat.GetComponent<Button>().onClick.AddListener(() =>
                     {
-                        GameObject.Find("CargaDatosPrincipal").GetComponent<UTNotifications.Chats>().OnClick();
+                        GameObject.Find("CargaDatosPrincipal").GetComponent<Consultas>().OnClick();
                     });
                     string argazki = string.Empty;
                     if (listChatData.d[i].avatar != string.Empty)
@@ -1764,7 +1764,7 @@ public class Consultas : MonoBehaviour
                 break;
             //POPUP TOKENS
             case "bCancelarTokens":
-                Destroy(PanelConsultas.transform.Find("PopUpTokens").gameObject);
+                Destroy(PanelConsultas.transform.parent.Find("PopUpTokens").gameObject);
                 break;
             //----------
             //botones especialistak
@@ -1842,7 +1842,7 @@ public class Consultas : MonoBehaviour
             case "1tokens":
                 try
                 {
-                    Destroy(PanelConsultas.transform.Find("PopUpTokens").gameObject);
+                    Destroy(PanelConsultas.transform.parent.Find("PopUpTokens").gameObject);
                 }
                 catch { }
                 PanelConsulta.transform.GetChild(2).GetChild(1).GetChild(0).gameObject.SetActive(true);
@@ -1861,7 +1861,7 @@ public class Consultas : MonoBehaviour
             case "3tokens":
                 try
                 {
-                    Destroy(PanelConsultas.transform.Find("PopUpTokens").gameObject);
+                    Destroy(PanelConsultas.transform.parent.Find("PopUpTokens").gameObject);
                 }
                 catch { }
                 PanelConsulta.transform.GetChild(2).GetChild(1).GetChild(0).gameObject.SetActive(false);
@@ -1880,7 +1880,7 @@ public class Consultas : MonoBehaviour
             case "5tokens":
                 try
                 {
-                    Destroy(PanelConsultas.transform.Find("PopUpTokens").gameObject);
+                    Destroy(PanelConsultas.transform.parent.Find("PopUpTokens").gameObject);
                 }
                 catch { }
                 PanelConsulta.transform.GetChild(2).GetChild(1).GetChild(0).gameObject.SetActive(false);
@@ -1974,7 +1974,7 @@ public class Consultas : MonoBehaviour
                 instChat.name = "bConsulta" + "-" + listChatData.d[i].codAmigo + "-" + listChatData.d[i].nombre;
                 instChat.GetComponent<Button>().onClick.AddListener(() =>
                 {
-                    GameObject.Find("CargaDatosPrincipal").GetComponent<UTNotifications.Chats>().OnClick();
+                    GameObject.Find("CargaDatosPrincipal").GetComponent<Consultas>().OnClick();
                 });
 
                 string argazki = string.Empty;
