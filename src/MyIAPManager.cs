@@ -38,7 +38,7 @@ public class MyIAPManager : MonoBehaviour, IStoreListener
             consultas = GameObject.Find("CargaDatosPrincipal").GetComponent<Consultas>();
         }
 
-        
+        initialize();
     }
 
     public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
