@@ -77,12 +77,24 @@ public static class Escena
 		principal.AddComponent<Comentarios>();
 		principal.AddComponent<DatosServicioOnline>();
 		Consultas consultas = principal.AddComponent<Consultas>();
-		principal.AddComponent<MyIAPManager>();
+		MyIAPManager iap = principal.AddComponent<MyIAPManager>();
 		principal.AddComponent<Informacion>();
 		principal.AddComponent<IAPDemo>();
 		chats.ContainerLista = new GameObject("ContainerLista");
 		consultas.ContainerLista = new GameObject("ContainerLista");
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		// The consultation panels are pages of the main snap scroll (the token popup goes beside them); the
+		// message field is the consultation panel's input.
+		Transform paginaConsultas = UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1);
+		UnityEngine.Scene.Object("PanelConsultasUsu").transform.SetParent(paginaConsultas, false);
+		UnityEngine.Scene.Object("PanelConsultasEsp").transform.SetParent(paginaConsultas, false);
+		consultas.mezuBerria = UnityEngine.Scene.Object("PanelConsulta").transform.GetChild(2).GetChild(0).gameObject.AddComponent<InputField>();
+		// A prefab with a script is an asset out of the scene: it sits under an inactive holder, so only its copies wake.
+		var prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		iap.compraCallback = new GameObject("compraCallback");
+		iap.compraCallback.transform.SetParent(prefabs.transform, false);
+		iap.compraCallback.AddComponent<ComprasCallback>();
 		principal.SetActive(true);
 		return user;
 	}
