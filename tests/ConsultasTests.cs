@@ -30,7 +30,7 @@ public class ConsultasTests
 	}
 
 	/// <summary>The texts of the bubbles of the open consultation, top to bottom.</summary>
-	private static string[] Burbujas(Escenario e)
+	private static string[] Burbujas()
 	{
 		return Consultas().ContainerMensajes.transform.Cast<Transform>().Where(t => !t.name.StartsWith("PrefabSiguiente"))
 			.Select(t => t.GetComponentsInChildren<Text>(true).Select(x => x.text).FirstOrDefault(x => x != string.Empty)).ToArray();
@@ -46,6 +46,15 @@ public class ConsultasTests
 		Consultas().mezuBerria.text = texto;
 	}
 
+	/// <summary>Signs the member in again once their balance is the tokens given.</summary>
+	private static void ConTokens(Escenario e, int miembro, int tokens)
+	{
+		e.Get("Update_tokens?codUsuario=" + miembro + "&tokens=" + tokens);
+		Escena.Cargar(e.direccion, miembro, System.IO.Directory.CreateTempSubdirectory().FullName);
+	}
+
+	private static bool Punto(GameObject fila) { return fila.transform.GetChild(0).GetChild(1).gameObject.activeSelf; }
+
 	/// <summary>No exception of this area's classes in the log.</summary>
 	private static void SinErrores()
 	{
@@ -56,21 +65,27 @@ public class ConsultasTests
 	[Fact]
 	public void ClientSeesTheOnlineSpecialistsAndFindsOneByName()
 	{
-		using (var e = new Escenario(30))
+		using (var e = new Escenario(8))
 		{
 			e.Arrancar();
 			GameObject lista = Consultas().ContainerListaEsp;
-			Assert.Equal(new[] { "Lucía", "Marta" }, Escenario.Textos(lista).OrderBy(x => x));
-			Assert.NotNull(Escenario.Boton(lista, "bEspecialista-31").transform.GetChild(0).GetComponent<Image>().sprite);
-			Assert.Contains("\\\"tiempoRespuesta\\\":\\\"2 h\\\"", e.Get("GetEspecialistas"));
+			Assert.Equal(new[] { "Irene" }, Escenario.Textos(lista));
+			Assert.NotNull(Escenario.Boton(lista, "bEspecialista-7").transform.GetChild(0).GetComponent<Image>().sprite);
+			Assert.Contains("\\\"tiempoRespuesta\\\":\\\"3 h\\\"", e.Get("GetEspecialistas"));
 
-			Consultas().PanelConsultasUsu.transform.GetChild(3).GetChild(0).GetChild(2).GetComponent<InputField>().text = "mar";
+			InputField buscar = Consultas().PanelConsultasUsu.transform.GetChild(3).GetChild(0).GetChild(2).GetComponent<InputField>();
+			buscar.text = "oscar";
 			Pulsar("bBuscar", Consultas().OnClick);
-			e.Hasta(() => Escenario.Textos(lista).SequenceEqual(new[] { "Marta" }));
+			e.Hasta(() => lista.transform.childCount == 0);
+			buscar.text = "ire";
+			Pulsar("bBuscar", Consultas().OnClick);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-7") != null);
+			Assert.Equal(new[] { "Irene" }, Escenario.Textos(lista));
 
-			Abrir(e, Escenario.Boton(lista, "bConsulta-32"));
-			Assert.Equal("Marta", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
-			Assert.Equal("1 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
+			Abrir(e, Escenario.Boton(lista, "bConsulta-7"));
+			Assert.Equal("Irene", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal("3 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
+			Assert.Equal(3, Burbujas().Length);
 			SinErrores();
 		}
 	}
@@ -78,22 +93,22 @@ public class ConsultasTests
 	[Fact]
 	public void ListsShowUnreadMarksAndOpeningARowMarksItRead()
 	{
-		using (var e = new Escenario(33))
+		using (var e = new Escenario(9))
 		{
 			e.Arrancar();
 			Pulsar("bConsultas", Consultas().OnClick);
 			GameObject lista = Consultas().ContainerListaConsultas;
-			e.Hasta(() => Escenario.Boton(lista, "bConsulta-32") != null);
-			GameObject fila = Escenario.Boton(lista, "bConsulta-32");
-			Assert.Equal("Marta", fila.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
-			Assert.True(fila.transform.GetChild(0).GetChild(1).gameObject.activeSelf);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-7") != null);
+			GameObject fila = Escenario.Boton(lista, "bConsulta-7");
+			Assert.Equal("Irene", fila.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
+			Assert.True(Punto(fila));
 
 			Abrir(e, fila);
-			Assert.Equal(new[] { "Buenas tardes, quería consultar algo.", "Hola Nerea, cuéntame." }, Burbujas(e));
-			Assert.Contains("\\\"leido\\\":true", e.Get("Get_Lista_Consultas?codUsuario=33"));
+			Assert.Equal(new[] { "Buenas tardes, quería consultar algo.", "Hola Laura, cuéntame." }, Burbujas());
+			Assert.Contains("\\\"leido\\\":true", e.Get("Get_Lista_Consultas?codUsuario=9"));
 			Pulsar("bConsultas", Consultas().OnClick);
-			e.Hasta(() => Escenario.Boton(lista, "bConsulta-32") != null);
-			Assert.False(Escenario.Boton(lista, "bConsulta-32").transform.GetChild(0).GetChild(1).gameObject.activeSelf);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-7") != null);
+			Assert.False(Punto(Escenario.Boton(lista, "bConsulta-7")));
 			SinErrores();
 		}
 	}
@@ -101,26 +116,27 @@ public class ConsultasTests
 	[Fact]
 	public void SpecialistOpensAConsultationThirtyMessagesAtATime()
 	{
-		using (var e = new Escenario(31))
+		using (var e = new Escenario(7))
 		{
-			for (int i = 1; i <= 32; i++) e.Get("Insert_Mensaje_Consulta?codConsulta=1&codUsuario=30&codAmigo=31&mensaje=M" + i);
+			for (int i = 1; i <= 32; i++) e.Get("Insert_Mensaje_Consulta?codConsulta=1&codUsuario=8&codAmigo=7&mensaje=M" + i);
 			e.Arrancar();
 			GameObject lista = Consultas().ContainerLista;
-			e.Hasta(() => Escenario.Boton(lista, "bConsulta-30") != null);
-			Assert.True(Escenario.Boton(lista, "bConsulta-30").transform.GetChild(0).GetChild(1).gameObject.activeSelf);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-8") != null && Escenario.Boton(lista, "bConsulta-9") != null);
+			Assert.True(Punto(Escenario.Boton(lista, "bConsulta-8")));
+			Assert.False(Punto(Escenario.Boton(lista, "bConsulta-9")));
 
-			Abrir(e, Escenario.Boton(lista, "bConsulta-30"));
-			Assert.Equal("Iker", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
-			Assert.Equal("2 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
-			string[] burbujas = Burbujas(e);
+			Abrir(e, Escenario.Boton(lista, "bConsulta-8"));
+			Assert.Equal("Jon", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal("3 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
+			string[] burbujas = Burbujas();
 			Assert.Equal(30, burbujas.Length);
 			Assert.Equal("M3", burbujas[0]);
 			Assert.Equal("M32", burbujas[29]);
-			Assert.Contains("\\\"znbatIrakurriGabe\\\":0", e.Get("Get_Lista_Consultas?codUsuario=31"));
+			Assert.Contains("\\\"znbatIrakurriGabe\\\":0", e.Get("Get_Lista_Consultas?codUsuario=7"));
 
-			Escenario.Click(Escenario.Boton(Consultas().ContainerMensajes, "bSiguienteMensajesConsulta-1-30"));
-			e.Hasta(() => Burbujas(e).Length == 35 && !Escenario.O("PanelCargando").activeSelf);
-			Assert.Equal(new[] { "Hola, ¿tienes hueco esta semana?", "Sí, el jueves por la tarde.", "Perfecto, gracias.", "M1", "M2", "M3" }, Burbujas(e).Take(6));
+			Escenario.Click(Escenario.Boton(Consultas().ContainerMensajes, "bSiguienteMensajesConsulta-1-8"));
+			e.Hasta(() => Burbujas().Length == 35 && !Escenario.O("PanelCargando").activeSelf);
+			Assert.Equal(new[] { "Hola, ¿tienes hueco esta semana?", "Sí, el jueves por la tarde.", "Perfecto, gracias.", "M1", "M2", "M3" }, Burbujas().Take(6));
 			SinErrores();
 		}
 	}
@@ -128,15 +144,17 @@ public class ConsultasTests
 	[Fact]
 	public void ClientPaysATokenForEachMessage()
 	{
-		using (var e = new Escenario(30))
+		using (var e = new Escenario(8))
 		{
+			ConTokens(e, 8, 3);
 			e.Arrancar();
-			Escribir(e, "31", "Nos vemos el jueves");
+			Escribir(e, "7", "Nos vemos el jueves");
+			Assert.Equal("(3", TokensEnPantalla());
 			Pulsar("bEnviar", Consultas().OnClick);
 			e.Hasta(() => e.Get("Get_Consulta?codConsulta=1").Contains("Nos vemos el jueves"));
-			Assert.Contains("Nos vemos el jueves", Burbujas(e));
+			Assert.Contains("Nos vemos el jueves", Burbujas());
 			Assert.Equal("(2", TokensEnPantalla());
-			e.Hasta(() => e.Get("IniciarSesion?codigo=30").Contains("\"tokens\":2"));
+			e.Hasta(() => e.Get("IniciarSesion?codigo=8").Contains("\"tokens\":2"));
 			Assert.Equal(string.Empty, Consultas().mezuBerria.text);
 			SinErrores();
 		}
@@ -145,21 +163,21 @@ public class ConsultasTests
 	[Fact]
 	public void ClientWithoutTokensGetsThePopupAndSendsNothing()
 	{
-		using (var e = new Escenario(33))
+		using (var e = new Escenario(9))
 		{
 			e.Arrancar();
-			Escribir(e, "32", "¿Sigues ahí?");
+			Escribir(e, "7", "¿Sigues ahí?");
 			Pulsar("bEnviar", Consultas().OnClick);
 			Transform pagina = Consultas().PanelConsultasUsu.transform.parent;
 			Assert.NotNull(pagina.Find("PopUpTokens"));
 			Player.RunFrames(20);
 			Assert.DoesNotContain("Sigues", e.Get("Get_Consulta?codConsulta=2"));
-			Assert.DoesNotContain("Sigues", Burbujas(e));
+			Assert.DoesNotContain("¿Sigues ahí?", Burbujas());
 
 			Pulsar("bCancelarTokens", C<MyIAPManager>().OnClickCerrar);
 			Player.Frame();
 			Assert.Null(pagina.Find("PopUpTokens"));
-			Assert.Contains("\"tokens\":0", e.Get("IniciarSesion?codigo=33"));
+			Assert.Contains("\"tokens\":0", e.Get("IniciarSesion?codigo=9"));
 			SinErrores();
 		}
 	}
@@ -167,20 +185,20 @@ public class ConsultasTests
 	[Fact]
 	public void SpecialistWritesFreeAndTheRefreshedRowOpensTheConsultation()
 	{
-		using (var e = new Escenario(32))
+		using (var e = new Escenario(7))
 		{
 			e.Arrancar();
 			GameObject lista = Consultas().ContainerLista;
-			e.Hasta(() => Escenario.Boton(lista, "bConsulta-33") != null);
-			Abrir(e, Escenario.Boton(lista, "bConsulta-33"));
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-9") != null);
+			Abrir(e, Escenario.Boton(lista, "bConsulta-9"));
 			Consultas().mezuBerria.text = "Te escucho";
 			Pulsar("bEnviar", Consultas().OnClick);
-			e.Hasta(() => Escenario.Boton(lista, "bConsulta-33") != null);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-9") != null);
 			Assert.Contains("Te escucho", e.Get("Get_Consulta?codConsulta=2"));
-			Assert.Contains("\"tokens\":0", e.Get("IniciarSesion?codigo=32"));
+			Assert.Contains("\"tokens\":0", e.Get("IniciarSesion?codigo=7"));
 
-			Abrir(e, Escenario.Boton(lista, "bConsulta-33"));
-			Assert.Equal("Te escucho", Burbujas(e).Last());
+			Abrir(e, Escenario.Boton(lista, "bConsulta-9"));
+			Assert.Equal("Te escucho", Burbujas().Last());
 			SinErrores();
 		}
 	}
@@ -189,19 +207,19 @@ public class ConsultasTests
 	public void UnpaidPurchaseKeepsTheBalanceAndACompletedOneSendsThePendingMessage()
 	{
 		UnityPurchasing.Prices["3tokens"] = "2,99";
-		using (var e = new Escenario(33))
+		using (var e = new Escenario(9))
 		{
 			e.Arrancar();
 			MyIAPManager iap = C<MyIAPManager>();
 			Assert.Equal("2,99 EUR", iap.localPrice3.text);
-			Escribir(e, "32", "¿Sigues ahí?");
+			Escribir(e, "7", "¿Sigues ahí?");
 			Pulsar("bEnviar", Consultas().OnClick);
 			Transform pagina = Consultas().PanelConsultasUsu.transform.parent;
 
 			UnityPurchasing.Purchase("3tokens", iap.Failed);
 			Assert.NotNull(GameObject.Find("temporalCallback").GetComponent<ComprasCallback>());
 			Assert.Contains("Failed Purchase", iap.IAP.text);
-			e.Hasta(() => e.Get("Get_Log?codUsuario=33").Contains("ERROR-Failed-ERROR: PaymentDeclined"));
+			e.Hasta(() => e.Get("Get_Log?codUsuario=9").Contains("ERROR-Failed-ERROR: PaymentDeclined"));
 			Assert.Equal(0, e.user.tokens);
 			Assert.NotNull(pagina.Find("PopUpTokens"));
 
@@ -210,9 +228,9 @@ public class ConsultasTests
 			Player.Frame();
 			Assert.Null(pagina.Find("PopUpTokens"));
 			Assert.Equal("(2", TokensEnPantalla());
-			Assert.Contains("¿Sigues ahí?", Burbujas(e));
-			e.Hasta(() => e.Get("IniciarSesion?codigo=33").Contains("\"tokens\":2"));
-			Assert.Contains("PROCESS-Callback-3-OK", e.Get("Get_Log?codUsuario=33"));
+			Assert.Contains("¿Sigues ahí?", Burbujas());
+			e.Hasta(() => e.Get("IniciarSesion?codigo=9").Contains("\"tokens\":2"));
+			Assert.Contains("PROCESS-Callback-3-OK", e.Get("Get_Log?codUsuario=9"));
 			SinErrores();
 		}
 	}
@@ -220,13 +238,13 @@ public class ConsultasTests
 	[Fact]
 	public void BlockWithAReportThenUnblock()
 	{
-		using (var e = new Escenario(30))
+		using (var e = new Escenario(8))
 		{
 			e.Arrancar();
-			Escribir(e, "31", string.Empty);
+			Escribir(e, "7", string.Empty);
 			Consultas c = Consultas();
 			GameObject boton = Panel().transform.GetChild(1).GetChild(2).gameObject;
-			Assert.Equal("bBloquear-31", boton.name);
+			Assert.Equal("bBloquear-7", boton.name);
 			Escenario.Click(boton, c.OnClick);
 			Assert.True(c.PopUpBloquear.activeSelf);
 			c.Toggles.transform.GetChild(1).GetComponent<Toggle>().isOn = false;
@@ -235,10 +253,10 @@ public class ConsultasTests
 			c.Denuncia.text = "Me insulta";
 			Pulsar("bAceptarBloquear", c.OnClick);
 			e.Hasta(() => c.PanelBloqueado.activeSelf);
-			Assert.Equal("bDesbloquear-31", boton.name);
+			Assert.Equal("bDesbloquear-7", boton.name);
 			Assert.False(c.PopUpBloquear.activeSelf);
-			Assert.Contains("True", e.Get("Comprobar_Usuario_consulta?codUsuario=30&codAmigo=31"));
-			string denuncias = e.Get("Get_Denuncias_consulta?codUsuario=30");
+			Assert.Contains("True", e.Get("Comprobar_Usuario_consulta?codUsuario=8&codAmigo=7"));
+			string denuncias = e.Get("Get_Denuncias_consulta?codUsuario=8");
 			Assert.Contains("Me insulta", denuncias);
 			Assert.Contains("\\\"tipo\\\":2", denuncias);
 
@@ -246,8 +264,8 @@ public class ConsultasTests
 			Assert.True(c.PopUpDesBloquear.activeSelf);
 			Pulsar("bAceptarDesBloquear", c.OnClick);
 			e.Hasta(() => !c.PanelBloqueado.activeSelf);
-			Assert.Equal("bBloquear-31", boton.name);
-			Assert.Contains("False", e.Get("Comprobar_Usuario_consulta?codUsuario=30&codAmigo=31"));
+			Assert.Equal("bBloquear-7", boton.name);
+			Assert.Contains("False", e.Get("Comprobar_Usuario_consulta?codUsuario=8&codAmigo=7"));
 			SinErrores();
 		}
 	}
@@ -255,21 +273,22 @@ public class ConsultasTests
 	[Fact]
 	public void BlockWithoutReportStopsSendingBothWays()
 	{
-		using (var e = new Escenario(30))
+		using (var e = new Escenario(8))
 		{
+			ConTokens(e, 8, 3);
 			e.Arrancar();
-			Escribir(e, "31", "Hola de nuevo");
+			Escribir(e, "7", "Hola de nuevo");
 			Consultas c = Consultas();
 			Escenario.Click(Panel().transform.GetChild(1).GetChild(2).gameObject, c.OnClick);
 			c.Toggles.transform.GetChild(1).GetComponent<Toggle>().isOn = true;
 			Pulsar("bAceptarBloquear", c.OnClick);
 			e.Hasta(() => c.PanelBloqueado.activeSelf);
-			Assert.Equal("{\"d\":\"[]\"}", e.Get("Get_Denuncias_consulta?codUsuario=30"));
+			Assert.Equal("{\"d\":\"[]\"}", e.Get("Get_Denuncias_consulta?codUsuario=8"));
 
 			Pulsar("bEnviar", c.OnClick);
 			Player.RunFrames(30);
 			Assert.DoesNotContain("Hola de nuevo", e.Get("Get_Consulta?codConsulta=1"));
-			Assert.Contains("-1", e.Get("Insert_Mensaje_Consulta?codConsulta=1&codUsuario=31&codAmigo=30&mensaje=Hola"));
+			Assert.Contains("-1", e.Get("Insert_Mensaje_Consulta?codConsulta=1&codUsuario=7&codAmigo=8&mensaje=Hola"));
 			SinErrores();
 		}
 	}
@@ -293,7 +312,7 @@ public class ConsultasTests
 	[Fact]
 	public void SpecialistSwitchesTheServiceOnAcceptsTheConditionsAndSaves()
 	{
-		using (var e = new Escenario(34))
+		using (var e = new Escenario(12))
 		{
 			e.Arrancar();
 			DatosServicioOnline d = C<DatosServicioOnline>();
@@ -301,7 +320,7 @@ public class ConsultasTests
 			Transform interruptor = Formulario(e).GetChild(0).GetChild(1);
 			Transform condiciones = Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1);
 			Assert.Equal("bTogleServicioOnline", interruptor.name);
-			Assert.Equal("Calle Mayor 34", Campo(e, 4).text);
+			Assert.Equal("Calle Nueva 12", Campo(e, 4).text);
 			Assert.False(Formulario(e).GetChild(1).gameObject.activeSelf);
 
 			Escenario.Click(interruptor.gameObject, d.OnClick);
@@ -312,18 +331,18 @@ public class ConsultasTests
 			Pulsar("bGuardar", d.OnClick);
 			Assert.True(d.NoAceptaCondiciones.gameObject.activeSelf);
 			Player.RunFrames(10);
-			Assert.Contains("\\\"servicioOnline\\\":false", e.Get("GetDatosFacturacion?codUsuario=34"));
+			Assert.Contains("\\\"servicioOnline\\\":false", e.Get("GetDatosFacturacion?codUsuario=12"));
 
 			Escenario.Click(condiciones.gameObject, d.OnClick);
 			Assert.Equal("bNoTogleCondicionesCobro", condiciones.name);
 			Pulsar("bGuardar", d.OnClick);
 			e.Hasta(() => d.DatosCorrecto.gameObject.activeSelf);
-			string guardado = e.Get("GetDatosFacturacion?codUsuario=34");
+			string guardado = e.Get("GetDatosFacturacion?codUsuario=12");
 			Assert.Contains("\\\"servicioOnline\\\":true,\\\"aceptaCondiciones\\\":true", guardado);
 			Assert.Contains("\\\"apellido2\\\":\\\"Ruiz\\\"", guardado);
 			Assert.Contains("Óscar", e.Get("GetEspecialistas"));
 
-			Escena.Cargar(e.direccion, 34, System.IO.Directory.CreateTempSubdirectory().FullName);
+			Escena.Cargar(e.direccion, 12, System.IO.Directory.CreateTempSubdirectory().FullName);
 			e.Arrancar();
 			CargarDatosServicio(e);
 			Assert.Equal("bNoTogleServicioOnline", Formulario(e).GetChild(0).GetChild(1).name);
@@ -336,13 +355,13 @@ public class ConsultasTests
 	[Fact]
 	public void SpecialistChangesTheConsultationTopics()
 	{
-		using (var e = new Escenario(31))
+		using (var e = new Escenario(7))
 		{
 			e.Arrancar();
 			CargarDatosServicio(e);
 			Afinidades a = C<Afinidades>();
 			GameObject temas = a.PanelConfiguracionEsp.transform.GetChild(3).GetChild(0).GetChild(0).GetChild(4).GetChild(2).GetChild(1).gameObject;
-			e.Hasta(() => Escenario.Boton(temas, "bDesSelectAfinidadConsultas-2") != null);
+			e.Hasta(() => Escenario.Boton(temas, "bDesSelectAfinidadConsultas-4") != null);
 			Assert.Equal(5, temas.transform.childCount);
 			Assert.True(Escenario.Boton(temas, "bDesSelectAfinidadConsultas-1").transform.GetChild(4).gameObject.activeSelf);
 
@@ -350,9 +369,9 @@ public class ConsultasTests
 			Escenario.Click(Escenario.Boton(temas, "bDesSelectAfinidadConsultas-1"));
 			Pulsar("bGuardarConsultas", a.OnClick);
 			e.Hasta(() => a.DatosCorrecto.gameObject.activeSelf);
-			string guardados = e.Get("Get_afinidades_consultas_especialistas?codUsuario=31&idioma=1");
+			string guardados = e.Get("Get_afinidades_consultas_especialistas?codUsuario=7&idioma=1");
 			Assert.Contains("Senderismo", guardados);
-			Assert.Contains("Astrolog", guardados);
+			Assert.Contains("Yoga", guardados);
 			Assert.DoesNotContain("Meditaci", guardados);
 
 			e.Hasta(() => !a.DatosCorrecto.gameObject.activeSelf && Escenario.Boton(temas, "bDesSelectAfinidadConsultas-3") != null);
@@ -365,7 +384,7 @@ public class ConsultasTests
 	[Fact]
 	public void TopicsOfASpecialistWithoutTheServiceAreNotSaved()
 	{
-		using (var e = new Escenario(34))
+		using (var e = new Escenario(12))
 		{
 			e.Arrancar();
 			Afinidades a = C<Afinidades>();
@@ -377,7 +396,7 @@ public class ConsultasTests
 			Assert.True(a.ErrorCondiciones.gameObject.activeSelf);
 			e.Hasta(() => !a.ErrorCondiciones.gameObject.activeSelf);
 			Player.RunFrames(10);
-			Assert.Equal("{\"d\":\"[]\"}", e.Get("Get_afinidades_consultas_especialistas?codUsuario=34&idioma=1"));
+			Assert.Equal("{\"d\":\"[]\"}", e.Get("Get_afinidades_consultas_especialistas?codUsuario=12&idioma=1"));
 			SinErrores();
 		}
 	}
@@ -385,7 +404,7 @@ public class ConsultasTests
 	[Fact]
 	public void SpecialistsFilterShowsTheTopicsInTheMembersLanguage()
 	{
-		using (var e = new Escenario(30))
+		using (var e = new Escenario(8))
 		{
 			e.Arrancar();
 			FiltroEspecialistasConsultas f = C<FiltroEspecialistasConsultas>();

@@ -58,7 +58,7 @@ namespace Servicio
 			public DateTime fecha;
 		}
 
-		/// <summary>A specialist's billing data and online service.</summary>
+		/// <summary>A specialist's billing data; the service on/off and the stated response time are the member's own.</summary>
 		public class DatosFacturacion
 		{
 			public int codUsuario;
@@ -72,8 +72,6 @@ namespace Servicio
 			public string telefono = string.Empty;
 			public string email = string.Empty;
 			public string numCuenta = string.Empty;
-			public string tiempoRespuesta = string.Empty;
-			public bool servicioOnline;
 			public bool aceptaCondiciones;
 		}
 
@@ -95,24 +93,26 @@ namespace Servicio
 			List<Tema> temas = almacen.Tabla<Tema>("afinidadesConsultas");
 
 			DatosFacturacion Datos(int codigo) { return datos.FirstOrDefault(x => x.codUsuario == codigo); }
-			bool EnLinea(Usuario u) { DatosFacturacion f = Datos(u.codigo); return u.roleCod == 2 && f != null && f.servicioOnline && f.aceptaCondiciones; }
+			bool EnLinea(Usuario u) { return u.roleCod == 2 && u.servicioOnline; }
 			Consulta Entre(int a, int b) { return consultas.FirstOrDefault(c => (c.codUsuario == a && c.codEspecialista == b) || (c.codUsuario == b && c.codEspecialista == a)); }
 			int Otro(Consulta c, int yo) { return c.codUsuario == yo ? c.codEspecialista : c.codUsuario; }
 			bool Bloqueado(int usuario, int amigo) { return bloqueos.Any(b => b.usuario == usuario && b.bloqueado == amigo); }
 			IEnumerable<Mensaje> DeConsulta(int codigo) { return mensajes.Where(m => m.codConsulta == codigo).OrderBy(m => m.fecha).ThenBy(m => m.codigo); }
 			int SinVer(Consulta c, int yo) { return mensajes.Count(m => m.codConsulta == c.codigo && m.codAmigo == yo && !m.visto); }
 
-			// The union state of two members as the lists write it; nothing when they have none.
-			string Union(int a, int b)
+			// The union state of yo with otro: lagunaUnion (both asked), eskaeraUnion (yo asked), blokeatua; nothing else.
+			string Union(int yo, int otro)
 			{
-				if (almacen.Bloqueos.Any(x => (x.usuario == a && x.bloqueado == b) || (x.usuario == b && x.bloqueado == a))) return "blokeatua";
-				Relacion r = almacen.Relaciones.FirstOrDefault(x => (x.usuario == a && x.amigo == b) || (x.usuario == b && x.amigo == a));
-				if (r != null && r.estado == "union") return "lagunaUnion";
-				if (r != null && r.estado == "solicitudUnion") return "eskaeraUnion";
-				return string.Empty;
+				List<RutasMiembros.Union> uniones = almacen.Tabla<RutasMiembros.Union>("uniones");
+				bool Pide(int de, int a) { return uniones.Any(x => x.usuario == de && x.amigo == a); }
+				if (almacen.Bloqueos.Any(x => (x.usuario == yo && x.bloqueado == otro) || (x.usuario == otro && x.bloqueado == yo))) return "blokeatua";
+				return Pide(yo, otro) ? (Pide(otro, yo) ? "lagunaUnion" : "eskaeraUnion") : string.Empty;
 			}
 
-			// The specialist's mean reply time: from a client's first unanswered message to the specialist's answer.
+			string UnionLista(int yo, int otro) { string u = Union(yo, otro); return u == string.Empty ? "ezlagunaUnion" : u; }
+
+			// The specialist's mean reply time, from a client's first unanswered message to the specialist's answer;
+			// before any answer, the time the specialist states.
 			string TiempoRespuesta(int especialista)
 			{
 				var esperas = new List<double>();
@@ -125,7 +125,8 @@ namespace Servicio
 						else if (pregunta != null) { esperas.Add((m.fecha - pregunta.Value).TotalMinutes); pregunta = null; }
 					}
 				}
-				if (esperas.Count == 0) return null;
+				Usuario u = almacen.Usuario(especialista);
+				if (esperas.Count == 0) return u == null || u.tiempoRespuesta == string.Empty ? null : u.tiempoRespuesta;
 				double minutos = esperas.Average();
 				if (minutos < 60) return Math.Max(1, (int)Math.Round(minutos)) + " min";
 				if (minutos < 48 * 60) return (int)Math.Round(minutos / 60) + " h";
@@ -142,7 +143,7 @@ namespace Servicio
 					codAmigo = otro?.codigo ?? 0, codConsulta = c.codigo, nombre = otro?.nombre ?? string.Empty, avatar = otro?.avatar ?? string.Empty,
 					leido = sinVer == 0 && (c.leido || c.ultimoEmisor == yo), ultimoMensaje = ultimo?.mensaje ?? string.Empty,
 					oraingoordua = (ultimo?.fecha ?? c.fecha).ToString("dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture),
-					roleCod = otro?.roleCod ?? 0, znbatIrakurriGabe = sinVer, EGOERAUNION = Union(yo, Otro(c, yo))
+					roleCod = otro?.roleCod ?? 0, znbatIrakurriGabe = sinVer, EGOERAUNION = UnionLista(yo, Otro(c, yo))
 				};
 			}
 
@@ -185,7 +186,7 @@ namespace Servicio
 					Consulta c = Entre(yo, u.codigo);
 					if (c != null) filas.Add(Fila(c, yo));
 					else if (EnLinea(u))
-						filas.Add(new { codAmigo = u.codigo, codConsulta = 0, u.nombre, u.avatar, leido = true, ultimoMensaje = string.Empty, oraingoordua = string.Empty, u.roleCod, znbatIrakurriGabe = 0, EGOERAUNION = Union(yo, u.codigo) });
+						filas.Add(new { codAmigo = u.codigo, codConsulta = 0, u.nombre, u.avatar, leido = true, ultimoMensaje = string.Empty, oraingoordua = string.Empty, u.roleCod, znbatIrakurriGabe = 0, EGOERAUNION = UnionLista(yo, u.codigo) });
 				}
 				return Respuesta.D(filas);
 			});
@@ -319,13 +320,14 @@ namespace Servicio
 
 			app.MapGet("/GetDatosFacturacion", (HttpRequest q) =>
 			{
-				DatosFacturacion f = Datos(q.QI("codUsuario"));
+				Usuario u = almacen.Usuario(q.QI("codUsuario"));
+				DatosFacturacion f = Datos(q.QI("codUsuario")) ?? (u?.roleCod == 2 ? new DatosFacturacion { codUsuario = u.codigo } : null);
 				var lista = new List<object>();
-				if (f != null)
+				if (f != null && u != null)
 					lista.Add(new
 					{
 						id = f.codUsuario, f.nombre, f.apellido1, f.apellido2, f.dniPas, f.domicilio, f.ciudad, f.pais, f.telefono, f.email,
-						f.numCuenta, f.tiempoRespuesta, f.servicioOnline, f.aceptaCondiciones
+						f.numCuenta, u.tiempoRespuesta, u.servicioOnline, f.aceptaCondiciones
 					});
 				return Respuesta.D(lista);
 			});
@@ -338,9 +340,10 @@ namespace Servicio
 				if (f == null) datos.Add(f = new DatosFacturacion { codUsuario = u.codigo });
 				f.nombre = q.Q("nombre"); f.apellido1 = q.Q("apellido1"); f.apellido2 = q.Q("apellido2"); f.dniPas = q.Q("dniPas");
 				f.domicilio = q.Q("domicilio"); f.ciudad = q.Q("ciudad"); f.pais = q.Q("pais"); f.telefono = q.Q("telefono");
-				f.email = q.Q("email"); f.numCuenta = q.Q("numCuenta"); f.tiempoRespuesta = q.Q("tiempoRespuesta");
-				f.servicioOnline = q.QI("servicioOnline") == 1;
+				f.email = q.Q("email"); f.numCuenta = q.Q("numCuenta");
 				f.aceptaCondiciones = q.QI("aceptaCondiciones") == 1;
+				u.tiempoRespuesta = q.Q("tiempoRespuesta");
+				u.servicioOnline = q.QI("servicioOnline") == 1;
 				return Respuesta.D(u.codigo);
 			});
 
