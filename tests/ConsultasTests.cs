@@ -142,6 +142,31 @@ public class ConsultasTests
 	}
 
 	[Fact]
+	public void ClientOpensTheConsultationFromTheSpecialistsProfile()
+	{
+		using (var e = new Escenario(9))
+		{
+			ConTokens(e, 9, 1);
+			e.Arrancar();
+			e.Hasta(() => Escenario.Boton(Escenario.O("ContainerUsuarios"), "bUsuario-7-") != null);
+			Escenario.Click(Escenario.Boton(Escenario.O("ContainerUsuarios"), "bUsuario-7-"));
+			e.Hasta(() => Escenario.O("PanelEspecialistaAmigo").activeSelf && !Escenario.O("PanelCargando").activeSelf);
+			Pulsar("bConsultaPerfilEsp", C<HomeEspecialistaAmigo>().OnClick);
+			e.Hasta(() => Panel().activeSelf && !Escenario.O("PanelCargando").activeSelf);
+			Assert.Equal("Consulta-2-7", Panel().name);
+			Assert.Equal("Irene", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal(new[] { "Buenas tardes, quería consultar algo.", "Hola Laura, cuéntame." }, Burbujas());
+			Assert.Contains("\\\"leido\\\":true", e.Get("Get_Lista_Consultas?codUsuario=9"));
+
+			Consultas().mezuBerria.text = "Gracias";
+			Pulsar("bEnviar", Consultas().OnClick);
+			e.Hasta(() => e.Get("Get_Consulta?codConsulta=2").Contains("Gracias"));
+			Assert.Equal("Gracias", Burbujas().Last());
+			SinErrores();
+		}
+	}
+
+	[Fact]
 	public void ClientPaysATokenForEachMessage()
 	{
 		using (var e = new Escenario(8))
