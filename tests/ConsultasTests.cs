@@ -326,11 +326,10 @@ public class ConsultasTests
 
 	private static InputField Campo(Escenario e, int i) { return Formulario(e).GetChild(1).GetChild(i).GetComponent<InputField>(); }
 
-	/// <summary>Loads the specialist's service data, as the settings page does, and waits for it.</summary>
+	/// <summary>Opens the settings, which load the specialist's service data, and waits for it.</summary>
 	private static void CargarDatosServicio(Escenario e)
 	{
-		DatosServicioOnline d = C<DatosServicioOnline>();
-		d.StartCoroutine(d.CargarDatos());
+		Pulsar("bAjustes", C<HomeUsuario>().OnClick);
 		e.Hasta(() => Campo(e, 0).text != string.Empty);
 	}
 
@@ -407,21 +406,22 @@ public class ConsultasTests
 	}
 
 	[Fact]
-	public void TopicsOfASpecialistWithoutTheServiceAreNotSaved()
+	public void TopicsAreNotSavedOnceTheServiceIsSwitchedOff()
 	{
-		using (var e = new Escenario(12))
+		using (var e = new Escenario(7))
 		{
 			e.Arrancar();
+			CargarDatosServicio(e);
 			Afinidades a = C<Afinidades>();
-			a.StartCoroutine(a.loadAfinidadesConsultas());
 			GameObject temas = a.PanelConfiguracionEsp.transform.GetChild(3).GetChild(0).GetChild(0).GetChild(4).GetChild(2).GetChild(1).gameObject;
-			e.Hasta(() => Escenario.Boton(temas, "bSelectAfinidadConsultas-4") != null);
-			Escenario.Click(Escenario.Boton(temas, "bSelectAfinidadConsultas-4"));
+			e.Hasta(() => Escenario.Boton(temas, "bDesSelectAfinidadConsultas-4") != null);
+			Escenario.Click(Formulario(e).GetChild(0).GetChild(1).gameObject, C<DatosServicioOnline>().OnClick);
+			Escenario.Click(Escenario.Boton(temas, "bSelectAfinidadConsultas-3"));
 			Pulsar("bGuardarConsultas", a.OnClick);
 			Assert.True(a.ErrorCondiciones.gameObject.activeSelf);
-			e.Hasta(() => !a.ErrorCondiciones.gameObject.activeSelf);
-			Player.RunFrames(10);
-			Assert.Equal("{\"d\":\"[]\"}", e.Get("Get_afinidades_consultas_especialistas?codUsuario=12&idioma=1"));
+			e.Hasta(() => !a.ErrorCondiciones.gameObject.activeSelf && Escenario.Boton(temas, "bSelectAfinidadConsultas-3") != null);
+			Assert.DoesNotContain("Senderismo", e.Get("Get_afinidades_consultas_especialistas?codUsuario=7&idioma=1"));
+			Assert.Contains("Yoga", e.Get("Get_afinidades_consultas_especialistas?codUsuario=7&idioma=1"));
 			SinErrores();
 		}
 	}
@@ -435,9 +435,12 @@ public class ConsultasTests
 			FiltroEspecialistasConsultas f = C<FiltroEspecialistasConsultas>();
 			Assert.Equal(new[] { "Meditación", "Astrología", "Senderismo", "Yoga", "Música" }, f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Select(t => t.GetComponent<Text>().text));
 
-			e.user.idioma = "2";
-			f.StartCoroutine(f.loadPage());
-			e.Hasta(() => f.ContainerAfinidadesFiltroConsultas.activeSelf && f.ContainerAfinidadesFiltroConsultas.transform.childCount == 5);
+			Pulsar("bAjustes", C<HomeUsuario>().OnClick);
+			Dropdown idioma = Escenario.O("PanelConfiguracionUsu").transform.GetChild(3).GetChild(0).GetChild(0).GetChild(2).GetChild(1).GetChild(0).GetChild(1).GetChild(2).GetComponent<Dropdown>();
+			e.Hasta(() => idioma.options.Count == 2);
+			idioma.value = 1;
+			Escenario.Click(idioma.gameObject, C<Configuracion>().OnValueChanged);
+			e.Hasta(() => f.ContainerAfinidadesFiltroConsultas.activeSelf && f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Any(t => t.GetComponent<Text>().text == "Hiking"));
 			Assert.Equal(new[] { "Meditation", "Astrology", "Hiking", "Yoga", "Music" }, f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Select(t => t.transform.GetChild(5).GetComponent<Text>().text));
 			SinErrores();
 		}
