@@ -248,7 +248,7 @@ public class PerfilTests
 			Assert.Equal("Woman", f.GetChild(6).GetComponent<Dropdown>().captionText.text);
 			Transform lista = Escenario.O("PanelConfiguracionUsu").transform.GetChild(3).GetChild(0).GetChild(0).GetChild(1).GetChild(2).GetChild(1);
 			e.Hasta(() => lista.childCount == 5 && Texto(lista.GetChild(0)) == "Meditation" && lista.GetChild(0).name.EndsWith("-bai"));
-			Transform agenda = Escenario.O("containerAfinidades").transform;
+			Transform agenda = Escenario.O("PanelAgenda").transform.GetChild(3).GetComponent<FiltroAgenda>().containerAfinidades.transform;
 			e.Hasta(() => agenda.childCount == 5 && Texto(agenda.GetChild(2)) == "Hiking");
 		}
 	}
