@@ -1,0 +1,448 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Consultations with specialists, tokens and purchases, the specialist's service data and topics.</summary>
+public class ConsultasTests
+{
+	/// <summary>A controller of the current scene's "CargaDatosPrincipal".</summary>
+	private static T C<T>() { return GameObject.Find("CargaDatosPrincipal").GetComponent<T>(); }
+	private static Consultas Consultas() { return C<Consultas>(); }
+	private static GameObject Panel() { return Escenario.O("PanelConsulta"); }
+
+	/// <summary>A click on a scene button wired to the handler.</summary>
+	private static void Pulsar(string nombre, Action handler)
+	{
+		GameObject b = Escenario.O(nombre);
+		b.name = nombre;
+		Escenario.Click(b, handler);
+	}
+
+	/// <summary>Clicks a row or button the scripts built and waits for the consultation to be shown.</summary>
+	private static void Abrir(Escenario e, GameObject fila)
+	{
+		Assert.NotNull(fila);
+		Escenario.Click(fila);
+		e.Hasta(() => Panel().activeSelf && !Escenario.O("PanelCargando").activeSelf);
+	}
+
+	/// <summary>The texts of the bubbles of the open consultation, top to bottom.</summary>
+	private static string[] Burbujas()
+	{
+		return Consultas().ContainerMensajes.transform.Cast<Transform>().Where(t => !t.name.StartsWith("PrefabSiguiente"))
+			.Select(t => t.GetComponentsInChildren<Text>(true).Select(x => x.text).FirstOrDefault(x => x != string.Empty)).ToArray();
+	}
+
+	private static string TokensEnPantalla() { return Panel().transform.GetChild(2).GetChild(1).GetChild(1).GetChild(3).GetComponent<Text>().text; }
+
+	/// <summary>Opens the consultation with a specialist from the client's list and types a message.</summary>
+	private static void Escribir(Escenario e, string especialista, string texto)
+	{
+		e.Hasta(() => Escenario.Boton(Consultas().ContainerListaEsp, "bEspecialista-" + especialista) != null);
+		Abrir(e, Escenario.Boton(Consultas().ContainerListaEsp, "bEspecialista-" + especialista));
+		Consultas().mezuBerria.text = texto;
+	}
+
+	/// <summary>Signs the member in again once their balance is the tokens given.</summary>
+	private static void ConTokens(Escenario e, int miembro, int tokens)
+	{
+		e.Get("Update_tokens?codUsuario=" + miembro + "&tokens=" + tokens);
+		Escena.Cargar(e.direccion, miembro, System.IO.Directory.CreateTempSubdirectory().FullName);
+	}
+
+	private static bool Punto(GameObject fila) { return fila.transform.GetChild(0).GetChild(1).gameObject.activeSelf; }
+
+	/// <summary>No exception of this area's classes in the log.</summary>
+	private static void SinErrores()
+	{
+		string[] clases = { "at Consultas.", "at MyIAPManager.", "at ComprasCallback.", "at DatosServicioOnline.", "at Afinidades.", "at FiltroEspecialistasConsultas." };
+		Assert.DoesNotContain(Player.Log, l => l.StartsWith("Exception") && clases.Any(l.Contains));
+	}
+
+	[Fact]
+	public void ClientSeesTheOnlineSpecialistsAndFindsOneByName()
+	{
+		using (var e = new Escenario(8))
+		{
+			e.Arrancar();
+			GameObject lista = Consultas().ContainerListaEsp;
+			Assert.Equal(new[] { "Irene" }, Escenario.Textos(lista));
+			Assert.NotNull(Escenario.Boton(lista, "bEspecialista-7").transform.GetChild(0).GetComponent<Image>().sprite);
+			Assert.Contains("\\\"tiempoRespuesta\\\":\\\"3 h\\\"", e.Get("GetEspecialistas"));
+
+			InputField buscar = Consultas().PanelConsultasUsu.transform.GetChild(3).GetChild(0).GetChild(2).GetComponent<InputField>();
+			buscar.text = "oscar";
+			Pulsar("bBuscar", Consultas().OnClick);
+			e.Hasta(() => lista.transform.childCount == 0);
+			buscar.text = "ire";
+			Pulsar("bBuscar", Consultas().OnClick);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-7") != null);
+			Assert.Equal(new[] { "Irene" }, Escenario.Textos(lista));
+
+			Abrir(e, Escenario.Boton(lista, "bConsulta-7"));
+			Assert.Equal("Irene", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal("3 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
+			Assert.Equal(3, Burbujas().Length);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void ListsShowUnreadMarksAndOpeningARowMarksItRead()
+	{
+		using (var e = new Escenario(9))
+		{
+			e.Arrancar();
+			Pulsar("bConsultas", Consultas().OnClick);
+			GameObject lista = Consultas().ContainerListaConsultas;
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-7") != null);
+			GameObject fila = Escenario.Boton(lista, "bConsulta-7");
+			Assert.Equal("Irene", fila.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
+			Assert.True(Punto(fila));
+
+			Abrir(e, fila);
+			Assert.Equal(new[] { "Buenas tardes, quería consultar algo.", "Hola Laura, cuéntame." }, Burbujas());
+			Assert.Contains("\\\"leido\\\":true", e.Get("Get_Lista_Consultas?codUsuario=9"));
+			Pulsar("bConsultas", Consultas().OnClick);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-7") != null);
+			Assert.False(Punto(Escenario.Boton(lista, "bConsulta-7")));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void SpecialistOpensAConsultationThirtyMessagesAtATime()
+	{
+		using (var e = new Escenario(7))
+		{
+			for (int i = 1; i <= 32; i++) e.Get("Insert_Mensaje_Consulta?codConsulta=1&codUsuario=8&codAmigo=7&mensaje=M" + i);
+			e.Arrancar();
+			GameObject lista = Consultas().ContainerLista;
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-8") != null && Escenario.Boton(lista, "bConsulta-9") != null);
+			Assert.True(Punto(Escenario.Boton(lista, "bConsulta-8")));
+			Assert.False(Punto(Escenario.Boton(lista, "bConsulta-9")));
+
+			Abrir(e, Escenario.Boton(lista, "bConsulta-8"));
+			Assert.Equal("Jon", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal("3 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
+			string[] burbujas = Burbujas();
+			Assert.Equal(30, burbujas.Length);
+			Assert.Equal("M3", burbujas[0]);
+			Assert.Equal("M32", burbujas[29]);
+			Assert.Contains("\\\"znbatIrakurriGabe\\\":0", e.Get("Get_Lista_Consultas?codUsuario=7"));
+
+			Escenario.Click(Escenario.Boton(Consultas().ContainerMensajes, "bSiguienteMensajesConsulta-1-8"));
+			e.Hasta(() => Burbujas().Length == 35 && !Escenario.O("PanelCargando").activeSelf);
+			Assert.Equal(new[] { "Hola, ¿tienes hueco esta semana?", "Sí, el jueves por la tarde.", "Perfecto, gracias.", "M1", "M2", "M3" }, Burbujas().Take(6));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void ClientOpensTheConsultationFromTheSpecialistsProfile()
+	{
+		using (var e = new Escenario(9))
+		{
+			ConTokens(e, 9, 1);
+			e.Arrancar();
+			e.Hasta(() => Escenario.Boton(Escenario.O("ContainerUsuarios"), "bUsuario-7-") != null);
+			Escenario.Click(Escenario.Boton(Escenario.O("ContainerUsuarios"), "bUsuario-7-"));
+			e.Hasta(() => Escenario.O("PanelEspecialistaAmigo").activeSelf && !Escenario.O("PanelCargando").activeSelf);
+			Pulsar("bConsultaPerfilEsp", C<HomeEspecialistaAmigo>().OnClick);
+			e.Hasta(() => Panel().activeSelf && !Escenario.O("PanelCargando").activeSelf);
+			Assert.Equal("Consulta-2-7", Panel().name);
+			Assert.Equal("Irene", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
+			Assert.Equal(new[] { "Buenas tardes, quería consultar algo.", "Hola Laura, cuéntame." }, Burbujas());
+			Assert.Contains("\\\"leido\\\":true", e.Get("Get_Lista_Consultas?codUsuario=9"));
+
+			Consultas().mezuBerria.text = "Gracias";
+			Pulsar("bEnviar", Consultas().OnClick);
+			e.Hasta(() => e.Get("Get_Consulta?codConsulta=2").Contains("Gracias"));
+			Assert.Equal("Gracias", Burbujas().Last());
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void ClientPaysATokenForEachMessage()
+	{
+		using (var e = new Escenario(8))
+		{
+			ConTokens(e, 8, 3);
+			e.Arrancar();
+			Escribir(e, "7", "Nos vemos el jueves");
+			Assert.Equal("(3", TokensEnPantalla());
+			Pulsar("bEnviar", Consultas().OnClick);
+			e.Hasta(() => e.Get("Get_Consulta?codConsulta=1").Contains("Nos vemos el jueves"));
+			Assert.Contains("Nos vemos el jueves", Burbujas());
+			Assert.Equal("(2", TokensEnPantalla());
+			e.Hasta(() => e.Get("IniciarSesion?codigo=8").Contains("\"tokens\":2"));
+			Assert.Equal(string.Empty, Consultas().mezuBerria.text);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void ClientWithoutTokensGetsThePopupAndSendsNothing()
+	{
+		using (var e = new Escenario(9))
+		{
+			e.Arrancar();
+			Escribir(e, "7", "¿Sigues ahí?");
+			Pulsar("bEnviar", Consultas().OnClick);
+			Transform pagina = Consultas().PanelConsultasUsu.transform.parent;
+			Assert.NotNull(pagina.Find("PopUpTokens"));
+			Player.RunFrames(20);
+			Assert.DoesNotContain("Sigues", e.Get("Get_Consulta?codConsulta=2"));
+			Assert.DoesNotContain("¿Sigues ahí?", Burbujas());
+
+			Pulsar("bCancelarTokens", C<MyIAPManager>().OnClickCerrar);
+			Player.Frame();
+			Assert.Null(pagina.Find("PopUpTokens"));
+			Assert.Contains("\"tokens\":0", e.Get("IniciarSesion?codigo=9"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void SpecialistWritesFreeAndTheRefreshedRowOpensTheConsultation()
+	{
+		using (var e = new Escenario(7))
+		{
+			e.Arrancar();
+			GameObject lista = Consultas().ContainerLista;
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-9") != null);
+			Abrir(e, Escenario.Boton(lista, "bConsulta-9"));
+			Consultas().mezuBerria.text = "Te escucho";
+			Pulsar("bEnviar", Consultas().OnClick);
+			e.Hasta(() => Escenario.Boton(lista, "bConsulta-9") != null);
+			Assert.Contains("Te escucho", e.Get("Get_Consulta?codConsulta=2"));
+			Assert.Contains("\"tokens\":0", e.Get("IniciarSesion?codigo=7"));
+
+			Abrir(e, Escenario.Boton(lista, "bConsulta-9"));
+			Assert.Equal("Te escucho", Burbujas().Last());
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void UnpaidPurchaseKeepsTheBalanceAndACompletedOneSendsThePendingMessage()
+	{
+		UnityPurchasing.Prices["3tokens"] = "2,99";
+		using (var e = new Escenario(9))
+		{
+			e.Arrancar();
+			MyIAPManager iap = C<MyIAPManager>();
+			Assert.Equal("2,99 EUR", iap.localPrice3.text);
+			Escribir(e, "7", "¿Sigues ahí?");
+			Pulsar("bEnviar", Consultas().OnClick);
+			Transform pagina = Consultas().PanelConsultasUsu.transform.parent;
+
+			UnityPurchasing.Purchase("3tokens", iap.Failed);
+			Assert.NotNull(GameObject.Find("temporalCallback").GetComponent<ComprasCallback>());
+			Assert.Contains("Failed Purchase", iap.IAP.text);
+			e.Hasta(() => e.Get("Get_Log?codUsuario=9").Contains("ERROR-Failed-ERROR: PaymentDeclined"));
+			Assert.Equal(0, e.user.tokens);
+			Assert.NotNull(pagina.Find("PopUpTokens"));
+
+			Assert.Equal(PurchaseProcessingResult.Complete, UnityPurchasing.CompletePurchase("3tokens"));
+			e.Hasta(() => e.Get("Get_Consulta?codConsulta=2").Contains("Sigues"));
+			Player.Frame();
+			Assert.Null(pagina.Find("PopUpTokens"));
+			Assert.Equal("(2", TokensEnPantalla());
+			Assert.Contains("¿Sigues ahí?", Burbujas());
+			e.Hasta(() => e.Get("IniciarSesion?codigo=9").Contains("\"tokens\":2"));
+			Assert.Contains("PROCESS-Callback-3-OK", e.Get("Get_Log?codUsuario=9"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void BlockWithAReportThenUnblock()
+	{
+		using (var e = new Escenario(8))
+		{
+			e.Arrancar();
+			Escribir(e, "7", string.Empty);
+			Consultas c = Consultas();
+			GameObject boton = Panel().transform.GetChild(1).GetChild(2).gameObject;
+			Assert.Equal("bBloquear-7", boton.name);
+			Escenario.Click(boton, c.OnClick);
+			Assert.True(c.PopUpBloquear.activeSelf);
+			c.Toggles.transform.GetChild(1).GetComponent<Toggle>().isOn = false;
+			c.Toggles.transform.GetChild(2).GetComponent<Toggle>().isOn = true;
+			c.Toggles.transform.GetChild(0).GetComponent<Toggle>().isOn = false;
+			c.Denuncia.text = "Me insulta";
+			Pulsar("bAceptarBloquear", c.OnClick);
+			e.Hasta(() => c.PanelBloqueado.activeSelf);
+			Assert.Equal("bDesbloquear-7", boton.name);
+			Assert.False(c.PopUpBloquear.activeSelf);
+			Assert.Contains("True", e.Get("Comprobar_Usuario_consulta?codUsuario=8&codAmigo=7"));
+			string denuncias = e.Get("Get_Denuncias_consulta?codUsuario=8");
+			Assert.Contains("Me insulta", denuncias);
+			Assert.Contains("\\\"tipo\\\":2", denuncias);
+
+			Escenario.Click(boton, c.OnClick);
+			Assert.True(c.PopUpDesBloquear.activeSelf);
+			Pulsar("bAceptarDesBloquear", c.OnClick);
+			e.Hasta(() => !c.PanelBloqueado.activeSelf);
+			Assert.Equal("bBloquear-7", boton.name);
+			Assert.Contains("False", e.Get("Comprobar_Usuario_consulta?codUsuario=8&codAmigo=7"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void BlockWithoutReportStopsSendingBothWays()
+	{
+		using (var e = new Escenario(8))
+		{
+			ConTokens(e, 8, 3);
+			e.Arrancar();
+			Escribir(e, "7", "Hola de nuevo");
+			Consultas c = Consultas();
+			Escenario.Click(Panel().transform.GetChild(1).GetChild(2).gameObject, c.OnClick);
+			c.Toggles.transform.GetChild(1).GetComponent<Toggle>().isOn = true;
+			Pulsar("bAceptarBloquear", c.OnClick);
+			e.Hasta(() => c.PanelBloqueado.activeSelf);
+			Assert.Equal("{\"d\":\"[]\"}", e.Get("Get_Denuncias_consulta?codUsuario=8"));
+
+			Pulsar("bEnviar", c.OnClick);
+			Player.RunFrames(30);
+			Assert.DoesNotContain("Hola de nuevo", e.Get("Get_Consulta?codConsulta=1"));
+			Assert.Contains("-1", e.Get("Insert_Mensaje_Consulta?codConsulta=1&codUsuario=7&codAmigo=8&mensaje=Hola"));
+			SinErrores();
+		}
+	}
+
+	/// <summary>The form of the specialist's service and billing data.</summary>
+	private static Transform Formulario(Escenario e)
+	{
+		return C<DatosServicioOnline>().PanelConfiguracionEsp.transform.GetChild(3).GetChild(0).GetChild(0).GetChild(3).GetChild(1).GetChild(1).GetChild(0);
+	}
+
+	private static InputField Campo(Escenario e, int i) { return Formulario(e).GetChild(1).GetChild(i).GetComponent<InputField>(); }
+
+	/// <summary>Opens the settings, which load the specialist's service data, and waits for it.</summary>
+	private static void CargarDatosServicio(Escenario e)
+	{
+		Pulsar("bAjustes", C<HomeUsuario>().OnClick);
+		e.Hasta(() => Campo(e, 0).text != string.Empty);
+	}
+
+	[Fact]
+	public void SpecialistSwitchesTheServiceOnAcceptsTheConditionsAndSaves()
+	{
+		using (var e = new Escenario(12))
+		{
+			e.Arrancar();
+			DatosServicioOnline d = C<DatosServicioOnline>();
+			CargarDatosServicio(e);
+			Transform interruptor = Formulario(e).GetChild(0).GetChild(1);
+			Transform condiciones = Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1);
+			Assert.Equal("bTogleServicioOnline", interruptor.name);
+			Assert.Equal("Calle Nueva 12", Campo(e, 4).text);
+			Assert.False(Formulario(e).GetChild(1).gameObject.activeSelf);
+
+			Escenario.Click(interruptor.gameObject, d.OnClick);
+			Assert.Equal("bNoTogleServicioOnline", interruptor.name);
+			Assert.True(Formulario(e).GetChild(1).gameObject.activeSelf);
+			Campo(e, 2).text = "Ruiz";
+			Campo(e, 10).text = "6 h";
+			Pulsar("bGuardar", d.OnClick);
+			Assert.True(d.NoAceptaCondiciones.gameObject.activeSelf);
+			Player.RunFrames(10);
+			Assert.Contains("\\\"servicioOnline\\\":false", e.Get("GetDatosFacturacion?codUsuario=12"));
+
+			Escenario.Click(condiciones.gameObject, d.OnClick);
+			Assert.Equal("bNoTogleCondicionesCobro", condiciones.name);
+			Pulsar("bGuardar", d.OnClick);
+			e.Hasta(() => d.DatosCorrecto.gameObject.activeSelf);
+			string guardado = e.Get("GetDatosFacturacion?codUsuario=12");
+			Assert.Contains("\\\"servicioOnline\\\":true,\\\"aceptaCondiciones\\\":true", guardado);
+			Assert.Contains("\\\"apellido2\\\":\\\"Ruiz\\\"", guardado);
+			Assert.Contains("Óscar", e.Get("GetEspecialistas"));
+
+			Escena.Cargar(e.direccion, 12, System.IO.Directory.CreateTempSubdirectory().FullName);
+			e.Arrancar();
+			CargarDatosServicio(e);
+			Assert.Equal("bNoTogleServicioOnline", Formulario(e).GetChild(0).GetChild(1).name);
+			Assert.Equal("bNoTogleCondicionesCobro", Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1).name);
+			Assert.Equal("6 h", Campo(e, 10).text);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void SpecialistChangesTheConsultationTopics()
+	{
+		using (var e = new Escenario(7))
+		{
+			e.Arrancar();
+			CargarDatosServicio(e);
+			Afinidades a = C<Afinidades>();
+			GameObject temas = a.PanelConfiguracionEsp.transform.GetChild(3).GetChild(0).GetChild(0).GetChild(4).GetChild(2).GetChild(1).gameObject;
+			e.Hasta(() => Escenario.Boton(temas, "bDesSelectAfinidadConsultas-4") != null);
+			Assert.Equal(5, temas.transform.childCount);
+			Assert.True(Escenario.Boton(temas, "bDesSelectAfinidadConsultas-1").transform.GetChild(4).gameObject.activeSelf);
+
+			Escenario.Click(Escenario.Boton(temas, "bSelectAfinidadConsultas-3"));
+			Escenario.Click(Escenario.Boton(temas, "bDesSelectAfinidadConsultas-1"));
+			Pulsar("bGuardarConsultas", a.OnClick);
+			e.Hasta(() => a.DatosCorrecto.gameObject.activeSelf);
+			string guardados = e.Get("Get_afinidades_consultas_especialistas?codUsuario=7&idioma=1");
+			Assert.Contains("Senderismo", guardados);
+			Assert.Contains("Yoga", guardados);
+			Assert.DoesNotContain("Meditaci", guardados);
+
+			e.Hasta(() => !a.DatosCorrecto.gameObject.activeSelf && Escenario.Boton(temas, "bDesSelectAfinidadConsultas-3") != null);
+			Assert.True(Escenario.Boton(temas, "bSelectAfinidadConsultas-1").activeSelf);
+			Assert.False(Escenario.Boton(temas, "bSelectAfinidadConsultas-1").transform.GetChild(4).gameObject.activeSelf);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void TopicsAreNotSavedOnceTheServiceIsSwitchedOff()
+	{
+		using (var e = new Escenario(7))
+		{
+			e.Arrancar();
+			CargarDatosServicio(e);
+			Afinidades a = C<Afinidades>();
+			GameObject temas = a.PanelConfiguracionEsp.transform.GetChild(3).GetChild(0).GetChild(0).GetChild(4).GetChild(2).GetChild(1).gameObject;
+			e.Hasta(() => Escenario.Boton(temas, "bDesSelectAfinidadConsultas-4") != null);
+			Escenario.Click(Formulario(e).GetChild(0).GetChild(1).gameObject, C<DatosServicioOnline>().OnClick);
+			Escenario.Click(Escenario.Boton(temas, "bSelectAfinidadConsultas-3"));
+			Pulsar("bGuardarConsultas", a.OnClick);
+			Assert.True(a.ErrorCondiciones.gameObject.activeSelf);
+			e.Hasta(() => !a.ErrorCondiciones.gameObject.activeSelf && Escenario.Boton(temas, "bSelectAfinidadConsultas-3") != null);
+			Assert.DoesNotContain("Senderismo", e.Get("Get_afinidades_consultas_especialistas?codUsuario=7&idioma=1"));
+			Assert.Contains("Yoga", e.Get("Get_afinidades_consultas_especialistas?codUsuario=7&idioma=1"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void SpecialistsFilterShowsTheTopicsInTheMembersLanguage()
+	{
+		using (var e = new Escenario(8))
+		{
+			e.Arrancar();
+			FiltroEspecialistasConsultas f = C<FiltroEspecialistasConsultas>();
+			Assert.Equal(new[] { "Meditación", "Astrología", "Senderismo", "Yoga", "Música" }, f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Select(t => t.GetComponent<Text>().text));
+
+			Pulsar("bAjustes", C<HomeUsuario>().OnClick);
+			Dropdown idioma = Escenario.O("PanelConfiguracionUsu").transform.GetChild(3).GetChild(0).GetChild(0).GetChild(2).GetChild(1).GetChild(0).GetChild(1).GetChild(2).GetComponent<Dropdown>();
+			e.Hasta(() => idioma.options.Count == 2);
+			idioma.value = 1;
+			Escenario.Click(idioma.gameObject, C<Configuracion>().OnValueChanged);
+			e.Hasta(() => f.ContainerAfinidadesFiltroConsultas.activeSelf && f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Any(t => t.GetComponent<Text>().text == "Hiking"));
+			Assert.Equal(new[] { "Meditation", "Astrology", "Hiking", "Yoga", "Music" }, f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Select(t => t.transform.GetChild(5).GetComponent<Text>().text));
+			SinErrores();
+		}
+	}
+}
