@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Servicio;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
@@ -56,6 +58,17 @@ public class ConsultasTests
 	private static bool Punto(GameObject fila) { return fila.transform.GetChild(0).GetChild(1).gameObject.activeSelf; }
 
 	/// <summary>No exception of this area's classes in the log.</summary>
+	/// <summary>The purchase log lines stored for the member.</summary>
+	private static string Log(Escenario e, int miembro)
+	{
+		return string.Join("\n", e.almacen.Tabla<RutasConsultas.LogCompra>("logsCompras").Where(l => l.codUsuario == miembro).Select(l => l.estado));
+	}
+
+	private static List<RutasConsultas.Denuncia> Denuncias(Escenario e, int miembro)
+	{
+		return e.almacen.Tabla<RutasConsultas.Denuncia>("denunciasConsulta").Where(d => d.codUsuario == miembro).ToList();
+	}
+
 	private static void SinErrores()
 	{
 		string[] clases = { "at Consultas.", "at MyIAPManager.", "at ComprasCallback.", "at DatosServicioOnline.", "at Afinidades.", "at FiltroEspecialistasConsultas." };
@@ -244,7 +257,7 @@ public class ConsultasTests
 			UnityPurchasing.Purchase("3tokens", iap.Failed);
 			Assert.NotNull(GameObject.Find("temporalCallback").GetComponent<ComprasCallback>());
 			Assert.Contains("Failed Purchase", iap.IAP.text);
-			e.Hasta(() => e.Get("Get_Log?codUsuario=9").Contains("ERROR-Failed-ERROR: PaymentDeclined"));
+			e.Hasta(() => Log(e, 9).Contains("ERROR-Failed-ERROR: PaymentDeclined"));
 			Assert.Equal(0, e.user.tokens);
 			Assert.NotNull(pagina.Find("PopUpTokens"));
 
@@ -255,7 +268,7 @@ public class ConsultasTests
 			Assert.Equal("(2", TokensEnPantalla());
 			Assert.Contains("¿Sigues ahí?", Burbujas());
 			e.Hasta(() => e.Get("IniciarSesion?codigo=9").Contains("\"tokens\":2"));
-			Assert.Contains("PROCESS-Callback-3-OK", e.Get("Get_Log?codUsuario=9"));
+			Assert.Contains("PROCESS-Callback-3-OK", Log(e, 9));
 			SinErrores();
 		}
 	}
@@ -281,9 +294,9 @@ public class ConsultasTests
 			Assert.Equal("bDesbloquear-7", boton.name);
 			Assert.False(c.PopUpBloquear.activeSelf);
 			Assert.Contains("True", e.Get("Comprobar_Usuario_consulta?codUsuario=8&codAmigo=7"));
-			string denuncias = e.Get("Get_Denuncias_consulta?codUsuario=8");
-			Assert.Contains("Me insulta", denuncias);
-			Assert.Contains("\\\"tipo\\\":2", denuncias);
+			RutasConsultas.Denuncia denuncia = Assert.Single(Denuncias(e, 8));
+			Assert.Equal("Me insulta", denuncia.motivo);
+			Assert.Equal(2, denuncia.tipo);
 
 			Escenario.Click(boton, c.OnClick);
 			Assert.True(c.PopUpDesBloquear.activeSelf);
@@ -308,7 +321,7 @@ public class ConsultasTests
 			c.Toggles.transform.GetChild(1).GetComponent<Toggle>().isOn = true;
 			Pulsar("bAceptarBloquear", c.OnClick);
 			e.Hasta(() => c.PanelBloqueado.activeSelf);
-			Assert.Equal("{\"d\":\"[]\"}", e.Get("Get_Denuncias_consulta?codUsuario=8"));
+			Assert.Empty(Denuncias(e, 8));
 
 			Pulsar("bEnviar", c.OnClick);
 			Player.RunFrames(30);

@@ -25,6 +25,9 @@ public sealed class Escenario : IDisposable
 		principal = GameObject.Find("CargaDatosPrincipal");
 	}
 
+	/// <summary>The server replacement's state, to check what a job stored.</summary>
+	public Almacen almacen { get { return (Almacen)servidor.Services.GetService(typeof(Almacen)); } }
+
 	/// <summary>A controller of "CargaDatosPrincipal".</summary>
 	public T C<T>() { return principal.GetComponent<T>(); }
 

@@ -288,10 +288,6 @@ namespace Servicio
 				return Respuesta.D(d.codigo);
 			});
 
-			// Reports, for checking: those a member made.
-			app.MapGet("/Get_Denuncias_consulta", (HttpRequest q) =>
-				Respuesta.D(denuncias.Where(d => d.codUsuario == q.QI("codUsuario")).ToList()));
-
 			app.MapGet("/Get_EgoeraUnion", (HttpRequest q) => Respuesta.D(Union(q.QI("codUsuario"), q.QI("codAmigo"))));
 
 			app.MapGet("/GetTiempoRespuesta", (HttpRequest q) => Respuesta.D(TiempoRespuesta(q.QI("codEspecialista"))));
@@ -314,9 +310,6 @@ namespace Servicio
 				logs.Add(l);
 				return Respuesta.D(l.codigo);
 			});
-
-			// The purchase log of a member, for checking.
-			app.MapGet("/Get_Log", (HttpRequest q) => Respuesta.D(logs.Where(l => l.codUsuario == q.QI("codUsuario")).ToList()));
 
 			app.MapGet("/GetDatosFacturacion", (HttpRequest q) =>
 			{

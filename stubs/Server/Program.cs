@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace Servicio
@@ -24,8 +25,9 @@ namespace Servicio
 		{
 			WebApplicationBuilder builder = WebApplication.CreateBuilder(args);
 			builder.Logging.SetMinimumLevel(LogLevel.Warning);
-			WebApplication app = builder.Build();
 			var almacen = new Almacen(System.IO.Path.Combine(AppContext.BaseDirectory, "seed.json"));
+			builder.Services.AddSingleton(almacen);
+			WebApplication app = builder.Build();
 			var turno = new SemaphoreSlim(1, 1);
 			app.Use(async (context, next) =>
 			{
