@@ -20,9 +20,10 @@ public class MiembrosTests
 		return O(contenedor).transform.Cast<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name.StartsWith("bUsuario-" + codigo + "-"));
 	}
 
-	/// <summary>Starts signed in as the member; gives the log position after the start.</summary>
+	/// <summary>Starts signed in as the member, who accepted the licence before; gives the log position after the start.</summary>
 	private static int Arrancar(Escenario e)
 	{
+		e.Get("SetVistoBienvenida?codigo=" + GameObject.Find("User_Control").GetComponent<UserData>().codigo);
 		e.Arrancar();
 		return Player.Log.Count;
 	}
@@ -44,7 +45,7 @@ public class MiembrosTests
 
 	private static void SinExcepciones(int desde)
 	{
-		Assert.Empty(Player.Log.Skip(desde).Where(l => l.StartsWith("Exception")));
+		Assert.DoesNotContain(Player.Log.Skip(desde), l => l.StartsWith("Exception"));
 	}
 
 	[Fact]
@@ -81,6 +82,9 @@ public class MiembrosTests
 			int n = Arrancar(e);
 			Filtro filtro = e.C<Filtro>();
 			O("PanelFiltro").SetActive(true);
+			var edades = O("MaxMinSlider").GetComponent<CustomUiElements.MinMaxSlider>();
+			Assert.Equal(Edad(2004, 7, 16), edades.MinimumValue);
+			Assert.Equal(Edad(1958, 3, 19), edades.MaximumValue);
 			O("IndicatorMax").GetComponent<Text>().text = "40";
 			Hijo(O("IndicatorMax"), 0, 0).GetComponent<Text>().text = "20";
 			GameObject senderismo = filtro.ContainerAfinidades.transform.Cast<Transform>().Select(t => t.gameObject).First(g => g.GetComponent<Text>().text == "Senderismo");
@@ -165,6 +169,224 @@ public class MiembrosTests
 			e.Hasta(() => !O("PanelCargando").activeSelf);
 			Assert.Equal("24 h", Texto(e.C<Consultas>().PanelConsulta, 4, 0));
 			Assert.Equal("{\"d\":\"24 h\"}", e.Get("Get_tiempo_respuesta?codUsuario=7"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void FriendRequestFromAProfileIsSeenAndAcceptedByTheOtherMember()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Abrir(e, 7);
+			GameObject agregar = Hijo(O("PanelEspecialistaAmigo"), 0, 0, 4, 2).gameObject;
+			Assert.Equal("bAgregar", agregar.name);
+			Escenario.Click(agregar, e.C<HomeEspecialistaAmigo>().OnClick);
+			e.Hasta(() => O("SolicitudEnviada").activeSelf);
+			Assert.Equal("bKendu", agregar.name);
+			Assert.Contains("Ana", e.Get("Get_solicitudes?codusuario=7"));
+			SinExcepciones(n);
+
+			n = Entrar(e, 7);
+			GameObject solicitud = O("ContainerSolicitudes").transform.GetChild(0).gameObject;
+			Assert.Equal("Ana", Texto(solicitud, 0, 0));
+			Escenario.Click(Hijo(solicitud, 1, 1).gameObject);
+			e.Hasta(() => Fila("ContainerAmistades", 1) != null, 400);
+			Assert.Contains("Ana", e.Get("Get_amigos?codUsuario=7"));
+			Assert.Equal("{\"d\":\"0\"}", e.Get("Get_cuantas_solicitudes?codUsuario=7"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void RejectedRequestLeavesNoRelation()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Transform solicitudes = O("ContainerSolicitudes").transform;
+			Assert.Equal(new[] { "Dani", "Laura" }, solicitudes.Cast<Transform>().Select(t => Texto(t.gameObject, 0, 0)).ToArray());
+			Escenario.Click(Hijo(solicitudes.gameObject, 1, 1, 0).gameObject);
+			e.Hasta(() => solicitudes.childCount == 1);
+			Player.RunFrames(20);
+			Assert.DoesNotContain("Laura", e.Get("Get_solicitudes?codusuario=1"));
+			Assert.DoesNotContain("Laura", e.Get("Get_amigos?codUsuario=1"));
+			Assert.Contains("\\\"EGOERA\\\":\\\"ezlaguna\\\"", e.Get("Get_datos_Usuario?codUsuario=1&codAmigo=9"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void FriendRemovedFromTheProfileAfterConfirmation()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Abrir(e, 8);
+			GameObject kendu = Hijo(O("PanelUsuarioAmigo"), 0, 0, 3, 0).gameObject;
+			Assert.Equal("bKendu", kendu.name);
+			Escenario.Click(kendu, e.C<HomeUsuarioAmigo>().OnClick);
+			Assert.True(O("PopUpTxikia").activeSelf);
+			Escenario.Click(O("bAceptarAmigo"), e.C<HomeUsuarioAmigo>().OnClick);
+			Player.RunFrames(20);
+			Assert.False(O("PopUpTxikia").activeSelf);
+			Assert.Equal("bAgregar", kendu.name);
+			Assert.DoesNotContain("Jon", e.Get("Get_amigos?codUsuario=1"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void FriendRemovedFromTheFriendsListAfterConfirmation()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Transform amigos = O("ContainerAmistades").transform;
+			Assert.Equal(new[] { "Bea", "Carlos", "Jon" }, amigos.Cast<Transform>().Select(t => Texto(t.gameObject, 1)).ToArray());
+			Escenario.Click(Hijo(Fila("ContainerAmistades", 3), 0).gameObject);
+			Escenario.Click(O("bCancelarAmigo"), e.C<Amigos>().OnClick);
+			Assert.Equal(3, amigos.childCount);
+			Escenario.Click(Hijo(Fila("ContainerAmistades", 3), 0).gameObject);
+			Escenario.Click(O("bAceptarAmigo"), e.C<Amigos>().OnClick);
+			e.Hasta(() => amigos.childCount == 2 && Fila("ContainerAmistades", 3) == null);
+			Player.RunFrames(20);
+			Assert.DoesNotContain("Carlos", e.Get("Get_amigos?codUsuario=1"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void UnionRequestedFromBothSidesShowsAsUnion()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			e.Get("set_amigo_union?codusuario=7&codamigo=1");
+			Abrir(e, 7);
+			GameObject union = Hijo(O("PanelEspecialistaAmigo"), 0, 0, 4, 4).gameObject;
+			Assert.Equal("bUnion", union.name);
+			Escenario.Click(union, e.C<HomeEspecialistaAmigo>().OnClick);
+			Player.RunFrames(10);
+			Assert.Contains("lagunaUnion", e.Get("lagun_egoera_Union?codUsuario=1&codAmigo=7"));
+
+			Escenario.Click(O("bUsuarios"), e.C<HomeUsuario>().OnClick);
+			e.Hasta(() => Fila("ContainerUsuarios", 7)?.name.EndsWith("-lagunaUnion") == true);
+			Abrir(e, 7);
+			Assert.Equal("bKenduUnion", union.name);
+			Assert.True(Hijo(O("PanelEspecialistaAmigo"), 0, 0, 3, 2).gameObject.activeSelf);
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void UnionCandidatesShowCompatibilityAndDiscardShowsTheNext()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			GameObject uno = O("PanelUnion"), dos = O("PanelUnion2");
+			Assert.Equal("Nerea", Texto(uno, 0, 3, 1, 1));
+			Assert.Equal("Compartís 3 de 3 afinidades: Meditación, Senderismo, Música.", Hijo(uno, 0, 3, 1, 2).GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal(Edad(1992, 1, 30) + " años", Texto(uno, 0, 2, 0, 2));
+			Assert.Equal(1f, Hijo(uno, 0, 2, 1).GetComponent<Image>().fillAmount);
+			Assert.Equal("Jon", Texto(dos, 0, 3, 1, 1));
+
+			Escenario.Click(O("bDescartar"), e.C<UnionAlmica>().OnClick);
+			e.Hasta(() => Texto(uno, 0, 3, 1, 1) == "Bea");
+			Assert.Equal(1, O("scrolWiew").GetComponent<ScrollSnapRect>()._currentPage);
+			Assert.Equal("Jon", Texto(dos, 0, 3, 1, 1));
+			Assert.StartsWith("{\"d\":\"[{\\\"codigo\\\":8,", e.Get("Get_Union_Datos?codUsuario=1&idioma=1"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void ProfileUnionPanelShowsCompatibilityAndAgeAndCompletesTheUnion()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Abrir(e, 9);
+			Escenario.Click(Hijo(O("PanelUsuarioAmigo"), 0, 1).gameObject, e.C<HomeUsuarioAmigo>().OnClick);
+			e.Hasta(() => O("PanelGeneral").transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 3 && !O("PanelCargando").activeSelf);
+			GameObject union = O("PanelUnion");
+			Assert.Equal("Laura", Texto(union, 0, 3, 1, 1));
+			Assert.Equal("Compartís 2 de 4 afinidades: Meditación, Senderismo.", Hijo(union, 0, 3, 1, 2).GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal(Edad(2001, 6, 21) + " años", Texto(union, 0, 2, 0, 2));
+
+			GameObject pedir = Hijo(union, 0, 3, 1, 4).gameObject;
+			pedir.name = "bSolicitudUnion";
+			Escenario.Click(pedir, e.C<HomeUsuarioAmigo>().OnClick);
+			Player.RunFrames(10);
+			Assert.Contains("lagunaUnion", e.Get("lagun_egoera_Union?codUsuario=1&codAmigo=9"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void RatingASpecialistInsertsThenUpdatesAndTheAverageFollows()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Abrir(e, 7);
+			for (int i = 0; i < 5; i++) O("Estrellas").transform.GetChild(i).name = "bEstrella-" + i;
+			Estrella(e, 3);
+			Assert.Equal("{\"d\":\"8\"}", e.Get("Get_Puntos_Especialista_ByUser?codEspecialista=7&codUsuario=1"));
+			Assert.Equal("8.7", O("Media").GetComponent<Text>().text);
+			Assert.Equal("3", O("ZenbatPuntu").GetComponent<Text>().text);
+			Assert.Equal(new[] { 255, 255, 255, 255, 100 }, Brillo());
+
+			Estrella(e, 1);
+			Assert.Equal("{\"d\":\"4\"}", e.Get("Get_Puntos_Especialista_ByUser?codEspecialista=7&codUsuario=1"));
+			Assert.Equal("7.3", O("Media").GetComponent<Text>().text);
+			Assert.Equal("3", O("ZenbatPuntu").GetComponent<Text>().text);
+			Assert.Equal(new[] { 255, 255, 100, 100, 100 }, Brillo());
+			SinExcepciones(n);
+		}
+	}
+
+	private static int[] Brillo()
+	{
+		return O("Estrellas").transform.Cast<Transform>().Select(t => (int)Math.Round(t.GetComponent<Image>().color.a * 255)).ToArray();
+	}
+
+	private static void Estrella(Escenario e, int i)
+	{
+		string media = O("Media").GetComponent<Text>().text;
+		Escenario.Click(O("Estrellas").transform.GetChild(i).gameObject, e.C<HomeEspecialistaAmigo>().OnClick);
+		e.Hasta(() => O("Media").GetComponent<Text>().text != media);
+	}
+
+	[Fact]
+	public void MyProfileShowsThePendingRequests()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			GameObject insignia = Hijo(O("PanelHomeUsuario"), 0, 0, 3, 0, 0, 0).gameObject;
+			Assert.True(insignia.activeSelf);
+			Assert.Equal("2", Texto(insignia, 0));
+			e.Get("set_amigo?codusuario=10&codamigo=1");
+			e.Hasta(() => Texto(insignia, 0) == "3", 400);
+			Assert.Equal("{\"d\":\"3\"}", e.Get("Get_cuantas_solicitudes?codUsuario=1"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void SpecialistWithoutRatingsStillOpens()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Abrir(e, 12);
+			Assert.Equal("Óscar", Texto(O("PanelEspecialistaAmigo"), 0, 0, 2));
+			Assert.Equal("0", O("Media").GetComponent<Text>().text);
+			Assert.Equal("0", O("ZenbatPuntu").GetComponent<Text>().text);
+			Assert.False(Hijo(O("PanelEspecialistaAmigo"), 3, 0, 1, 0).gameObject.activeSelf);
 			SinExcepciones(n);
 		}
 	}
