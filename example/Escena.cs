@@ -81,8 +81,8 @@ public static class Escena
 		principal.AddComponent<Principal>();
 		principal.AddComponent<HomeUsuario>();
 		principal.AddComponent<DatosUsuario>();
-		HomeUsuarioAmigo usuarioAmigo = principal.AddComponent<HomeUsuarioAmigo>();
-		HomeEspecialistaAmigo especialistaAmigo = principal.AddComponent<HomeEspecialistaAmigo>();
+		principal.AddComponent<HomeUsuarioAmigo>();
+		principal.AddComponent<HomeEspecialistaAmigo>();
 		UTNotifications.Chats chats = principal.AddComponent<UTNotifications.Chats>();
 		principal.AddComponent<HomePrivolor>();
 		principal.AddComponent<Afinidades>();
@@ -102,8 +102,7 @@ public static class Escena
 		consultas.ContainerLista = new GameObject("ContainerLista");
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
 		filtro.ContainerAfinidades = new GameObject("ContainerAfinidades");
-		usuarioAmigo.ContainerComentarios = new GameObject("ContainerComentarios");
-		especialistaAmigo.ContainerComentarios = new GameObject("ContainerComentarios");
+		EscenaMuro.Montar(principal);
 		principal.SetActive(true);
 		return user;
 	}
