@@ -122,22 +122,39 @@ public class MiembrosTests
 	}
 
 	[Fact]
-	public void MemberProfileShowsTownAgeMatchAndRelations()
+	public void MemberProfileShowsTownAgeMatchRelationsAndPosts()
 	{
 		using (var e = new Escenario(1))
 		{
 			int n = Arrancar(e);
-			Abrir(e, 11);
+			Abrir(e, 3);
 			GameObject perfil = O("PanelUsuarioAmigo");
 			Assert.True(perfil.activeSelf);
-			Assert.Equal("Nerea", Texto(perfil, 0, 0, 1));
-			Assert.Equal("Barakaldo", Texto(perfil, 0, 0, 0, 0));
-			Assert.Equal(Edad(1992, 1, 30) + " años", Texto(perfil, 0, 0, 0, 2));
-			Assert.Equal(1f, Hijo(perfil, 0, 1).GetComponent<Image>().fillAmount);
+			Assert.Equal("Carlos", Texto(perfil, 0, 0, 1));
+			Assert.Equal("Vitoria-Gasteiz", Texto(perfil, 0, 0, 0, 0));
+			Assert.Equal(Edad(1975, 7, 20) + " años", Texto(perfil, 0, 0, 0, 2));
+			Assert.Equal(0.25f, Hijo(perfil, 0, 1).GetComponent<Image>().fillAmount);
 			Assert.Equal("bKendu", Hijo(perfil, 0, 0, 3, 0).name);
-			Assert.Contains("\"porcentaje\\\":100", e.Get("Get_datos_Usuario?codUsuario=1&codAmigo=11"));
+			Assert.True(Hijo(perfil, 0, 0, 2, 2).gameObject.activeSelf);
+			Assert.Contains("\"porcentaje\\\":25", e.Get("Get_datos_Usuario?codUsuario=1&codAmigo=3"));
+			e.Hasta(() => Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios).Length == 2);
+			Assert.Contains("Ensayo con la banda esta tarde.", Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios));
+
+			Abrir(e, 10);
+			Assert.Equal("Mikel", Texto(perfil, 0, 0, 1));
+			Assert.Equal(0.33f, Hijo(perfil, 0, 1).GetComponent<Image>().fillAmount);
+			Assert.Equal("bAgregar", Hijo(perfil, 0, 0, 3, 0).name);
+			Assert.False(Hijo(perfil, 0, 0, 2, 2).gameObject.activeSelf);
+			Player.RunFrames(20);
+			Assert.Empty(Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios));
 			SinExcepciones(n);
 		}
+	}
+
+	/// <summary>The texts of the posts listed in a profile's container.</summary>
+	private static string[] Publicaciones(GameObject contenedor)
+	{
+		return contenedor.transform.Cast<Transform>().Select(t => t.GetComponentsInChildren<TextMeshProUGUI>(true).First().text).ToArray();
 	}
 
 	private static int Edad(int y, int m, int d)
@@ -147,7 +164,7 @@ public class MiembrosTests
 	}
 
 	[Fact]
-	public void SpecialistProfileShowsRatingsTopicsOnlineServiceAndResponseTime()
+	public void SpecialistProfileShowsRatingsTopicsOnlineServiceResponseTimeAndPosts()
 	{
 		using (var e = new Escenario(1))
 		{
@@ -169,6 +186,13 @@ public class MiembrosTests
 			e.Hasta(() => !O("PanelCargando").activeSelf);
 			Assert.Equal("24 h", Texto(e.C<Consultas>().PanelConsulta, 4, 0));
 			Assert.Equal("{\"d\":\"24 h\"}", e.Get("Get_tiempo_respuesta?codUsuario=7"));
+
+			Abrir(e, 2);
+			Assert.Equal("Bea", Texto(perfil, 0, 0, 2));
+			Assert.Equal("6", O("Media").GetComponent<Text>().text);
+			Assert.False(Hijo(perfil, 3, 0, 1, 0).gameObject.activeSelf);
+			e.Hasta(() => Publicaciones(e.C<HomeEspecialistaAmigo>().ContainerComentarios).Length == 2);
+			Assert.Contains("Luna llena esta noche: buen momento para meditar.", Publicaciones(e.C<HomeEspecialistaAmigo>().ContainerComentarios));
 			SinExcepciones(n);
 		}
 	}
@@ -298,6 +322,21 @@ public class MiembrosTests
 			Assert.Equal(1, O("scrolWiew").GetComponent<ScrollSnapRect>()._currentPage);
 			Assert.Equal("Jon", Texto(dos, 0, 3, 1, 1));
 			Assert.StartsWith("{\"d\":\"[{\\\"codigo\\\":8,", e.Get("Get_Union_Datos?codUsuario=1&idioma=1"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void UnionCandidatesStartOverWhenAllButOneAreDiscarded()
+	{
+		using (var e = new Escenario(1))
+		{
+			foreach (int codigo in new[] { 2, 3, 4, 7, 8, 9, 10, 12, 13, 15, 16, 17, 19 }) e.Get("Descartar_Union?codUsuario=1&codAmigo=" + codigo);
+			Assert.Single(e.Get("Get_Union_Datos?codUsuario=1&idioma=1").Split("\\\"codigo\\\"").Skip(1));
+			int n = Arrancar(e);
+			Assert.Equal("Nerea", Texto(O("PanelUnion"), 0, 3, 1, 1));
+			Assert.Equal("Nerea", Texto(O("PanelUnion2"), 0, 3, 1, 1));
+			Assert.Equal(14, e.Get("Get_Union_Datos?codUsuario=1&idioma=1").Split("\\\"codigo\\\"").Length - 1);
 			SinExcepciones(n);
 		}
 	}
