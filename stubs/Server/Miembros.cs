@@ -314,13 +314,11 @@ namespace Servicio
 			return f == null ? string.Empty : Respuesta.Fecha(new DateTime(f.Value.Year, f.Value.Month, f.Value.Day, 12, 0, 0, DateTimeKind.Utc));
 		}
 
-		/// <summary>The natal path: the digits of the birth date added up until one digit is left.</summary>
+		/// <summary>The birth path: the digits of the birth date added up until one digit is left (11, 22 and 33 stay).</summary>
 		private static int SenderoNatal(string fecha)
 		{
-			DateTime? f = Nacimiento(fecha);
-			if (f == null) return 0;
-			int n = f.Value.ToString("ddMMyyyy", CultureInfo.InvariantCulture).Sum(c => c - '0');
-			while (n > 9) n = n.ToString().Sum(c => c - '0');
+			int n = fecha.Where(char.IsDigit).Sum(c => c - '0');
+			while (n > 9 && n != 11 && n != 22 && n != 33) n = n.ToString().Sum(c => c - '0');
 			return n;
 		}
 
