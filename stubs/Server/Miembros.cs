@@ -94,7 +94,7 @@ namespace Servicio
 				return new Ficha
 				{
 					codigo = u.codigo, nombre = u.nombre, ubicacion = u.ubicacion, fechaNacimiento = fecha, fechanacimiento = fecha, roleCod = u.roleCod,
-					avatar = u.avatar, fondo = u.fondo, porcentaje = Porcentaje(yo, u), senderoNatal = SenderoNatal(u.fechaNacimiento),
+					avatar = u.avatar, fondo = u.fondo, porcentaje = Porcentaje(yo, u), senderoNatal = RutasPerfil.SenderoNatal(u.fechaNacimiento),
 					compatibilidad = Compatibilidad(yo, u, idioma), pueblo = u.pueblo, estado = u.estado,
 					EGOERA = Egoera(yo.codigo, u.codigo), EGOERAUNION = EgoeraUnion(yo.codigo, u.codigo)
 				};
@@ -119,7 +119,7 @@ namespace Servicio
 				if (max != null) lista = lista.Where(u => Nacimiento(u.fechaNacimiento) is DateTime f && f <= max);
 				if (min != null) lista = lista.Where(u => Nacimiento(u.fechaNacimiento) is DateTime f && f >= min);
 				foreach (string lugar in new[] { q.Q("pueblo"), q.Q("provincia"), q.Q("estado") }.Select(l => Comparar(l.Trim())).Where(l => l != string.Empty))
-					lista = lista.Where(u => u.ubicacion.Split(',').Concat(new[] { u.pueblo, u.estado }).Any(p => Comparar(p.Trim()) == lugar)).ToList();
+					lista = lista.Where(u => u.ubicacion.Split(',').Concat(new[] { u.pueblo, u.provincia, u.estado }).Any(p => Comparar(p.Trim()) == lugar)).ToList();
 				int rol = q.Q("rolecod") == string.Empty ? -1 : q.QI("rolecod");
 				if (rol == 1 || rol == 2) lista = lista.Where(u => u.roleCod == rol);
 				if (q.Q("bloqueado") == "1") lista = lista.Where(u => Bloquea(yo, u.codigo));
@@ -304,14 +304,6 @@ namespace Servicio
 		{
 			DateTime? f = Nacimiento(fecha);
 			return f == null ? string.Empty : Respuesta.Fecha(new DateTime(f.Value.Year, f.Value.Month, f.Value.Day, 12, 0, 0, DateTimeKind.Utc));
-		}
-
-		/// <summary>The birth path: the digits of the birth date added up until one digit is left (11, 22 and 33 stay).</summary>
-		private static int SenderoNatal(string fecha)
-		{
-			int n = fecha.Where(char.IsDigit).Sum(c => c - '0');
-			while (n > 9 && n != 11 && n != 22 && n != 33) n = n.ToString().Sum(c => c - '0');
-			return n;
 		}
 
 		/// <summary>Lower case without accents, for matching what is typed.</summary>
