@@ -69,9 +69,30 @@ public static class Escena
 		FiltroAgenda filtroAgenda = agenda.transform.GetChild(3).gameObject.AddComponent<FiltroAgenda>();
 		eventos.dropD = new GameObject("dropD").AddComponent<Dropdown>();
 		filtroAgenda.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		// The event form and the agenda filter each hold their own interest list, town field and suggestion panel.
+		eventos.ContainerAfinidades = new GameObject("ContainerAfinidades");
+		filtroAgenda.containerAfinidades = new GameObject("containerAfinidades");
+		eventos.ciudad = new GameObject("ciudad");
+		filtroAgenda.ciudad = new GameObject("ciudad");
+		eventos.PanelBusqueda = new GameObject("PanelBusqueda");
+		filtroAgenda.PanelBusqueda = new GameObject("PanelBusqueda");
+		eventos.PanelBusqueda.SetActive(false);
+		filtroAgenda.PanelBusqueda.SetActive(false);
+		// The form's day cell: a selection marker and the day's label; its delete button; its message panel: the four messages.
+		UnityEngine.Scene.Object("botonBorrar").transform.GetChild(0).GetChild(0).name = "bBorrarEvento";
+		UnityEngine.Scene.Object("_itemCE").transform.GetChild(0).gameObject.SetActive(false);
+		UnityEngine.Scene.Object("_itemCE").transform.GetChild(1).gameObject.AddComponent<Text>();
+		string[] mensajes = { "Rellena el título, la descripción y la fecha.", "La hora de fin es anterior a la de inicio.", "Evento guardado.", "No se ha podido guardar el evento." };
+		for (int i = 0; i < mensajes.Length; i++)
+			UnityEngine.Scene.Object("panelMensaje").transform.GetChild(1).GetChild(i).gameObject.AddComponent<Text>().text = mensajes[i];
+		// Page 1 of the paged view holds its three parts (the main bar checks its last one when leaving the agenda).
+		UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetChild(2);
+		// The agenda's button bar holds eleven buttons; the form, the detail and the filter start hidden behind the calendar.
+		agenda.transform.GetChild(4).GetChild(10);
 		// The hidden agenda's scripts hold their scene references from the start, as the scene keeps them.
 		agenda.SetActive(true);
 		agenda.SetActive(false);
+		for (int i = 1; i <= 3; i++) agenda.transform.GetChild(i).gameObject.SetActive(false);
 
 		// The two union cards sit in the content of their two-page scroll view, three levels down.
 		Transform contenidoUnion = UnityEngine.Scene.Object("scrolWiew").transform.GetChild(0).GetChild(0);
@@ -98,12 +119,24 @@ public static class Escena
 		principal.AddComponent<Comentarios>();
 		principal.AddComponent<DatosServicioOnline>();
 		Consultas consultas = principal.AddComponent<Consultas>();
-		principal.AddComponent<MyIAPManager>();
+		MyIAPManager iap = principal.AddComponent<MyIAPManager>();
 		principal.AddComponent<Informacion>();
 		principal.AddComponent<IAPDemo>();
 		chats.ContainerLista = new GameObject("ContainerLista");
 		consultas.ContainerLista = new GameObject("ContainerLista");
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		// The consultation panels are pages of the main snap scroll (the token popup goes beside them); the
+		// message field is the consultation panel's input.
+		Transform paginaConsultas = UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1);
+		UnityEngine.Scene.Object("PanelConsultasUsu").transform.SetParent(paginaConsultas, false);
+		UnityEngine.Scene.Object("PanelConsultasEsp").transform.SetParent(paginaConsultas, false);
+		consultas.mezuBerria = UnityEngine.Scene.Object("PanelConsulta").transform.GetChild(2).GetChild(0).gameObject.AddComponent<InputField>();
+		// A prefab with a script is an asset out of the scene: it sits under an inactive holder, so only its copies wake.
+		var prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		iap.compraCallback = new GameObject("compraCallback");
+		iap.compraCallback.transform.SetParent(prefabs.transform, false);
+		iap.compraCallback.AddComponent<ComprasCallback>();
 		configuracion.filtroAgenda = filtroAgenda;
 		filtro.ContainerAfinidades = new GameObject("ContainerAfinidades");
 		EscenaMuro.Montar(principal);
