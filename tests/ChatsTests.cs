@@ -8,6 +8,7 @@ using DorleRen.FileBrowser;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Servicio;
 using UTNotifications;
 using Xunit;
 
@@ -297,8 +298,9 @@ public class ChatsTests : IDisposable
 			Pulsar(chats, "bAceptarBloquear");
 			e.Hasta(() => chats.PanelBloqueado.activeSelf);
 			Assert.Contains("True", e.Get("Comprobar_Usuario?codUsuario=1&codAmigo=3"));
-			// Only the first block filed a report, so the next one gets code 2.
-			Assert.Equal("{\"d\":2}", e.Get("Insert_Denuncia?codUsuario=2&codAmigo=3&motivo=x&tipo=1&codConversacion=0"));
+			// Only the first block filed a report.
+			RutasChats.Denuncia denuncia = e.almacen.Tabla<RutasChats.Denuncia>("denuncias").Single();
+			Assert.Equal((1, 3, 1, "1", "Mensajes molestos"), (denuncia.codUsuario, denuncia.codAmigo, denuncia.codConversacion, denuncia.tipo, denuncia.motivo));
 		}
 	}
 
