@@ -23,9 +23,23 @@ public class InicioTests
 		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
-			string[] pantalla = Escenario.Pantalla();
-			Assert.Contains("Ana", pantalla);
 			Assert.False(Escenario.O("PanelCargando").activeSelf);
+			Assert.Contains("Ana", Escenario.Pantalla());
+
+			var muro = e.almacen.Tabla<RutasMuro.Comentario>("comentarios");
+			string[] organizacion = e.C<HomePrivolor>().ContainerComentarios.GetComponentsInChildren<Transform>(true)
+				.Where(t => t.name.StartsWith("Comentario-")).Select(t => t.name).ToArray();
+			Assert.Equal(muro.Where(c => c.privolor).OrderByDescending(c => c.codigo).Take(10).Select(c => "Comentario-" + c.codigo), organizacion);
+
+			GameObject mios = e.C<HomeUsuario>().ContainerComentarios;
+			Assert.Equal(muro.Count(c => c.codUsuario == 1), mios.transform.childCount);
+			Assert.Equal(mios.transform.childCount, mios.transform.Cast<Transform>().Select(t => t.name).Distinct().Count());
+
+			Assert.Equal(12, e.C<Usuarios>().ContainerUsuarios.transform.childCount);
+			Assert.True(e.C<UTNotifications.Chats>().ContainerLista.transform.childCount > 0);
+			Assert.True(e.C<Consultas>().ContainerListaEsp.transform.childCount > 0);
+			Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, "ana.jpg")));
+			Assert.DoesNotContain(Player.Log, l => l.StartsWith("Exception"));
 		}
 	}
 
