@@ -1,3 +1,4 @@
+// Part of the replacement of the app's web service: the affinities (interests) endpoints.
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;

@@ -1,3 +1,4 @@
+// Part of the replacement of the app's web service: the agenda's event endpoints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,4 @@
+// Part of the replacement of the app's web service: its in-memory state, loaded from seed.json.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,3 +1,4 @@
+// Part of the replacement of the app's web service: stored files, served under /idcontent.
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 

@@ -1,3 +1,4 @@
+// Part of the replacement of the app's web service: the sign-in stand-in and the welcome endpoints.
 using System.Globalization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;

@@ -1,3 +1,4 @@
+// Replacement of the two Google Places calls, answered from the seed's places.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,4 @@
+// Part of the replacement of the app's web service: members, friendships, union and ratings endpoints.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,4 @@
+// Part of the replacement of the app's web service: the wall's post, reply and like endpoints.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,4 @@
+// Part of the replacement of the app's web service: my profile, settings, language and information endpoints.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,4 @@
+// Part of the replacement of the app's web service: the reply form of its script service.
 using System;
 using System.Collections;
 using System.Text.Encodings.Web;
