@@ -29,7 +29,7 @@ public class InicioTests
 			var muro = e.almacen.Tabla<RutasMuro.Comentario>("comentarios");
 			string[] organizacion = e.C<HomePrivolor>().ContainerComentarios.GetComponentsInChildren<Transform>(true)
 				.Where(t => t.name.StartsWith("Comentario-")).Select(t => t.name).ToArray();
-			Assert.Equal(muro.Where(c => c.privolor).OrderByDescending(c => c.codigo).Take(10).Select(c => "Comentario-" + c.codigo), organizacion);
+			Assert.Equal(muro.Where(c => c.organizacion).OrderByDescending(c => c.codigo).Take(10).Select(c => "Comentario-" + c.codigo), organizacion);
 
 			GameObject mios = e.C<HomeUsuario>().ContainerComentarios;
 			Assert.Equal(muro.Count(c => c.codUsuario == 1), mios.transform.childCount);

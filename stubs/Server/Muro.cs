@@ -10,7 +10,7 @@ namespace Servicio
 	/// <summary>Endpoints of the wall: posts, replies and likes.</summary>
 	public static class RutasMuro
 	{
-		/// <summary>A post; privolor marks the organisation feed's posts. megusta holds the members who like it.</summary>
+		/// <summary>A post; organizacion marks the organisation feed's posts. megusta holds the members who like it.</summary>
 		public class Comentario
 		{
 			public int codigo;
@@ -18,7 +18,7 @@ namespace Servicio
 			public string texto = string.Empty;
 			public string imagen = string.Empty;
 			public string link = string.Empty;
-			public bool privolor;
+			public bool organizacion;
 			public List<int> megusta = new List<int>();
 		}
 
@@ -46,14 +46,14 @@ namespace Servicio
 					{
 						Codigo = c.codigo, c.codUsuario, Comentario = c.texto, MeGustas = c.megusta.Count,
 						Respuestas = Respuestas().Count(r => r.codComentario == c.codigo), Imagen = c.imagen, Link = c.link,
-						nikMegusta = c.megusta.Contains(yo) ? 1 : 0, c.privolor, autor.nombre, autor.avatar,
+						nikMegusta = c.megusta.Contains(yo) ? 1 : 0, privolor = c.organizacion, autor.nombre, autor.avatar,
 						EGOERA = Egoera(almacen, yo, c.codUsuario), EGOERAUNION = EgoeraUnion(almacen, yo, c.codUsuario), rolecod = autor.roleCod
 					};
 				}).ToList();
 			}
 
 			app.MapGet("/Get_comentarios_privolor", (HttpRequest q) =>
-				Respuesta.D(Lista(Comentarios().Where(c => c.privolor), q.QI("codUsuario"))));
+				Respuesta.D(Lista(Comentarios().Where(c => c.organizacion), q.QI("codUsuario"))));
 
 			app.MapGet("/Get_comentarios_todos", (HttpRequest q) =>
 				Respuesta.D(Lista(Comentarios(), q.QI("codUsuario"))));
@@ -80,11 +80,11 @@ namespace Servicio
 			app.MapGet("/Insert_Comentario", (HttpRequest q) =>
 			{
 				if (almacen.Usuario(q.QI("codUsuario")) == null || q.Q("texto").Trim() == string.Empty) return Respuesta.D("-1");
-				bool.TryParse(q.Q("privolor"), out bool privolor);
+				bool.TryParse(q.Q("privolor"), out bool deOrganizacion);
 				var c = new Comentario
 				{
 					codigo = Almacen.Siguiente(Comentarios(), x => x.codigo), codUsuario = q.QI("codUsuario"),
-					texto = q.Q("texto"), imagen = q.Q("imagen"), link = q.Q("link"), privolor = privolor
+					texto = q.Q("texto"), imagen = q.Q("imagen"), link = q.Q("link"), organizacion = deOrganizacion
 				};
 				Comentarios().Add(c);
 				return Respuesta.D(c.codigo.ToString());
