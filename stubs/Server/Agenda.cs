@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
@@ -37,20 +36,20 @@ namespace Servicio
 				if (!Dia(q.Q("fechaini"), out DateTime desde) || !Dia(q.Q("fechafin"), out DateTime hasta))
 					return Respuesta.D(new List<object>());
 				int codUsuario = q.QI("codUsuario");
-				string nombre = Comparar(q.Q("nombre").Trim());
-				string ubicacion = Comparar(q.Q("ubicacion").Trim());
+				string nombre = Lugares.Comparar(q.Q("nombre").Trim());
+				string ubicacion = Lugares.Comparar(q.Q("ubicacion").Trim());
 				List<int> afinidades = Codigos(q.Q("afinidades"));
 				int logueado = q.QI("codLogueado");
 				IEnumerable<Evento> eventos = Eventos().Where(e => e.fecha.Date >= desde && e.fecha.Date <= hasta && (codUsuario == 0 || e.codUsuario == codUsuario));
 				if (nombre != string.Empty)
-					eventos = eventos.Where(e => Comparar(e.titulo).Contains(nombre) || Comparar(Nombre(almacen.Usuario(e.codUsuario))).Contains(nombre));
+					eventos = eventos.Where(e => Lugares.Comparar(e.titulo).Contains(nombre) || Lugares.Comparar(Nombre(almacen.Usuario(e.codUsuario))).Contains(nombre));
 				if (q.Q("amigos") == "si")
 					eventos = eventos.Where(e => almacen.Relaciones.Any(r => r.estado == "amigo"
 						&& ((r.usuario == logueado && r.amigo == e.codUsuario) || (r.amigo == logueado && r.usuario == e.codUsuario))));
 				if (afinidades.Count > 0)
 					eventos = eventos.Where(e => e.afinidades.Any(afinidades.Contains));
 				if (ubicacion != string.Empty)
-					eventos = eventos.Where(e => Comparar(e.ubicacion) == ubicacion);
+					eventos = eventos.Where(e => Lugares.Comparar(e.ubicacion) == ubicacion);
 				return Respuesta.D(eventos.OrderBy(e => e.fecha).ThenBy(e => e.inicio).Select(e => new
 				{
 					codigo = e.codigo.ToString(), e.titulo,
@@ -142,13 +141,6 @@ namespace Servicio
 		private static string Nombre(Usuario u)
 		{
 			return u == null ? string.Empty : (u.nombre + " " + u.apellidos).Trim();
-		}
-
-		/// <summary>Lower case without accents.</summary>
-		private static string Comparar(string s)
-		{
-			string d = s.Normalize(NormalizationForm.FormD);
-			return new string(d.Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).ToLowerInvariant();
 		}
 	}
 }

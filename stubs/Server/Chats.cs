@@ -65,12 +65,6 @@ namespace Servicio
 				return conversaciones.FirstOrDefault(c => (c.usuario == a && c.amigo == b) || (c.usuario == b && c.amigo == a));
 			}
 			IEnumerable<Mensaje> De(int conversacion) { return mensajes.Where(m => m.codConversacion == conversacion); }
-			bool Amigos(int a, int b)
-			{
-				return almacen.Relaciones.Any(r => r.estado == "amigo" && ((r.usuario == a && r.amigo == b) || (r.usuario == b && r.amigo == a)));
-			}
-			List<RutasMiembros.Union> uniones = almacen.Tabla<RutasMiembros.Union>("uniones");
-			bool PideUnion(int de, int a) { return uniones.Any(x => x.usuario == de && x.amigo == a); }
 			string Nombre(Usuario u) { return u == null ? string.Empty : (u.nombre + " " + u.apellidos).Trim(); }
 
 			// One row a conversation of the member, the latest first; unread counts are the friend's messages
@@ -90,7 +84,7 @@ namespace Servicio
 							codAmigo = x.amigo.codigo, codConversacion = x.c.codigo, nombre = Nombre(x.amigo), x.amigo.avatar,
 							leido = sinVer == 0, ultimoMensaje = x.ultimo == null ? string.Empty : Respuesta.Fecha(x.ultimo.fecha),
 							oraingoordua = Respuesta.Fecha(ahora), x.amigo.roleCod, znbatIrakurriGabe = sinVer,
-							EGOERAUNION = PideUnion(codUsuario, x.amigo.codigo) ? (PideUnion(x.amigo.codigo, codUsuario) ? "lagunaUnion" : "eskaeraUnion") : "ezlagunaUnion"
+							EGOERAUNION = RutasMiembros.EgoeraUnion(almacen, codUsuario, x.amigo.codigo)
 						};
 					}).ToList();
 			}
@@ -208,8 +202,7 @@ namespace Servicio
 			{
 				int a = q.QI("codUsuario"), b = q.QI("codAmigo");
 				if (almacen.Bloqueos.Any(x => x.usuario == a && x.bloqueado == b)) return Respuesta.D("True");
-				bool pedida = almacen.Relaciones.Any(r => r.estado == "solicitud" && r.usuario == a && r.amigo == b);
-				return Respuesta.D(Amigos(a, b) || pedida ? "False" : "ezlaguna");
+				return Respuesta.D(RutasMiembros.Amigos(almacen, a, b) || RutasMiembros.Solicitud(almacen, a, b) ? "False" : "ezlaguna");
 			});
 
 			app.MapGet("/Bloquear_Usuario", (HttpRequest q) =>

@@ -101,16 +101,15 @@ namespace Servicio
 			IEnumerable<Mensaje> DeConsulta(int codigo) { return mensajes.Where(m => m.codConsulta == codigo).OrderBy(m => m.fecha).ThenBy(m => m.codigo); }
 			int SinVer(Consulta c, int yo) { return mensajes.Count(m => m.codConsulta == c.codigo && m.codAmigo == yo && !m.visto); }
 
-			// The union state of yo with otro: lagunaUnion (both asked), eskaeraUnion (yo asked), blokeatua; nothing else.
-			string Union(int yo, int otro)
+			// The union state of yo with otro as the lists write it, blokeatua when either blocked the other;
+			// Union leaves out ezlagunaUnion, as Get_EgoeraUnion answers.
+			string UnionLista(int yo, int otro)
 			{
-				List<RutasMiembros.Union> uniones = almacen.Tabla<RutasMiembros.Union>("uniones");
-				bool Pide(int de, int a) { return uniones.Any(x => x.usuario == de && x.amigo == a); }
 				if (almacen.Bloqueos.Any(x => (x.usuario == yo && x.bloqueado == otro) || (x.usuario == otro && x.bloqueado == yo))) return "blokeatua";
-				return Pide(yo, otro) ? (Pide(otro, yo) ? "lagunaUnion" : "eskaeraUnion") : string.Empty;
+				return RutasMiembros.EgoeraUnion(almacen, yo, otro);
 			}
 
-			string UnionLista(int yo, int otro) { string u = Union(yo, otro); return u == string.Empty ? "ezlagunaUnion" : u; }
+			string Union(int yo, int otro) { string u = UnionLista(yo, otro); return u == "ezlagunaUnion" ? string.Empty : u; }
 
 			// The specialist's mean reply time, from a client's first unanswered message to the specialist's answer;
 			// before any answer, the time the specialist states.
@@ -175,8 +174,8 @@ namespace Servicio
 			app.MapGet("/Get_Lista_Consultas_Filtro", (HttpRequest q) =>
 			{
 				int yo = q.QI("codUsuario");
-				string nombre = Comparar(q.Q("nombre").Trim());
-				bool Coincide(Usuario u) { return u != null && Comparar(u.nombre + " " + u.apellidos).Contains(nombre); }
+				string nombre = Lugares.Comparar(q.Q("nombre").Trim());
+				bool Coincide(Usuario u) { return u != null && Lugares.Comparar(u.nombre + " " + u.apellidos).Contains(nombre); }
 				Usuario usuario = almacen.Usuario(yo);
 				if (usuario == null) return Respuesta.D(new List<object>());
 				if (usuario.roleCod == 2)
@@ -369,13 +368,6 @@ namespace Servicio
 		private static List<int> Codigos(string lista)
 		{
 			return lista.Split(',').Select(s => int.TryParse(s.Trim(), out int n) ? n : 0).Where(n => n > 0).ToList();
-		}
-
-		/// <summary>Lower case without accents, for matching what is typed.</summary>
-		private static string Comparar(string s)
-		{
-			string d = s.Normalize(System.Text.NormalizationForm.FormD);
-			return new string(d.Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).ToLowerInvariant();
 		}
 	}
 }

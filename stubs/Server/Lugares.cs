@@ -48,7 +48,7 @@ namespace Servicio
 		}
 
 		/// <summary>Lower case without accents, for matching what is typed.</summary>
-		private static string Comparar(string s)
+		public static string Comparar(string s)
 		{
 			string d = s.Normalize(NormalizationForm.FormD);
 			return new string(d.Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).ToLowerInvariant();

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
@@ -61,15 +60,12 @@ namespace Servicio
 			List<Puntos> puntos = almacen.Tabla<Puntos>("puntos");
 			List<RutasAfinidades.Afinidad> afinidades = almacen.Tabla<RutasAfinidades.Afinidad>("afinidades");
 
-			bool Amigos(int a, int b) { return almacen.Relaciones.Any(r => r.estado == "amigo" && (r.usuario == a && r.amigo == b || r.usuario == b && r.amigo == a)); }
-			bool Solicitud(int de, int a) { return almacen.Relaciones.Any(r => r.estado == "solicitud" && r.usuario == de && r.amigo == a); }
+			bool Amigos(int a, int b) { return RutasMiembros.Amigos(almacen, a, b); }
+			bool Solicitud(int de, int a) { return RutasMiembros.Solicitud(almacen, de, a); }
 			bool Bloquea(int a, int b) { return almacen.Bloqueos.Any(x => x.usuario == a && x.bloqueado == b); }
-			bool PideUnion(int de, int a) { return uniones.Any(x => x.usuario == de && x.amigo == a); }
-
-			// The friend state as the scripts name it: laguna (friends), eskaera (a request either way), ezlaguna.
-			string Egoera(int yo, int otro) { return Amigos(yo, otro) ? "laguna" : Solicitud(yo, otro) || Solicitud(otro, yo) ? "eskaera" : "ezlaguna"; }
-			// The union state: lagunaUnion (both asked), eskaeraUnion (I asked), ezlagunaUnion.
-			string EgoeraUnion(int yo, int otro) { return PideUnion(yo, otro) ? (PideUnion(otro, yo) ? "lagunaUnion" : "eskaeraUnion") : "ezlagunaUnion"; }
+			bool PideUnion(int de, int a) { return RutasMiembros.PideUnion(almacen, de, a); }
+			string Egoera(int yo, int otro) { return RutasMiembros.Egoera(almacen, yo, otro); }
+			string EgoeraUnion(int yo, int otro) { return RutasMiembros.EgoeraUnion(almacen, yo, otro); }
 			// "true" when I blocked the member, "false" when a friendship or request joins us, else empty.
 			string Bloqueado(int yo, int otro) { return Bloquea(yo, otro) ? "true" : Egoera(yo, otro) != "ezlaguna" ? "false" : string.Empty; }
 
@@ -114,13 +110,13 @@ namespace Servicio
 			{
 				int yo = q.QI("codUsuario");
 				IEnumerable<Usuario> lista = Miembros(yo);
-				string nombre = Comparar(q.Q("nombre").Trim());
-				if (nombre != string.Empty) lista = lista.Where(u => Comparar(u.nombre + " " + u.apellidos).Contains(nombre));
+				string nombre = Lugares.Comparar(q.Q("nombre").Trim());
+				if (nombre != string.Empty) lista = lista.Where(u => Lugares.Comparar(u.nombre + " " + u.apellidos).Contains(nombre));
 				DateTime? max = FechaFiltro(q.Q("fechaNacimientoMax")), min = FechaFiltro(q.Q("fechaNacimientoMin"));
 				if (max != null) lista = lista.Where(u => Nacimiento(u.fechaNacimiento) is DateTime f && f <= max);
 				if (min != null) lista = lista.Where(u => Nacimiento(u.fechaNacimiento) is DateTime f && f >= min);
-				foreach (string lugar in new[] { q.Q("pueblo"), q.Q("provincia"), q.Q("estado") }.Select(l => Comparar(l.Trim())).Where(l => l != string.Empty))
-					lista = lista.Where(u => u.ubicacion.Split(',').Concat(new[] { u.pueblo, u.provincia, u.estado }).Any(p => Comparar(p.Trim()) == lugar)).ToList();
+				foreach (string lugar in new[] { q.Q("pueblo"), q.Q("provincia"), q.Q("estado") }.Select(l => Lugares.Comparar(l.Trim())).Where(l => l != string.Empty))
+					lista = lista.Where(u => u.ubicacion.Split(',').Concat(new[] { u.pueblo, u.provincia, u.estado }).Any(p => Lugares.Comparar(p.Trim()) == lugar)).ToList();
 				int rol = q.Q("rolecod") == string.Empty ? -1 : q.QI("rolecod");
 				if (rol == 1 || rol == 2) lista = lista.Where(u => u.roleCod == rol);
 				if (q.Q("bloqueado") == "1") lista = lista.Where(u => Bloquea(yo, u.codigo));
@@ -128,7 +124,7 @@ namespace Servicio
 				if (q.Q("sexo") == "1" || q.Q("sexo") == "2") lista = lista.Where(u => u.sexo == q.Q("sexo"));
 				List<int> codigos = q.Q("listCodigos").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => int.TryParse(c, out int n) ? n : 0).ToList();
 				if (codigos.Count > 0) lista = lista.Where(u => u.afinidades.Any(codigos.Contains));
-				return Respuesta.D(lista.OrderBy(u => Comparar(u.nombre)).ThenBy(u => u.codigo).Select(u => new
+				return Respuesta.D(lista.OrderBy(u => Lugares.Comparar(u.nombre)).ThenBy(u => u.codigo).Select(u => new
 				{
 					u.codigo, u.nombre, u.avatar, u.roleCod, bloqueado = Bloqueado(yo, u.codigo), EGOERA = Egoera(yo, u.codigo), EGOERAUNION = EgoeraUnion(yo, u.codigo)
 				}).ToList());
@@ -146,7 +142,7 @@ namespace Servicio
 			app.MapGet("/Get_amigos", (HttpRequest q) =>
 			{
 				int yo = q.QI("codUsuario");
-				return Respuesta.D(Miembros(yo).Where(u => Amigos(yo, u.codigo)).OrderBy(u => Comparar(u.nombre)).Select(u => Fila(yo, u, 0)).ToList());
+				return Respuesta.D(Miembros(yo).Where(u => Amigos(yo, u.codigo)).OrderBy(u => Lugares.Comparar(u.nombre)).Select(u => Fila(yo, u, 0)).ToList());
 			});
 
 			// The requests I have received; tipo 1 when that member also asked me for a union.
@@ -288,6 +284,33 @@ namespace Servicio
 				Respuesta.D(almacen.Usuario(q.QI("codUsuario"))?.servicioOnline == true ? "True" : "False"));
 		}
 
+		public static bool Amigos(Almacen almacen, int a, int b)
+		{
+			return almacen.Relaciones.Any(r => r.estado == "amigo" && (r.usuario == a && r.amigo == b || r.usuario == b && r.amigo == a));
+		}
+
+		public static bool Solicitud(Almacen almacen, int de, int a)
+		{
+			return almacen.Relaciones.Any(r => r.estado == "solicitud" && r.usuario == de && r.amigo == a);
+		}
+
+		public static bool PideUnion(Almacen almacen, int de, int a)
+		{
+			return almacen.Tabla<Union>("uniones").Any(x => x.usuario == de && x.amigo == a);
+		}
+
+		/// <summary>The friend state as the scripts name it: laguna (friends), eskaera (a request either way), ezlaguna.</summary>
+		public static string Egoera(Almacen almacen, int yo, int otro)
+		{
+			return Amigos(almacen, yo, otro) ? "laguna" : Solicitud(almacen, yo, otro) || Solicitud(almacen, otro, yo) ? "eskaera" : "ezlaguna";
+		}
+
+		/// <summary>The union state: lagunaUnion (both asked), eskaeraUnion (yo asked), ezlagunaUnion.</summary>
+		public static string EgoeraUnion(Almacen almacen, int yo, int otro)
+		{
+			return PideUnion(almacen, yo, otro) ? (PideUnion(almacen, otro, yo) ? "lagunaUnion" : "eskaeraUnion") : "ezlagunaUnion";
+		}
+
 		/// <summary>A "dd/MM/yyyy" birth date, or null.</summary>
 		private static DateTime? Nacimiento(string fecha)
 		{
@@ -305,13 +328,6 @@ namespace Servicio
 		{
 			DateTime? f = Nacimiento(fecha);
 			return f == null ? string.Empty : Respuesta.Fecha(new DateTime(f.Value.Year, f.Value.Month, f.Value.Day, 12, 0, 0, DateTimeKind.Utc));
-		}
-
-		/// <summary>Lower case without accents, for matching what is typed.</summary>
-		private static string Comparar(string s)
-		{
-			string d = s.Normalize(NormalizationForm.FormD);
-			return new string(d.Where(c => CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray()).ToLowerInvariant();
 		}
 	}
 }

@@ -47,7 +47,7 @@ namespace Servicio
 						Codigo = c.codigo, c.codUsuario, Comentario = c.texto, MeGustas = c.megusta.Count,
 						Respuestas = Respuestas().Count(r => r.codComentario == c.codigo), Imagen = c.imagen, Link = c.link,
 						nikMegusta = c.megusta.Contains(yo) ? 1 : 0, privolor = c.organizacion, autor.nombre, autor.avatar,
-						EGOERA = Egoera(almacen, yo, c.codUsuario), EGOERAUNION = EgoeraUnion(almacen, yo, c.codUsuario), rolecod = autor.roleCod
+						EGOERA = RutasMiembros.Egoera(almacen, yo, c.codUsuario), EGOERAUNION = RutasMiembros.EgoeraUnion(almacen, yo, c.codUsuario), rolecod = autor.roleCod
 					};
 				}).ToList();
 			}
@@ -71,7 +71,7 @@ namespace Servicio
 					return new
 					{
 						r.codUsuario, Respuesta = r.texto, r.codigo, autor.avatar,
-						EGOERAUNION = EgoeraUnion(almacen, yo, r.codUsuario), EGOERA = Egoera(almacen, yo, r.codUsuario), rolecod = autor.roleCod
+						EGOERAUNION = RutasMiembros.EgoeraUnion(almacen, yo, r.codUsuario), EGOERA = RutasMiembros.Egoera(almacen, yo, r.codUsuario), rolecod = autor.roleCod
 					};
 				}).ToList());
 			});
@@ -141,25 +141,6 @@ namespace Servicio
 
 			app.MapGet("/Delete_Comentario", (HttpRequest q) =>
 				Respuesta.D(Respuestas().RemoveAll(r => r.codigo == q.QI("codigo") && r.codComentario == q.QI("codComentario")) > 0));
-		}
-
-		/// <summary>
-		/// How member yo stands with member otro, in the words the profile buttons carry: laguna
-		/// (friends), eskaera (a friendship asked for, either way), ezlaguna.
-		/// </summary>
-		private static string Egoera(Almacen almacen, int yo, int otro)
-		{
-			Relacion r = almacen.Relaciones.FirstOrDefault(x => (x.usuario == yo && x.amigo == otro) || (x.usuario == otro && x.amigo == yo));
-			if (r == null) return "ezlaguna";
-			return r.estado == "amigo" ? "laguna" : "eskaera";
-		}
-
-		/// <summary>The union state from the members' union requests: lagunaUnion (both asked), eskaeraUnion (yo asked), ezlagunaUnion.</summary>
-		private static string EgoeraUnion(Almacen almacen, int yo, int otro)
-		{
-			List<RutasMiembros.Union> uniones = almacen.Tabla<RutasMiembros.Union>("uniones");
-			if (!uniones.Any(u => u.usuario == yo && u.amigo == otro)) return "ezlagunaUnion";
-			return uniones.Any(u => u.usuario == otro && u.amigo == yo) ? "lagunaUnion" : "eskaeraUnion";
 		}
 	}
 }
