@@ -38,7 +38,7 @@ namespace Servicio
 				int codUsuario = q.QI("codUsuario");
 				string nombre = Lugares.Comparar(q.Q("nombre").Trim());
 				string ubicacion = Lugares.Comparar(q.Q("ubicacion").Trim());
-				List<int> afinidades = Codigos(q.Q("afinidades"));
+				List<int> afinidades = q.QL("afinidades");
 				int logueado = q.QI("codLogueado");
 				IEnumerable<Evento> eventos = Eventos().Where(e => e.fecha.Date >= desde && e.fecha.Date <= hasta && (codUsuario == 0 || e.codUsuario == codUsuario));
 				if (nombre != string.Empty)
@@ -123,7 +123,7 @@ namespace Servicio
 			e.titulo = q.Q("titulo").Trim();
 			e.descripcion = q.Q("descripcion").Trim();
 			e.ubicacion = q.Q("ubicacion").Trim();
-			e.afinidades = Codigos(q.Q("afinidades"));
+			e.afinidades = q.QL("afinidades").Distinct().ToList();
 			return true;
 		}
 
@@ -131,11 +131,6 @@ namespace Servicio
 		private static bool Dia(string texto, out DateTime dia)
 		{
 			return DateTime.TryParseExact(texto, "yyyy-M-d", CultureInfo.InvariantCulture, DateTimeStyles.None, out dia);
-		}
-
-		private static List<int> Codigos(string texto)
-		{
-			return texto.Split(',').Select(c => int.TryParse(c.Trim(), out int n) ? n : 0).Where(n => n > 0).Distinct().ToList();
 		}
 
 		private static string Nombre(Usuario u)

@@ -1,4 +1,6 @@
 // Part of the replacement of the app's web service: stored files, served under /idcontent.
+using System.IO;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 
@@ -16,11 +18,13 @@ namespace Servicio
 					: Results.NotFound());
 		}
 
-		/// <summary>Stores an upload under a new name in the folder and gives that name.</summary>
-		public static string Guardar(Almacen almacen, string carpeta, byte[] datos, string extension)
+		/// <summary>Stores an upload (the request's raw body) under a new name in the folder and gives that name.</summary>
+		public static async Task<string> Guardar(Almacen almacen, string carpeta, HttpRequest q, string extension)
 		{
+			var datos = new MemoryStream();
+			await q.Body.CopyToAsync(datos);
 			string nombre = System.Guid.NewGuid().ToString("N") + extension;
-			almacen.archivos[carpeta + "/" + nombre] = datos;
+			almacen.archivos[carpeta + "/" + nombre] = datos.ToArray();
 			return nombre;
 		}
 	}

@@ -1,7 +1,6 @@
 // Part of the replacement of the app's web service: the chat endpoints.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -96,9 +95,7 @@ namespace Servicio
 
 			async Task<IResult> Subir(HttpRequest q, string extension)
 			{
-				var datos = new MemoryStream();
-				await q.Body.CopyToAsync(datos);
-				return Respuesta.D(Archivos.Guardar(almacen, "chat", datos.ToArray(), extension));
+				return Respuesta.D(await Archivos.Guardar(almacen, "chat", q, extension));
 			}
 
 			app.MapGet("/Get_Lista_chats", (HttpRequest q) => Respuesta.D(Filas(q.QI("codUsuario"), null)));

@@ -352,7 +352,7 @@ namespace Servicio
 				int yo = q.QI("codusuario");
 				if (almacen.Usuario(yo) == null) return Respuesta.D(-1);
 				int n = 0;
-				foreach (int codigo in Codigos(q.Q("codigos")))
+				foreach (int codigo in q.QL("codigos"))
 					if (!temas.Any(t => t.codUsuario == yo && t.codAfinidad == codigo)) { temas.Add(new Tema { codUsuario = yo, codAfinidad = codigo }); n++; }
 				return Respuesta.D(n);
 			});
@@ -360,14 +360,9 @@ namespace Servicio
 			app.MapGet("/delete_afinidades_consultas_especialista", (HttpRequest q) =>
 			{
 				int yo = q.QI("codusuario");
-				List<int> codigos = Codigos(q.Q("codigos"));
+				List<int> codigos = q.QL("codigos");
 				return Respuesta.D(temas.RemoveAll(t => t.codUsuario == yo && codigos.Contains(t.codAfinidad)));
 			});
-		}
-
-		private static List<int> Codigos(string lista)
-		{
-			return lista.Split(',').Select(s => int.TryParse(s.Trim(), out int n) ? n : 0).Where(n => n > 0).ToList();
 		}
 	}
 }

@@ -122,7 +122,7 @@ namespace Servicio
 				if (q.Q("bloqueado") == "1") lista = lista.Where(u => Bloquea(yo, u.codigo));
 				if (q.Q("bloqueado") == "0") lista = lista.Where(u => !Bloquea(yo, u.codigo));
 				if (q.Q("sexo") == "1" || q.Q("sexo") == "2") lista = lista.Where(u => u.sexo == q.Q("sexo"));
-				List<int> codigos = q.Q("listCodigos").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => int.TryParse(c, out int n) ? n : 0).ToList();
+				List<int> codigos = q.QL("listCodigos");
 				if (codigos.Count > 0) lista = lista.Where(u => u.afinidades.Any(codigos.Contains));
 				return Respuesta.D(lista.OrderBy(u => Lugares.Comparar(u.nombre)).ThenBy(u => u.codigo).Select(u => new
 				{

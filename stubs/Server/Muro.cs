@@ -1,6 +1,5 @@
 // Part of the replacement of the app's web service: the wall's post, reply and like endpoints.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -94,10 +93,8 @@ namespace Servicio
 			// view reads the same picture under comentarios/proba/.
 			app.MapPost("/SubirArchivoComentario", async (HttpRequest q) =>
 			{
-				var datos = new MemoryStream();
-				await q.Body.CopyToAsync(datos);
-				string nombre = Archivos.Guardar(almacen, "comentarios", datos.ToArray(), ".jpg");
-				almacen.archivos["comentarios/proba/" + nombre] = datos.ToArray();
+				string nombre = await Archivos.Guardar(almacen, "comentarios", q, ".jpg");
+				almacen.archivos["comentarios/proba/" + nombre] = almacen.archivos["comentarios/" + nombre];
 				return Respuesta.D(nombre);
 			});
 

@@ -1,6 +1,5 @@
 // Part of the replacement of the app's web service: my profile, settings, language and information endpoints.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -66,12 +65,7 @@ namespace Servicio
 			});
 
 			// The picture's raw bytes in the body; the reply is the stored name.
-			app.MapPost("/SubirArchivo", async (HttpRequest q) =>
-			{
-				var datos = new MemoryStream();
-				await q.Body.CopyToAsync(datos);
-				return Respuesta.D(Archivos.Guardar(almacen, "usuarios", datos.ToArray(), ".jpg"));
-			});
+			app.MapPost("/SubirArchivo", async (HttpRequest q) => Respuesta.D(await Archivos.Guardar(almacen, "usuarios", q, ".jpg")));
 
 			app.MapGet("/Update_Avatar_User", (HttpRequest q) =>
 			{
@@ -93,7 +87,7 @@ namespace Servicio
 			{
 				Usuario u = almacen.Usuario(q.QI("codusuario"));
 				if (u == null) return Respuesta.D(-1);
-				foreach (int c in Codigos(q.Q("codigos")))
+				foreach (int c in q.QL("codigos"))
 					if (!u.afinidades.Contains(c)) u.afinidades.Add(c);
 				return Respuesta.D(u.afinidades.Count);
 			});
@@ -102,7 +96,8 @@ namespace Servicio
 			{
 				Usuario u = almacen.Usuario(q.QI("codusuario"));
 				if (u == null) return Respuesta.D(-1);
-				u.afinidades.RemoveAll(c => Codigos(q.Q("codigos")).Contains(c));
+				List<int> codigos = q.QL("codigos");
+				u.afinidades.RemoveAll(codigos.Contains);
 				return Respuesta.D(u.afinidades.Count);
 			});
 
@@ -149,11 +144,6 @@ namespace Servicio
 					new { contacto = i["contacto"].GetValue<string>(), politica = i["politica"].GetValue<string>(), politica2 = i["politica2"].GetValue<string>() }
 				});
 			});
-		}
-
-		private static List<int> Codigos(string codigos)
-		{
-			return codigos.Split(',').Where(c => int.TryParse(c, out _)).Select(int.Parse).ToList();
 		}
 
 		public static int SenderoNatal(string fecha)

@@ -1,6 +1,8 @@
 // Part of the replacement of the app's web service: the reply form of its script service.
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using Microsoft.AspNetCore.Http;
@@ -48,6 +50,12 @@ namespace Servicio
 		public static int QI(this HttpRequest request, string clave)
 		{
 			return int.TryParse(request.Query[clave].ToString(), out int n) ? n : 0;
+		}
+
+		/// <summary>A comma-separated list of codes, such as the affinities the app sends.</summary>
+		public static List<int> QL(this HttpRequest request, string clave)
+		{
+			return request.Query[clave].ToString().Split(',').Select(c => int.TryParse(c.Trim(), out int n) ? n : 0).Where(n => n > 0).ToList();
 		}
 	}
 }
