@@ -16,12 +16,7 @@ public class ConsultasTests
 	private static GameObject Panel() { return Escenario.O("PanelConsulta"); }
 
 	/// <summary>A click on a scene button wired to the handler.</summary>
-	private static void Pulsar(string nombre, Action handler)
-	{
-		GameObject b = Escenario.O(nombre);
-		b.name = nombre;
-		Escenario.Click(b, handler);
-	}
+	private static void Pulsar(string nombre, Action handler) { Escenario.Click(Escenario.Boton(nombre), handler); }
 
 	/// <summary>Clicks a row or button the scripts built and waits for the consultation to be shown.</summary>
 	private static void Abrir(Escenario e, GameObject fila)

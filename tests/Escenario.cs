@@ -49,6 +49,14 @@ public sealed class Escenario : IDisposable
 		Player.RunFrames(100);
 	}
 
+	/// <summary>The scene button of that field name, named as the handler that the scene wires to it reads it.</summary>
+	public static GameObject Boton(string nombre)
+	{
+		GameObject boton = O(nombre);
+		boton.name = nombre;
+		return boton;
+	}
+
 	/// <summary>A button by name under the object, as the scripts named it.</summary>
 	public static GameObject Boton(GameObject raiz, string prefijo)
 	{

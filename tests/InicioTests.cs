@@ -10,12 +10,7 @@ public class InicioTests
 {
 	private static Bienvenida Bienvenida() { return GameObject.Find("Bienvenida").GetComponent<Bienvenida>(); }
 
-	private static void Pulsar(string boton)
-	{
-		GameObject b = Escenario.O(boton);
-		b.name = boton;
-		Escenario.Click(b, Bienvenida().OnClick);
-	}
+	private static void Pulsar(string boton) { Escenario.Click(Escenario.Boton(boton), Bienvenida().OnClick); }
 
 	[Fact]
 	public void StartShowsTheMainScreen()

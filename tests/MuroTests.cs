@@ -20,14 +20,6 @@ public class MuroTests
 
 	private static GameObject Post(Transform lista, int codigo) { return lista.Cast<Transform>().FirstOrDefault(p => p.name == "Comentario-" + codigo)?.gameObject; }
 
-	/// <summary>A button of the scene, named as its handler switches on.</summary>
-	private static GameObject Boton(string nombre)
-	{
-		GameObject boton = Escenario.O(nombre);
-		boton.name = nombre;
-		return boton;
-	}
-
 	/// <summary>A button the scripts built in the post, found by a part of its name.</summary>
 	private static GameObject En(GameObject post, string parte)
 	{
@@ -67,13 +59,13 @@ public class MuroTests
 		Escenario.Click(En(post, "bComentar"));
 		Assert.True(Escenario.O("PanelNuevaRespuesta").activeSelf);
 		Escenario.O("Respuesta").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text = texto;
-		Escenario.Click(Boton("bAceptarRespuesta"), e.C<HomeUsuario>().OnClick);
+		Escenario.Click(Escenario.Boton("bAceptarRespuesta"), e.C<HomeUsuario>().OnClick);
 	}
 
 	/// <summary>Opens the profile of the author of a post in the all-members feed, by the post's avatar.</summary>
 	private static Transform Perfil(Escenario e, int codigo, bool especialista)
 	{
-		Escenario.Click(Boton("bTodos"), e.C<HomePrivolor>().OnClick);
+		Escenario.Click(Escenario.Boton("bTodos"), e.C<HomePrivolor>().OnClick);
 		Escenario.Click(En(Post(Todos, codigo), "bUsuario"));
 		Transform lista = especialista ? e.C<HomeEspecialistaAmigo>().ContainerComentarios.transform : e.C<HomeUsuarioAmigo>().ContainerComentarios.transform;
 		e.Hasta(() => Post(lista, codigo) != null && Respuestas(lista, codigo) != null);
@@ -96,7 +88,7 @@ public class MuroTests
 			e.Hasta(() => Muro.childCount == 12);
 			Assert.Equal(new[] { 3, 1 }, Codigos(Muro).Skip(10));
 
-			Escenario.Click(Boton("bTodos"), e.C<HomePrivolor>().OnClick);
+			Escenario.Click(Escenario.Boton("bTodos"), e.C<HomePrivolor>().OnClick);
 			Assert.True(Escenario.O("PanelTodos").activeSelf);
 			Assert.False(Escenario.O("PanelPrivolor").activeSelf);
 			Assert.Equal(Enumerable.Range(12, 10).Reverse(), Codigos(Todos));
@@ -104,7 +96,7 @@ public class MuroTests
 			e.Hasta(() => Todos.childCount == 21);
 			Assert.Equal(Enumerable.Range(1, 21).Reverse(), Codigos(Todos));
 
-			Escenario.Click(Boton("bPrivolor"), e.C<HomePrivolor>().OnClick);
+			Escenario.Click(Escenario.Boton("bPrivolor"), e.C<HomePrivolor>().OnClick);
 			Assert.True(Escenario.O("PanelPrivolor").activeSelf);
 			Assert.False(Escenario.O("PanelTodos").activeSelf);
 		}
@@ -117,13 +109,13 @@ public class MuroTests
 		{
 			e.Arrancar();
 			Comentarios comentarios = e.C<Comentarios>();
-			Escenario.Click(Boton("bComentario"), e.C<HomeUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
 			string foto = Path.Combine(Directory.CreateTempSubdirectory().FullName, "foto.jpg");
 			File.WriteAllBytes(foto, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "blank.png")));
 			CornFlex.MobileKit.GalleryImage = foto;
-			Escenario.Click(Boton("bIgo"), comentarios.OnClick);
+			Escenario.Click(Escenario.Boton("bIgo"), comentarios.OnClick);
 			Escenario.O("TitleBarLink").transform.GetChild(0).GetComponent<InputField>().text = "https://example.org/ruta";
-			Escenario.Click(Boton("bAceptarLink"), comentarios.OnClick);
+			Escenario.Click(Escenario.Boton("bAceptarLink"), comentarios.OnClick);
 			Publicar(e, "Vuelvo del monte");
 			e.Hasta(() => MisPosts.childCount == 4 && !Escenario.O("PanelNuevoComentario").activeSelf);
 
@@ -148,7 +140,7 @@ public class MuroTests
 		using (var e = new Escenario(5))
 		{
 			e.Arrancar();
-			Escenario.Click(Boton("bComentario"), e.C<HomePrivolor>().OnClick);
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomePrivolor>().OnClick);
 			Publicar(e, "El domingo no hay taller");
 			e.Hasta(() => Muro.childCount == 10 && Codigos(Muro)[1] == 21 && Todos.childCount == 10 && Codigos(Todos)[1] == 21);
 			Player.RunFrames(30);
@@ -167,7 +159,7 @@ public class MuroTests
 		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
-			Escenario.Click(Boton("bComentario"), e.C<HomeUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
 			Publicar(e, string.Empty);
 			Player.RunFrames(2);
 			Assert.True(Escenario.O("CampoVacio").activeSelf);
@@ -195,7 +187,7 @@ public class MuroTests
 			Assert.Equal(0, guardado.GetProperty("MeGustas").GetInt32());
 
 			// All members, my profile, a member's and a specialist's profile: each like adds one.
-			Escenario.Click(Boton("bTodos"), e.C<HomePrivolor>().OnClick);
+			Escenario.Click(Escenario.Boton("bTodos"), e.C<HomePrivolor>().OnClick);
 			Megusta(e, Todos, 19, "1", 4);
 			Megusta(e, MisPosts, 17, "3", 1);
 			Megusta(e, Perfil(e, 15, false), 15, "1", 3);
@@ -238,7 +230,7 @@ public class MuroTests
 			e.Hasta(() => Abiertas(Post(Muro, 21)).Length == 3);
 			Assert.Equal("Buena semana", Abiertas(Post(Muro, 21))[2]);
 
-			Escenario.Click(Boton("bMiPerfil"), e.C<HomeUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bMiPerfil"), e.C<HomeUsuario>().OnClick);
 			e.Hasta(() => Respuestas(MisPosts, 6) != null);
 			Responder(e, Post(MisPosts, 11), "Por Artxanda");
 			e.Hasta(() => Respuestas(MisPosts, 11) == "1" && !Escenario.O("PanelNuevaRespuesta").activeSelf);
@@ -278,14 +270,14 @@ public class MuroTests
 			HomePrivolor muro = e.C<HomePrivolor>();
 			Escenario.Click(En(Post(MisPosts, 11), "bEliminarPost"));
 			Assert.True(Escenario.O("PopUpTxikia").activeSelf);
-			Escenario.Click(Boton("bAceptarEliminar"), muro.OnClick);
+			Escenario.Click(Escenario.Boton("bAceptarEliminar"), muro.OnClick);
 			e.Hasta(() => MisPosts.childCount == 2);
 			Assert.Equal(new[] { 17, 6 }, Codigos(MisPosts));
 			Assert.False(Escenario.O("PopUpTxikia").activeSelf);
 
-			Escenario.Click(Boton("bTodos"), muro.OnClick);
+			Escenario.Click(Escenario.Boton("bTodos"), muro.OnClick);
 			Escenario.Click(En(Post(Todos, 17), "bEliminarPost"));
-			Escenario.Click(Boton("bAceptarEliminar"), muro.OnClick);
+			Escenario.Click(Escenario.Boton("bAceptarEliminar"), muro.OnClick);
 			e.Hasta(() => Post(Todos, 17) == null);
 			Assert.Equal(new[] { 21, 20, 19, 18, 16 }, Codigos(Todos).Take(5));
 			Assert.Equal(new[] { 6 }, Lista(e, "Get_comentarios?codigo=1&codUsuario=1").Select(p => p.GetProperty("Codigo").GetInt32()));
@@ -301,7 +293,7 @@ public class MuroTests
 			e.Arrancar();
 			Assert.Single(Muro.Cast<Transform>(), p => p.GetComponentsInChildren<Button>(true).Any(b => b.name.StartsWith("bEliminarPost")));
 			Escenario.Click(En(Post(Muro, 7), "bEliminarPost"));
-			Escenario.Click(Boton("bAceptarEliminar"), e.C<HomePrivolor>().OnClick);
+			Escenario.Click(Escenario.Boton("bAceptarEliminar"), e.C<HomePrivolor>().OnClick);
 			e.Hasta(() => Post(Muro, 7) == null);
 			Assert.Equal(new[] { 21, 20, 18, 16, 14, 12, 10, 9, 5 }, Codigos(Muro));
 			Assert.DoesNotContain(7, Lista(e, "Get_comentarios_privolor?codUsuario=5").Select(p => p.GetProperty("Codigo").GetInt32()));
@@ -328,7 +320,7 @@ public class MuroTests
 		e.Hasta(() => Abiertas(Post(lista, codigo)).Length == 2);
 		Escenario.Click(En(Post(lista, codigo), "bEzabatuRespuesta-" + respuesta + "-"));
 		Assert.True(Escenario.O("PopUpTxikia").activeSelf);
-		Escenario.Click(Boton("bAceptarEliminarRespuesta"), aceptar);
+		Escenario.Click(Escenario.Boton("bAceptarEliminarRespuesta"), aceptar);
 		e.Hasta(() => Respuestas(lista, codigo) == "1");
 		Assert.Empty(Abiertas(Post(lista, codigo)));
 		Assert.Equal(new[] { queda }, Lista(e, "Get_respuestas?codigo=" + codigo + "&codUsuario=1").Select(r => r.GetProperty("Respuesta").GetString()));

@@ -45,7 +45,7 @@ public class PerfilTests
 			e.C<DatosUsuario>().OnEndEdit();
 			e.Hasta(() => Escenario.O("PanelBusquedaUsuario").activeSelf);
 			Assert.Equal("Barakaldo, Bizkaia, España", Escenario.O("dropDUsuario").GetComponent<Dropdown>().captionText.text);
-			Escenario.Click(Named("bAceptarUbicacion"), e.C<DatosUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bAceptarUbicacion"), e.C<DatosUsuario>().OnClick);
 			Player.RunFrames(10);
 			Assert.Equal("Barakaldo, Bizkaia, España", Campo(f, 8));
 			Guardar(e);
@@ -107,12 +107,12 @@ public class PerfilTests
 			e.Arrancar();
 			Transform f = Ajustes(e, "PanelConfiguracionUsu");
 			byte[] avatar = Imagen(e, "avatar.png", 30, 20), fondo = Imagen(e, "fondo.png", 40, 10);
-			Escenario.Click(Named("bIgo-0"), e.C<DatosUsuario>().OnClick);
-			Escenario.Click(Named("bCamara-1"), e.C<DatosUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bIgo-0"), e.C<DatosUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bCamara-1"), e.C<DatosUsuario>().OnClick);
 			Assert.Equal(30, f.GetChild(3).GetChild(3).GetComponent<Image>().sprite.texture.width);
 			Assert.Equal(40, f.GetChild(4).GetChild(3).GetComponent<Image>().sprite.texture.width);
 
-			Escenario.Click(Named("bGuardar"), e.C<DatosUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bGuardar"), e.C<DatosUsuario>().OnClick);
 			Transform home = Escenario.O("PanelHomeUsuario").transform.GetChild(0);
 			Assert.Equal(40, home.GetComponent<Image>().sprite.texture.width);
 			Assert.Equal(30, home.GetChild(0).GetChild(2).GetComponent<Image>().sprite.texture.width);
@@ -124,7 +124,7 @@ public class PerfilTests
 			Assert.Equal(fondo, Archivo(e, d.GetProperty("fondo").GetString()));
 			Assert.Equal(d.GetProperty("avatar").GetString(), e.user.avatar);
 
-			Escenario.Click(Named("bCerrarFoto-0"), e.C<DatosUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bCerrarFoto-0"), e.C<DatosUsuario>().OnClick);
 			Assert.False(f.GetChild(3).GetChild(3).gameObject.activeSelf);
 			Guardar(e);
 			e.Hasta(() => Datos(e, 1).GetProperty("avatar").GetString() == string.Empty);
@@ -139,12 +139,12 @@ public class PerfilTests
 		{
 			e.Arrancar();
 			Transform f = Ajustes(e, "PanelConfiguracionEsp");
-			Escenario.Click(Named("bUbicacion"), e.C<DatosUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bUbicacion"), e.C<DatosUsuario>().OnClick);
 			Assert.True(Escenario.O("popUpMapa").activeSelf);
 			Assert.NotNull(Escenario.O("popUpMapa").GetComponents<TestMap>().FirstOrDefault());
 			UnitySlippyMap.Input.MapInput.lastlat = 43.5;
 			UnitySlippyMap.Input.MapInput.lastlon = -2.25;
-			Escenario.Click(Named("bAceptarMapa"), e.C<DatosUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bAceptarMapa"), e.C<DatosUsuario>().OnClick);
 			Assert.False(Escenario.O("popUpMapa").activeSelf);
 			Assert.Equal(43.5.ToString(), Texto(f.GetChild(11).GetChild(5).GetChild(1)));
 			Assert.Equal((-2.25).ToString(), Texto(f.GetChild(11).GetChild(6).GetChild(1)));
@@ -168,7 +168,7 @@ public class PerfilTests
 			Escenario.Click(lista.GetChild(1).gameObject);
 			Assert.False(lista.GetChild(0).GetChild(4).gameObject.activeSelf);
 			Assert.True(lista.GetChild(1).GetChild(4).gameObject.activeSelf);
-			Escenario.Click(Named("bGuardar"), e.C<Afinidades>().OnClick);
+			Escenario.Click(Escenario.Boton("bGuardar"), e.C<Afinidades>().OnClick);
 			e.Hasta(() => Escenario.O("DatosCorrecto").activeSelf);
 			Assert.Equal(new[] { 2, 3, 5 }, AfinidadesGuardadas(e));
 
@@ -193,7 +193,7 @@ public class PerfilTests
 			Escenario.Click(l.GetChild(1).GetChild(1).gameObject, e.C<Configuracion>().OnClick);
 			l.GetChild(4).GetComponent<InputField>().text = "nueva123";
 			l.GetChild(5).GetComponent<InputField>().text = "nueva123";
-			Escenario.Click(Named("bGuardar"), e.C<Configuracion>().OnClick);
+			Escenario.Click(Escenario.Boton("bGuardar"), e.C<Configuracion>().OnClick);
 			e.Hasta(() => Escenario.O("DatosCorrecto").activeSelf);
 			Assert.Equal("False", Sesion(e, 1).GetProperty("notificaciones").GetString());
 			Assert.Equal("True", Sesion(e, 1).GetProperty("soloamigos").GetString());
@@ -220,7 +220,7 @@ public class PerfilTests
 			Escenario.Click(l.GetChild(0).GetChild(1).gameObject, e.C<Configuracion>().OnClick);
 			l.GetChild(4).GetComponent<InputField>().text = nueva;
 			l.GetChild(5).GetComponent<InputField>().text = repetida;
-			Escenario.Click(Named("bGuardar"), e.C<Configuracion>().OnClick);
+			Escenario.Click(Escenario.Boton("bGuardar"), e.C<Configuracion>().OnClick);
 			Assert.True(Escenario.O(mensaje).activeSelf && Escenario.O("PopUp").activeSelf);
 			Player.RunFrames(100);
 			Assert.False(Escenario.O("PopUp").activeSelf || Escenario.O("DatosCorrecto").activeSelf);
@@ -259,7 +259,7 @@ public class PerfilTests
 		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
-			Escenario.Click(Named("bInformacion"), e.C<HomePrivolor>().OnClick);
+			Escenario.Click(Escenario.Boton("bInformacion"), e.C<HomePrivolor>().OnClick);
 			e.Hasta(() => Escenario.O("PanelInformacion").activeSelf);
 			Transform t = Escenario.O("PanelInformacion").transform.GetChild(0).GetChild(1).GetChild(1);
 			Assert.Equal("contacto@example.org", Texto(t.GetChild(0).GetChild(0)));
@@ -270,7 +270,7 @@ public class PerfilTests
 			t.GetChild(0).GetChild(0).name = "bMailTo";
 			Escenario.Click(t.GetChild(0).GetChild(0).gameObject, e.C<Informacion>().OnClick);
 			Assert.Equal("mailto:contacto@example.org", Application.OpenedUrls.Last());
-			Escenario.Click(Named("bCerrar"), e.C<Informacion>().OnClick);
+			Escenario.Click(Escenario.Boton("bCerrar"), e.C<Informacion>().OnClick);
 			Assert.False(Escenario.O("PanelInformacion").activeSelf);
 		}
 	}
@@ -282,7 +282,7 @@ public class PerfilTests
 		{
 			e.Arrancar();
 			Ajustes(e, "PanelConfiguracionUsu");
-			Escenario.Click(Named("bCerrarSesion"), e.C<Configuracion>().OnClick);
+			Escenario.Click(Escenario.Boton("bCerrarSesion"), e.C<Configuracion>().OnClick);
 			Player.RunFrames(2);
 			Assert.False(PlayerPrefs.HasKey("usuario"));
 			Assert.Equal("2", PlayerPrefs.GetString("idioma"));
@@ -293,7 +293,7 @@ public class PerfilTests
 		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
-			Escenario.Click(Named("bLogOut"), e.C<HomePrivolor>().OnClick);
+			Escenario.Click(Escenario.Boton("bLogOut"), e.C<HomePrivolor>().OnClick);
 			Assert.False(PlayerPrefs.HasKey("usuario"));
 			Assert.Equal(new[] { 0 }, SceneManager.LoadedScenes);
 			Assert.Empty(File.ReadAllLines(Path.Combine(Application.persistentDataPath, "playerprefs.txt")));
@@ -342,7 +342,7 @@ public class PerfilTests
 			Transform f = Ajustes(e, "PanelConfiguracionUsu");
 			f.GetChild(0).GetComponent<InputField>().text = "Otra";
 			f.GetChild(7).GetComponent<InputField>().text = fecha;
-			Escenario.Click(Named("bGuardar"), e.C<DatosUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bGuardar"), e.C<DatosUsuario>().OnClick);
 			Player.RunFrames(2);
 			Assert.True(Escenario.O(mensaje).activeSelf && Escenario.O("PopUp").activeSelf);
 			Player.RunFrames(100);
@@ -352,13 +352,6 @@ public class PerfilTests
 	}
 
 	// Helpers
-
-	private static GameObject Named(string nombre)
-	{
-		GameObject o = Escenario.O(nombre);
-		o.name = nombre;
-		return o;
-	}
 
 	private static Transform Formulario(string panel)
 	{
@@ -376,7 +369,7 @@ public class PerfilTests
 	{
 		Transform f = Formulario(panel);
 		f.GetChild(0).GetComponent<InputField>().text = string.Empty;
-		Escenario.Click(Named("bAjustes"), e.C<HomeUsuario>().OnClick);
+		Escenario.Click(Escenario.Boton("bAjustes"), e.C<HomeUsuario>().OnClick);
 		Assert.True(Escenario.O(panel).activeSelf);
 		e.Hasta(() => Campo(f, 0) != string.Empty);
 		Player.RunFrames(20);
@@ -386,7 +379,7 @@ public class PerfilTests
 	/// <summary>Saves the form and waits for the saved message to show and go.</summary>
 	private static void Guardar(Escenario e)
 	{
-		Escenario.Click(Named("bGuardar"), e.C<DatosUsuario>().OnClick);
+		Escenario.Click(Escenario.Boton("bGuardar"), e.C<DatosUsuario>().OnClick);
 		Esperar(e);
 	}
 
