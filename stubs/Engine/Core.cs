@@ -306,14 +306,19 @@ namespace UnityEngine
 	/// <summary>Awake, OnEnable, OnDisable as Unity calls them when components and objects come and go.</summary>
 	internal static class Lifecycle
 	{
-		internal static MethodInfo FindMethod(Type t, string name)
+		private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+
+		/// <summary>The parameterless method of that name, looked up once a type (every frame asks for Update).</summary>
+		internal static MethodInfo FindMethod(Type type, string name)
 		{
-			for (; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+			if (methods.TryGetValue((type, name), out MethodInfo found)) return found;
+			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 			{
-				MethodInfo m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-				if (m != null) return m;
+				found = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+				if (found != null) break;
 			}
-			return null;
+			methods[(type, name)] = found;
+			return found;
 		}
 
 		internal static void Call(MonoBehaviour b, string message)
