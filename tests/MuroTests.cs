@@ -286,6 +286,25 @@ public class MuroTests
 	}
 
 	[Fact]
+	public void APostWrittenAfterTheNewestWasDeletedGetsANewCode()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
+			Publicar(e, "Primero");
+			e.Hasta(() => MisPosts.childCount == 4 && !Escenario.O("PanelNuevoComentario").activeSelf);
+			Escenario.Click(En(Post(MisPosts, 22), "bEliminarPost"));
+			Escenario.Click(Escenario.Boton("bAceptarEliminar"), e.C<HomePrivolor>().OnClick);
+			e.Hasta(() => MisPosts.childCount == 3);
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
+			Publicar(e, "Segundo");
+			e.Hasta(() => MisPosts.childCount == 4 && !Escenario.O("PanelNuevoComentario").activeSelf);
+			Assert.Equal(new[] { 23, 17, 11, 6 }, Codigos(MisPosts));
+		}
+	}
+
+	[Fact]
 	public void AnAdminDeletesAnOrganisationPost()
 	{
 		using (var e = new Escenario(5))

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -57,10 +58,13 @@ namespace Servicio
 			return Usuarios.FirstOrDefault(u => u.codigo == codigo);
 		}
 
-		/// <summary>The next free code of a table.</summary>
+		/// <summary>The last code handed out in each table, so that a deleted record's code is not given again.</summary>
+		private static readonly ConditionalWeakTable<object, StrongBox<int>> ultimos = new ConditionalWeakTable<object, StrongBox<int>>();
+
+		/// <summary>The next code of a table: one past the highest it ever held.</summary>
 		public static int Siguiente<T>(List<T> tabla, Func<T, int> codigo)
 		{
-			return tabla.Count == 0 ? 1 : tabla.Max(codigo) + 1;
+			return ++ultimos.GetValue(tabla, t => new StrongBox<int>(tabla.Count == 0 ? 0 : tabla.Max(codigo))).Value;
 		}
 	}
 
