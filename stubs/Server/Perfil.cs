@@ -114,7 +114,7 @@ namespace Servicio
 			app.MapGet("/Update_Pass", (HttpRequest q) =>
 			{
 				Usuario u = almacen.Usuario(q.QI("codUsuario"));
-				if (u == null || q.Q("pass").Length < 6) return Respuesta.D(-1);
+				if (u == null) return Respuesta.D(-1);
 				u.pass = q.Q("pass");
 				return Respuesta.D(0);
 			});
@@ -126,14 +126,6 @@ namespace Servicio
 				if (u == null) return Respuesta.D("-1");
 				u.idioma = q.QI("idioma") == 2 ? 2 : 1;
 				return Respuesta.D("0");
-			});
-
-			app.MapGet("/UpdateLanguage", (HttpRequest q) =>
-			{
-				Usuario u = almacen.Usuario(q.QI("Codigo"));
-				if (u == null) return Respuesta.D(-1);
-				u.idioma = q.QI("LangId") == 2 ? 2 : 1;
-				return Respuesta.D(0);
 			});
 
 			app.MapGet("/Get_Informacion", () =>
