@@ -59,9 +59,9 @@ public class ConsultasTests
 		return string.Join("\n", e.almacen.Tabla<RutasConsultas.LogCompra>("logsCompras").Where(l => l.codUsuario == miembro).Select(l => l.estado));
 	}
 
-	private static List<RutasConsultas.Denuncia> Denuncias(Escenario e, int miembro)
+	private static List<RutasChats.Denuncia> Denuncias(Escenario e, int miembro)
 	{
-		return e.almacen.Tabla<RutasConsultas.Denuncia>("denunciasConsulta").Where(d => d.codUsuario == miembro).ToList();
+		return e.almacen.Tabla<RutasChats.Denuncia>("denunciasConsulta").Where(d => d.codUsuario == miembro).ToList();
 	}
 
 	private static void SinErrores()
@@ -289,9 +289,9 @@ public class ConsultasTests
 			Assert.Equal("bDesbloquear-7", boton.name);
 			Assert.False(c.PopUpBloquear.activeSelf);
 			Assert.Contains("True", e.Get("Comprobar_Usuario_consulta?codUsuario=8&codAmigo=7"));
-			RutasConsultas.Denuncia denuncia = Assert.Single(Denuncias(e, 8));
+			RutasChats.Denuncia denuncia = Assert.Single(Denuncias(e, 8));
 			Assert.Equal("Me insulta", denuncia.motivo);
-			Assert.Equal(2, denuncia.tipo);
+			Assert.Equal("2", denuncia.tipo);
 
 			Escenario.Click(boton, c.OnClick);
 			Assert.True(c.PopUpDesBloquear.activeSelf);

@@ -19,8 +19,7 @@ namespace Servicio
 
 		public static void Mapear(WebApplication app, Almacen almacen)
 		{
-			List<Afinidad> afinidades = null;
-			List<Afinidad> Todas() { return afinidades ?? (afinidades = almacen.Tabla<Afinidad>("afinidades")); }
+			List<Afinidad> Todas() { return almacen.Tabla<Afinidad>("afinidades"); }
 
 			app.MapGet("/Get_afinidades", (HttpRequest q) =>
 				Respuesta.D(Todas().Select(a => new { a.codigo, texto = a.Texto(q.Q("idioma")) }).ToList()));

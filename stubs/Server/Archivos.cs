@@ -12,9 +12,9 @@ namespace Servicio
 	{
 		public static void Mapear(WebApplication app, Almacen almacen)
 		{
-			app.MapGet("/idcontent/{carpeta}/{nombre}", (string carpeta, string nombre) =>
-				almacen.archivos.TryGetValue(carpeta + "/" + nombre, out byte[] datos)
-					? Results.Bytes(datos, nombre.EndsWith(".png") ? "image/png" : "image/jpeg")
+			app.MapGet("/idcontent/{**ruta}", (string ruta) =>
+				almacen.archivos.TryGetValue(ruta, out byte[] datos)
+					? Results.Bytes(datos, ruta.EndsWith(".png") ? "image/png" : "image/jpeg")
 					: Results.NotFound());
 		}
 

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using static Servicio.RutasChats;
 
 namespace Servicio
 {
@@ -22,31 +23,7 @@ namespace Servicio
 			public int ultimoEmisor;
 		}
 
-		/// <summary>A message of a consultation from codUsuario to codAmigo; visto: codAmigo has seen it.</summary>
-		public class Mensaje
-		{
-			public int codigo;
-			public int codConsulta;
-			public int codUsuario;
-			public int codAmigo;
-			public string mensaje = string.Empty;
-			public string link = string.Empty;
-			public string imagen = string.Empty;
-			public string video = string.Empty;
-			public DateTime fecha;
-			public bool visto;
-		}
-
-		public class Denuncia
-		{
-			public int codigo;
-			public int codUsuario;
-			public int codAmigo;
-			public string motivo = string.Empty;
-			public int tipo;
-			public int codConversacion;
-			public DateTime fecha;
-		}
+		// A consultation's messages (codConversacion: the consultation) and reports are the chats' records, RutasChats.Mensaje and RutasChats.Denuncia.
 
 		/// <summary>A line of the purchase log.</summary>
 		public class LogCompra
@@ -98,8 +75,8 @@ namespace Servicio
 			Consulta Entre(int a, int b) { return consultas.FirstOrDefault(c => (c.codUsuario == a && c.codEspecialista == b) || (c.codUsuario == b && c.codEspecialista == a)); }
 			int Otro(Consulta c, int yo) { return c.codUsuario == yo ? c.codEspecialista : c.codUsuario; }
 			bool Bloqueado(int usuario, int amigo) { return bloqueos.Any(b => b.usuario == usuario && b.bloqueado == amigo); }
-			IEnumerable<Mensaje> DeConsulta(int codigo) { return mensajes.Where(m => m.codConsulta == codigo).OrderBy(m => m.fecha).ThenBy(m => m.codigo); }
-			int SinVer(Consulta c, int yo) { return mensajes.Count(m => m.codConsulta == c.codigo && m.codAmigo == yo && !m.visto); }
+			IEnumerable<Mensaje> DeConsulta(int codigo) { return mensajes.Where(m => m.codConversacion == codigo).OrderBy(m => m.fecha).ThenBy(m => m.codigo); }
+			int SinVer(Consulta c, int yo) { return mensajes.Count(m => m.codConversacion == c.codigo && m.codAmigo == yo && !m.visto); }
 
 			// The union state of yo with otro as the lists write it, blokeatua when either blocked the other;
 			// Union leaves out ezlagunaUnion, as Get_EgoeraUnion answers.
@@ -154,7 +131,7 @@ namespace Servicio
 
 			object Lineas(IEnumerable<Mensaje> lista)
 			{
-				return lista.Select(m => new { m.codigo, codConversacion = m.codConsulta, m.codUsuario, m.codAmigo, m.mensaje, m.link, m.imagen, m.video }).ToList();
+				return lista.Select(m => new { m.codigo, m.codConversacion, m.codUsuario, m.codAmigo, m.mensaje, m.link, m.imagen, m.video }).ToList();
 			}
 
 			app.MapGet("/GetEspecialistas", () =>
@@ -222,7 +199,7 @@ namespace Servicio
 			{
 				Consulta c = consultas.FirstOrDefault(x => x.codigo == q.QI("codConsulta"));
 				int de = q.QI("codUsuario");
-				var m = new Mensaje { codConsulta = c?.codigo ?? 0, codUsuario = de, mensaje = q.Q("mensaje"), link = q.Q("link"), imagen = q.Q("imagen"), video = q.Q("video"), fecha = DateTime.Now };
+				var m = new Mensaje { codConversacion = c?.codigo ?? 0, codUsuario = de, mensaje = q.Q("mensaje"), link = q.Q("link"), imagen = q.Q("imagen"), video = q.Q("video"), fecha = DateTime.Now };
 				if (c == null || (c.codUsuario != de && c.codEspecialista != de)) return Respuesta.D(-1);
 				m.codAmigo = Otro(c, de);
 				if (Bloqueado(de, m.codAmigo) || Bloqueado(m.codAmigo, de)) return Respuesta.D(-1);
@@ -253,7 +230,7 @@ namespace Servicio
 			// codUsuario has seen every message sent to them in the consultation.
 			app.MapGet("/Set_visto_consulta", (HttpRequest q) =>
 			{
-				List<Mensaje> nuevos = mensajes.Where(m => m.codConsulta == q.QI("codConsulta") && m.codAmigo == q.QI("codUsuario") && !m.visto).ToList();
+				List<Mensaje> nuevos = mensajes.Where(m => m.codConversacion == q.QI("codConsulta") && m.codAmigo == q.QI("codUsuario") && !m.visto).ToList();
 				foreach (Mensaje m in nuevos) m.visto = true;
 				return Respuesta.D(nuevos.Count);
 			});
@@ -281,7 +258,7 @@ namespace Servicio
 				var d = new Denuncia
 				{
 					codigo = Almacen.Siguiente(denuncias, x => x.codigo), codUsuario = q.QI("codUsuario"), codAmigo = q.QI("codAmigo"),
-					motivo = q.Q("motivo"), tipo = q.QI("tipo"), codConversacion = q.QI("codConversacion"), fecha = DateTime.Now
+					motivo = q.Q("motivo"), tipo = q.Q("tipo"), codConversacion = q.QI("codConversacion"), fecha = DateTime.Now
 				};
 				if (almacen.Usuario(d.codUsuario) == null || almacen.Usuario(d.codAmigo) == null) return Respuesta.D(-1);
 				denuncias.Add(d);

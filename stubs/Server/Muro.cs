@@ -98,9 +98,6 @@ namespace Servicio
 				return Respuesta.D(nombre);
 			});
 
-			app.MapGet("/idcontent/comentarios/proba/{nombre}", (string nombre) =>
-				almacen.archivos.TryGetValue("comentarios/proba/" + nombre, out byte[] datos) ? Results.Bytes(datos, "image/jpeg") : Results.NotFound());
-
 			// The new reply's code; the caller reads a '-' as a failure.
 			app.MapGet("/Insert_Respuesta", (HttpRequest q) =>
 			{
