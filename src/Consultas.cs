@@ -119,6 +119,7 @@ public class Consultas : MonoBehaviour
         {
             if ((listScroll.transform.GetChild(0).GetComponent<Scrollbar>().value) == 0 && (ContainerLista.transform.childCount == (10 * skrolZenb)))
             {
+                StartCoroutine(LoadConsultas(skrolZenb));
                 skrolZenb += 1;
             }
         }
@@ -128,7 +129,7 @@ public class Consultas : MonoBehaviour
             {
                 skrolZenb += 1;
             }
-            if ((listScrollConsultas.transform.GetChild(0).GetComponent<Scrollbar>().value) == 0 && (ContainerLista.transform.childCount == (10 * skrolZenb)))
+            if ((listScrollConsultas.transform.GetChild(0).GetComponent<Scrollbar>().value) == 0 && (ContainerListaConsultas.transform.childCount == (10 * skrolZenb)))
             {
                 StartCoroutine(LoadConsultas(skrolZenb));
                 skrolZenb += 1;
@@ -141,7 +142,7 @@ public class Consultas : MonoBehaviour
     {
         var activo = PanelConsulta.activeSelf;
 
-        if (PanelGeneral.transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 2 && consultasLista && !PanelConsulta.activeSelf)
+        if (PanelGeneral.transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 1 && consultasLista && !PanelConsulta.activeSelf)
         {
             StartCoroutine(KargatuGehiago());
         }
@@ -319,7 +320,7 @@ public class Consultas : MonoBehaviour
 
         if (listChatData != null)
         {
-            for (int i = ContainerLista.transform.childCount - 1; i >= 0; i--)
+            for (int i = ContainerLista.transform.childCount - 1; i >= 0 && startIndex == 0; i--)
             {
                 Destroy(ContainerLista.transform.GetChild(i).gameObject);
             }
