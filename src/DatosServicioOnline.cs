@@ -190,7 +190,7 @@ public class DatosServicioOnline : MonoBehaviour {
 
     /// <summary>
     /// Loads the billing data for user.codigo and syncs both the UI and the Afinidades flags.
-    /// servicioOnlineInicio records the loaded state, so bGuardar can tell whether the user
+    /// servicioOnlineInicio records the loaded (later the saved) state, so bGuardar can tell whether the user
     /// switched the service off.
     /// </summary>
     public IEnumerator CargarDatos()
@@ -362,6 +362,7 @@ public class DatosServicioOnline : MonoBehaviour {
             // and the page does not change.
             if (!temp.Contains("-1"))
             {
+                servicioOnlineInicio = servicioOnline;
                 DatosCorrecto.gameObject.SetActive(true);
                 PopUp.SetActive(true);
                 // The page switch waits until the 3-second confirmation popup has closed.
