@@ -111,26 +111,11 @@ namespace Servicio
 
 			string Union(int yo, int otro) { string u = UnionLista(yo, otro); return u == "ezlagunaUnion" ? string.Empty : u; }
 
-			// The specialist's mean reply time, from a client's first unanswered message to the specialist's answer;
-			// before any answer, the time the specialist states.
+			// The reply time the specialist states in the service data form.
 			string TiempoRespuesta(int especialista)
 			{
-				var esperas = new List<double>();
-				foreach (Consulta c in consultas.Where(x => x.codEspecialista == especialista))
-				{
-					DateTime? pregunta = null;
-					foreach (Mensaje m in DeConsulta(c.codigo))
-					{
-						if (m.codUsuario != especialista) { if (pregunta == null) pregunta = m.fecha; }
-						else if (pregunta != null) { esperas.Add((m.fecha - pregunta.Value).TotalMinutes); pregunta = null; }
-					}
-				}
 				Usuario u = almacen.Usuario(especialista);
-				if (esperas.Count == 0) return u == null || u.tiempoRespuesta == string.Empty ? null : u.tiempoRespuesta;
-				double minutos = esperas.Average();
-				if (minutos < 60) return Math.Max(1, (int)Math.Round(minutos)) + " min";
-				if (minutos < 48 * 60) return (int)Math.Round(minutos / 60) + " h";
-				return (int)Math.Round(minutos / 1440) + " d";
+				return u == null || u.tiempoRespuesta == string.Empty ? null : u.tiempoRespuesta;
 			}
 
 			object Fila(Consulta c, int yo)
@@ -169,26 +154,13 @@ namespace Servicio
 				return Respuesta.D(DeUsuario(yo).Select(c => Fila(c, yo)).ToList());
 			});
 
-			// A specialist finds their consultations by the client's name; a client finds the specialists by name,
-			// the online ones and those they already consult, each with its consultation if there is one.
+			// A member (client or specialist) finds their own consultations by the other member's name.
 			app.MapGet("/Get_Lista_Consultas_Filtro", (HttpRequest q) =>
 			{
 				int yo = q.QI("codUsuario");
 				string nombre = Lugares.Comparar(q.Q("nombre").Trim());
 				bool Coincide(Usuario u) { return u != null && Lugares.Comparar(u.nombre + " " + u.apellidos).Contains(nombre); }
-				Usuario usuario = almacen.Usuario(yo);
-				if (usuario == null) return Respuesta.D(new List<object>());
-				if (usuario.roleCod == 2)
-					return Respuesta.D(DeUsuario(yo).Where(c => Coincide(almacen.Usuario(Otro(c, yo)))).Select(c => Fila(c, yo)).ToList());
-				var filas = new List<object>();
-				foreach (Usuario u in almacen.Usuarios.Where(u => u.roleCod == 2 && Coincide(u)).OrderBy(u => u.nombre))
-				{
-					Consulta c = Entre(yo, u.codigo);
-					if (c != null) filas.Add(Fila(c, yo));
-					else if (EnLinea(u))
-						filas.Add(new { codAmigo = u.codigo, codConsulta = 0, u.nombre, u.avatar, leido = true, ultimoMensaje = string.Empty, oraingoordua = string.Empty, u.roleCod, znbatIrakurriGabe = 0, EGOERAUNION = UnionLista(yo, u.codigo) });
-				}
-				return Respuesta.D(filas);
+				return Respuesta.D(DeUsuario(yo).Where(c => Coincide(almacen.Usuario(Otro(c, yo)))).Select(c => Fila(c, yo)).ToList());
 			});
 
 			// Either member may come first (a specialist asks with the client as codEspecialista); also Get_cod_consulta.
