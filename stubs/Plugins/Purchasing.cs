@@ -122,7 +122,7 @@ namespace UnityEngine.Purchasing
 		}
 
 		/// <summary>For tests only: the store completes a purchase of the product and the listener processes it.</summary>
-		public static PurchaseProcessingResult CompletePurchase(string productId)
+		internal static PurchaseProcessingResult CompletePurchase(string productId)
 		{
 			Product product = controller.products.WithID(productId);
 			product.transactionID = "T" + ++transactions;
