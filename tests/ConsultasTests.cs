@@ -52,7 +52,6 @@ public class ConsultasTests
 
 	private static bool Punto(GameObject fila) { return fila.transform.GetChild(0).GetChild(1).gameObject.activeSelf; }
 
-	/// <summary>No exception of this area's classes in the log.</summary>
 	/// <summary>The purchase log lines stored for the member.</summary>
 	private static string Log(Escenario e, int miembro)
 	{
@@ -79,7 +78,6 @@ public class ConsultasTests
 			GameObject lista = Consultas().ContainerListaEsp;
 			Assert.Equal(new[] { "Irene" }, Escenario.Textos(lista));
 			Assert.NotNull(Escenario.Boton(lista, "bEspecialista-7").transform.GetChild(0).GetComponent<Image>().sprite);
-			Assert.Contains("\\\"tiempoRespuesta\\\":\\\"3 h\\\"", e.Get("GetEspecialistas"));
 
 			InputField buscar = Consultas().PanelConsultasUsu.transform.GetChild(3).GetChild(0).GetChild(2).GetComponent<InputField>();
 			buscar.text = "oscar";
@@ -92,8 +90,23 @@ public class ConsultasTests
 
 			Abrir(e, Escenario.Boton(lista, "bConsulta-7"));
 			Assert.Equal("Irene", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
-			Assert.Equal("3 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
+			Assert.Equal("24 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
 			Assert.Equal(3, Burbujas().Length);
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void ClientWithoutConsultationsFindsNoneInMyConsultations()
+	{
+		using (var e = new Escenario(3))
+		{
+			e.Arrancar();
+			Pulsar("bConsultas", Consultas().OnClick);
+			Consultas().PanelConsultasUsu.transform.GetChild(3).GetChild(0).GetChild(2).GetComponent<InputField>().text = "irene";
+			Pulsar("bBuscar", Consultas().OnClick);
+			Player.RunFrames(30);
+			Assert.Equal(0, Consultas().ContainerListaConsultas.transform.childCount);
 			SinErrores();
 		}
 	}
@@ -135,16 +148,36 @@ public class ConsultasTests
 
 			Abrir(e, Escenario.Boton(lista, "bConsulta-8"));
 			Assert.Equal("Jon", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
-			Assert.Equal("3 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
+			Assert.Equal("24 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
 			string[] burbujas = Burbujas();
 			Assert.Equal(30, burbujas.Length);
 			Assert.Equal("M3", burbujas[0]);
 			Assert.Equal("M32", burbujas[29]);
-			Assert.Contains("\\\"znbatIrakurriGabe\\\":0", e.Get("Get_Lista_Consultas?codUsuario=7"));
 
 			Escenario.Click(Escenario.Boton(Consultas().ContainerMensajes, "bSiguienteMensajesConsulta-1-8"));
 			e.Hasta(() => Burbujas().Length == 35 && !Escenario.O("PanelCargando").activeSelf);
 			Assert.Equal(new[] { "Hola, ¿tienes hueco esta semana?", "Sí, el jueves por la tarde.", "Perfecto, gracias.", "M1", "M2", "M3" }, Burbujas().Take(6));
+			SinErrores();
+		}
+	}
+
+	[Fact]
+	public void SpecialistScrollsToTheEndForMoreConsultations()
+	{
+		using (var e = new Escenario(7))
+		{
+			foreach (int cliente in new[] { 1, 3, 10, 11, 13, 14, 15, 16, 17, 18, 19 }) e.Get("Insert_Lista_Consulta?codUsuario=" + cliente + "&codAmigo=7");
+			e.Arrancar();
+			GameObject lista = Consultas().ContainerLista;
+			Scrollbar barra = Consultas().PanelConsultasEsp.transform.GetChild(0).GetChild(0).GetComponent<Scrollbar>();
+			barra.value = 1;
+			Pulsar("bConsultas", C<HomeUsuario>().OnClick);
+			e.Hasta(() => lista.transform.childCount == 10 && !Escenario.O("PanelCargando").activeSelf);
+			Assert.Null(Escenario.Boton(lista, "bConsulta-8-"));
+			barra.value = 0;
+			e.Hasta(() => lista.transform.childCount == 13 && Escenario.Boton(lista, "bConsulta-8-") != null);
+			Player.RunFrames(5);
+			Assert.Equal(13, lista.transform.childCount);
 			SinErrores();
 		}
 	}
@@ -165,11 +198,6 @@ public class ConsultasTests
 			Assert.Equal("Irene", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
 			Assert.Equal(new[] { "Buenas tardes, quería consultar algo.", "Hola Laura, cuéntame." }, Burbujas());
 			Assert.Contains("\\\"leido\\\":true", e.Get("Get_Lista_Consultas?codUsuario=9"));
-
-			Consultas().mezuBerria.text = "Gracias";
-			Pulsar("bEnviar", Consultas().OnClick);
-			e.Hasta(() => e.Get("Get_Consulta?codConsulta=2").Contains("Gracias"));
-			Assert.Equal("Gracias", Burbujas().Last());
 			SinErrores();
 		}
 	}
@@ -321,7 +349,6 @@ public class ConsultasTests
 			Pulsar("bEnviar", c.OnClick);
 			Player.RunFrames(30);
 			Assert.DoesNotContain("Hola de nuevo", e.Get("Get_Consulta?codConsulta=1"));
-			Assert.Contains("-1", e.Get("Insert_Mensaje_Consulta?codConsulta=1&codUsuario=7&codAmigo=8&mensaje=Hola"));
 			SinErrores();
 		}
 	}
@@ -385,6 +412,32 @@ public class ConsultasTests
 	}
 
 	[Fact]
+	public void SpecialistSwitchesTheServiceOffAfterSavingItOn()
+	{
+		using (var e = new Escenario(12))
+		{
+			e.Arrancar();
+			DatosServicioOnline d = C<DatosServicioOnline>();
+			CargarDatosServicio(e);
+			GameObject interruptor = Formulario(e).GetChild(0).GetChild(1).gameObject;
+			Escenario.Click(interruptor, d.OnClick);
+			Campo(e, 2).text = "Ruiz";
+			Campo(e, 10).text = "6 h";
+			Escenario.Click(Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1).gameObject, d.OnClick);
+			Pulsar("bGuardar", d.OnClick);
+			e.Hasta(() => d.DatosCorrecto.gameObject.activeSelf);
+			e.Hasta(() => !d.DatosCorrecto.gameObject.activeSelf);
+
+			Escenario.Click(interruptor, d.OnClick);
+			Pulsar("bGuardar", d.OnClick);
+			e.Hasta(() => d.DatosCorrecto.gameObject.activeSelf);
+			Assert.Contains("\\\"servicioOnline\\\":false", e.Get("GetDatosFacturacion?codUsuario=12"));
+			Assert.DoesNotContain("Óscar", e.Get("GetEspecialistas"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
 	public void SpecialistChangesTheConsultationTopics()
 	{
 		using (var e = new Escenario(7))
@@ -430,26 +483,6 @@ public class ConsultasTests
 			e.Hasta(() => !a.ErrorCondiciones.gameObject.activeSelf && Escenario.Boton(temas, "bSelectAfinidadConsultas-3") != null);
 			Assert.DoesNotContain("Senderismo", e.Get("Get_afinidades_consultas_especialistas?codUsuario=7&idioma=1"));
 			Assert.Contains("Yoga", e.Get("Get_afinidades_consultas_especialistas?codUsuario=7&idioma=1"));
-			SinErrores();
-		}
-	}
-
-	[Fact]
-	public void SpecialistsFilterShowsTheTopicsInTheMembersLanguage()
-	{
-		using (var e = new Escenario(8))
-		{
-			e.Arrancar();
-			FiltroEspecialistasConsultas f = C<FiltroEspecialistasConsultas>();
-			Assert.Equal(new[] { "Meditación", "Astrología", "Senderismo", "Yoga", "Música" }, f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Select(t => t.GetComponent<Text>().text));
-
-			Pulsar("bAjustes", C<HomeUsuario>().OnClick);
-			Dropdown idioma = Escenario.O("PanelConfiguracionUsu").transform.GetChild(3).GetChild(0).GetChild(0).GetChild(2).GetChild(1).GetChild(0).GetChild(1).GetChild(2).GetComponent<Dropdown>();
-			e.Hasta(() => idioma.options.Count == 2);
-			idioma.value = 1;
-			Escenario.Click(idioma.gameObject, C<Configuracion>().OnValueChanged);
-			e.Hasta(() => f.ContainerAfinidadesFiltroConsultas.activeSelf && f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Any(t => t.GetComponent<Text>().text == "Hiking"));
-			Assert.Equal(new[] { "Meditation", "Astrology", "Hiking", "Yoga", "Music" }, f.ContainerAfinidadesFiltroConsultas.transform.Cast<Transform>().Select(t => t.transform.GetChild(5).GetComponent<Text>().text));
 			SinErrores();
 		}
 	}

@@ -250,6 +250,8 @@ public class PerfilTests
 			e.Hasta(() => lista.childCount == 5 && Texto(lista.GetChild(0)) == "Meditation" && lista.GetChild(0).name.EndsWith("-bai"));
 			Transform agenda = Escenario.O("PanelAgenda").transform.GetChild(3).GetComponent<FiltroAgenda>().containerAfinidades.transform;
 			e.Hasta(() => agenda.childCount == 5 && Texto(agenda.GetChild(2)) == "Hiking");
+			Transform temas = e.C<FiltroEspecialistasConsultas>().ContainerAfinidadesFiltroConsultas.transform;
+			e.Hasta(() => temas.gameObject.activeSelf && temas.childCount == 5 && Texto(temas.GetChild(2).GetChild(5)) == "Hiking");
 		}
 	}
 
