@@ -259,13 +259,14 @@ public class Comentarios : MonoBehaviour
 
                     if (privolor)
                     {
-                        // The post is built locally and put at the top of the wall rather than
-                        // waiting for a reload. "BC" and "HU" pick the target container.
+                        // The post is built locally and put at the top of the list; my posts are
+                        // then reloaded for their indexes. "BC" and "HU" pick the target container.
                         yield return StartCoroutine(gehituComent("BC", temp, textunormal, comentarioFoto, link));
                     }
                     else
                     {
                         yield return StartCoroutine(gehituComent("HU", temp, textunormal, comentarioFoto, link));
+                        StartCoroutine(homeUsuario.probaMiPerfil(false));
                     }
 
                     StartCoroutine(ResetComentario());

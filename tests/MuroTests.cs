@@ -111,19 +111,27 @@ public class MuroTests
 			Comentarios comentarios = e.C<Comentarios>();
 			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
 			string foto = Path.Combine(Directory.CreateTempSubdirectory().FullName, "foto.jpg");
-			File.WriteAllBytes(foto, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "blank.png")));
+			File.WriteAllBytes(foto, new Texture2D(7, 5).EncodeToPNG());
 			CornFlex.MobileKit.GalleryImage = foto;
 			Escenario.Click(Escenario.Boton("bIgo"), comentarios.OnClick);
 			Escenario.O("TitleBarLink").transform.GetChild(0).GetComponent<InputField>().text = "https://example.org/ruta";
 			Escenario.Click(Escenario.Boton("bAceptarLink"), comentarios.OnClick);
 			Publicar(e, "Vuelvo del monte");
 			e.Hasta(() => MisPosts.childCount == 4 && !Escenario.O("PanelNuevoComentario").activeSelf);
+			Player.RunFrames(100);
 
 			GameObject post = MisPosts.GetChild(0).gameObject;
 			Assert.Equal("Vuelvo del monte", Texto(post));
 			Assert.Equal("https://example.org/ruta", En(post, "bLink").GetComponentInChildren<TextMeshProUGUI>().text);
 			Assert.Equal(2, post.transform.GetChild(0).childCount);
-			Assert.NotNull(post.transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite);
+			Texture2D imagen = post.transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite.texture;
+			Assert.Equal((7, 5), (imagen.width, imagen.height));
+
+			// The list after the post: the new post's link and an older post's like.
+			Escenario.Click(En(post, "bLink"));
+			Assert.Equal(new[] { "https://example.org/ruta" }, Application.OpenedUrls);
+			Megusta(e, MisPosts, 17, "3", 1);
+			Assert.Equal("0", Cuenta(En(MisPosts.GetChild(0).gameObject, "MeGusta")));
 
 			JsonElement guardado = Lista(e, "Get_comentarios?codigo=1&codUsuario=1")[0];
 			Assert.Equal("Vuelvo del monte", guardado.GetProperty("Comentario").GetString());
