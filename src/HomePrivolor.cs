@@ -1849,7 +1849,8 @@ public class HomePrivolor : MonoBehaviour
     /// <summary>
     /// Deletes post `post` on the server, then removes item i from the feed named by non: "hbc" is
     /// the organisation feed, "tod" all members, and anything else the HomeUsuario container. The
-    /// other home feed is then reloaded from page 0, since the post may appear there too.
+    /// list it was in is then reloaded from page 0, and for a home feed the other feed too, since
+    /// the post may appear there too.
     /// </summary>
     private IEnumerator EliminarPost(int post, int i, string non)
     {
@@ -1884,6 +1885,7 @@ public class HomePrivolor : MonoBehaviour
                 Destroy(ContainerComentariosTodos.transform.GetChild(j).gameObject);
             }
             StartCoroutine(loadComentariosTodos(0));
+            StartCoroutine(loadComentarios(0));
 
         }
         else if (non == "tod")
@@ -1893,6 +1895,11 @@ public class HomePrivolor : MonoBehaviour
                 Destroy(ContainerComentarios.transform.GetChild(j).gameObject);
             }
             StartCoroutine(loadComentarios(0));
+            StartCoroutine(loadComentariosTodos(0));
+        }
+        else
+        {
+            StartCoroutine(homeUsuario.probaMiPerfil(false));
         }
         yield return null;
     }

@@ -280,14 +280,20 @@ public class MuroTests
 			Assert.True(Escenario.O("PopUpTxikia").activeSelf);
 			Escenario.Click(Escenario.Boton("bAceptarEliminar"), muro.OnClick);
 			e.Hasta(() => MisPosts.childCount == 2);
+			Player.RunFrames(100);
 			Assert.Equal(new[] { 17, 6 }, Codigos(MisPosts));
 			Assert.False(Escenario.O("PopUpTxikia").activeSelf);
+			Megusta(e, MisPosts, 6, "2", 1);
 
 			Escenario.Click(Escenario.Boton("bTodos"), muro.OnClick);
 			Escenario.Click(En(Post(Todos, 17), "bEliminarPost"));
 			Escenario.Click(Escenario.Boton("bAceptarEliminar"), muro.OnClick);
-			e.Hasta(() => Post(Todos, 17) == null);
+			e.Hasta(() => Post(Todos, 17) == null && Todos.childCount == 10);
+			Player.RunFrames(100);
 			Assert.Equal(new[] { 21, 20, 19, 18, 16 }, Codigos(Todos).Take(5));
+			Megusta(e, Todos, 16, "1", 6);
+			Escenario.O("scrollComentariosTodos").transform.GetChild(0).GetComponent<Scrollbar>().value = 0f;
+			e.Hasta(() => Todos.childCount == 19);
 			Assert.Equal(new[] { 6 }, Lista(e, "Get_comentarios?codigo=1&codUsuario=1").Select(p => p.GetProperty("Codigo").GetInt32()));
 			Assert.Empty(Lista(e, "Get_respuestas?codigo=17&codUsuario=1"));
 		}
@@ -303,7 +309,10 @@ public class MuroTests
 			Escenario.Click(En(Post(Muro, 7), "bEliminarPost"));
 			Escenario.Click(Escenario.Boton("bAceptarEliminar"), e.C<HomePrivolor>().OnClick);
 			e.Hasta(() => Post(Muro, 7) == null);
-			Assert.Equal(new[] { 21, 20, 18, 16, 14, 12, 10, 9, 5 }, Codigos(Muro));
+			Player.RunFrames(100);
+			Assert.Equal(new[] { 21, 20, 18, 16, 14, 12, 10, 9, 5, 3 }, Codigos(Muro));
+			Escenario.O("scrollComentariosPrivolor").transform.GetChild(0).GetComponent<Scrollbar>().value = 0f;
+			e.Hasta(() => Muro.childCount == 11);
 			Assert.DoesNotContain(7, Lista(e, "Get_comentarios_privolor?codUsuario=5").Select(p => p.GetProperty("Codigo").GetInt32()));
 		}
 	}
