@@ -1433,6 +1433,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 			break;
         case "bComentario":
             PanelNuevoComentario.SetActive(true);
+            PanelNuevoComentario.transform.GetChild(0).GetChild(4).GetChild(1).name = "bAceptar-False";
             break;
         case "bMeGusta":
             StartCoroutine(setMegusta(words[1], words[2]));

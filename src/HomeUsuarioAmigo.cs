@@ -1424,6 +1424,7 @@ public class HomeUsuarioAmigo : MonoBehaviour
                 break;
             case "bComentario":
                 PanelNuevoComentario.SetActive(true);
+                PanelNuevoComentario.transform.GetChild(0).GetChild(4).GetChild(1).name = "bAceptar-False";
                 break;
             case "bMeGusta":
                 StartCoroutine(setMegusta(gakoa[1], gakoa[2]));

@@ -162,6 +162,24 @@ public class MuroTests
 	}
 
 	[Fact]
+	public void WritesAPostFromAMembersAndASpecialistsProfile()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Perfil(e, 15, false);
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuarioAmigo>().OnClick);
+			Publicar(e, "Hola Carlos");
+			e.Hasta(() => !Escenario.O("PanelNuevoComentario").activeSelf);
+			Perfil(e, 13, true);
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeEspecialistaAmigo>().OnClick);
+			Publicar(e, "Hola Bea");
+			e.Hasta(() => !Escenario.O("PanelNuevoComentario").activeSelf);
+			Assert.Equal(new[] { "Hola Bea", "Hola Carlos" }, Lista(e, "Get_comentarios?codigo=1&codUsuario=1").Take(2).Select(p => p.GetProperty("Comentario").GetString()));
+		}
+	}
+
+	[Fact]
 	public void AnEmptyPostIsRefusedAndNothingIsSent()
 	{
 		using (var e = new Escenario(1))
