@@ -111,19 +111,27 @@ public class MuroTests
 			Comentarios comentarios = e.C<Comentarios>();
 			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
 			string foto = Path.Combine(Directory.CreateTempSubdirectory().FullName, "foto.jpg");
-			File.WriteAllBytes(foto, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "blank.png")));
+			File.WriteAllBytes(foto, new Texture2D(7, 5).EncodeToPNG());
 			CornFlex.MobileKit.GalleryImage = foto;
 			Escenario.Click(Escenario.Boton("bIgo"), comentarios.OnClick);
 			Escenario.O("TitleBarLink").transform.GetChild(0).GetComponent<InputField>().text = "https://example.org/ruta";
 			Escenario.Click(Escenario.Boton("bAceptarLink"), comentarios.OnClick);
 			Publicar(e, "Vuelvo del monte");
 			e.Hasta(() => MisPosts.childCount == 4 && !Escenario.O("PanelNuevoComentario").activeSelf);
+			Player.RunFrames(100);
 
 			GameObject post = MisPosts.GetChild(0).gameObject;
 			Assert.Equal("Vuelvo del monte", Texto(post));
 			Assert.Equal("https://example.org/ruta", En(post, "bLink").GetComponentInChildren<TextMeshProUGUI>().text);
 			Assert.Equal(2, post.transform.GetChild(0).childCount);
-			Assert.NotNull(post.transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite);
+			Texture2D imagen = post.transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite.texture;
+			Assert.Equal((7, 5), (imagen.width, imagen.height));
+
+			// The list after the post: the new post's link and an older post's like.
+			Escenario.Click(En(post, "bLink"));
+			Assert.Equal(new[] { "https://example.org/ruta" }, Application.OpenedUrls);
+			Megusta(e, MisPosts, 17, "3", 1);
+			Assert.Equal("0", Cuenta(En(MisPosts.GetChild(0).gameObject, "MeGusta")));
 
 			JsonElement guardado = Lista(e, "Get_comentarios?codigo=1&codUsuario=1")[0];
 			Assert.Equal("Vuelvo del monte", guardado.GetProperty("Comentario").GetString());
@@ -150,6 +158,24 @@ public class MuroTests
 			JsonElement guardado = Lista(e, "Get_comentarios_privolor?codUsuario=5")[0];
 			Assert.Equal("El domingo no hay taller", guardado.GetProperty("Comentario").GetString());
 			Assert.Equal(5, guardado.GetProperty("codUsuario").GetInt32());
+		}
+	}
+
+	[Fact]
+	public void WritesAPostFromAMembersAndASpecialistsProfile()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Perfil(e, 15, false);
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuarioAmigo>().OnClick);
+			Publicar(e, "Hola Carlos");
+			e.Hasta(() => !Escenario.O("PanelNuevoComentario").activeSelf);
+			Perfil(e, 13, true);
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeEspecialistaAmigo>().OnClick);
+			Publicar(e, "Hola Bea");
+			e.Hasta(() => !Escenario.O("PanelNuevoComentario").activeSelf);
+			Assert.Equal(new[] { "Hola Bea", "Hola Carlos" }, Lista(e, "Get_comentarios?codigo=1&codUsuario=1").Take(2).Select(p => p.GetProperty("Comentario").GetString()));
 		}
 	}
 
@@ -272,14 +298,20 @@ public class MuroTests
 			Assert.True(Escenario.O("PopUpTxikia").activeSelf);
 			Escenario.Click(Escenario.Boton("bAceptarEliminar"), muro.OnClick);
 			e.Hasta(() => MisPosts.childCount == 2);
+			Player.RunFrames(100);
 			Assert.Equal(new[] { 17, 6 }, Codigos(MisPosts));
 			Assert.False(Escenario.O("PopUpTxikia").activeSelf);
+			Megusta(e, MisPosts, 6, "2", 1);
 
 			Escenario.Click(Escenario.Boton("bTodos"), muro.OnClick);
 			Escenario.Click(En(Post(Todos, 17), "bEliminarPost"));
 			Escenario.Click(Escenario.Boton("bAceptarEliminar"), muro.OnClick);
-			e.Hasta(() => Post(Todos, 17) == null);
+			e.Hasta(() => Post(Todos, 17) == null && Todos.childCount == 10);
+			Player.RunFrames(100);
 			Assert.Equal(new[] { 21, 20, 19, 18, 16 }, Codigos(Todos).Take(5));
+			Megusta(e, Todos, 16, "1", 6);
+			Escenario.O("scrollComentariosTodos").transform.GetChild(0).GetComponent<Scrollbar>().value = 0f;
+			e.Hasta(() => Todos.childCount == 19);
 			Assert.Equal(new[] { 6 }, Lista(e, "Get_comentarios?codigo=1&codUsuario=1").Select(p => p.GetProperty("Codigo").GetInt32()));
 			Assert.Empty(Lista(e, "Get_respuestas?codigo=17&codUsuario=1"));
 		}
@@ -314,7 +346,10 @@ public class MuroTests
 			Escenario.Click(En(Post(Muro, 7), "bEliminarPost"));
 			Escenario.Click(Escenario.Boton("bAceptarEliminar"), e.C<HomePrivolor>().OnClick);
 			e.Hasta(() => Post(Muro, 7) == null);
-			Assert.Equal(new[] { 21, 20, 18, 16, 14, 12, 10, 9, 5 }, Codigos(Muro));
+			Player.RunFrames(100);
+			Assert.Equal(new[] { 21, 20, 18, 16, 14, 12, 10, 9, 5, 3 }, Codigos(Muro));
+			Escenario.O("scrollComentariosPrivolor").transform.GetChild(0).GetComponent<Scrollbar>().value = 0f;
+			e.Hasta(() => Muro.childCount == 11);
 			Assert.DoesNotContain(7, Lista(e, "Get_comentarios_privolor?codUsuario=5").Select(p => p.GetProperty("Codigo").GetInt32()));
 		}
 	}
