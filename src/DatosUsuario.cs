@@ -1098,9 +1098,9 @@ public class DatosUsuario : MonoBehaviour {
             // lookup uses the index, which is still valid in listResultadosData.
             case "bAceptarUbicacion":
                 PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(8).GetComponent<InputField>().text = dropD.captionText.text;
+                StartCoroutine(EginBigarrenBilaketa(dropD.value));
                 dropD.ClearOptions();
                 PanelBusqueda.SetActive(false);
-                StartCoroutine(EginBigarrenBilaketa(dropD.value));
                 break;
             default:
                 break;

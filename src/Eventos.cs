@@ -928,9 +928,9 @@ public class Eventos : MonoBehaviour
                 break;
             case "bAceptarUbicacion":
                 ciudad.GetComponent<InputField>().text = dropD.captionText.text;
+                StartCoroutine(EginBigarrenBilaketa(dropD.value));
                 dropD.ClearOptions();
                 PanelBusqueda.SetActive(false);
-                StartCoroutine(EginBigarrenBilaketa(dropD.value));
                 break;
             case "bBorrarEvento":
                 BotoiakBorrarEvento.SetActive(true);

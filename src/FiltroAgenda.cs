@@ -224,14 +224,12 @@ public class FiltroAgenda : MonoBehaviour
                 seleccionandoCiudad = false;
                 break;
             case "bAceptarUbicacion":
-                // dropD.value is read after ClearOptions; it keeps the selected index, which still
-                // points into listResultadosData.
                 ciudad.GetComponent<InputField>().text = dropD.captionText.text;
-                dropD.ClearOptions();
-                PanelBusqueda.SetActive(false);
                 // The index must still match the predictions loaded by the last autocomplete,
                 // since the details lookup indexes that list.
                 StartCoroutine(EginBigarrenBilaketa(dropD.value));
+                dropD.ClearOptions();
+                PanelBusqueda.SetActive(false);
                 seleccionandoCiudad = false;
                 break;
         }

@@ -191,9 +191,10 @@ public class AgendaTests
 			NativePicker.ChosenTime = Hoy.AddHours(20.5);
 			Escenario.Click(f.inputDesde.gameObject, () => f.desdeTimePicker(f.inputDesde.gameObject));
 			Assert.Equal("21:30", f.inputHasta.text);
-			f.ciudad.GetComponent<InputField>().text = "Barak";
+			f.ciudad.GetComponent<InputField>().text = "Bizkaia";
 			f.OnEndEdit();
 			e.Hasta(() => f.PanelBusqueda.activeSelf);
+			f.dropD.value = 1;
 			Escenario.Click(Escenario.O("bAceptarUbicacion"), f.OnClick);
 			Escenario.Click(f.ContainerAfinidades.transform.GetChild(0).gameObject);
 			Escenario.Click(f.ContainerAfinidades.transform.GetChild(4).gameObject);
@@ -290,9 +291,9 @@ public class AgendaTests
 		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
-			Insertar(e, 2, "Yoga con Bea", "Bilbao", "4");
+			Insertar(e, 2, "Yoga con Bea", "Barakaldo", "4");
 			Insertar(e, 4, "Yoga con Dani", "Bilbao", "4");
-			Insertar(e, 3, "Yoga en la playa", "Donostia", "4");
+			Insertar(e, 3, "Yoga en la playa", "Bilbao", "4");
 			Insertar(e, 3, "Yoga y guitarra", "Bilbao", "5");
 			Insertar(e, 2, "Tarot con Bea", "Bilbao", "4");
 			AbrirDesde(e, e.C<HomePrivolor>().OnClick, "Tarot con Bea");
@@ -302,9 +303,10 @@ public class AgendaTests
 			f.nombre.GetComponent<InputField>().text = "yoga";
 			Escenario.Click(f.togle, f.OnClick);
 			Escenario.Click(f.containerAfinidades.transform.GetChild(3).gameObject);
-			f.ciudad.GetComponent<InputField>().text = "Bilbao";
+			f.ciudad.GetComponent<InputField>().text = "Bizkaia";
 			f.OnEndEdit();
 			e.Hasta(() => f.PanelBusqueda.activeSelf);
+			f.dropD.value = 1;
 			Escenario.Click(Escenario.O("bAceptarUbicacion"), f.OnClick);
 			Player.RunFrames(5);
 			Escenario.Click(Escenario.O("bBuscar"), f.OnClick);

@@ -41,9 +41,10 @@ public class PerfilTests
 			f.GetChild(5).GetComponent<InputField>().text = "611222333";
 			f.GetChild(6).GetComponent<Dropdown>().value = 1;
 			f.GetChild(7).GetComponent<InputField>().text = "04/07/1991";
-			f.GetChild(8).GetComponent<InputField>().text = "Barakal";
+			f.GetChild(8).GetComponent<InputField>().text = "Bizkaia";
 			e.C<DatosUsuario>().OnEndEdit();
 			e.Hasta(() => Escenario.O("PanelBusquedaUsuario").activeSelf);
+			Escenario.O("dropDUsuario").GetComponent<Dropdown>().value = 1;
 			Assert.Equal("Barakaldo, Bizkaia, España", Escenario.O("dropDUsuario").GetComponent<Dropdown>().captionText.text);
 			Escenario.Click(Escenario.Boton("bAceptarUbicacion"), e.C<DatosUsuario>().OnClick);
 			Player.RunFrames(10);
