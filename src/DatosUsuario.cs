@@ -262,13 +262,13 @@ public class DatosUsuario : MonoBehaviour {
             PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(7).GetComponent<InputField>().text = strFechaNacimiento;
 
             PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(8).GetComponent<InputField>().text = usuarioDatos.d[0].pueblo.Replace("ComIlla", "'");
-            PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(1).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text = usuarioDatos.d[0].descripcion1;
+            PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(1).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text = usuarioDatos.d[0].descripcion1.Replace("saltoLinea", Environment.NewLine);
             // Selecting a filled description field makes its text show. Empty fields are left
             // unselected.
             if (usuarioDatos.d[0].descripcion1.Trim().Length > 0) {
                 PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(1).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().Select();
             }
-            PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(3).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text = usuarioDatos.d[0].descripcion2;
+            PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(3).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text = usuarioDatos.d[0].descripcion2.Replace("saltoLinea", Environment.NewLine);
             if (usuarioDatos.d[0].descripcion2.Trim().Length > 0) {
                 PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(3).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().Select();
             }

@@ -134,6 +134,24 @@ public class PerfilTests
 	}
 
 	[Fact]
+	public void MisDescripcionesConSaltosDeLineaSeGuardanIguales()
+	{
+		using (var e = new Escenario(2))
+		{
+			e.Arrancar();
+			Transform f = Ajustes(e, "PanelConfiguracionEsp");
+			Descripcion(f, 1).text = "Talleres de yoga\nPara todos";
+			Descripcion(f, 3).text = "Yoga workshops\nFor everyone";
+			Guardar(e);
+			Ajustes(e, "PanelConfiguracionEsp");
+			Assert.Equal("Talleres de yoga\nPara todos", Descripcion(f, 1).text);
+			Guardar(e);
+			Assert.Equal("Talleres de yoga\nPara todos", Datos(e, 2).GetProperty("descripcion1").GetString());
+			Assert.Equal("Yoga workshops\nFor everyone", Datos(e, 2).GetProperty("descripcion2").GetString());
+		}
+	}
+
+	[Fact]
 	public void ElegirMiSitioEnElMapa()
 	{
 		using (var e = new Escenario(2))
