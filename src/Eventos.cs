@@ -210,7 +210,7 @@ public class Eventos : MonoBehaviour
 
         for (int i = 0; i < _totalDateNum; i++)
         {
-            var labelCE = _dateItemsCE[i].GetComponentInChildren<Text>();
+            var labelCE = _dateItemsCE[i].transform.GetChild(1).GetComponent<Text>();
             _dateItemsCE[i].SetActive(false);
             if (i >= indexCE)
             {
@@ -443,7 +443,7 @@ public class Eventos : MonoBehaviour
 
         for (int i = 0; i < _totalDateNum; i++)
         {
-            var labelCE = _dateItemsCE[i].GetComponentInChildren<Text>();
+            var labelCE = _dateItemsCE[i].transform.GetChild(1).GetComponent<Text>();
             _dateItemsCE[i].SetActive(false);
             if (i >= indexCE)
             {

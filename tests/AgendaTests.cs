@@ -14,6 +14,7 @@ public class AgendaTests
 	private static DetalleEvento Detalle { get { return Agenda.GetChild(2).GetComponent<DetalleEvento>(); } }
 	private static FiltroAgenda Filtro { get { return Agenda.GetChild(3).GetComponent<FiltroAgenda>(); } }
 	private static readonly DateTime Hoy = DateTime.Today;
+	private static readonly string[] Meses = { "ENERO", "FEBRERO", "MARZO", "ABRIL", "MAYO", "JUNIO", "JULIO", "AGOSTO", "SEPTIEMBRE", "OCTUBRE", "NOVIEMBRE", "DICIEMBRE" };
 
 	/// <summary>A button of the agenda's bar (child 4), named as the handler expects.</summary>
 	private static GameObject Barra(int i, string nombre)
@@ -98,7 +99,7 @@ public class AgendaTests
 			Assert.Equal(DelServicio(e, "&codUsuario=1"), Listado());
 			Assert.DoesNotContain("Taller de Bea", Listado());
 			Assert.Equal(Hoy.Year.ToString(), Calendario._yearNumText.text);
-			Assert.Equal(new[] { "ENERO", "FEBRERO", "MARZO", "ABRIL", "MAYO", "JUNIO", "JULIO", "AGOSTO", "SEPTIEMBRE", "OCTUBRE", "NOVIEMBRE", "DICIEMBRE" }[Hoy.Month - 1], Calendario._monthNumText.text);
+			Assert.Equal(Meses[Hoy.Month - 1], Calendario._monthNumText.text);
 		}
 	}
 
@@ -323,6 +324,24 @@ public class AgendaTests
 			Assert.Equal(string.Empty, f.nombre.GetComponent<InputField>().text);
 			Assert.Equal("bNoTogleAmigos", f.togle.name);
 			Assert.All(Enumerable.Range(0, 5), i => Assert.StartsWith("bSelectAfinidad", f.containerAfinidades.transform.GetChild(i).name));
+		}
+	}
+
+	[Fact]
+	public void TheFormsDateGridMovesToTheNextMonth()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
+			Eventos f = Formulario;
+			e.Hasta(() => f.ContainerAfinidades.transform.childCount == 5);
+			DateTime siguiente = Hoy.AddDays(1 - Hoy.Day).AddMonths(1);
+			f.MonthNextCE();
+			e.Hasta(() => f._monthNumTextCE.text == Meses[siguiente.Month - 1]);
+			Escenario.Click(f._dateItemsCE.First(c => c.activeSelf), f.OnDateItemClick);
+			Assert.Equal(siguiente.ToString("dd-MM-yyyy"), f.fechaCalendario.text);
 		}
 	}
 }
