@@ -1241,6 +1241,7 @@ public class Eventos : MonoBehaviour
             DestroyImmediate(ContainerAfinidades.transform.GetChild(h).gameObject);
         }
         ciudad.GetComponent<InputField>().text = string.Empty;
+        herria = string.Empty;
         actualizado = false;
         listCodigos = new List<int>();
         if (panelAgenda.transform.GetChild(1).name.Split('-').Length == 1)

@@ -82,6 +82,27 @@ public class AgendaTests
 		Player.RunFrames(2);
 	}
 
+	/// <summary>Creates an event on the month's first day through the form, in the first town suggested for the typed one when given.</summary>
+	private static void Crear(Escenario e, string titulo, string pueblo = null)
+	{
+		Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
+		Eventos f = Formulario;
+		e.Hasta(() => f.ContainerAfinidades.transform.childCount == 5);
+		f.titulo.GetComponent<InputField>().text = titulo;
+		f.descripcion.GetComponent<InputField>().text = "Para todos";
+		Escenario.Click(f._dateItemsCE.First(c => c.activeSelf), f.OnDateItemClick);
+		if (pueblo != null)
+		{
+			f.ciudad.GetComponent<InputField>().text = pueblo;
+			f.OnEndEdit();
+			e.Hasta(() => f.PanelBusqueda.activeSelf);
+			Escenario.Click(Escenario.O("bAceptarUbicacion"), f.OnClick);
+			Player.RunFrames(5);
+		}
+		Guardar(e);
+		e.Hasta(() => Listado().Contains(titulo));
+	}
+
 	private static string Mensaje()
 	{
 		return string.Join(" ", Escenario.Textos(Formulario.panelMensaje));
@@ -342,6 +363,20 @@ public class AgendaTests
 			e.Hasta(() => f._monthNumTextCE.text == Meses[siguiente.Month - 1]);
 			Escenario.Click(f._dateItemsCE.First(c => c.activeSelf), f.OnDateItemClick);
 			Assert.Equal(siguiente.ToString("dd-MM-yyyy"), f.fechaCalendario.text);
+		}
+	}
+
+	[Fact]
+	public void AnEventWithoutATownAfterOneWithATownHasNone()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Crear(e, "Cena de invierno", "Barak");
+			Crear(e, "Comida en casa");
+			Assert.Equal("Barakaldo", Evento(e, EnCalendario("Cena de invierno").name.Split('-')[1]).GetProperty("ubicacion").GetString());
+			Assert.Equal(string.Empty, Evento(e, EnCalendario("Comida en casa").name.Split('-')[1]).GetProperty("ubicacion").GetString());
 		}
 	}
 }
