@@ -1068,7 +1068,7 @@ public class Eventos : MonoBehaviour
             panelAgenda.transform.GetChild(4).GetChild(i).gameObject.SetActive(false);
         }
         panelAgenda.transform.GetChild(4).GetChild(1).gameObject.SetActive(true);
-        panelAgenda.transform.GetChild(4).GetChild(3).gameObject.SetActive(true);
+        panelAgenda.transform.GetChild(4).GetChild(6).gameObject.SetActive(true);
         if (user.roleCod != "3")
         {
             buttonMiPerfil.SetActive(true);
@@ -1253,7 +1253,7 @@ public class Eventos : MonoBehaviour
                 panelAgenda.transform.GetChild(4).GetChild(j).gameObject.SetActive(false);
             }
             panelAgenda.transform.GetChild(4).GetChild(1).gameObject.SetActive(true);
-            panelAgenda.transform.GetChild(4).GetChild(3).gameObject.SetActive(true);
+            panelAgenda.transform.GetChild(4).GetChild(6).gameObject.SetActive(true);
             if (user.roleCod != "3")
             {
                 buttonMiPerfil.SetActive(true);
@@ -1268,7 +1268,7 @@ public class Eventos : MonoBehaviour
                 panelAgenda.transform.GetChild(4).GetChild(j).gameObject.SetActive(false);
             }
             panelAgenda.transform.GetChild(4).GetChild(1).gameObject.SetActive(true);
-            panelAgenda.transform.GetChild(4).GetChild(3).gameObject.SetActive(true);
+            panelAgenda.transform.GetChild(4).GetChild(6).gameObject.SetActive(true);
             if (user.roleCod != "3")
             {
                 buttonMiPerfil.SetActive(true);

@@ -303,6 +303,7 @@ public class AgendaTests
 			Escenario.Click(Escenario.O("bAceptarBorrar"), Formulario.OnClick);
 			e.Hasta(() => Agenda.GetChild(0).gameObject.activeSelf && !Listado().Contains("Paseo por la ría"));
 			Assert.Equal(JsonValueKind.Undefined, Evento(e, codigo).ValueKind);
+			Assert.True(Agenda.GetChild(4).GetChild(6).gameObject.activeSelf);
 			Assert.DoesNotContain("Paseo por la ría", DelServicio(e, "&codUsuario=1"));
 		}
 	}
@@ -377,6 +378,21 @@ public class AgendaTests
 			Crear(e, "Comida en casa");
 			Assert.Equal("Barakaldo", Evento(e, EnCalendario("Cena de invierno").name.Split('-')[1]).GetProperty("ubicacion").GetString());
 			Assert.Equal(string.Empty, Evento(e, EnCalendario("Comida en casa").name.Split('-')[1]).GetProperty("ubicacion").GetString());
+		}
+	}
+
+	[Fact]
+	public void LeavingTheFormShowsTheFilterButton()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
+			e.Hasta(() => Formulario.ContainerAfinidades.transform.childCount == 5);
+			Escenario.Click(Escenario.Boton("bAtras"), Formulario.OnClick);
+			Assert.True(Agenda.GetChild(0).gameObject.activeSelf);
+			Assert.True(Agenda.GetChild(4).GetChild(6).gameObject.activeSelf);
 		}
 	}
 }
