@@ -45,11 +45,6 @@ public class CalendarController : MonoBehaviour
 
 	IEnumerator CargarEventos()
 	{
-		for (int i = containerEventos.transform.childCount - 1; i >= 0; i--)
-		{
-			DestroyImmediate(containerEventos.transform.GetChild(i).gameObject);
-		}
-
 		string codUsuario = "0";
 		string[] vista = panelAgenda.transform.GetChild(0).name.Split('-');
 		if (vista.Length > 1)
@@ -71,6 +66,10 @@ public class CalendarController : MonoBehaviour
 
 		UnityWebRequest wloadEventos = UnityWebRequest.Get(url);
 		yield return wloadEventos.SendWebRequest();
+		for (int i = containerEventos.transform.childCount - 1; i >= 0; i--)
+		{
+			DestroyImmediate(containerEventos.transform.GetChild(i).gameObject);
+		}
 		Eventos.listaEventos listaEventosData = JsonUtility.FromJson<Eventos.listaEventos>(Limpiar(wloadEventos.downloadHandler.text));
 
 		_yearNumText.text = _dateTime.Year.ToString();

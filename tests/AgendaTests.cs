@@ -395,4 +395,23 @@ public class AgendaTests
 			Assert.True(Agenda.GetChild(4).GetChild(6).gameObject.activeSelf);
 		}
 	}
+
+	[Fact]
+	public void TwoMonthTapsInARowShowOnlyTheLastMonth()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Insertar(e, 1, "Cena del mes que viene", "Bilbao", "3", 1);
+			Insertar(e, 1, "Cena de dentro de dos meses", "Bilbao", "3", 2);
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Calendario.MonthNext();
+			Player.RunFrames(1);
+			Calendario.MonthNext();
+			e.Hasta(() => Listado().Contains("Cena de dentro de dos meses"));
+			Player.RunFrames(5);
+			Assert.Equal(Meses[Hoy.AddMonths(2).Month - 1], Calendario._monthNumText.text);
+			Assert.Equal(new[] { "Cena de dentro de dos meses" }, Listado());
+		}
+	}
 }
