@@ -82,23 +82,34 @@ public class AgendaTests
 		Player.RunFrames(2);
 	}
 
+	/// <summary>Opens the form of a new event and waits for its interests.</summary>
+	private static Eventos Nuevo(Escenario e)
+	{
+		Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
+		e.Hasta(() => Formulario.ContainerAfinidades.transform.childCount == 5);
+		return Formulario;
+	}
+
+	/// <summary>Types a town in the form and accepts the suggestion at that place.</summary>
+	private static void Pueblo(Escenario e, Eventos f, string pueblo, int sugerencia)
+	{
+		f.ciudad.GetComponent<InputField>().text = pueblo;
+		f.OnEndEdit();
+		e.Hasta(() => f.PanelBusqueda.activeSelf);
+		f.dropD.value = sugerencia;
+		Escenario.Click(Escenario.O("bAceptarUbicacion"), f.OnClick);
+		Player.RunFrames(5);
+	}
+
 	/// <summary>Creates an event on the month's first day through the form, in the first town suggested for the typed one when given.</summary>
 	private static void Crear(Escenario e, string titulo, string pueblo = null)
 	{
-		Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
-		Eventos f = Formulario;
-		e.Hasta(() => f.ContainerAfinidades.transform.childCount == 5);
+		Eventos f = Nuevo(e);
 		f.titulo.GetComponent<InputField>().text = titulo;
 		f.descripcion.GetComponent<InputField>().text = "Para todos";
 		Escenario.Click(f._dateItemsCE.First(c => c.activeSelf), f.OnDateItemClick);
 		if (pueblo != null)
-		{
-			f.ciudad.GetComponent<InputField>().text = pueblo;
-			f.OnEndEdit();
-			e.Hasta(() => f.PanelBusqueda.activeSelf);
-			Escenario.Click(Escenario.O("bAceptarUbicacion"), f.OnClick);
-			Player.RunFrames(5);
-		}
+			Pueblo(e, f, pueblo, 0);
 		Guardar(e);
 		e.Hasta(() => Listado().Contains(titulo));
 	}
@@ -202,9 +213,7 @@ public class AgendaTests
 		{
 			e.Arrancar();
 			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
-			Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
-			Eventos f = Formulario;
-			e.Hasta(() => f.ContainerAfinidades.transform.childCount == 5);
+			Eventos f = Nuevo(e);
 			f.titulo.GetComponent<InputField>().text = "Cena de invierno";
 			f.descripcion.GetComponent<InputField>().text = "Traed algo de postre";
 			Escenario.Click(Escenario.O("buttonAbrirCalendario"), f.OnClick);
@@ -213,11 +222,7 @@ public class AgendaTests
 			NativePicker.ChosenTime = Hoy.AddHours(20.5);
 			Escenario.Click(f.inputDesde.gameObject, () => f.desdeTimePicker(f.inputDesde.gameObject));
 			Assert.Equal("21:30", f.inputHasta.text);
-			f.ciudad.GetComponent<InputField>().text = "Bizkaia";
-			f.OnEndEdit();
-			e.Hasta(() => f.PanelBusqueda.activeSelf);
-			f.dropD.value = 1;
-			Escenario.Click(Escenario.O("bAceptarUbicacion"), f.OnClick);
+			Pueblo(e, f, "Bizkaia", 1);
 			Escenario.Click(f.ContainerAfinidades.transform.GetChild(0).gameObject);
 			Escenario.Click(f.ContainerAfinidades.transform.GetChild(4).gameObject);
 			Player.RunFrames(5);
@@ -356,9 +361,7 @@ public class AgendaTests
 		{
 			e.Arrancar();
 			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
-			Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
-			Eventos f = Formulario;
-			e.Hasta(() => f.ContainerAfinidades.transform.childCount == 5);
+			Eventos f = Nuevo(e);
 			DateTime siguiente = Hoy.AddDays(1 - Hoy.Day).AddMonths(1);
 			f.MonthNextCE();
 			e.Hasta(() => f._monthNumTextCE.text == Meses[siguiente.Month - 1]);
@@ -388,9 +391,7 @@ public class AgendaTests
 		{
 			e.Arrancar();
 			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
-			Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
-			e.Hasta(() => Formulario.ContainerAfinidades.transform.childCount == 5);
-			Escenario.Click(Escenario.Boton("bAtras"), Formulario.OnClick);
+			Escenario.Click(Escenario.Boton("bAtras"), Nuevo(e).OnClick);
 			Assert.True(Agenda.GetChild(0).gameObject.activeSelf);
 			Assert.True(Agenda.GetChild(4).GetChild(6).gameObject.activeSelf);
 		}
