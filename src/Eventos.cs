@@ -210,7 +210,7 @@ public class Eventos : MonoBehaviour
 
         for (int i = 0; i < _totalDateNum; i++)
         {
-            var labelCE = _dateItemsCE[i].GetComponentInChildren<Text>();
+            var labelCE = _dateItemsCE[i].transform.GetChild(1).GetComponent<Text>();
             _dateItemsCE[i].SetActive(false);
             if (i >= indexCE)
             {
@@ -443,7 +443,7 @@ public class Eventos : MonoBehaviour
 
         for (int i = 0; i < _totalDateNum; i++)
         {
-            var labelCE = _dateItemsCE[i].GetComponentInChildren<Text>();
+            var labelCE = _dateItemsCE[i].transform.GetChild(1).GetComponent<Text>();
             _dateItemsCE[i].SetActive(false);
             if (i >= indexCE)
             {
@@ -928,9 +928,9 @@ public class Eventos : MonoBehaviour
                 break;
             case "bAceptarUbicacion":
                 ciudad.GetComponent<InputField>().text = dropD.captionText.text;
+                StartCoroutine(EginBigarrenBilaketa(dropD.value));
                 dropD.ClearOptions();
                 PanelBusqueda.SetActive(false);
-                StartCoroutine(EginBigarrenBilaketa(dropD.value));
                 break;
             case "bBorrarEvento":
                 BotoiakBorrarEvento.SetActive(true);
@@ -1068,7 +1068,7 @@ public class Eventos : MonoBehaviour
             panelAgenda.transform.GetChild(4).GetChild(i).gameObject.SetActive(false);
         }
         panelAgenda.transform.GetChild(4).GetChild(1).gameObject.SetActive(true);
-        panelAgenda.transform.GetChild(4).GetChild(3).gameObject.SetActive(true);
+        panelAgenda.transform.GetChild(4).GetChild(6).gameObject.SetActive(true);
         if (user.roleCod != "3")
         {
             buttonMiPerfil.SetActive(true);
@@ -1241,6 +1241,7 @@ public class Eventos : MonoBehaviour
             DestroyImmediate(ContainerAfinidades.transform.GetChild(h).gameObject);
         }
         ciudad.GetComponent<InputField>().text = string.Empty;
+        herria = string.Empty;
         actualizado = false;
         listCodigos = new List<int>();
         if (panelAgenda.transform.GetChild(1).name.Split('-').Length == 1)
@@ -1252,7 +1253,7 @@ public class Eventos : MonoBehaviour
                 panelAgenda.transform.GetChild(4).GetChild(j).gameObject.SetActive(false);
             }
             panelAgenda.transform.GetChild(4).GetChild(1).gameObject.SetActive(true);
-            panelAgenda.transform.GetChild(4).GetChild(3).gameObject.SetActive(true);
+            panelAgenda.transform.GetChild(4).GetChild(6).gameObject.SetActive(true);
             if (user.roleCod != "3")
             {
                 buttonMiPerfil.SetActive(true);
@@ -1267,7 +1268,7 @@ public class Eventos : MonoBehaviour
                 panelAgenda.transform.GetChild(4).GetChild(j).gameObject.SetActive(false);
             }
             panelAgenda.transform.GetChild(4).GetChild(1).gameObject.SetActive(true);
-            panelAgenda.transform.GetChild(4).GetChild(3).gameObject.SetActive(true);
+            panelAgenda.transform.GetChild(4).GetChild(6).gameObject.SetActive(true);
             if (user.roleCod != "3")
             {
                 buttonMiPerfil.SetActive(true);

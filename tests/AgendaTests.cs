@@ -14,6 +14,7 @@ public class AgendaTests
 	private static DetalleEvento Detalle { get { return Agenda.GetChild(2).GetComponent<DetalleEvento>(); } }
 	private static FiltroAgenda Filtro { get { return Agenda.GetChild(3).GetComponent<FiltroAgenda>(); } }
 	private static readonly DateTime Hoy = DateTime.Today;
+	private static readonly string[] Meses = { "ENERO", "FEBRERO", "MARZO", "ABRIL", "MAYO", "JUNIO", "JULIO", "AGOSTO", "SEPTIEMBRE", "OCTUBRE", "NOVIEMBRE", "DICIEMBRE" };
 
 	/// <summary>A button of the agenda's bar (child 4), named as the handler expects.</summary>
 	private static GameObject Barra(int i, string nombre)
@@ -81,6 +82,38 @@ public class AgendaTests
 		Player.RunFrames(2);
 	}
 
+	/// <summary>Opens the form of a new event and waits for its interests.</summary>
+	private static Eventos Nuevo(Escenario e)
+	{
+		Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
+		e.Hasta(() => Formulario.ContainerAfinidades.transform.childCount == 5);
+		return Formulario;
+	}
+
+	/// <summary>Types a town in the form and accepts the suggestion at that place.</summary>
+	private static void Pueblo(Escenario e, Eventos f, string pueblo, int sugerencia)
+	{
+		f.ciudad.GetComponent<InputField>().text = pueblo;
+		f.OnEndEdit();
+		e.Hasta(() => f.PanelBusqueda.activeSelf);
+		f.dropD.value = sugerencia;
+		Escenario.Click(Escenario.O("bAceptarUbicacion"), f.OnClick);
+		Player.RunFrames(5);
+	}
+
+	/// <summary>Creates an event on the month's first day through the form, in the first town suggested for the typed one when given.</summary>
+	private static void Crear(Escenario e, string titulo, string pueblo = null)
+	{
+		Eventos f = Nuevo(e);
+		f.titulo.GetComponent<InputField>().text = titulo;
+		f.descripcion.GetComponent<InputField>().text = "Para todos";
+		Escenario.Click(f._dateItemsCE.First(c => c.activeSelf), f.OnDateItemClick);
+		if (pueblo != null)
+			Pueblo(e, f, pueblo, 0);
+		Guardar(e);
+		e.Hasta(() => Listado().Contains(titulo));
+	}
+
 	private static string Mensaje()
 	{
 		return string.Join(" ", Escenario.Textos(Formulario.panelMensaje));
@@ -98,7 +131,7 @@ public class AgendaTests
 			Assert.Equal(DelServicio(e, "&codUsuario=1"), Listado());
 			Assert.DoesNotContain("Taller de Bea", Listado());
 			Assert.Equal(Hoy.Year.ToString(), Calendario._yearNumText.text);
-			Assert.Equal(new[] { "ENERO", "FEBRERO", "MARZO", "ABRIL", "MAYO", "JUNIO", "JULIO", "AGOSTO", "SEPTIEMBRE", "OCTUBRE", "NOVIEMBRE", "DICIEMBRE" }[Hoy.Month - 1], Calendario._monthNumText.text);
+			Assert.Equal(Meses[Hoy.Month - 1], Calendario._monthNumText.text);
 		}
 	}
 
@@ -180,9 +213,7 @@ public class AgendaTests
 		{
 			e.Arrancar();
 			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
-			Escenario.Click(Barra(1, "bCrearEvento"), Calendario.OnClick);
-			Eventos f = Formulario;
-			e.Hasta(() => f.ContainerAfinidades.transform.childCount == 5);
+			Eventos f = Nuevo(e);
 			f.titulo.GetComponent<InputField>().text = "Cena de invierno";
 			f.descripcion.GetComponent<InputField>().text = "Traed algo de postre";
 			Escenario.Click(Escenario.O("buttonAbrirCalendario"), f.OnClick);
@@ -191,10 +222,7 @@ public class AgendaTests
 			NativePicker.ChosenTime = Hoy.AddHours(20.5);
 			Escenario.Click(f.inputDesde.gameObject, () => f.desdeTimePicker(f.inputDesde.gameObject));
 			Assert.Equal("21:30", f.inputHasta.text);
-			f.ciudad.GetComponent<InputField>().text = "Barak";
-			f.OnEndEdit();
-			e.Hasta(() => f.PanelBusqueda.activeSelf);
-			Escenario.Click(Escenario.O("bAceptarUbicacion"), f.OnClick);
+			Pueblo(e, f, "Bizkaia", 1);
 			Escenario.Click(f.ContainerAfinidades.transform.GetChild(0).gameObject);
 			Escenario.Click(f.ContainerAfinidades.transform.GetChild(4).gameObject);
 			Player.RunFrames(5);
@@ -280,6 +308,7 @@ public class AgendaTests
 			Escenario.Click(Escenario.O("bAceptarBorrar"), Formulario.OnClick);
 			e.Hasta(() => Agenda.GetChild(0).gameObject.activeSelf && !Listado().Contains("Paseo por la ría"));
 			Assert.Equal(JsonValueKind.Undefined, Evento(e, codigo).ValueKind);
+			Assert.True(Agenda.GetChild(4).GetChild(6).gameObject.activeSelf);
 			Assert.DoesNotContain("Paseo por la ría", DelServicio(e, "&codUsuario=1"));
 		}
 	}
@@ -290,9 +319,9 @@ public class AgendaTests
 		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
-			Insertar(e, 2, "Yoga con Bea", "Bilbao", "4");
+			Insertar(e, 2, "Yoga con Bea", "Barakaldo", "4");
 			Insertar(e, 4, "Yoga con Dani", "Bilbao", "4");
-			Insertar(e, 3, "Yoga en la playa", "Donostia", "4");
+			Insertar(e, 3, "Yoga en la playa", "Bilbao", "4");
 			Insertar(e, 3, "Yoga y guitarra", "Bilbao", "5");
 			Insertar(e, 2, "Tarot con Bea", "Bilbao", "4");
 			AbrirDesde(e, e.C<HomePrivolor>().OnClick, "Tarot con Bea");
@@ -302,9 +331,10 @@ public class AgendaTests
 			f.nombre.GetComponent<InputField>().text = "yoga";
 			Escenario.Click(f.togle, f.OnClick);
 			Escenario.Click(f.containerAfinidades.transform.GetChild(3).gameObject);
-			f.ciudad.GetComponent<InputField>().text = "Bilbao";
+			f.ciudad.GetComponent<InputField>().text = "Bizkaia";
 			f.OnEndEdit();
 			e.Hasta(() => f.PanelBusqueda.activeSelf);
+			f.dropD.value = 1;
 			Escenario.Click(Escenario.O("bAceptarUbicacion"), f.OnClick);
 			Player.RunFrames(5);
 			Escenario.Click(Escenario.O("bBuscar"), f.OnClick);
@@ -321,6 +351,68 @@ public class AgendaTests
 			Assert.Equal(string.Empty, f.nombre.GetComponent<InputField>().text);
 			Assert.Equal("bNoTogleAmigos", f.togle.name);
 			Assert.All(Enumerable.Range(0, 5), i => Assert.StartsWith("bSelectAfinidad", f.containerAfinidades.transform.GetChild(i).name));
+		}
+	}
+
+	[Fact]
+	public void TheFormsDateGridMovesToTheNextMonth()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Eventos f = Nuevo(e);
+			DateTime siguiente = Hoy.AddDays(1 - Hoy.Day).AddMonths(1);
+			f.MonthNextCE();
+			e.Hasta(() => f._monthNumTextCE.text == Meses[siguiente.Month - 1]);
+			Escenario.Click(f._dateItemsCE.First(c => c.activeSelf), f.OnDateItemClick);
+			Assert.Equal(siguiente.ToString("dd-MM-yyyy"), f.fechaCalendario.text);
+		}
+	}
+
+	[Fact]
+	public void AnEventWithoutATownAfterOneWithATownHasNone()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Crear(e, "Cena de invierno", "Barak");
+			Crear(e, "Comida en casa");
+			Assert.Equal("Barakaldo", Evento(e, EnCalendario("Cena de invierno").name.Split('-')[1]).GetProperty("ubicacion").GetString());
+			Assert.Equal(string.Empty, Evento(e, EnCalendario("Comida en casa").name.Split('-')[1]).GetProperty("ubicacion").GetString());
+		}
+	}
+
+	[Fact]
+	public void LeavingTheFormShowsTheFilterButton()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Escenario.Click(Escenario.Boton("bAtras"), Nuevo(e).OnClick);
+			Assert.True(Agenda.GetChild(0).gameObject.activeSelf);
+			Assert.True(Agenda.GetChild(4).GetChild(6).gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void TwoMonthTapsInARowShowOnlyTheLastMonth()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Insertar(e, 1, "Cena del mes que viene", "Bilbao", "3", 1);
+			Insertar(e, 1, "Cena de dentro de dos meses", "Bilbao", "3", 2);
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Calendario.MonthNext();
+			Player.RunFrames(1);
+			Calendario.MonthNext();
+			e.Hasta(() => Listado().Contains("Cena de dentro de dos meses"));
+			Player.RunFrames(5);
+			Assert.Equal(Meses[Hoy.AddMonths(2).Month - 1], Calendario._monthNumText.text);
+			Assert.Equal(new[] { "Cena de dentro de dos meses" }, Listado());
 		}
 	}
 }

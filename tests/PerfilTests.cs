@@ -41,9 +41,10 @@ public class PerfilTests
 			f.GetChild(5).GetComponent<InputField>().text = "611222333";
 			f.GetChild(6).GetComponent<Dropdown>().value = 1;
 			f.GetChild(7).GetComponent<InputField>().text = "04/07/1991";
-			f.GetChild(8).GetComponent<InputField>().text = "Barakal";
+			f.GetChild(8).GetComponent<InputField>().text = "Bizkaia";
 			e.C<DatosUsuario>().OnEndEdit();
 			e.Hasta(() => Escenario.O("PanelBusquedaUsuario").activeSelf);
+			Escenario.O("dropDUsuario").GetComponent<Dropdown>().value = 1;
 			Assert.Equal("Barakaldo, Bizkaia, España", Escenario.O("dropDUsuario").GetComponent<Dropdown>().captionText.text);
 			Escenario.Click(Escenario.Boton("bAceptarUbicacion"), e.C<DatosUsuario>().OnClick);
 			Player.RunFrames(10);
@@ -129,6 +130,24 @@ public class PerfilTests
 			Guardar(e);
 			e.Hasta(() => Datos(e, 1).GetProperty("avatar").GetString() == string.Empty);
 			Assert.Same(e.C<Principal>().spriteToUseDefault, home.GetChild(0).GetChild(2).GetComponent<Image>().sprite);
+		}
+	}
+
+	[Fact]
+	public void MisDescripcionesConSaltosDeLineaSeGuardanIguales()
+	{
+		using (var e = new Escenario(2))
+		{
+			e.Arrancar();
+			Transform f = Ajustes(e, "PanelConfiguracionEsp");
+			Descripcion(f, 1).text = "Talleres de yoga\nPara todos";
+			Descripcion(f, 3).text = "Yoga workshops\nFor everyone";
+			Guardar(e);
+			Ajustes(e, "PanelConfiguracionEsp");
+			Assert.Equal("Talleres de yoga\nPara todos", Descripcion(f, 1).text);
+			Guardar(e);
+			Assert.Equal("Talleres de yoga\nPara todos", Datos(e, 2).GetProperty("descripcion1").GetString());
+			Assert.Equal("Yoga workshops\nFor everyone", Datos(e, 2).GetProperty("descripcion2").GetString());
 		}
 	}
 
