@@ -2124,6 +2124,8 @@ namespace UTNotifications
 
                     break;
                 case "bIrekiLink":
+                    // The link is everything after the first '-', as a link may hold '-' itself.
+                    separado[1] = buttonName.Substring(separado[0].Length + 1);
                     if (separado[1].Contains("http"))
                     {
                         Application.OpenURL(separado[1]);
