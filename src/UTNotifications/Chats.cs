@@ -640,8 +640,8 @@ namespace UTNotifications
                 for (int i = 0; i < listMensajesDataUltimos.d.Count; i++)
                 {
                     GameObject instMensaje;
-                    // Message type precedence: a link wins over an image, and an image over plain
-                    // text. Messages appended here are always drawn as the friend's.
+                    // Message type precedence: a link wins over an image, an image over a video,
+                    // and a video over plain text. Messages appended here are always drawn as the friend's.
                     if (listMensajesDataUltimos.d[i].link != string.Empty)
                     {
                         instMensaje = Instantiate(PrefabChatAmigoLink, transform.position, Quaternion.identity);
@@ -710,6 +710,12 @@ namespace UTNotifications
                             }
 
                         }
+                    }
+                    else if (listMensajesDataUltimos.d[i].video != string.Empty)
+                    {
+                        instMensaje = Instantiate(PrefabChatAmigoVideo, transform.position, Quaternion.identity);
+                        instMensaje.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(delegate { OnClick(); });
+                        instMensaje.name = "irekiBideoa-" + listMensajesDataUltimos.d[i].video.Replace("ComIlla", "\"");
                     }
                     else
                     {
