@@ -482,7 +482,9 @@ namespace UTNotifications
                     // restarted with a fresh 5 s delay.
                     CancelInvoke("deia");
                     yield return StartCoroutine(loadLagunaMezuak(azkenMezua2)); //Azken mezua gehitu
-                    yield return StartCoroutine(loadListaChat(0)); //Lista eguneratu      
+                    // The list is not reloaded while a search is shown, so its results stay.
+                    if (inputBilaketa.text == string.Empty)
+                        yield return StartCoroutine(loadListaChat(0)); //Lista eguneratu      
                     InvokeRepeating("deia", 5.0f, 5.0f);
                 }
             }
