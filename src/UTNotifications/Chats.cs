@@ -288,7 +288,7 @@ namespace UTNotifications
                 }
             }
             // The send runs even if the upload failed. In that case bideoBerria is still empty.
-            yield return StartCoroutine(sendMensaje(int.Parse(PanelConversacion.name.Split('-')[1]), int.Parse(PanelConversacion.name.Split('-')[2])));
+            yield return bidali();
             yield return null;
         }
 
@@ -1804,7 +1804,7 @@ namespace UTNotifications
             instMensaje.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().preserveAspect = true;
             instMensaje.transform.SetParent(ContainerMensajes.transform, false);
             principal.PanelCargandoFalse();
-            StartCoroutine(sendMensaje(int.Parse(PanelConversacion.name.Split('-')[1]), int.Parse(PanelConversacion.name.Split('-')[2])));
+            bidali();
         }
 
         /// <summary>
@@ -1821,6 +1821,23 @@ namespace UTNotifications
             imgreq.LoadImageIntoTexture(tex);
 
             sprFoto = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0), PixelsPerUnit);
+        }
+
+        /// <summary>
+        /// Sends the pending message to the conversation named in the panel.
+        /// </summary>
+        private Coroutine bidali()
+        {
+            // A panel name with "null" as the conversation code means there is no
+            // conversation yet, so one is created first.
+            if (PanelConversacion.name.Split('-')[1] == "null")
+            {
+                return StartCoroutine(SortuElkarrizketa(int.Parse(PanelConversacion.name.Split('-')[2])));
+            }
+            else
+            {
+                return StartCoroutine(sendMensaje(int.Parse(PanelConversacion.name.Split('-')[1]), int.Parse(PanelConversacion.name.Split('-')[2])));
+            }
         }
 
         /// <summary>
@@ -2119,16 +2136,7 @@ namespace UTNotifications
                     listScroll.offsetMax = new Vector2(listScroll.offsetMax.x, -100);
                     break;
                 case "bEnviar":
-                    // A panel name with "null" as the conversation code means there is no
-                    // conversation yet, so one is created first.
-                    if (PanelConversacion.name.Split('-')[1] == "null")
-                    {
-                        StartCoroutine(SortuElkarrizketa(int.Parse(PanelConversacion.name.Split('-')[2])));
-                    }
-                    else
-                    {
-                        StartCoroutine(sendMensaje(int.Parse(PanelConversacion.name.Split('-')[1]), int.Parse(PanelConversacion.name.Split('-')[2])));
-                    }
+                    bidali();
 
                     break;
                 case "bIrekiLink":
