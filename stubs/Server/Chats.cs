@@ -11,14 +11,13 @@ namespace Servicio
 	/// <summary>Endpoints of chats: conversations, messages, blocks and reports.</summary>
 	public static class RutasChats
 	{
-		/// <summary>A conversation between two members; lector is the member who last read it.</summary>
+		/// <summary>A conversation between two members.</summary>
 		public class Conversacion
 		{
 			public int codigo;
 			public int usuario;
 			public int amigo;
 			public DateTime fecha;
-			public int lector;
 		}
 
 		/// <summary>
@@ -154,25 +153,27 @@ namespace Servicio
 			{
 				Conversacion c = Conversacion(q.QI("codConversacion"));
 				if (c == null) return Respuesta.D(false);
-				c.lector = q.QI("codUsuario");
-				foreach (Mensaje m in De(c.codigo).Where(m => m.codAmigo == c.lector)) m.visto = true;
+				foreach (Mensaje m in De(c.codigo).Where(m => m.codAmigo == q.QI("codUsuario"))) m.visto = true;
 				return Respuesta.D(true);
 			});
 
-			// The friend's messages that have not reached the member's open conversation yet, oldest first.
+			// The friend's messages that have not reached the member's open conversation yet, oldest first; the
+			// member gets them now, so they are marked read for that member.
 			app.MapGet("/mensajes_no_leidos", (HttpRequest q) =>
 			{
 				Conversacion c = Conversacion(q.QI("codConversacion"));
 				if (c == null) return Respuesta.D(new List<object>());
-				c.lector = q.QI("codUsuario");
-				return Respuesta.D(De(c.codigo).Where(m => m.codAmigo == c.lector && !m.leido).OrderBy(m => m.fecha).ThenBy(m => m.codigo).Select(Item).ToList());
+				List<Mensaje> nuevos = De(c.codigo).Where(m => m.codAmigo == q.QI("codUsuario") && !m.leido).OrderBy(m => m.fecha).ThenBy(m => m.codigo).ToList();
+				foreach (Mensaje m in nuevos) m.leido = true;
+				return Respuesta.D(nuevos.Select(Item).ToList());
 			});
 
+			// After a full load: the messages each member has seen (Set_visto) are read.
 			app.MapGet("/update_conversacion_leido", (HttpRequest q) =>
 			{
 				Conversacion c = Conversacion(q.QI("codConversacion"));
 				if (c == null) return Respuesta.D(false);
-				foreach (Mensaje m in De(c.codigo).Where(m => m.codAmigo == c.lector)) m.leido = true;
+				foreach (Mensaje m in De(c.codigo).Where(m => m.visto)) m.leido = true;
 				return Respuesta.D(true);
 			});
 
