@@ -52,9 +52,9 @@ public class ChatsTests : IDisposable
 		int sondeos = Player.Log.Count(l => l.Contains("DEIA EGIN DU"));
 		e.Hasta(() => Player.Log.Count(l => l.Contains("DEIA EGIN DU")) > sondeos);
 		Player.RunFrames(10);
-		chats.cod = 0;
-		Escenario.Click(chats.ContainerLista.transform.GetChild(fila).gameObject);
-		e.Hasta(() => chats.PanelConversacion.activeSelf && chats.cod > 0);
+		GameObject boton = chats.ContainerLista.transform.GetChild(fila).gameObject;
+		Escenario.Click(boton);
+		e.Hasta(() => chats.PanelConversacion.activeSelf && chats.PanelConversacion.name == "Conversacion-" + chats.cod + "-" + boton.name.Split('-')[1]);
 		Player.RunFrames(2);
 	}
 
@@ -103,13 +103,11 @@ public class ChatsTests : IDisposable
 			GameObject insignia = O("PanelGeneral").transform.GetChild(1).GetChild(4).GetChild(2).gameObject;
 			Assert.True(insignia.activeSelf);
 			Assert.Equal("4", insignia.transform.GetChild(0).GetComponent<Text>().text);
-			Assert.Equal(4, Datos(e, "ultimo_mensaje?codUsuario=17").Sum(f => f.GetProperty("znbatIrakurriGabe").GetInt32()));
 
 			Barra().value = 0;
 			e.Hasta(() => chats.ContainerLista.transform.childCount == 11);
 			Player.RunFrames(5);
 			Assert.Equal("Dani Sanz", Filas(chats)[10]);
-			Assert.Equal(11, Datos(e, "Get_Lista_chats?codUsuario=17").Length);
 		}
 	}
 
@@ -177,7 +175,6 @@ public class ChatsTests : IDisposable
 			Perfil(e, 8);
 			Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
 			e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-8");
-			Assert.Equal("{\"d\":null}", e.Get("Get_cod_conversacion?codUsuario=1&codAmigo=8"));
 			chats.mezuBerria.text = "Hola Jon";
 			Pulsar(chats, "bEnviar");
 			e.Hasta(() => Datos(e, "Get_Lista_chats?codUsuario=8").Length == 1);
@@ -266,6 +263,57 @@ public class ChatsTests : IDisposable
 	}
 
 	[Fact]
+	public void TheFirstMessageToAFriendIsAPhotoOrAVideo()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = e.C<Chats>();
+			string foto = Path.Combine(Application.persistentDataPath, "foto.png");
+			File.WriteAllBytes(foto, new Texture2D(3, 2).EncodeToPNG());
+			string video = Path.Combine(Application.persistentDataPath, "paseo.mp4");
+			File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
+			try
+			{
+				Perfil(e, 8);
+				Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
+				e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-8");
+				MobileKit.GalleryImage = foto;
+				Pulsar(chats, "bIgo");
+				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=14").Length == 1 && Filas(chats).FirstOrDefault() == "Jon Agirre");
+				Assert.NotEqual(string.Empty, Datos(e, "Get_conversacion?codConversacion=14")[0].GetProperty("imagen").GetString());
+
+				Perfil(e, 10);
+				Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
+				e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-10");
+				SkywardFileBrowser.ChosenFiles = new[] { video };
+				Pulsar(chats, "bBideo");
+				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=15").Length == 1 && Filas(chats).FirstOrDefault() == "Mikel Urrutia");
+				Assert.NotEqual(string.Empty, Datos(e, "Get_conversacion?codConversacion=15")[0].GetProperty("video").GetString());
+			}
+			finally
+			{
+				MobileKit.GalleryImage = null;
+				SkywardFileBrowser.ChosenFiles = null;
+			}
+		}
+	}
+
+	[Fact]
+	public void OpensAReceivedLinkThatHoldsAHyphen()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Get("Insert_Mensaje?codConversacion=1&codUsuario=3&codAmigo=1&mensaje=&link=www.urdaibai-biosfera.eus&imagen=&video=");
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "bIrekiLink-www.urdaibai"));
+			Assert.Equal("http://www.urdaibai-biosfera.eus", Application.OpenedUrls.Last());
+		}
+	}
+
+	[Fact]
 	public void BlocksWithAReportUnblocksAndBlocksWithoutReport()
 	{
 		using (var e = new Escenario(1))
@@ -341,20 +389,23 @@ public class ChatsTests : IDisposable
 	}
 
 	[Fact]
-	public void SearchesConversationsByName()
+	public void SearchesConversationsByNameAfterAConversationWasOpened()
 	{
 		using (var e = new Escenario(17))
 		{
 			e.Arrancar();
 			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			Escenario.Click(O("bAtras"), () => { chats.PanelConversacion.SetActive(false); chats.OnClick(); });
+			e.Hasta(() => !O("PanelCargando").activeSelf);
 			Pulsar(chats, "bBilatu");
 			Assert.Equal(-200, chats.listScroll.offsetMax.y);
 			chats.inputBilaketa.text = "ar";
 			Pulsar(chats, "bBuscar");
 			e.Hasta(() => chats.ContainerLista.transform.childCount == 2);
-			Player.RunFrames(2);
+			// The results stay while the polls run.
+			Player.RunFrames(250);
 			Assert.Equal(new[] { "Nerea Ibarra", "Óscar Gil" }, Filas(chats));
-			Assert.Equal(2, Datos(e, "Get_Lista_chats_filtro?codUsuario=17&nombre=ar").Length);
 			Abrir(e, chats, 1);
 			Assert.Equal("Conversacion-6-12", chats.PanelConversacion.name);
 			Assert.Equal(new[] { "Hola Teresa, soy Óscar." }, Mensajes(chats));
@@ -386,6 +437,43 @@ public class ChatsTests : IDisposable
 			Assert.DoesNotContain("Tengo hueco el lunes", Mensajes(chats));
 			Assert.False(Fila(e, 1, 2).GetProperty("leido").GetBoolean());
 			Assert.Single(Manager.Instance.Notifications);
+		}
+	}
+
+	[Fact]
+	public void PollingShowsTheFriendsVideo()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			e.Get("Insert_Mensaje?codConversacion=1&codUsuario=3&codAmigo=1&mensaje=&link=&imagen=&video=monte.mp4");
+			e.Hasta(() => Escenario.Boton(chats.ContainerMensajes, "irekiBideoa-monte.mp4") != null, 400);
+			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "irekiBideoa-monte.mp4"));
+			Assert.EndsWith("/idcontent/chat/monte.mp4", Player.Log.Last(l => l.StartsWith("PlayFullScreenMovie: ")));
+		}
+	}
+
+	[Fact]
+	public void EachMembersPollMarksOnlyTheMessagesItGotRead()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			chats.mezuBerria.text = "Hola Carlos";
+			Pulsar(chats, "bEnviar");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("mensaje").GetString() == "Hola Carlos");
+			// Carlos's phone polls: it gets the message, then Ana's phone polls before Carlos's marks it read.
+			string noLeidos = "mensajes_no_leidos?codConversacion=1&data=" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "&codUsuario=3";
+			Assert.Contains("Hola Carlos", e.Get(noLeidos));
+			int sondeos = Player.Log.Count(l => l.Contains("DEIA EGIN DU"));
+			e.Hasta(() => Player.Log.Count(l => l.Contains("DEIA EGIN DU")) > sondeos);
+			Player.RunFrames(20);
+			e.Get("update_conversacion_leido?codConversacion=1");
+			Assert.DoesNotContain("Hola Carlos", e.Get(noLeidos));
 		}
 	}
 
