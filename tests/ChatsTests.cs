@@ -15,9 +15,11 @@ using Xunit;
 /// <summary>Chats: the list, conversations, sending, uploads, blocks, search, polling and going back.</summary>
 public class ChatsTests : IDisposable
 {
-	/// <summary>No job of the chats ended in an exception.</summary>
+	/// <summary>No job of the chats ended in an exception. The pickers give nothing again.</summary>
 	public void Dispose()
 	{
+		MobileKit.GalleryImage = null;
+		SkywardFileBrowser.ChosenFiles = null;
 		Assert.DoesNotContain(Player.Log, l => l.StartsWith("Exception") && (l.Contains("Chats.") || l.Contains("loadChatAmigo")));
 	}
 
@@ -49,13 +51,27 @@ public class ChatsTests : IDisposable
 	/// </summary>
 	private static void Abrir(Escenario e, Chats chats, int fila)
 	{
-		int sondeos = Player.Log.Count(l => l.Contains("DEIA EGIN DU"));
-		e.Hasta(() => Player.Log.Count(l => l.Contains("DEIA EGIN DU")) > sondeos);
-		Player.RunFrames(10);
+		Sondeo(e);
 		GameObject boton = chats.ContainerLista.transform.GetChild(fila).gameObject;
 		Escenario.Click(boton);
 		e.Hasta(() => chats.PanelConversacion.activeSelf && chats.PanelConversacion.name == "Conversacion-" + chats.cod + "-" + boton.name.Split('-')[1]);
 		Player.RunFrames(2);
+	}
+
+	/// <summary>Waits for the next poll ("DEIA EGIN DU" in the log) and the frames its calls take.</summary>
+	private static void Sondeo(Escenario e)
+	{
+		int sondeos = Player.Log.Count(l => l.Contains("DEIA EGIN DU"));
+		e.Hasta(() => Player.Log.Count(l => l.Contains("DEIA EGIN DU")) > sondeos);
+		Player.RunFrames(10);
+	}
+
+	/// <summary>Types a text in the open conversation and sends it; waits until the server stored it.</summary>
+	private static void Enviar(Escenario e, Chats chats, int conversacion, string texto)
+	{
+		chats.mezuBerria.text = texto;
+		Pulsar(chats, "bEnviar");
+		e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=" + conversacion)[0].GetProperty("mensaje").GetString() == texto);
 	}
 
 	/// <summary>A button of the chat screen that the scene wires to Chats.OnClick.</summary>
@@ -82,6 +98,25 @@ public class ChatsTests : IDisposable
 		Escenario.Click(O("ContainerUsuarios").transform.Cast<Transform>().Select(t => t.gameObject).First(g => g.name.StartsWith("bUsuario-" + codigo + "-")));
 		e.Hasta(() => !O("PanelCargando").activeSelf);
 		Player.RunFrames(5);
+	}
+
+	/// <summary>Opens the chat with a member who has no conversation yet, from the member's profile.</summary>
+	private static void Nueva(Escenario e, Chats chats, int codigo)
+	{
+		Perfil(e, codigo);
+		Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
+		e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-" + codigo);
+	}
+
+	/// <summary>A photo in the gallery and a video in the file browser, as the pickers give them.</summary>
+	private static void Elegir(out string foto, out string video)
+	{
+		foto = Path.Combine(Application.persistentDataPath, "foto.png");
+		File.WriteAllBytes(foto, new Texture2D(3, 2).EncodeToPNG());
+		video = Path.Combine(Application.persistentDataPath, "paseo.mp4");
+		File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
+		MobileKit.GalleryImage = foto;
+		SkywardFileBrowser.ChosenFiles = new[] { video };
 	}
 
 	private static byte[] Archivo(Escenario e, string ruta)
@@ -172,9 +207,7 @@ public class ChatsTests : IDisposable
 		{
 			e.Arrancar();
 			Chats chats = e.C<Chats>();
-			Perfil(e, 8);
-			Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
-			e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-8");
+			Nueva(e, chats, 8);
 			chats.mezuBerria.text = "Hola Jon";
 			Pulsar(chats, "bEnviar");
 			e.Hasta(() => Datos(e, "Get_Lista_chats?codUsuario=8").Length == 1);
@@ -196,9 +229,7 @@ public class ChatsTests : IDisposable
 			e.Arrancar();
 			Chats chats = Lista(e);
 			Abrir(e, chats, 0);
-			chats.mezuBerria.text = "Nos vemos a las diez";
-			Pulsar(chats, "bEnviar");
-			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("mensaje").GetString() == "Nos vemos a las diez");
+			Enviar(e, chats, 1, "Nos vemos a las diez");
 			Assert.Equal("Nos vemos a las diez", Mensajes(chats).Last());
 			Assert.Equal(string.Empty, chats.mezuBerria.text);
 
@@ -223,42 +254,29 @@ public class ChatsTests : IDisposable
 			e.Arrancar();
 			Chats chats = Lista(e);
 			Abrir(e, chats, 0);
-			string foto = Path.Combine(Application.persistentDataPath, "foto.png");
-			File.WriteAllBytes(foto, new Texture2D(3, 2).EncodeToPNG());
-			string video = Path.Combine(Application.persistentDataPath, "paseo.mp4");
-			File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
-			try
-			{
-				MobileKit.GalleryImage = foto;
-				Pulsar(chats, "bIgo");
-				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString() != string.Empty);
-				string imagen = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString();
-				Assert.Equal(File.ReadAllBytes(foto), Archivo(e, "idcontent/chat/" + imagen));
-				GameObject miFoto = chats.ContainerMensajes.transform.Cast<Transform>().Last(t => t.name == "bFoto").gameObject;
-				Assert.Equal(2, miFoto.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().sprite.texture.height);
+			Elegir(out string foto, out string video);
+			Pulsar(chats, "bIgo");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString() != string.Empty);
+			string imagen = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString();
+			Assert.Equal(File.ReadAllBytes(foto), Archivo(e, "idcontent/chat/" + imagen));
+			GameObject miFoto = chats.ContainerMensajes.transform.Cast<Transform>().Last(t => t.name == "bFoto").gameObject;
+			Assert.Equal(2, miFoto.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().sprite.texture.height);
 
-				SkywardFileBrowser.ChosenFiles = new[] { video };
-				Pulsar(chats, "bBideo");
-				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString() != string.Empty);
-				string nombre = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString();
-				Assert.Equal(File.ReadAllBytes(video), Archivo(e, "idcontent/chat/" + nombre));
+			Pulsar(chats, "bBideo");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString() != string.Empty);
+			string nombre = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString();
+			Assert.Equal(File.ReadAllBytes(video), Archivo(e, "idcontent/chat/" + nombre));
 
-				Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "bIrekiLink-"));
-				Assert.Equal("http://www.example.org/rutas", Application.OpenedUrls.Last());
-				GameObject suFoto = Escenario.Boton(chats.ContainerMensajes, "bFotoLaguna");
-				Escenario.Click(suFoto);
-				Assert.True(chats.PanelVerFoto.activeSelf);
-				Assert.Same(suFoto.transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().sprite, chats.PanelVerFoto.transform.GetChild(1).GetComponent<Image>().sprite);
-				Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "irekiBideoa-" + nombre));
-				string pelicula = Player.Log.Last(l => l.StartsWith("PlayFullScreenMovie: ")).Substring(21);
-				Assert.EndsWith("/idcontent/chat/" + nombre, pelicula);
-				Assert.Equal(File.ReadAllBytes(video), Archivo(e, pelicula.Substring(e.direccion.TrimEnd('/').Length + 1)));
-			}
-			finally
-			{
-				MobileKit.GalleryImage = null;
-				SkywardFileBrowser.ChosenFiles = null;
-			}
+			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "bIrekiLink-"));
+			Assert.Equal("http://www.example.org/rutas", Application.OpenedUrls.Last());
+			GameObject suFoto = Escenario.Boton(chats.ContainerMensajes, "bFotoLaguna");
+			Escenario.Click(suFoto);
+			Assert.True(chats.PanelVerFoto.activeSelf);
+			Assert.Same(suFoto.transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().sprite, chats.PanelVerFoto.transform.GetChild(1).GetComponent<Image>().sprite);
+			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "irekiBideoa-" + nombre));
+			string pelicula = Player.Log.Last(l => l.StartsWith("PlayFullScreenMovie: ")).Substring(21);
+			Assert.EndsWith("/idcontent/chat/" + nombre, pelicula);
+			Assert.Equal(File.ReadAllBytes(video), Archivo(e, pelicula.Substring(e.direccion.TrimEnd('/').Length + 1)));
 		}
 	}
 
@@ -269,33 +287,16 @@ public class ChatsTests : IDisposable
 		{
 			e.Arrancar();
 			Chats chats = e.C<Chats>();
-			string foto = Path.Combine(Application.persistentDataPath, "foto.png");
-			File.WriteAllBytes(foto, new Texture2D(3, 2).EncodeToPNG());
-			string video = Path.Combine(Application.persistentDataPath, "paseo.mp4");
-			File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
-			try
-			{
-				Perfil(e, 8);
-				Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
-				e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-8");
-				MobileKit.GalleryImage = foto;
-				Pulsar(chats, "bIgo");
-				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=14").Length == 1 && Filas(chats).FirstOrDefault() == "Jon Agirre");
-				Assert.NotEqual(string.Empty, Datos(e, "Get_conversacion?codConversacion=14")[0].GetProperty("imagen").GetString());
+			Elegir(out _, out _);
+			Nueva(e, chats, 8);
+			Pulsar(chats, "bIgo");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=14").Length == 1 && Filas(chats).FirstOrDefault() == "Jon Agirre");
+			Assert.NotEqual(string.Empty, Datos(e, "Get_conversacion?codConversacion=14")[0].GetProperty("imagen").GetString());
 
-				Perfil(e, 10);
-				Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
-				e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-10");
-				SkywardFileBrowser.ChosenFiles = new[] { video };
-				Pulsar(chats, "bBideo");
-				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=15").Length == 1 && Filas(chats).FirstOrDefault() == "Mikel Urrutia");
-				Assert.NotEqual(string.Empty, Datos(e, "Get_conversacion?codConversacion=15")[0].GetProperty("video").GetString());
-			}
-			finally
-			{
-				MobileKit.GalleryImage = null;
-				SkywardFileBrowser.ChosenFiles = null;
-			}
+			Nueva(e, chats, 10);
+			Pulsar(chats, "bBideo");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=15").Length == 1 && Filas(chats).FirstOrDefault() == "Mikel Urrutia");
+			Assert.NotEqual(string.Empty, Datos(e, "Get_conversacion?codConversacion=15")[0].GetProperty("video").GetString());
 		}
 	}
 
@@ -463,15 +464,11 @@ public class ChatsTests : IDisposable
 			e.Arrancar();
 			Chats chats = Lista(e);
 			Abrir(e, chats, 0);
-			chats.mezuBerria.text = "Hola Carlos";
-			Pulsar(chats, "bEnviar");
-			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("mensaje").GetString() == "Hola Carlos");
+			Enviar(e, chats, 1, "Hola Carlos");
 			// Carlos's phone polls: it gets the message, then Ana's phone polls before Carlos's marks it read.
 			string noLeidos = "mensajes_no_leidos?codConversacion=1&data=" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "&codUsuario=3";
 			Assert.Contains("Hola Carlos", e.Get(noLeidos));
-			int sondeos = Player.Log.Count(l => l.Contains("DEIA EGIN DU"));
-			e.Hasta(() => Player.Log.Count(l => l.Contains("DEIA EGIN DU")) > sondeos);
-			Player.RunFrames(20);
+			Sondeo(e);
 			e.Get("update_conversacion_leido?codConversacion=1");
 			Assert.DoesNotContain("Hola Carlos", e.Get(noLeidos));
 		}
