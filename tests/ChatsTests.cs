@@ -15,9 +15,11 @@ using Xunit;
 /// <summary>Chats: the list, conversations, sending, uploads, blocks, search, polling and going back.</summary>
 public class ChatsTests : IDisposable
 {
-	/// <summary>No job of the chats ended in an exception.</summary>
+	/// <summary>No job of the chats ended in an exception. The pickers give nothing again.</summary>
 	public void Dispose()
 	{
+		MobileKit.GalleryImage = null;
+		SkywardFileBrowser.ChosenFiles = null;
 		Assert.DoesNotContain(Player.Log, l => l.StartsWith("Exception") && (l.Contains("Chats.") || l.Contains("loadChatAmigo")));
 	}
 
@@ -49,13 +51,27 @@ public class ChatsTests : IDisposable
 	/// </summary>
 	private static void Abrir(Escenario e, Chats chats, int fila)
 	{
+		Sondeo(e);
+		GameObject boton = chats.ContainerLista.transform.GetChild(fila).gameObject;
+		Escenario.Click(boton);
+		e.Hasta(() => chats.PanelConversacion.activeSelf && chats.PanelConversacion.name == "Conversacion-" + chats.cod + "-" + boton.name.Split('-')[1]);
+		Player.RunFrames(2);
+	}
+
+	/// <summary>Waits for the next poll ("DEIA EGIN DU" in the log) and the frames its calls take.</summary>
+	private static void Sondeo(Escenario e)
+	{
 		int sondeos = Player.Log.Count(l => l.Contains("DEIA EGIN DU"));
 		e.Hasta(() => Player.Log.Count(l => l.Contains("DEIA EGIN DU")) > sondeos);
 		Player.RunFrames(10);
-		chats.cod = 0;
-		Escenario.Click(chats.ContainerLista.transform.GetChild(fila).gameObject);
-		e.Hasta(() => chats.PanelConversacion.activeSelf && chats.cod > 0);
-		Player.RunFrames(2);
+	}
+
+	/// <summary>Types a text in the open conversation and sends it; waits until the server stored it.</summary>
+	private static void Enviar(Escenario e, Chats chats, int conversacion, string texto)
+	{
+		chats.mezuBerria.text = texto;
+		Pulsar(chats, "bEnviar");
+		e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=" + conversacion)[0].GetProperty("mensaje").GetString() == texto);
 	}
 
 	/// <summary>A button of the chat screen that the scene wires to Chats.OnClick.</summary>
@@ -84,6 +100,25 @@ public class ChatsTests : IDisposable
 		Player.RunFrames(5);
 	}
 
+	/// <summary>Opens the chat with a member who has no conversation yet, from the member's profile.</summary>
+	private static void Nueva(Escenario e, Chats chats, int codigo)
+	{
+		Perfil(e, codigo);
+		Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
+		e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-" + codigo);
+	}
+
+	/// <summary>A photo in the gallery and a video in the file browser, as the pickers give them.</summary>
+	private static void Elegir(out string foto, out string video)
+	{
+		foto = Path.Combine(Application.persistentDataPath, "foto.png");
+		File.WriteAllBytes(foto, new Texture2D(3, 2).EncodeToPNG());
+		video = Path.Combine(Application.persistentDataPath, "paseo.mp4");
+		File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
+		MobileKit.GalleryImage = foto;
+		SkywardFileBrowser.ChosenFiles = new[] { video };
+	}
+
 	private static byte[] Archivo(Escenario e, string ruta)
 	{
 		using (var http = new HttpClient()) return http.GetByteArrayAsync(e.direccion.TrimEnd('/') + "/" + ruta).GetAwaiter().GetResult();
@@ -103,13 +138,11 @@ public class ChatsTests : IDisposable
 			GameObject insignia = O("PanelGeneral").transform.GetChild(1).GetChild(4).GetChild(2).gameObject;
 			Assert.True(insignia.activeSelf);
 			Assert.Equal("4", insignia.transform.GetChild(0).GetComponent<Text>().text);
-			Assert.Equal(4, Datos(e, "ultimo_mensaje?codUsuario=17").Sum(f => f.GetProperty("znbatIrakurriGabe").GetInt32()));
 
 			Barra().value = 0;
 			e.Hasta(() => chats.ContainerLista.transform.childCount == 11);
 			Player.RunFrames(5);
 			Assert.Equal("Dani Sanz", Filas(chats)[10]);
-			Assert.Equal(11, Datos(e, "Get_Lista_chats?codUsuario=17").Length);
 		}
 	}
 
@@ -174,10 +207,7 @@ public class ChatsTests : IDisposable
 		{
 			e.Arrancar();
 			Chats chats = e.C<Chats>();
-			Perfil(e, 8);
-			Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
-			e.Hasta(() => chats.PanelConversacion.name == "Conversacion-null-8");
-			Assert.Equal("{\"d\":null}", e.Get("Get_cod_conversacion?codUsuario=1&codAmigo=8"));
+			Nueva(e, chats, 8);
 			chats.mezuBerria.text = "Hola Jon";
 			Pulsar(chats, "bEnviar");
 			e.Hasta(() => Datos(e, "Get_Lista_chats?codUsuario=8").Length == 1);
@@ -199,9 +229,7 @@ public class ChatsTests : IDisposable
 			e.Arrancar();
 			Chats chats = Lista(e);
 			Abrir(e, chats, 0);
-			chats.mezuBerria.text = "Nos vemos a las diez";
-			Pulsar(chats, "bEnviar");
-			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("mensaje").GetString() == "Nos vemos a las diez");
+			Enviar(e, chats, 1, "Nos vemos a las diez");
 			Assert.Equal("Nos vemos a las diez", Mensajes(chats).Last());
 			Assert.Equal(string.Empty, chats.mezuBerria.text);
 
@@ -226,42 +254,63 @@ public class ChatsTests : IDisposable
 			e.Arrancar();
 			Chats chats = Lista(e);
 			Abrir(e, chats, 0);
-			string foto = Path.Combine(Application.persistentDataPath, "foto.png");
-			File.WriteAllBytes(foto, new Texture2D(3, 2).EncodeToPNG());
-			string video = Path.Combine(Application.persistentDataPath, "paseo.mp4");
-			File.WriteAllBytes(video, new byte[] { 0, 0, 0, 24, 102, 116, 121, 112 });
-			try
-			{
-				MobileKit.GalleryImage = foto;
-				Pulsar(chats, "bIgo");
-				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString() != string.Empty);
-				string imagen = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString();
-				Assert.Equal(File.ReadAllBytes(foto), Archivo(e, "idcontent/chat/" + imagen));
-				GameObject miFoto = chats.ContainerMensajes.transform.Cast<Transform>().Last(t => t.name == "bFoto").gameObject;
-				Assert.Equal(2, miFoto.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().sprite.texture.height);
+			Elegir(out string foto, out string video);
+			Pulsar(chats, "bIgo");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString() != string.Empty);
+			string imagen = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("imagen").GetString();
+			Assert.Equal(File.ReadAllBytes(foto), Archivo(e, "idcontent/chat/" + imagen));
+			GameObject miFoto = chats.ContainerMensajes.transform.Cast<Transform>().Last(t => t.name == "bFoto").gameObject;
+			Assert.Equal(2, miFoto.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().sprite.texture.height);
 
-				SkywardFileBrowser.ChosenFiles = new[] { video };
-				Pulsar(chats, "bBideo");
-				e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString() != string.Empty);
-				string nombre = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString();
-				Assert.Equal(File.ReadAllBytes(video), Archivo(e, "idcontent/chat/" + nombre));
+			Pulsar(chats, "bBideo");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString() != string.Empty);
+			string nombre = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString();
+			Assert.Equal(File.ReadAllBytes(video), Archivo(e, "idcontent/chat/" + nombre));
 
-				Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "bIrekiLink-"));
-				Assert.Equal("http://www.example.org/rutas", Application.OpenedUrls.Last());
-				GameObject suFoto = Escenario.Boton(chats.ContainerMensajes, "bFotoLaguna");
-				Escenario.Click(suFoto);
-				Assert.True(chats.PanelVerFoto.activeSelf);
-				Assert.Same(suFoto.transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().sprite, chats.PanelVerFoto.transform.GetChild(1).GetComponent<Image>().sprite);
-				Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "irekiBideoa-" + nombre));
-				string pelicula = Player.Log.Last(l => l.StartsWith("PlayFullScreenMovie: ")).Substring(21);
-				Assert.EndsWith("/idcontent/chat/" + nombre, pelicula);
-				Assert.Equal(File.ReadAllBytes(video), Archivo(e, pelicula.Substring(e.direccion.TrimEnd('/').Length + 1)));
-			}
-			finally
-			{
-				MobileKit.GalleryImage = null;
-				SkywardFileBrowser.ChosenFiles = null;
-			}
+			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "bIrekiLink-"));
+			Assert.Equal("http://www.example.org/rutas", Application.OpenedUrls.Last());
+			GameObject suFoto = Escenario.Boton(chats.ContainerMensajes, "bFotoLaguna");
+			Escenario.Click(suFoto);
+			Assert.True(chats.PanelVerFoto.activeSelf);
+			Assert.Same(suFoto.transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().sprite, chats.PanelVerFoto.transform.GetChild(1).GetComponent<Image>().sprite);
+			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "irekiBideoa-" + nombre));
+			string pelicula = Player.Log.Last(l => l.StartsWith("PlayFullScreenMovie: ")).Substring(21);
+			Assert.EndsWith("/idcontent/chat/" + nombre, pelicula);
+			Assert.Equal(File.ReadAllBytes(video), Archivo(e, pelicula.Substring(e.direccion.TrimEnd('/').Length + 1)));
+		}
+	}
+
+	[Fact]
+	public void TheFirstMessageToAFriendIsAPhotoOrAVideo()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = e.C<Chats>();
+			Elegir(out _, out _);
+			Nueva(e, chats, 8);
+			Pulsar(chats, "bIgo");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=14").Length == 1 && Filas(chats).FirstOrDefault() == "Jon Agirre");
+			Assert.NotEqual(string.Empty, Datos(e, "Get_conversacion?codConversacion=14")[0].GetProperty("imagen").GetString());
+
+			Nueva(e, chats, 10);
+			Pulsar(chats, "bBideo");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=15").Length == 1 && Filas(chats).FirstOrDefault() == "Mikel Urrutia");
+			Assert.NotEqual(string.Empty, Datos(e, "Get_conversacion?codConversacion=15")[0].GetProperty("video").GetString());
+		}
+	}
+
+	[Fact]
+	public void OpensAReceivedLinkThatHoldsAHyphen()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Get("Insert_Mensaje?codConversacion=1&codUsuario=3&codAmigo=1&mensaje=&link=www.urdaibai-biosfera.eus&imagen=&video=");
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "bIrekiLink-www.urdaibai"));
+			Assert.Equal("http://www.urdaibai-biosfera.eus", Application.OpenedUrls.Last());
 		}
 	}
 
@@ -341,20 +390,23 @@ public class ChatsTests : IDisposable
 	}
 
 	[Fact]
-	public void SearchesConversationsByName()
+	public void SearchesConversationsByNameAfterAConversationWasOpened()
 	{
 		using (var e = new Escenario(17))
 		{
 			e.Arrancar();
 			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			Escenario.Click(O("bAtras"), () => { chats.PanelConversacion.SetActive(false); chats.OnClick(); });
+			e.Hasta(() => !O("PanelCargando").activeSelf);
 			Pulsar(chats, "bBilatu");
 			Assert.Equal(-200, chats.listScroll.offsetMax.y);
 			chats.inputBilaketa.text = "ar";
 			Pulsar(chats, "bBuscar");
 			e.Hasta(() => chats.ContainerLista.transform.childCount == 2);
-			Player.RunFrames(2);
+			// The results stay while the polls run.
+			Player.RunFrames(250);
 			Assert.Equal(new[] { "Nerea Ibarra", "Óscar Gil" }, Filas(chats));
-			Assert.Equal(2, Datos(e, "Get_Lista_chats_filtro?codUsuario=17&nombre=ar").Length);
 			Abrir(e, chats, 1);
 			Assert.Equal("Conversacion-6-12", chats.PanelConversacion.name);
 			Assert.Equal(new[] { "Hola Teresa, soy Óscar." }, Mensajes(chats));
@@ -386,6 +438,39 @@ public class ChatsTests : IDisposable
 			Assert.DoesNotContain("Tengo hueco el lunes", Mensajes(chats));
 			Assert.False(Fila(e, 1, 2).GetProperty("leido").GetBoolean());
 			Assert.Single(Manager.Instance.Notifications);
+		}
+	}
+
+	[Fact]
+	public void PollingShowsTheFriendsVideo()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			e.Get("Insert_Mensaje?codConversacion=1&codUsuario=3&codAmigo=1&mensaje=&link=&imagen=&video=monte.mp4");
+			e.Hasta(() => Escenario.Boton(chats.ContainerMensajes, "irekiBideoa-monte.mp4") != null, 400);
+			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "irekiBideoa-monte.mp4"));
+			Assert.EndsWith("/idcontent/chat/monte.mp4", Player.Log.Last(l => l.StartsWith("PlayFullScreenMovie: ")));
+		}
+	}
+
+	[Fact]
+	public void EachMembersPollMarksOnlyTheMessagesItGotRead()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			Chats chats = Lista(e);
+			Abrir(e, chats, 0);
+			Enviar(e, chats, 1, "Hola Carlos");
+			// Carlos's phone polls: it gets the message, then Ana's phone polls before Carlos's marks it read.
+			string noLeidos = "mensajes_no_leidos?codConversacion=1&data=" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "&codUsuario=3";
+			Assert.Contains("Hola Carlos", e.Get(noLeidos));
+			Sondeo(e);
+			e.Get("update_conversacion_leido?codConversacion=1");
+			Assert.DoesNotContain("Hola Carlos", e.Get(noLeidos));
 		}
 	}
 

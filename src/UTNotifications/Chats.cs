@@ -288,7 +288,7 @@ namespace UTNotifications
                 }
             }
             // The send runs even if the upload failed. In that case bideoBerria is still empty.
-            yield return StartCoroutine(sendMensaje(int.Parse(PanelConversacion.name.Split('-')[1]), int.Parse(PanelConversacion.name.Split('-')[2])));
+            yield return bidali();
             yield return null;
         }
 
@@ -482,7 +482,9 @@ namespace UTNotifications
                     // restarted with a fresh 5 s delay.
                     CancelInvoke("deia");
                     yield return StartCoroutine(loadLagunaMezuak(azkenMezua2)); //Azken mezua gehitu
-                    yield return StartCoroutine(loadListaChat(0)); //Lista eguneratu      
+                    // The list is not reloaded while a search is shown, so its results stay.
+                    if (inputBilaketa.text == string.Empty)
+                        yield return StartCoroutine(loadListaChat(0)); //Lista eguneratu      
                     InvokeRepeating("deia", 5.0f, 5.0f);
                 }
             }
@@ -640,8 +642,8 @@ namespace UTNotifications
                 for (int i = 0; i < listMensajesDataUltimos.d.Count; i++)
                 {
                     GameObject instMensaje;
-                    // Message type precedence: a link wins over an image, and an image over plain
-                    // text. Messages appended here are always drawn as the friend's.
+                    // Message type precedence: a link wins over an image, an image over a video,
+                    // and a video over plain text. Messages appended here are always drawn as the friend's.
                     if (listMensajesDataUltimos.d[i].link != string.Empty)
                     {
                         instMensaje = Instantiate(PrefabChatAmigoLink, transform.position, Quaternion.identity);
@@ -710,6 +712,12 @@ namespace UTNotifications
                             }
 
                         }
+                    }
+                    else if (listMensajesDataUltimos.d[i].video != string.Empty)
+                    {
+                        instMensaje = Instantiate(PrefabChatAmigoVideo, transform.position, Quaternion.identity);
+                        instMensaje.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(delegate { OnClick(); });
+                        instMensaje.name = "irekiBideoa-" + listMensajesDataUltimos.d[i].video.Replace("ComIlla", "\"");
                     }
                     else
                     {
@@ -1796,7 +1804,7 @@ namespace UTNotifications
             instMensaje.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().preserveAspect = true;
             instMensaje.transform.SetParent(ContainerMensajes.transform, false);
             principal.PanelCargandoFalse();
-            StartCoroutine(sendMensaje(int.Parse(PanelConversacion.name.Split('-')[1]), int.Parse(PanelConversacion.name.Split('-')[2])));
+            bidali();
         }
 
         /// <summary>
@@ -1813,6 +1821,23 @@ namespace UTNotifications
             imgreq.LoadImageIntoTexture(tex);
 
             sprFoto = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0), PixelsPerUnit);
+        }
+
+        /// <summary>
+        /// Sends the pending message to the conversation named in the panel.
+        /// </summary>
+        private Coroutine bidali()
+        {
+            // A panel name with "null" as the conversation code means there is no
+            // conversation yet, so one is created first.
+            if (PanelConversacion.name.Split('-')[1] == "null")
+            {
+                return StartCoroutine(SortuElkarrizketa(int.Parse(PanelConversacion.name.Split('-')[2])));
+            }
+            else
+            {
+                return StartCoroutine(sendMensaje(int.Parse(PanelConversacion.name.Split('-')[1]), int.Parse(PanelConversacion.name.Split('-')[2])));
+            }
         }
 
         /// <summary>
@@ -2111,19 +2136,12 @@ namespace UTNotifications
                     listScroll.offsetMax = new Vector2(listScroll.offsetMax.x, -100);
                     break;
                 case "bEnviar":
-                    // A panel name with "null" as the conversation code means there is no
-                    // conversation yet, so one is created first.
-                    if (PanelConversacion.name.Split('-')[1] == "null")
-                    {
-                        StartCoroutine(SortuElkarrizketa(int.Parse(PanelConversacion.name.Split('-')[2])));
-                    }
-                    else
-                    {
-                        StartCoroutine(sendMensaje(int.Parse(PanelConversacion.name.Split('-')[1]), int.Parse(PanelConversacion.name.Split('-')[2])));
-                    }
+                    bidali();
 
                     break;
                 case "bIrekiLink":
+                    // The link is everything after the first '-', as a link may hold '-' itself.
+                    separado[1] = buttonName.Substring(separado[0].Length + 1);
                     if (separado[1].Contains("http"))
                     {
                         Application.OpenURL(separado[1]);
