@@ -49,13 +49,7 @@ public static class Escena
 		PlayerPrefs.SetString("usuario", user.codigo);
 
 		foreach (string nombre in Ocultos) UnityEngine.Scene.Object(nombre).SetActive(false);
-		foreach (string parte in PartesOcultas)
-		{
-			string[] ruta = parte.Split('/');
-			Transform t = UnityEngine.Scene.Object(ruta[0]).transform;
-			foreach (string hijo in ruta.Skip(1)) t = t.GetChild(int.Parse(hijo));
-			t.gameObject.SetActive(false);
-		}
+		foreach (string parte in PartesOcultas) Parte(parte).gameObject.SetActive(false);
 
 		var idioma = new GameObject("LanguageSystem");
 		idioma.AddComponent<MenuLanguageSelect>();
@@ -140,8 +134,18 @@ public static class Escena
 		configuracion.filtroAgenda = filtroAgenda;
 		filtro.ContainerAfinidades = new GameObject("ContainerAfinidades");
 		EscenaMuro.Montar(principal);
+		EscenaNombres.Montar();
 		principal.SetActive(true);
 		return user;
+	}
+
+	/// <summary>A part of a scene object, as "object/child/...".</summary>
+	public static Transform Parte(string parte)
+	{
+		string[] ruta = parte.Split('/');
+		Transform t = UnityEngine.Scene.Object(ruta[0]).transform;
+		foreach (string hijo in ruta.Skip(1)) t = t.GetChild(int.Parse(hijo));
+		return t;
 	}
 
 	/// <summary>What the screen shows: the texts of the active Text components, in scene order.</summary>

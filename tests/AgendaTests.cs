@@ -15,11 +15,11 @@ public class AgendaTests
 	private static FiltroAgenda Filtro { get { return Agenda.GetChild(3).GetComponent<FiltroAgenda>(); } }
 	private static readonly DateTime Hoy = DateTime.Today;
 
-	/// <summary>A button of the agenda's bar (child 4), named as the handler expects.</summary>
+	/// <summary>A button of the agenda's bar (child 4), with the name the scene gives it.</summary>
 	private static GameObject Barra(int i, string nombre)
 	{
 		GameObject boton = Agenda.GetChild(4).GetChild(i).gameObject;
-		boton.name = nombre;
+		Assert.Equal(nombre, boton.name);
 		return boton;
 	}
 

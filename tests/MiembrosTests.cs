@@ -96,8 +96,6 @@ public class MiembrosTests
 			GameObject aceptar = O("bAceptarFiltro");
 			Escenario.Click(aceptar, filtro.OnClick);
 			GameObject mujer = Hijo(O("botonesSexo"), 0).gameObject, no = Hijo(O("botonesEspecialista"), 1).gameObject;
-			mujer.name = "bMujer";
-			no.name = "bNo";
 			Escenario.Click(mujer, filtro.OnClick);
 			Escenario.Click(no, filtro.OnClick);
 			GameObject buscar = O("bBuscar");
@@ -356,10 +354,9 @@ public class MiembrosTests
 			Assert.Equal(Edad(2001, 6, 21) + " años", Texto(union, 0, 2, 0, 2));
 
 			GameObject pedir = Hijo(union, 0, 3, 1, 4).gameObject;
-			pedir.name = "bSolicitudUnion";
 			Escenario.Click(pedir, e.C<HomeUsuarioAmigo>().OnClick);
 			Player.RunFrames(10);
-			Assert.Contains("lagunaUnion", e.Get("lagun_egoera_Union?codUsuario=1&codAmigo=9"));
+			Assert.Contains("\"lagunaUnion", e.Get("lagun_egoera_Union?codUsuario=1&codAmigo=9"));
 			SinExcepciones(n);
 		}
 	}
@@ -371,7 +368,6 @@ public class MiembrosTests
 		{
 			int n = Arrancar(e);
 			Abrir(e, 7);
-			for (int i = 0; i < 5; i++) O("Estrellas").transform.GetChild(i).name = "bEstrella-" + i;
 			Estrella(e, 3);
 			Assert.Equal("{\"d\":\"8\"}", e.Get("Get_Puntos_Especialista_ByUser?codEspecialista=7&codUsuario=1"));
 			Assert.Equal("8.7", O("Media").GetComponent<Text>().text);

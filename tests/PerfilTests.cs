@@ -267,7 +267,6 @@ public class PerfilTests
 			Assert.StartsWith("Política de privacidad" + Environment.NewLine + "Tus datos", politica);
 			Assert.EndsWith("Usamos Internet solo para dar el servicio, como exige el gobierno.", politica);
 
-			t.GetChild(0).GetChild(0).name = "bMailTo";
 			Escenario.Click(t.GetChild(0).GetChild(0).gameObject, e.C<Informacion>().OnClick);
 			Assert.Equal("mailto:contacto@example.org", Application.OpenedUrls.Last());
 			Escenario.Click(Escenario.Boton("bCerrar"), e.C<Informacion>().OnClick);
