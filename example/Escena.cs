@@ -119,6 +119,12 @@ public static class Escena
 		chats.ContainerLista = new GameObject("ContainerLista");
 		consultas.ContainerLista = new GameObject("ContainerLista");
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		// The member filter's age slider: its handles at the ends of the app's range (16 to 100), their values shown in its two labels.
+		var edades = UnityEngine.Scene.Object("MaxMinSlider").AddComponent<CustomUiElements.MinMaxSlider>();
+		Parte("MaxMinSlider/0").gameObject.AddComponent<CustomUiElements.MinimumSlider>().value = 16;
+		Parte("MaxMinSlider/1").gameObject.AddComponent<CustomUiElements.MaximumSlider>().value = 100;
+		edades.MinimumIndicator = Parte("IndicatorMax/0/0").gameObject.AddComponent<Text>();
+		edades.MaximumIndicator = UnityEngine.Scene.Object("IndicatorMax").AddComponent<Text>();
 		// The consultation panels are pages of the main snap scroll (the token popup goes beside them); the
 		// message field is the consultation panel's input.
 		Transform paginaConsultas = UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1);

@@ -85,8 +85,8 @@ public class MiembrosTests
 			var edades = O("MaxMinSlider").GetComponent<CustomUiElements.MinMaxSlider>();
 			Assert.Equal(Edad(2004, 7, 16), edades.MinimumValue);
 			Assert.Equal(Edad(1958, 3, 19), edades.MaximumValue);
-			O("IndicatorMax").GetComponent<Text>().text = "40";
-			Hijo(O("IndicatorMax"), 0, 0).GetComponent<Text>().text = "20";
+			Hijo(O("MaxMinSlider"), 0).GetComponent<CustomUiElements.MinimumSlider>().value = 20;
+			Hijo(O("MaxMinSlider"), 1).GetComponent<CustomUiElements.MaximumSlider>().value = 40;
 			GameObject senderismo = filtro.ContainerAfinidades.transform.Cast<Transform>().Select(t => t.gameObject).First(g => g.GetComponent<Text>().text == "Senderismo");
 			Escenario.Click(senderismo);
 			Hijo(O("FiltroP"), 3, 1).GetComponent<InputField>().text = "Bara";
@@ -115,6 +115,23 @@ public class MiembrosTests
 			GameObject usuarios = O("bUsuarios");
 			Escenario.Click(usuarios, e.C<HomeUsuario>().OnClick);
 			e.Hasta(() => lista.transform.childCount == 12);
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void SearchWithTheAgeSliderAsTheSceneLeavesItFindsEveryAge()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			O("PanelFiltro").SetActive(true);
+			Escenario.Click(Hijo(O("botonesSexo"), 1).gameObject, e.C<Filtro>().OnClick);
+			Escenario.Click(O("bBuscar"), e.C<Filtro>().OnClick);
+			e.Hasta(() => !O("PanelFiltro").activeSelf && !O("PanelCargando").activeSelf);
+			Player.RunFrames(5);
+			string[] nombres = O("ContainerUsuarios").transform.Cast<Transform>().Select(t => Texto(t.gameObject, 4)).OrderBy(x => x, StringComparer.Ordinal).ToArray();
+			Assert.Equal(new[] { "Carlos", "Dani", "Jon", "Mikel", "Quique", "Sergio", "Unai", "Óscar" }, nombres);
 			SinExcepciones(n);
 		}
 	}

@@ -6,10 +6,19 @@ using UnityEngine.UI;
 
 namespace CustomUiElements
 {
+	/// <summary>Two handles, child 0 (minimum) and child 1 (maximum); each frame their indicator Texts show their values.</summary>
 	public class MinMaxSlider : MonoBehaviour
 	{
 		public float MinimumValue;
 		public float MaximumValue;
+		public Text MinimumIndicator;
+		public Text MaximumIndicator;
+
+		void Update()
+		{
+			MinimumIndicator.text = Math.Round(transform.GetChild(0).GetComponent<MinimumSlider>().value).ToString();
+			MaximumIndicator.text = Math.Round(transform.GetChild(1).GetComponent<MaximumSlider>().value).ToString();
+		}
 	}
 	public class MinimumSlider : Slider { }
 	public class MaximumSlider : Slider { }
