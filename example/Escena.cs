@@ -125,6 +125,8 @@ public static class Escena
 		Parte("MaxMinSlider/1").gameObject.AddComponent<CustomUiElements.MaximumSlider>().value = 100;
 		edades.MinimumIndicator = Parte("IndicatorMax/0/0").gameObject.AddComponent<Text>();
 		edades.MaximumIndicator = UnityEngine.Scene.Object("IndicatorMax").AddComponent<Text>();
+		// The member and chat lists start scrolled to the top.
+		UnityEngine.Scene.Object("listScroll").transform.GetChild(0).GetComponent<Scrollbar>().value = 1f;
 		// The consultation panels are pages of the main snap scroll (the token popup goes beside them); the
 		// message field is the consultation panel's input.
 		Transform paginaConsultas = UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1);

@@ -26,7 +26,6 @@ public class ChatsTests : IDisposable
 	/// <summary>The chat tab, as the tab bar's button asks HomeUsuario for it; the list starts scrolled to the top.</summary>
 	private static Chats Lista(Escenario e)
 	{
-		Barra().value = 1;
 		Escenario.Click(O("bChat"), e.C<HomeUsuario>().OnClick);
 		e.Hasta(() => !O("PanelCargando").activeSelf && e.C<Chats>().ContainerLista.transform.childCount > 0);
 		Player.RunFrames(2);

@@ -63,7 +63,10 @@ public class MiembrosTests
 			Assert.False(Hijo(Fila("ContainerUsuarios", 10), 2).gameObject.activeSelf);
 			Assert.NotNull(Fila("ContainerUsuarios", 7).GetComponent<Image>().sprite);
 
-			O("PanelGeneral").transform.GetChild(0).GetComponent<ScrollSnapRect>().SetPage(2);
+			Escenario.Click(O("bUsuarios"), e.C<HomeUsuario>().OnClick);
+			e.Hasta(() => !O("PanelCargando").activeSelf);
+			Player.RunFrames(50);
+			Assert.Equal(12, lista.transform.childCount);
 			O("listScroll").transform.GetChild(0).GetComponent<Scrollbar>().value = 0;
 			e.Hasta(() => lista.transform.childCount == 16);
 			Assert.Equal("Vera", Texto(lista.transform.GetChild(15).gameObject, 4));
