@@ -127,6 +127,8 @@ public static class Escena
 		edades.MaximumIndicator = UnityEngine.Scene.Object("IndicatorMax").AddComponent<Text>();
 		// The member and chat lists start scrolled to the top.
 		UnityEngine.Scene.Object("listScroll").transform.GetChild(0).GetComponent<Scrollbar>().value = 1f;
+		// The block popup's reasons start as resetBloqueo leaves them: the first on, "no report" (1) and the second (2) off.
+		for (int i = 1; i <= 2; i++) Parte("Toggles/" + i).GetComponent<Toggle>().isOn = false;
 		// The consultation panels are pages of the main snap scroll (the token popup goes beside them); the
 		// message field is the consultation panel's input.
 		Transform paginaConsultas = UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1);

@@ -277,8 +277,6 @@ public class ChatsTests : IDisposable
 			Pulsar(chats, cabecera);
 			Assert.True(chats.PopUpBloquear.activeSelf);
 			Toggle[] opciones = Enumerable.Range(0, 3).Select(i => chats.Toggles.transform.GetChild(i).GetComponent<Toggle>()).ToArray();
-			opciones[1].isOn = false;
-			opciones[2].isOn = false;
 			chats.Denuncia.text = "Mensajes molestos";
 			Pulsar(chats, "bAceptarBloquear");
 			e.Hasta(() => chats.PanelBloqueado.activeSelf && !chats.PopUpBloquear.activeSelf);

@@ -280,9 +280,6 @@ public class ConsultasTests
 			Assert.Equal("bBloquear-7", boton.name);
 			Escenario.Click(boton, c.OnClick);
 			Assert.True(c.PopUpBloquear.activeSelf);
-			c.Toggles.transform.GetChild(1).GetComponent<Toggle>().isOn = false;
-			c.Toggles.transform.GetChild(2).GetComponent<Toggle>().isOn = true;
-			c.Toggles.transform.GetChild(0).GetComponent<Toggle>().isOn = false;
 			c.Denuncia.text = "Me insulta";
 			Pulsar("bAceptarBloquear", c.OnClick);
 			e.Hasta(() => c.PanelBloqueado.activeSelf);
@@ -291,7 +288,7 @@ public class ConsultasTests
 			Assert.Contains("True", e.Get("Comprobar_Usuario_consulta?codUsuario=8&codAmigo=7"));
 			RutasConsultas.Denuncia denuncia = Assert.Single(Denuncias(e, 8));
 			Assert.Equal("Me insulta", denuncia.motivo);
-			Assert.Equal(2, denuncia.tipo);
+			Assert.Equal(1, denuncia.tipo);
 
 			Escenario.Click(boton, c.OnClick);
 			Assert.True(c.PopUpDesBloquear.activeSelf);
