@@ -129,6 +129,8 @@ public static class Escena
 		UnityEngine.Scene.Object("listScroll").transform.GetChild(0).GetComponent<Scrollbar>().value = 1f;
 		// The block popup's reasons start as resetBloqueo leaves them: the first on, "no report" (1) and the second (2) off.
 		for (int i = 1; i <= 2; i++) Parte("Toggles/" + i).GetComponent<Toggle>().isOn = false;
+		// The specialist's service form holds its 13 rows: eleven fields, the conditions row and one more.
+		Parte("PanelConfiguracionEsp/3/0/0/3/1/1/0/1/12");
 		// The consultation panels are pages of the main snap scroll (the token popup goes beside them); the
 		// message field is the consultation panel's input.
 		Transform paginaConsultas = UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1);

@@ -382,6 +382,25 @@ public class ConsultasTests
 	}
 
 	[Fact]
+	public void AnEmptyResponseTimeIsRefused()
+	{
+		using (var e = new Escenario(12))
+		{
+			e.Arrancar();
+			DatosServicioOnline d = C<DatosServicioOnline>();
+			CargarDatosServicio(e);
+			Escenario.Click(Formulario(e).GetChild(0).GetChild(1).gameObject, d.OnClick);
+			Escenario.Click(Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1).gameObject, d.OnClick);
+			Campo(e, 2).text = "Ruiz";
+			Pulsar("bGuardar", d.OnClick);
+			Assert.True(d.CampoVacio.gameObject.activeSelf);
+			Player.RunFrames(10);
+			Assert.Contains("\\\"servicioOnline\\\":false", e.Get("GetDatosFacturacion?codUsuario=12"));
+			SinErrores();
+		}
+	}
+
+	[Fact]
 	public void SpecialistChangesTheConsultationTopics()
 	{
 		using (var e = new Escenario(7))
