@@ -131,6 +131,10 @@ public static class Escena
 		for (int i = 1; i <= 2; i++) Parte("Toggles/" + i).GetComponent<Toggle>().isOn = false;
 		// The specialist's service form holds its 13 rows: eleven fields, the conditions row and one more.
 		Parte("PanelConfiguracionEsp/3/0/0/3/1/1/0/1/12");
+		// The store's prices of the token packs, as the host's store configuration holds them (purchases still answer unpaid).
+		UnityEngine.Purchasing.UnityPurchasing.Prices["1tokens"] = "0,99";
+		UnityEngine.Purchasing.UnityPurchasing.Prices["3tokens"] = "2,99";
+		UnityEngine.Purchasing.UnityPurchasing.Prices["5tokens"] = "4,99";
 		// The consultation panels are pages of the main snap scroll (the token popup goes beside them); the
 		// message field is the consultation panel's input.
 		Transform paginaConsultas = UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1);

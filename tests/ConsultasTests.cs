@@ -239,7 +239,6 @@ public class ConsultasTests
 	[Fact]
 	public void UnpaidPurchaseKeepsTheBalanceAndACompletedOneSendsThePendingMessage()
 	{
-		UnityPurchasing.Prices["3tokens"] = "2,99";
 		using (var e = new Escenario(9))
 		{
 			e.Arrancar();
