@@ -164,11 +164,12 @@ public static class Escena
 		return t;
 	}
 
-	/// <summary>What the screen shows: the texts of the active Text components, in scene order.</summary>
+	/// <summary>What the screen shows: the texts of the active Text and TextMeshPro components, in scene order.</summary>
 	public static string[] Pantalla()
 	{
-		return Resources.FindObjectsOfTypeAll<Text>()
-			.Where(t => t.gameObject.activeInHierarchy && t.text != string.Empty)
-			.Select(t => t.text).ToArray();
+		return Resources.FindObjectsOfTypeAll<MaskableGraphic>()
+			.Where(t => t.gameObject.activeInHierarchy)
+			.Select(t => t is Text texto ? texto.text : t is TMPro.TMP_Text tmp ? tmp.text : string.Empty)
+			.Where(t => t != string.Empty).ToArray();
 	}
 }

@@ -25,6 +25,7 @@ public class InicioTests
 			string[] organizacion = e.C<HomePrivolor>().ContainerComentarios.GetComponentsInChildren<Transform>(true)
 				.Where(t => t.name.StartsWith("Comentario-")).Select(t => t.name).ToArray();
 			Assert.Equal(muro.Where(c => c.organizacion).OrderByDescending(c => c.codigo).Take(10).Select(c => "Comentario-" + c.codigo), organizacion);
+			Assert.Contains(muro.Where(c => c.organizacion).OrderByDescending(c => c.codigo).First().texto, Escenario.Pantalla());
 
 			GameObject mios = e.C<HomeUsuario>().ContainerComentarios;
 			Assert.Equal(muro.Count(c => c.codUsuario == 1), mios.transform.childCount);
