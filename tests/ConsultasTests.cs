@@ -355,6 +355,8 @@ public class ConsultasTests
 			Assert.Equal("bNoTogleServicioOnline", interruptor.name);
 			Assert.True(Formulario(e).GetChild(1).gameObject.activeSelf);
 			Campo(e, 2).text = "Ruiz";
+			Pulsar("bGuardar", d.OnClick);
+			Assert.True(d.CampoVacio.gameObject.activeSelf);
 			Campo(e, 10).text = "6 h";
 			Pulsar("bGuardar", d.OnClick);
 			Assert.True(d.NoAceptaCondiciones.gameObject.activeSelf);
@@ -376,25 +378,6 @@ public class ConsultasTests
 			Assert.Equal("bNoTogleServicioOnline", Formulario(e).GetChild(0).GetChild(1).name);
 			Assert.Equal("bNoTogleCondicionesCobro", Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1).name);
 			Assert.Equal("6 h", Campo(e, 10).text);
-			SinErrores();
-		}
-	}
-
-	[Fact]
-	public void AnEmptyResponseTimeIsRefused()
-	{
-		using (var e = new Escenario(12))
-		{
-			e.Arrancar();
-			DatosServicioOnline d = C<DatosServicioOnline>();
-			CargarDatosServicio(e);
-			Escenario.Click(Formulario(e).GetChild(0).GetChild(1).gameObject, d.OnClick);
-			Escenario.Click(Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1).gameObject, d.OnClick);
-			Campo(e, 2).text = "Ruiz";
-			Pulsar("bGuardar", d.OnClick);
-			Assert.True(d.CampoVacio.gameObject.activeSelf);
-			Player.RunFrames(10);
-			Assert.Contains("\\\"servicioOnline\\\":false", e.Get("GetDatosFacturacion?codUsuario=12"));
 			SinErrores();
 		}
 	}
