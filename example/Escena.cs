@@ -49,13 +49,7 @@ public static class Escena
 		PlayerPrefs.SetString("usuario", user.codigo);
 
 		foreach (string nombre in Ocultos) UnityEngine.Scene.Object(nombre).SetActive(false);
-		foreach (string parte in PartesOcultas)
-		{
-			string[] ruta = parte.Split('/');
-			Transform t = UnityEngine.Scene.Object(ruta[0]).transform;
-			foreach (string hijo in ruta.Skip(1)) t = t.GetChild(int.Parse(hijo));
-			t.gameObject.SetActive(false);
-		}
+		foreach (string parte in PartesOcultas) Parte(parte).gameObject.SetActive(false);
 
 		var idioma = new GameObject("LanguageSystem");
 		idioma.AddComponent<MenuLanguageSelect>();
@@ -125,6 +119,22 @@ public static class Escena
 		chats.ContainerLista = new GameObject("ContainerLista");
 		consultas.ContainerLista = new GameObject("ContainerLista");
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
+		// The member filter's age slider: its handles at the ends of the app's range (16 to 100), their values shown in its two labels.
+		var edades = UnityEngine.Scene.Object("MaxMinSlider").AddComponent<CustomUiElements.MinMaxSlider>();
+		Parte("MaxMinSlider/0").gameObject.AddComponent<CustomUiElements.MinimumSlider>().value = 16;
+		Parte("MaxMinSlider/1").gameObject.AddComponent<CustomUiElements.MaximumSlider>().value = 100;
+		edades.MinimumIndicator = Parte("IndicatorMax/0/0").gameObject.AddComponent<Text>();
+		edades.MaximumIndicator = UnityEngine.Scene.Object("IndicatorMax").AddComponent<Text>();
+		// The member and chat lists start scrolled to the top.
+		UnityEngine.Scene.Object("listScroll").transform.GetChild(0).GetComponent<Scrollbar>().value = 1f;
+		// The block popup's reasons start as resetBloqueo leaves them: the first on, "no report" (1) and the second (2) off.
+		for (int i = 1; i <= 2; i++) Parte("Toggles/" + i).GetComponent<Toggle>().isOn = false;
+		// The specialist's service form holds its 13 rows: eleven fields, the conditions row and one more.
+		Parte("PanelConfiguracionEsp/3/0/0/3/1/1/0/1/12");
+		// The store's prices of the token packs, as the host's store configuration holds them (purchases still answer unpaid).
+		UnityEngine.Purchasing.UnityPurchasing.Prices["1tokens"] = "0,99";
+		UnityEngine.Purchasing.UnityPurchasing.Prices["3tokens"] = "2,99";
+		UnityEngine.Purchasing.UnityPurchasing.Prices["5tokens"] = "4,99";
 		// The consultation panels are pages of the main snap scroll (the token popup goes beside them); the
 		// message field is the consultation panel's input.
 		Transform paginaConsultas = UnityEngine.Scene.Object("PanelGeneral").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1);
@@ -140,15 +150,26 @@ public static class Escena
 		configuracion.filtroAgenda = filtroAgenda;
 		filtro.ContainerAfinidades = new GameObject("ContainerAfinidades");
 		EscenaMuro.Montar(principal);
+		EscenaNombres.Montar();
 		principal.SetActive(true);
 		return user;
 	}
 
-	/// <summary>What the screen shows: the texts of the active Text components, in scene order.</summary>
+	/// <summary>A part of a scene object, as "object/child/...".</summary>
+	public static Transform Parte(string parte)
+	{
+		string[] ruta = parte.Split('/');
+		Transform t = UnityEngine.Scene.Object(ruta[0]).transform;
+		foreach (string hijo in ruta.Skip(1)) t = t.GetChild(int.Parse(hijo));
+		return t;
+	}
+
+	/// <summary>What the screen shows: the texts of the active Text and TextMeshPro components, in scene order.</summary>
 	public static string[] Pantalla()
 	{
-		return Resources.FindObjectsOfTypeAll<Text>()
-			.Where(t => t.gameObject.activeInHierarchy && t.text != string.Empty)
-			.Select(t => t.text).ToArray();
+		return Resources.FindObjectsOfTypeAll<MaskableGraphic>()
+			.Where(t => t.gameObject.activeInHierarchy)
+			.Select(t => t is Text texto ? texto.text : t is TMPro.TMP_Text tmp ? tmp.text : string.Empty)
+			.Where(t => t != string.Empty).ToArray();
 	}
 }

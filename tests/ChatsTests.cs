@@ -28,7 +28,6 @@ public class ChatsTests : IDisposable
 	/// <summary>The chat tab, as the tab bar's button asks HomeUsuario for it; the list starts scrolled to the top.</summary>
 	private static Chats Lista(Escenario e)
 	{
-		Barra().value = 1;
 		Escenario.Click(O("bChat"), e.C<HomeUsuario>().OnClick);
 		e.Hasta(() => !O("PanelCargando").activeSelf && e.C<Chats>().ContainerLista.transform.childCount > 0);
 		Player.RunFrames(2);
@@ -327,8 +326,6 @@ public class ChatsTests : IDisposable
 			Pulsar(chats, cabecera);
 			Assert.True(chats.PopUpBloquear.activeSelf);
 			Toggle[] opciones = Enumerable.Range(0, 3).Select(i => chats.Toggles.transform.GetChild(i).GetComponent<Toggle>()).ToArray();
-			opciones[1].isOn = false;
-			opciones[2].isOn = false;
 			chats.Denuncia.text = "Mensajes molestos";
 			Pulsar(chats, "bAceptarBloquear");
 			e.Hasta(() => chats.PanelBloqueado.activeSelf && !chats.PopUpBloquear.activeSelf);

@@ -267,7 +267,6 @@ public class ConsultasTests
 	[Fact]
 	public void UnpaidPurchaseKeepsTheBalanceAndACompletedOneSendsThePendingMessage()
 	{
-		UnityPurchasing.Prices["3tokens"] = "2,99";
 		using (var e = new Escenario(9))
 		{
 			e.Arrancar();
@@ -308,9 +307,6 @@ public class ConsultasTests
 			Assert.Equal("bBloquear-7", boton.name);
 			Escenario.Click(boton, c.OnClick);
 			Assert.True(c.PopUpBloquear.activeSelf);
-			c.Toggles.transform.GetChild(1).GetComponent<Toggle>().isOn = false;
-			c.Toggles.transform.GetChild(2).GetComponent<Toggle>().isOn = true;
-			c.Toggles.transform.GetChild(0).GetComponent<Toggle>().isOn = false;
 			c.Denuncia.text = "Me insulta";
 			Pulsar("bAceptarBloquear", c.OnClick);
 			e.Hasta(() => c.PanelBloqueado.activeSelf);
@@ -319,7 +315,7 @@ public class ConsultasTests
 			Assert.Contains("True", e.Get("Comprobar_Usuario_consulta?codUsuario=8&codAmigo=7"));
 			RutasChats.Denuncia denuncia = Assert.Single(Denuncias(e, 8));
 			Assert.Equal("Me insulta", denuncia.motivo);
-			Assert.Equal("2", denuncia.tipo);
+			Assert.Equal("1", denuncia.tipo);
 
 			Escenario.Click(boton, c.OnClick);
 			Assert.True(c.PopUpDesBloquear.activeSelf);
@@ -386,6 +382,8 @@ public class ConsultasTests
 			Assert.Equal("bNoTogleServicioOnline", interruptor.name);
 			Assert.True(Formulario(e).GetChild(1).gameObject.activeSelf);
 			Campo(e, 2).text = "Ruiz";
+			Pulsar("bGuardar", d.OnClick);
+			Assert.True(d.CampoVacio.gameObject.activeSelf);
 			Campo(e, 10).text = "6 h";
 			Pulsar("bGuardar", d.OnClick);
 			Assert.True(d.NoAceptaCondiciones.gameObject.activeSelf);

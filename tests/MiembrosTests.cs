@@ -63,7 +63,10 @@ public class MiembrosTests
 			Assert.False(Hijo(Fila("ContainerUsuarios", 10), 2).gameObject.activeSelf);
 			Assert.NotNull(Fila("ContainerUsuarios", 7).GetComponent<Image>().sprite);
 
-			O("PanelGeneral").transform.GetChild(0).GetComponent<ScrollSnapRect>().SetPage(2);
+			Escenario.Click(O("bUsuarios"), e.C<HomeUsuario>().OnClick);
+			e.Hasta(() => !O("PanelCargando").activeSelf);
+			Player.RunFrames(50);
+			Assert.Equal(12, lista.transform.childCount);
 			O("listScroll").transform.GetChild(0).GetComponent<Scrollbar>().value = 0;
 			e.Hasta(() => lista.transform.childCount == 16);
 			Assert.Equal("Vera", Texto(lista.transform.GetChild(15).gameObject, 4));
@@ -85,8 +88,8 @@ public class MiembrosTests
 			var edades = O("MaxMinSlider").GetComponent<CustomUiElements.MinMaxSlider>();
 			Assert.Equal(Edad(2004, 7, 16), edades.MinimumValue);
 			Assert.Equal(Edad(1958, 3, 19), edades.MaximumValue);
-			O("IndicatorMax").GetComponent<Text>().text = "40";
-			Hijo(O("IndicatorMax"), 0, 0).GetComponent<Text>().text = "20";
+			Hijo(O("MaxMinSlider"), 0).GetComponent<CustomUiElements.MinimumSlider>().value = 20;
+			Hijo(O("MaxMinSlider"), 1).GetComponent<CustomUiElements.MaximumSlider>().value = 40;
 			GameObject senderismo = filtro.ContainerAfinidades.transform.Cast<Transform>().Select(t => t.gameObject).First(g => g.GetComponent<Text>().text == "Senderismo");
 			Escenario.Click(senderismo);
 			Hijo(O("FiltroP"), 3, 1).GetComponent<InputField>().text = "Bara";
@@ -96,8 +99,6 @@ public class MiembrosTests
 			GameObject aceptar = O("bAceptarFiltro");
 			Escenario.Click(aceptar, filtro.OnClick);
 			GameObject mujer = Hijo(O("botonesSexo"), 0).gameObject, no = Hijo(O("botonesEspecialista"), 1).gameObject;
-			mujer.name = "bMujer";
-			no.name = "bNo";
 			Escenario.Click(mujer, filtro.OnClick);
 			Escenario.Click(no, filtro.OnClick);
 			GameObject buscar = O("bBuscar");
@@ -117,6 +118,23 @@ public class MiembrosTests
 			GameObject usuarios = O("bUsuarios");
 			Escenario.Click(usuarios, e.C<HomeUsuario>().OnClick);
 			e.Hasta(() => lista.transform.childCount == 12);
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void SearchWithTheAgeSliderAsTheSceneLeavesItFindsEveryAge()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			O("PanelFiltro").SetActive(true);
+			Escenario.Click(Hijo(O("botonesSexo"), 1).gameObject, e.C<Filtro>().OnClick);
+			Escenario.Click(O("bBuscar"), e.C<Filtro>().OnClick);
+			e.Hasta(() => !O("PanelFiltro").activeSelf && !O("PanelCargando").activeSelf);
+			Player.RunFrames(5);
+			string[] nombres = O("ContainerUsuarios").transform.Cast<Transform>().Select(t => Texto(t.gameObject, 4)).OrderBy(x => x, StringComparer.Ordinal).ToArray();
+			Assert.Equal(new[] { "Carlos", "Dani", "Jon", "Mikel", "Quique", "Sergio", "Unai", "Óscar" }, nombres);
 			SinExcepciones(n);
 		}
 	}
@@ -356,10 +374,9 @@ public class MiembrosTests
 			Assert.Equal(Edad(2001, 6, 21) + " años", Texto(union, 0, 2, 0, 2));
 
 			GameObject pedir = Hijo(union, 0, 3, 1, 4).gameObject;
-			pedir.name = "bSolicitudUnion";
 			Escenario.Click(pedir, e.C<HomeUsuarioAmigo>().OnClick);
 			Player.RunFrames(10);
-			Assert.Contains("lagunaUnion", e.Get("lagun_egoera_Union?codUsuario=1&codAmigo=9"));
+			Assert.Contains("\"lagunaUnion", e.Get("lagun_egoera_Union?codUsuario=1&codAmigo=9"));
 			SinExcepciones(n);
 		}
 	}
@@ -371,7 +388,6 @@ public class MiembrosTests
 		{
 			int n = Arrancar(e);
 			Abrir(e, 7);
-			for (int i = 0; i < 5; i++) O("Estrellas").transform.GetChild(i).name = "bEstrella-" + i;
 			Estrella(e, 3);
 			Assert.Equal("{\"d\":\"8\"}", e.Get("Get_Puntos_Especialista_ByUser?codEspecialista=7&codUsuario=1"));
 			Assert.Equal("8.7", O("Media").GetComponent<Text>().text);
