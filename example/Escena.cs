@@ -125,8 +125,9 @@ public static class Escena
 		Parte("MaxMinSlider/1").gameObject.AddComponent<CustomUiElements.MaximumSlider>().value = 100;
 		edades.MinimumIndicator = Parte("IndicatorMax/0/0").gameObject.AddComponent<Text>();
 		edades.MaximumIndicator = UnityEngine.Scene.Object("IndicatorMax").AddComponent<Text>();
-		// The member and chat lists start scrolled to the top.
-		UnityEngine.Scene.Object("listScroll").transform.GetChild(0).GetComponent<Scrollbar>().value = 1f;
+		// The member, chat and consultation lists start scrolled to the top.
+		foreach (string lista in new[] { "listScroll/0", "PanelConsultasEsp/0/0", "PanelConsultasUsu/1/0", "PanelConsultasUsu/2/0" })
+			Parte(lista).GetComponent<Scrollbar>().value = 1f;
 		// The block popup's reasons start as resetBloqueo leaves them: the first on, "no report" (1) and the second (2) off.
 		for (int i = 1; i <= 2; i++) Parte("Toggles/" + i).GetComponent<Toggle>().isOn = false;
 		// The specialist's service form holds its 13 rows: eleven fields, the conditions row and one more.

@@ -170,7 +170,6 @@ public class ConsultasTests
 			e.Arrancar();
 			GameObject lista = Consultas().ContainerLista;
 			Scrollbar barra = Consultas().PanelConsultasEsp.transform.GetChild(0).GetChild(0).GetComponent<Scrollbar>();
-			barra.value = 1;
 			Pulsar("bConsultas", C<HomeUsuario>().OnClick);
 			e.Hasta(() => lista.transform.childCount == 10 && !Escenario.O("PanelCargando").activeSelf);
 			Assert.Null(Escenario.Boton(lista, "bConsulta-8-"));

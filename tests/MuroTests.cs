@@ -326,13 +326,14 @@ public class MuroTests
 			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
 			Publicar(e, "Primero");
 			e.Hasta(() => MisPosts.childCount == 4 && !Escenario.O("PanelNuevoComentario").activeSelf);
+			Player.RunFrames(100);
 			Escenario.Click(En(Post(MisPosts, 22), "bEliminarPost"));
 			Escenario.Click(Escenario.Boton("bAceptarEliminar"), e.C<HomePrivolor>().OnClick);
 			e.Hasta(() => MisPosts.childCount == 3);
+			Player.RunFrames(100);
 			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
 			Publicar(e, "Segundo");
-			e.Hasta(() => MisPosts.childCount == 4 && !Escenario.O("PanelNuevoComentario").activeSelf);
-			Assert.Equal(new[] { 23, 17, 11, 6 }, Codigos(MisPosts));
+			e.Hasta(() => Codigos(MisPosts).SequenceEqual(new[] { 23, 17, 11, 6 }));
 		}
 	}
 
