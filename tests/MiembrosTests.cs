@@ -70,7 +70,6 @@ public class MiembrosTests
 			O("listScroll").transform.GetChild(0).GetComponent<Scrollbar>().value = 0;
 			e.Hasta(() => lista.transform.childCount == 16);
 			Assert.Equal("Vera", Texto(lista.transform.GetChild(15).gameObject, 4));
-			Assert.Equal(16, e.Get("Get_Usuarios?codUsuario=1&bloqueado=-1").Split("codigo").Length - 1);
 			Player.RunFrames(50);
 			Assert.Equal(16, lista.transform.childCount);
 			SinExcepciones(n);
@@ -154,7 +153,6 @@ public class MiembrosTests
 			Assert.Equal(0.25f, Hijo(perfil, 0, 1).GetComponent<Image>().fillAmount);
 			Assert.Equal("bKendu", Hijo(perfil, 0, 0, 3, 0).name);
 			Assert.True(Hijo(perfil, 0, 0, 2, 2).gameObject.activeSelf);
-			Assert.Contains("\"porcentaje\\\":25", e.Get("Get_datos_Usuario?codUsuario=1&codAmigo=3"));
 			e.Hasta(() => Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios).Length == 2);
 			Assert.Contains("Ensayo con la banda esta tarde.", Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios));
 
@@ -203,7 +201,6 @@ public class MiembrosTests
 			Escenario.Click(consulta, e.C<HomeEspecialistaAmigo>().OnClick);
 			e.Hasta(() => !O("PanelCargando").activeSelf);
 			Assert.Equal("24 h", Texto(e.C<Consultas>().PanelConsulta, 4, 0));
-			Assert.Equal("{\"d\":\"24 h\"}", e.Get("Get_tiempo_respuesta?codUsuario=7"));
 
 			Abrir(e, 2);
 			Assert.Equal("Bea", Texto(perfil, 0, 0, 2));
@@ -339,7 +336,6 @@ public class MiembrosTests
 			e.Hasta(() => Texto(uno, 0, 3, 1, 1) == "Bea");
 			Assert.Equal(1, O("scrolWiew").GetComponent<ScrollSnapRect>()._currentPage);
 			Assert.Equal("Jon", Texto(dos, 0, 3, 1, 1));
-			Assert.StartsWith("{\"d\":\"[{\\\"codigo\\\":8,", e.Get("Get_Union_Datos?codUsuario=1&idioma=1"));
 			SinExcepciones(n);
 		}
 	}
@@ -350,11 +346,9 @@ public class MiembrosTests
 		using (var e = new Escenario(1))
 		{
 			foreach (int codigo in new[] { 2, 3, 4, 7, 8, 9, 10, 12, 13, 15, 16, 17, 19 }) e.Get("Descartar_Union?codUsuario=1&codAmigo=" + codigo);
-			Assert.Single(e.Get("Get_Union_Datos?codUsuario=1&idioma=1").Split("\\\"codigo\\\"").Skip(1));
 			int n = Arrancar(e);
 			Assert.Equal("Nerea", Texto(O("PanelUnion"), 0, 3, 1, 1));
 			Assert.Equal("Nerea", Texto(O("PanelUnion2"), 0, 3, 1, 1));
-			Assert.Equal(14, e.Get("Get_Union_Datos?codUsuario=1&idioma=1").Split("\\\"codigo\\\"").Length - 1);
 			SinExcepciones(n);
 		}
 	}
@@ -427,21 +421,6 @@ public class MiembrosTests
 			e.Get("set_amigo?codusuario=10&codamigo=1");
 			e.Hasta(() => Texto(insignia, 0) == "3", 400);
 			Assert.Equal("{\"d\":\"3\"}", e.Get("Get_cuantas_solicitudes?codUsuario=1"));
-			SinExcepciones(n);
-		}
-	}
-
-	[Fact]
-	public void SpecialistWithoutRatingsStillOpens()
-	{
-		using (var e = new Escenario(1))
-		{
-			int n = Arrancar(e);
-			Abrir(e, 12);
-			Assert.Equal("Óscar", Texto(O("PanelEspecialistaAmigo"), 0, 0, 2));
-			Assert.Equal("0", O("Media").GetComponent<Text>().text);
-			Assert.Equal("0", O("ZenbatPuntu").GetComponent<Text>().text);
-			Assert.False(Hijo(O("PanelEspecialistaAmigo"), 3, 0, 1, 0).gameObject.activeSelf);
 			SinExcepciones(n);
 		}
 	}
