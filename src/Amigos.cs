@@ -552,8 +552,7 @@ public class Amigos : MonoBehaviour
                             }
                             instSolicitud.transform.GetChild(0).GetChild(0).GetComponent<Text>().text = listUsuariosData2.d[i].nombre.Replace("ComIlla", "\"");
                             // Cancel and accept buttons carry "<prefix>-<user code>-<row index>".
-                            // OnClick destroys the container child at that index, so the row order
-                            // must match the list order.
+                            // OnClick destroys the pressed button's row.
                             instSolicitud.transform.GetChild(1).GetChild(0).name = "bCancelarSolicitud-" + listUsuariosData2.d[i].codigo + "-" + i + "";
                             instSolicitud.transform.GetChild(1).GetChild(0).GetComponent<Button>().onClick.AddListener(() => GameObject.Find("CargaDatosPrincipal").GetComponent<Amigos>().OnClick());
                             instSolicitud.transform.GetChild(1).GetChild(1).name = "bAceptarSolicitud-" + listUsuariosData2.d[i].codigo + "-" + i + "";
@@ -724,16 +723,16 @@ public class Amigos : MonoBehaviour
         switch (words[0])
         {
             case "bAceptarSolicitud":
-                // After accepting, the friends list is reloaded and the request row at the stored
-                // index is removed at once, without waiting for the server.
+                // After accepting, the friends list is reloaded and the pressed button's request row
+                // is removed at once, without waiting for the server.
                 StartCoroutine(homeUsuarioAmigo.agregatuLaguna(int.Parse(words[1]), false));
                 StartCoroutine(loadAmigos());
-                Destroy(ContainerSolicitudes.transform.GetChild(int.Parse(words[2])).gameObject);
+                Destroy(EventSystem.current.currentSelectedGameObject.transform.parent.parent.gameObject);
                 break;
             case "bCancelarSolicitud":
                 StartCoroutine(homeUsuarioAmigo.kenduLaguna(int.Parse(words[1])));
                 StartCoroutine(loadAmigos());
-                Destroy(ContainerSolicitudes.transform.GetChild(int.Parse(words[2])).gameObject);
+                Destroy(EventSystem.current.currentSelectedGameObject.transform.parent.parent.gameObject);
                 break;
             case "bUsuario":
                 principal.PanelCargandoTrue();

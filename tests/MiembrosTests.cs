@@ -257,6 +257,22 @@ public class MiembrosTests
 	}
 
 	[Fact]
+	public void RequestAcceptedAfterAnEarlierOneWasRejectedLeavesTheList()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Transform solicitudes = O("ContainerSolicitudes").transform;
+			Escenario.Click(Hijo(solicitudes.gameObject, 0, 1, 0).gameObject);
+			e.Hasta(() => solicitudes.childCount == 1);
+			Escenario.Click(Hijo(solicitudes.gameObject, 0, 1, 1).gameObject);
+			e.Hasta(() => Fila("ContainerAmistades", 9) != null, 400);
+			Assert.Equal(0, solicitudes.childCount);
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
 	public void FriendRemovedFromTheProfileAfterConfirmation()
 	{
 		using (var e = new Escenario(1))
