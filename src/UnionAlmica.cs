@@ -54,6 +54,7 @@ public class UnionAlmica : MonoBehaviour
 
     public IEnumerator loadUnionAlmica(bool lehenengo) {
         PanelUnion.transform.GetChild(0).GetChild(3).GetChild(1).GetChild(3).gameObject.SetActive(true);
+        PanelUnion.transform.GetChild(0).GetChild(3).GetChild(1).GetChild(4).gameObject.SetActive(false);
         UnityWebRequest wloadUnion1 = UnityWebRequest.Get(user.mainPath + "Get_Union_Datos?codUsuario=" + user.codigo + "&idioma=" + user.idioma);
         yield return wloadUnion1.SendWebRequest();
         string tempUnion1 = wloadUnion1.downloadHandler.text;

@@ -392,6 +392,23 @@ public class MiembrosTests
 	}
 
 	[Fact]
+	public void UnionCardDoesNotOfferTheLastProfilesRequest()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Abrir(e, 9);
+			Escenario.Click(Hijo(O("PanelUsuarioAmigo"), 0, 1).gameObject, e.C<HomeUsuarioAmigo>().OnClick);
+			GameObject pedir = Hijo(O("PanelUnion"), 0, 3, 1, 4).gameObject;
+			e.Hasta(() => pedir.activeSelf && !O("PanelCargando").activeSelf);
+			Escenario.Click(Escenario.Boton("bUnion"), e.C<HomeUsuario>().OnClick);
+			e.Hasta(() => Texto(O("PanelUnion"), 0, 3, 1, 1) == "Nerea" && !O("PanelCargando").activeSelf);
+			Assert.False(pedir.activeSelf);
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
 	public void RatingASpecialistInsertsThenUpdatesAndTheAverageFollows()
 	{
 		using (var e = new Escenario(1))
