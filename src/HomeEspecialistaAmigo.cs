@@ -1231,10 +1231,13 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 	}
 
 	public void hasieratuIzarrak(int puntuak){
-		// Only stars 0 to puntuak-1 are lit, and none are dimmed, so this relies on the other
-		// stars already being dimmed; puntuak must not exceed the number of children of Estrellas.
+		// Stars 0 to puntuak-1 are lit and the rest dimmed; puntuak must not exceed the number
+		// of children of Estrellas.
 		for(int i=0;i<puntuak;i++){
 			Estrellas.transform.GetChild(i).GetComponent<Image>().color=new Color32(255,255,255,255);
+		}
+		for(int i=puntuak;i<Estrellas.transform.childCount;i++){
+			Estrellas.transform.GetChild(i).GetComponent<Image>().color=new Color32(255,255,255,100);
 		}
 	}
 

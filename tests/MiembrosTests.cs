@@ -430,6 +430,21 @@ public class MiembrosTests
 		}
 	}
 
+	[Fact]
+	public void SpecialistWithoutMyRatingShowsNoStarsAfterIRatedAnother()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Abrir(e, 7);
+			Estrella(e, 3);
+			Abrir(e, 12);
+			Assert.Equal("Óscar", Texto(O("PanelEspecialistaAmigo"), 0, 0, 2));
+			Assert.Equal(new[] { 100, 100, 100, 100, 100 }, Brillo());
+			SinExcepciones(n);
+		}
+	}
+
 	private static int[] Brillo()
 	{
 		return O("Estrellas").transform.Cast<Transform>().Select(t => (int)Math.Round(t.GetComponent<Image>().color.a * 255)).ToArray();
