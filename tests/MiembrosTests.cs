@@ -369,16 +369,22 @@ public class MiembrosTests
 		}
 	}
 
+	/// <summary>Opens a member's profile, then its union panel, and waits for the panel's load.</summary>
+	private static GameObject UnionDe(Escenario e, int codigo)
+	{
+		Abrir(e, codigo);
+		Escenario.Click(Hijo(O("PanelUsuarioAmigo"), 0, 1).gameObject, e.C<HomeUsuarioAmigo>().OnClick);
+		e.Hasta(() => O("PanelGeneral").transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 3 && !O("PanelCargando").activeSelf);
+		return O("PanelUnion");
+	}
+
 	[Fact]
 	public void ProfileUnionPanelShowsCompatibilityAndAgeAndCompletesTheUnion()
 	{
 		using (var e = new Escenario(1))
 		{
 			int n = Arrancar(e);
-			Abrir(e, 9);
-			Escenario.Click(Hijo(O("PanelUsuarioAmigo"), 0, 1).gameObject, e.C<HomeUsuarioAmigo>().OnClick);
-			e.Hasta(() => O("PanelGeneral").transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 3 && !O("PanelCargando").activeSelf);
-			GameObject union = O("PanelUnion");
+			GameObject union = UnionDe(e, 9);
 			Assert.Equal("Laura", Texto(union, 0, 3, 1, 1));
 			Assert.Equal("Compartís 2 de 4 afinidades: Meditación, Senderismo.", Hijo(union, 0, 3, 1, 2).GetComponent<TextMeshProUGUI>().text);
 			Assert.Equal(Edad(2001, 6, 21) + " años", Texto(union, 0, 2, 0, 2));
@@ -397,10 +403,8 @@ public class MiembrosTests
 		using (var e = new Escenario(1))
 		{
 			int n = Arrancar(e);
-			Abrir(e, 9);
-			Escenario.Click(Hijo(O("PanelUsuarioAmigo"), 0, 1).gameObject, e.C<HomeUsuarioAmigo>().OnClick);
-			GameObject pedir = Hijo(O("PanelUnion"), 0, 3, 1, 4).gameObject;
-			e.Hasta(() => pedir.activeSelf && !O("PanelCargando").activeSelf);
+			GameObject pedir = Hijo(UnionDe(e, 9), 0, 3, 1, 4).gameObject;
+			Assert.True(pedir.activeSelf);
 			Escenario.Click(Escenario.Boton("bUnion"), e.C<HomeUsuario>().OnClick);
 			e.Hasta(() => Texto(O("PanelUnion"), 0, 3, 1, 1) == "Nerea" && !O("PanelCargando").activeSelf);
 			Assert.False(pedir.activeSelf);
