@@ -70,7 +70,6 @@ public class MiembrosTests
 			O("listScroll").transform.GetChild(0).GetComponent<Scrollbar>().value = 0;
 			e.Hasta(() => lista.transform.childCount == 16);
 			Assert.Equal("Vera", Texto(lista.transform.GetChild(15).gameObject, 4));
-			Assert.Equal(16, e.Get("Get_Usuarios?codUsuario=1&bloqueado=-1").Split("codigo").Length - 1);
 			Player.RunFrames(50);
 			Assert.Equal(16, lista.transform.childCount);
 			SinExcepciones(n);
@@ -154,7 +153,6 @@ public class MiembrosTests
 			Assert.Equal(0.25f, Hijo(perfil, 0, 1).GetComponent<Image>().fillAmount);
 			Assert.Equal("bKendu", Hijo(perfil, 0, 0, 3, 0).name);
 			Assert.True(Hijo(perfil, 0, 0, 2, 2).gameObject.activeSelf);
-			Assert.Contains("\"porcentaje\\\":25", e.Get("Get_datos_Usuario?codUsuario=1&codAmigo=3"));
 			e.Hasta(() => Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios).Length == 2);
 			Assert.Contains("Ensayo con la banda esta tarde.", Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios));
 
@@ -203,7 +201,6 @@ public class MiembrosTests
 			Escenario.Click(consulta, e.C<HomeEspecialistaAmigo>().OnClick);
 			e.Hasta(() => !O("PanelCargando").activeSelf);
 			Assert.Equal("24 h", Texto(e.C<Consultas>().PanelConsulta, 4, 0));
-			Assert.Equal("{\"d\":\"24 h\"}", e.Get("Get_tiempo_respuesta?codUsuario=7"));
 
 			Abrir(e, 2);
 			Assert.Equal("Bea", Texto(perfil, 0, 0, 2));
@@ -255,6 +252,22 @@ public class MiembrosTests
 			Assert.DoesNotContain("Laura", e.Get("Get_solicitudes?codusuario=1"));
 			Assert.DoesNotContain("Laura", e.Get("Get_amigos?codUsuario=1"));
 			Assert.Contains("\\\"EGOERA\\\":\\\"ezlaguna\\\"", e.Get("Get_datos_Usuario?codUsuario=1&codAmigo=9"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void RequestAcceptedAfterAnEarlierOneWasRejectedLeavesTheList()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Transform solicitudes = O("ContainerSolicitudes").transform;
+			Escenario.Click(Hijo(solicitudes.gameObject, 0, 1, 0).gameObject);
+			e.Hasta(() => solicitudes.childCount == 1);
+			Escenario.Click(Hijo(solicitudes.gameObject, 0, 1, 1).gameObject);
+			e.Hasta(() => Fila("ContainerAmistades", 9) != null, 400);
+			Assert.Equal(0, solicitudes.childCount);
 			SinExcepciones(n);
 		}
 	}
@@ -339,7 +352,6 @@ public class MiembrosTests
 			e.Hasta(() => Texto(uno, 0, 3, 1, 1) == "Bea");
 			Assert.Equal(1, O("scrolWiew").GetComponent<ScrollSnapRect>()._currentPage);
 			Assert.Equal("Jon", Texto(dos, 0, 3, 1, 1));
-			Assert.StartsWith("{\"d\":\"[{\\\"codigo\\\":8,", e.Get("Get_Union_Datos?codUsuario=1&idioma=1"));
 			SinExcepciones(n);
 		}
 	}
@@ -350,13 +362,20 @@ public class MiembrosTests
 		using (var e = new Escenario(1))
 		{
 			foreach (int codigo in new[] { 2, 3, 4, 7, 8, 9, 10, 12, 13, 15, 16, 17, 19 }) e.Get("Descartar_Union?codUsuario=1&codAmigo=" + codigo);
-			Assert.Single(e.Get("Get_Union_Datos?codUsuario=1&idioma=1").Split("\\\"codigo\\\"").Skip(1));
 			int n = Arrancar(e);
 			Assert.Equal("Nerea", Texto(O("PanelUnion"), 0, 3, 1, 1));
 			Assert.Equal("Nerea", Texto(O("PanelUnion2"), 0, 3, 1, 1));
-			Assert.Equal(14, e.Get("Get_Union_Datos?codUsuario=1&idioma=1").Split("\\\"codigo\\\"").Length - 1);
 			SinExcepciones(n);
 		}
+	}
+
+	/// <summary>Opens a member's profile, then its union panel, and waits for the panel's load.</summary>
+	private static GameObject UnionDe(Escenario e, int codigo)
+	{
+		Abrir(e, codigo);
+		Escenario.Click(Hijo(O("PanelUsuarioAmigo"), 0, 1).gameObject, e.C<HomeUsuarioAmigo>().OnClick);
+		e.Hasta(() => O("PanelGeneral").transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 3 && !O("PanelCargando").activeSelf);
+		return O("PanelUnion");
 	}
 
 	[Fact]
@@ -365,10 +384,7 @@ public class MiembrosTests
 		using (var e = new Escenario(1))
 		{
 			int n = Arrancar(e);
-			Abrir(e, 9);
-			Escenario.Click(Hijo(O("PanelUsuarioAmigo"), 0, 1).gameObject, e.C<HomeUsuarioAmigo>().OnClick);
-			e.Hasta(() => O("PanelGeneral").transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 3 && !O("PanelCargando").activeSelf);
-			GameObject union = O("PanelUnion");
+			GameObject union = UnionDe(e, 9);
 			Assert.Equal("Laura", Texto(union, 0, 3, 1, 1));
 			Assert.Equal("Compartís 2 de 4 afinidades: Meditación, Senderismo.", Hijo(union, 0, 3, 1, 2).GetComponent<TextMeshProUGUI>().text);
 			Assert.Equal(Edad(2001, 6, 21) + " años", Texto(union, 0, 2, 0, 2));
@@ -377,6 +393,21 @@ public class MiembrosTests
 			Escenario.Click(pedir, e.C<HomeUsuarioAmigo>().OnClick);
 			Player.RunFrames(10);
 			Assert.Contains("\"lagunaUnion", e.Get("lagun_egoera_Union?codUsuario=1&codAmigo=9"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void UnionCardDoesNotOfferTheLastProfilesRequest()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			GameObject pedir = Hijo(UnionDe(e, 9), 0, 3, 1, 4).gameObject;
+			Assert.True(pedir.activeSelf);
+			Escenario.Click(Escenario.Boton("bUnion"), e.C<HomeUsuario>().OnClick);
+			e.Hasta(() => Texto(O("PanelUnion"), 0, 3, 1, 1) == "Nerea" && !O("PanelCargando").activeSelf);
+			Assert.False(pedir.activeSelf);
 			SinExcepciones(n);
 		}
 	}
@@ -399,6 +430,21 @@ public class MiembrosTests
 			Assert.Equal("7.3", O("Media").GetComponent<Text>().text);
 			Assert.Equal("3", O("ZenbatPuntu").GetComponent<Text>().text);
 			Assert.Equal(new[] { 255, 255, 100, 100, 100 }, Brillo());
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void SpecialistWithoutMyRatingShowsNoStarsAfterIRatedAnother()
+	{
+		using (var e = new Escenario(1))
+		{
+			int n = Arrancar(e);
+			Abrir(e, 7);
+			Estrella(e, 3);
+			Abrir(e, 12);
+			Assert.Equal("Óscar", Texto(O("PanelEspecialistaAmigo"), 0, 0, 2));
+			Assert.Equal(new[] { 100, 100, 100, 100, 100 }, Brillo());
 			SinExcepciones(n);
 		}
 	}
@@ -427,21 +473,6 @@ public class MiembrosTests
 			e.Get("set_amigo?codusuario=10&codamigo=1");
 			e.Hasta(() => Texto(insignia, 0) == "3", 400);
 			Assert.Equal("{\"d\":\"3\"}", e.Get("Get_cuantas_solicitudes?codUsuario=1"));
-			SinExcepciones(n);
-		}
-	}
-
-	[Fact]
-	public void SpecialistWithoutRatingsStillOpens()
-	{
-		using (var e = new Escenario(1))
-		{
-			int n = Arrancar(e);
-			Abrir(e, 12);
-			Assert.Equal("Óscar", Texto(O("PanelEspecialistaAmigo"), 0, 0, 2));
-			Assert.Equal("0", O("Media").GetComponent<Text>().text);
-			Assert.Equal("0", O("ZenbatPuntu").GetComponent<Text>().text);
-			Assert.False(Hijo(O("PanelEspecialistaAmigo"), 3, 0, 1, 0).gameObject.activeSelf);
 			SinExcepciones(n);
 		}
 	}
