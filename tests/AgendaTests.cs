@@ -355,18 +355,21 @@ public class AgendaTests
 	}
 
 	[Fact]
-	public void TheFormsDateGridMovesToTheNextMonth()
+	public void TheFormsDateGridMovesThroughTheMonths()
 	{
 		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
 			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
 			Eventos f = Nuevo(e);
-			DateTime siguiente = Hoy.AddDays(1 - Hoy.Day).AddMonths(1);
-			f.MonthNextCE();
-			e.Hasta(() => f._monthNumTextCE.text == Meses[siguiente.Month - 1]);
-			Escenario.Click(f._dateItemsCE.First(c => c.activeSelf), f.OnDateItemClick);
-			Assert.Equal(siguiente.ToString("dd-MM-yyyy"), f.fechaCalendario.text);
+			// A year of months: some start earlier in the week than the month before, on a cell it hid.
+			for (DateTime mes = Hoy.AddDays(1 - Hoy.Day).AddMonths(1); mes <= Hoy.AddMonths(12); mes = mes.AddMonths(1))
+			{
+				f.MonthNextCE();
+				e.Hasta(() => f._monthNumTextCE.text == Meses[mes.Month - 1]);
+				Escenario.Click(f._dateItemsCE.First(c => c.activeSelf), f.OnDateItemClick);
+				Assert.Equal(mes.ToString("dd-MM-yyyy"), f.fechaCalendario.text);
+			}
 		}
 	}
 
