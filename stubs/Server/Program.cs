@@ -31,7 +31,7 @@ namespace Servicio
 			var turno = new SemaphoreSlim(1, 1);
 			app.Use(async (context, next) =>
 			{
-				// One request at a time against the state; "//" in a path counts as "/" (the chat video's address, Chats.cs:2153, has one).
+				// One request at a time against the state; "//" in a path counts as "/" (the chat video's address that Chats.OnClick plays has one).
 				context.Request.Path = new PathString(Regex.Replace(context.Request.Path.Value ?? "/", "/{2,}", "/"));
 				await turno.WaitAsync();
 				try { await next(); }
