@@ -183,6 +183,7 @@ public class Eventos : MonoBehaviour
             SelectedTimeString2 = string.Empty;
 
             _dateTimeCE = DateTime.Now;
+            listCodigos = new List<int>();
         }
 
         UnityWebRequest wloadEventos = UnityWebRequest.Get(user.mainPath + "GetAgendaByEspecialista?codUsuario=" + codespecialista.Replace(" ", "0") + "&fechaini=" + fechainiCE + "&fechafin=" + fechafinCE + string.Empty);
@@ -264,9 +265,7 @@ public class Eventos : MonoBehaviour
 
         DataAfinidades listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(v_tempa);
 
-        listCodigos = new List<int>();
-
-        if (listAfinidadesData != null)
+        if (listAfinidadesData != null && cambiomesanyo == false)
         {
             for (int i = 0; i < listAfinidadesData.d.Count; i++)
             {

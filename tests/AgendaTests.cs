@@ -374,6 +374,31 @@ public class AgendaTests
 	}
 
 	[Fact]
+	public void ChangingMonthInTheFormKeepsTheInterestsAndTheTickedOnes()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Eventos f = Nuevo(e);
+			f.titulo.GetComponent<InputField>().text = "Clase del mes que viene";
+			f.descripcion.GetComponent<InputField>().text = "Para todos";
+			Escenario.Click(f.ContainerAfinidades.transform.Cast<Transform>().First(t => t.GetComponent<Text>().text == "Yoga").gameObject);
+			f.MonthNextCE();
+			DateTime mes = Hoy.AddDays(1 - Hoy.Day).AddMonths(1);
+			e.Hasta(() => f._monthNumTextCE.text == Meses[mes.Month - 1]);
+			Assert.Equal(5, f.ContainerAfinidades.transform.childCount);
+			Escenario.Click(f._dateItemsCE.First(c => c.activeSelf), f.OnDateItemClick);
+			Guardar(e);
+			Assert.Equal("Evento guardado.", Mensaje());
+			string d = e.Get("GetAgendaByEspecialista?codUsuario=1&fechaini=" + mes.ToString("yyyy-M-d") + "&fechafin=" + mes.AddMonths(1).AddDays(-1).ToString("yyyy-M-d"));
+			string codigo = JsonDocument.Parse(JsonDocument.Parse(d).RootElement.GetProperty("d").GetString()).RootElement.EnumerateArray()
+				.First(x => x.GetProperty("titulo").GetString() == "Clase del mes que viene").GetProperty("codigo").GetString();
+			Assert.Contains("Yoga", e.Get("CargarAfinidadesByEvento?idioma=1&codEvento=" + codigo));
+		}
+	}
+
+	[Fact]
 	public void AnEventWithoutATownAfterOneWithATownHasNone()
 	{
 		using (var e = new Escenario(1))
