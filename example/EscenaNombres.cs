@@ -19,6 +19,8 @@ public static class EscenaNombres
 		Nombrar("Estrellas", "bEstrella-0", "bEstrella-1", "bEstrella-2", "bEstrella-3", "bEstrella-4");
 		// The union card's request button (HomeUsuarioAmigo).
 		Nombrar("PanelUnion/0/3/1/4", "bSolicitudUnion");
+		// The composer's title bar: the link and photo buttons, which Comentarios renames while their bar is open.
+		Nombrar("TitleBar", "bLink", "bFoto");
 	}
 
 	/// <summary>Names the part, or with several names its children in order.</summary>

@@ -113,9 +113,14 @@ public class MuroTests
 			string foto = Path.Combine(Directory.CreateTempSubdirectory().FullName, "foto.jpg");
 			File.WriteAllBytes(foto, new Texture2D(7, 5).EncodeToPNG());
 			CornFlex.MobileKit.GalleryImage = foto;
-			Escenario.Click(Escenario.Boton("bIgo"), comentarios.OnClick);
+			Transform barra = Escenario.O("TitleBar").transform;
+			Escenario.Click(barra.GetChild(0).gameObject, comentarios.OnClick);
+			Assert.True(Escenario.O("TitleBarLink").activeSelf);
 			Escenario.O("TitleBarLink").transform.GetChild(0).GetComponent<InputField>().text = "https://example.org/ruta";
 			Escenario.Click(Escenario.Boton("bAceptarLink"), comentarios.OnClick);
+			Escenario.Click(barra.GetChild(1).gameObject, comentarios.OnClick);
+			Assert.True(Escenario.O("TitleBarFoto").activeSelf);
+			Escenario.Click(Escenario.Boton("bIgo"), comentarios.OnClick);
 			Publicar(e, "Vuelvo del monte");
 			e.Hasta(() => MisPosts.childCount == 4 && !Escenario.O("PanelNuevoComentario").activeSelf);
 			Player.RunFrames(100);
@@ -139,6 +144,11 @@ public class MuroTests
 			Assert.False(guardado.GetProperty("privolor").GetBoolean());
 			using (var http = new HttpClient())
 				Assert.Equal(File.ReadAllBytes(foto), http.GetByteArrayAsync(e.direccion.TrimEnd('/') + "/idcontent/comentarios/" + guardado.GetProperty("Imagen").GetString()).Result);
+
+			// The next post's composer opens the photo bar with one tap.
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
+			Escenario.Click(barra.GetChild(1).gameObject, comentarios.OnClick);
+			Assert.True(Escenario.O("TitleBarFoto").activeSelf);
 		}
 	}
 
