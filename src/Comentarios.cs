@@ -201,6 +201,8 @@ public class Comentarios : MonoBehaviour
         Link.transform.GetChild(0).GetComponent<TextMeshProUGUI>().SetText(string.Empty);
         TitleBarFoto.SetActive(false);
         TitleBarLink.SetActive(false);
+        TitleBar.transform.GetChild(0).name = "bLink";
+        TitleBar.transform.GetChild(1).name = "bFoto";
 
         yield return null;
     }
