@@ -246,6 +246,32 @@ public class ChatsTests : IDisposable
 	}
 
 	[Fact]
+	public void ATextWithDoubleQuotesOpensAgainOnBothSides()
+	{
+		using (var e = new Escenario(8))
+		{
+			e.Arrancar();
+			Chats chats = e.C<Chats>();
+			Nueva(e, chats, 1);
+			chats.mezuBerria.text = "Te dejo el libro \"Momo\" en recepción";
+			Pulsar(chats, "bEnviar");
+			e.Hasta(() => Filas(chats).FirstOrDefault() == "Ana García");
+			Escenario.Click(O("bAtras"), () => { chats.PanelConversacion.SetActive(false); chats.OnClick(); });
+			e.Hasta(() => !O("PanelCargando").activeSelf);
+			Abrir(e, chats, 0);
+			// A plain text shows the service's ComIlla as a single quote.
+			Assert.Equal(new[] { "Te dejo el libro 'Momo' en recepción" }, Mensajes(chats));
+
+			Escena.Cargar(e.direccion, 1, Directory.CreateTempSubdirectory().FullName);
+			e.Arrancar();
+			chats = Lista(e);
+			Abrir(e, chats, 0);
+			Assert.Equal("Conversacion-14-8", chats.PanelConversacion.name);
+			Assert.Equal("Te dejo el libro 'Momo' en recepción", Mensajes(chats).Last());
+		}
+	}
+
+	[Fact]
 	public void SendsAPhotoAndAVideoAndOpensALinkAPhotoAndAVideo()
 	{
 		using (var e = new Escenario(1))

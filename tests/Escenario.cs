@@ -28,8 +28,8 @@ public sealed class Escenario : IDisposable
 	/// <summary>The server replacement's state, to check what a job stored.</summary>
 	public Almacen almacen { get { return (Almacen)servidor.Services.GetService(typeof(Almacen)); } }
 
-	/// <summary>A controller of "CargaDatosPrincipal".</summary>
-	public T C<T>() { return principal.GetComponent<T>(); }
+	/// <summary>A controller of "CargaDatosPrincipal", the one of the member signed in last.</summary>
+	public T C<T>() { return GameObject.Find("CargaDatosPrincipal").GetComponent<T>(); }
 
 	/// <summary>The scene object of that field name.</summary>
 	public static GameObject O(string nombre) { return UnityEngine.Scene.Object(nombre); }

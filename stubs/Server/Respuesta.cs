@@ -5,11 +5,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Http;
 
 /// <summary>
 /// Replies in the script-service form: {"d": value}; a list travels as JSON text inside the string d,
-/// and ' < > &amp; as \u0027 \u003c \u003e \u0026 in lower-case hex.
+/// a double quote inside a text as ComIlla, and ' < > &amp; as \u0027 \u003c \u003e \u0026 in lower-case hex.
 /// </summary>
 
 namespace Servicio
@@ -30,8 +31,9 @@ namespace Servicio
 		/// <summary>{"d": value}: a string as it is, a list serialized twice, anything else as JSON.</summary>
 		public static IResult D(object valor)
 		{
-			object d = valor is IEnumerable && !(valor is string) ? Json(valor) : valor;
-			string texto = Json(new { d })
+			// A double quote inside a text value travels as ComIlla, as the app's readers turn it back.
+			string d = Regex.Replace(Json(valor), @"(?<!\\)((?:\\\\)*)\\""", "$1ComIlla");
+			string texto = (valor is IEnumerable && !(valor is string) ? Json(new { d }) : "{\"d\":" + d + "}")
 				.Replace("'", "\\u0027").Replace("<", "\\u003c").Replace(">", "\\u003e").Replace("&", "\\u0026");
 			return Results.Text(texto, "application/json; charset=utf-8");
 		}
