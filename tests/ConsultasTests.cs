@@ -72,7 +72,7 @@ public class ConsultasTests
 	[Fact]
 	public void ClientSeesTheOnlineSpecialistsAndFindsOneByName()
 	{
-		using (var e = new Escenario(8))
+		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
 			GameObject lista = Consultas().ContainerListaEsp;
@@ -91,22 +91,8 @@ public class ConsultasTests
 			Abrir(e, Escenario.Boton(lista, "bConsulta-7"));
 			Assert.Equal("Irene", Panel().transform.GetChild(1).GetChild(1).GetComponent<Text>().text);
 			Assert.Equal("24 h", Panel().transform.GetChild(4).GetChild(0).GetComponent<Text>().text);
-			Assert.Equal(3, Burbujas().Length);
-			SinErrores();
-		}
-	}
-
-	[Fact]
-	public void ClientWithoutConsultationsFindsNoneInMyConsultations()
-	{
-		using (var e = new Escenario(3))
-		{
-			e.Arrancar();
-			Pulsar("bConsultas", Consultas().OnClick);
-			Consultas().PanelConsultasUsu.transform.GetChild(3).GetChild(0).GetChild(2).GetComponent<InputField>().text = "irene";
-			Pulsar("bBuscar", Consultas().OnClick);
-			Player.RunFrames(30);
-			Assert.Equal(0, Consultas().ContainerListaConsultas.transform.childCount);
+			Assert.Empty(Burbujas());
+			Assert.Equal("Consulta-null-7", Panel().name);
 			SinErrores();
 		}
 	}

@@ -131,13 +131,24 @@ namespace Servicio
 				return Respuesta.D(DeUsuario(yo).Select(c => Fila(c, yo)).ToList());
 			});
 
-			// A member (client or specialist) finds their own consultations by the other member's name.
+			// A specialist finds their consultations by the client's name; a client finds the specialists by name,
+			// the online ones and those they already consult, each with its consultation if there is one.
 			app.MapGet("/Get_Lista_Consultas_Filtro", (HttpRequest q) =>
 			{
 				int yo = q.QI("codUsuario");
 				string nombre = Lugares.Comparar(q.Q("nombre").Trim());
 				bool Coincide(Usuario u) { return u != null && Lugares.Comparar(u.nombre + " " + u.apellidos).Contains(nombre); }
-				return Respuesta.D(DeUsuario(yo).Where(c => Coincide(almacen.Usuario(Otro(c, yo)))).Select(c => Fila(c, yo)).ToList());
+				if (almacen.Usuario(yo)?.roleCod == 2)
+					return Respuesta.D(DeUsuario(yo).Where(c => Coincide(almacen.Usuario(Otro(c, yo)))).Select(c => Fila(c, yo)).ToList());
+				var filas = new List<object>();
+				foreach (Usuario u in almacen.Usuarios.Where(u => u.roleCod == 2 && Coincide(u)).OrderBy(u => u.nombre))
+				{
+					Consulta c = Entre(yo, u.codigo);
+					if (c != null) filas.Add(Fila(c, yo));
+					else if (EnLinea(u))
+						filas.Add(new { codAmigo = u.codigo, codConsulta = 0, u.nombre, u.avatar, leido = true, ultimoMensaje = string.Empty, oraingoordua = string.Empty, u.roleCod, znbatIrakurriGabe = 0, EGOERAUNION = UnionLista(yo, u.codigo) });
+				}
+				return Respuesta.D(filas);
 			});
 
 			// Either member may come first (a specialist asks with the client as codEspecialista); also Get_cod_consulta.
