@@ -16,13 +16,11 @@ public sealed class Escenario : IDisposable
 	public readonly WebApplication servidor;
 	public readonly string direccion;
 	public readonly UserData user;
-	public readonly GameObject principal;
 
 	public Escenario(int miembro = 1)
 	{
 		servidor = Servidor.Arrancar(out direccion);
 		user = Escena.Cargar(direccion, miembro, Directory.CreateTempSubdirectory().FullName);
-		principal = GameObject.Find("CargaDatosPrincipal");
 	}
 
 	/// <summary>The server replacement's state, to check what a job stored.</summary>
