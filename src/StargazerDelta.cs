@@ -26,9 +26,9 @@ public class StargazerDelta : MonoBehaviour
         Path = EndScale - InitScale;
         PathLength = Path.magnitude;
         EndScaleNormal = EndScale.normalized;
-        // Per-frame step, fixed once from this frame's deltaTime. For example, sizeDelta (100,0)
-        // with Scale 1.25 gives PathLength 25, and deltaTime 0.02 gives 0.25.
-        Speed = PathLength * Time.deltaTime / TimePeriod;
+        // Step per second, so the path takes TimePeriod seconds whatever the frame rate. For example,
+        // sizeDelta (100,0) with Scale 1.25 gives PathLength 25, and TimePeriod 2 gives 12.5.
+        Speed = PathLength / TimePeriod;
         // Chosen so the squared cosine falls from 1 to 0.5 across the path.
         Param1 = Mathf.PI/ (4 * PathLength);
     }
@@ -43,7 +43,7 @@ public class StargazerDelta : MonoBehaviour
             // Do the scale operation to and from from end-scale
             if (Mathf.Abs(CurrentScale) < PathLength)
             {
-                CurrentScale += Speed;
+                CurrentScale += Speed * Time.deltaTime;
 
             }
             else
@@ -61,7 +61,7 @@ public class StargazerDelta : MonoBehaviour
             {
                 Param2 = 1;
             }
-            RT.sizeDelta += Speed * EndScaleNormal * Param2;
+            RT.sizeDelta += Speed * Time.deltaTime * EndScaleNormal * Param2;
         }
     }
 }

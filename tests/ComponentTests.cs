@@ -52,6 +52,29 @@ public class ComponentTests
 	}
 
 	[Fact]
+	public void StargazerDeltaGrowsForItsWholePeriodAfterASlowFirstFrame()
+	{
+		var delta = Make<StargazerDelta>();
+		var rt = (RectTransform)delta.transform;
+		rt.sizeDelta = new Vector2(100f, 0f);
+		float paso = Player.FrameStep;
+		try
+		{
+			Player.FrameStep = 0.5f;
+			Player.RunFrames(1);
+			Player.FrameStep = paso;
+			for (float t = 0.5f; t < delta.TimePeriod - 0.1f; t += paso)
+			{
+				float antes = rt.sizeDelta.x;
+				Player.RunFrames(1);
+				Assert.True(rt.sizeDelta.x > antes, "shrank at " + t + " s");
+			}
+			Assert.True(rt.sizeDelta.x > 115f);
+		}
+		finally { Player.FrameStep = paso; }
+	}
+
+	[Fact]
 	public void HasieratuScrollaPutsItsViewAtTheTopWhenEnabled()
 	{
 		var scroll = Make<hasieratuScrolla>(false);
