@@ -191,7 +191,8 @@ public class Principal : MonoBehaviour
 			}
 
 			byte[] bytes = textureDefault.EncodeToPNG();
-			File.WriteAllBytes(Application.persistentDataPath + "/default.jpg", bytes);
+			if (wwwDefault.error == null)
+				File.WriteAllBytes(Application.persistentDataPath + "/default.jpg", bytes);
 			spriteToUseDefault = Sprite.Create(textureDefault, new Rect(0, 0, textureDefault.width, textureDefault.height), new Vector2(0, 0), 100.0f);
 		}
 		

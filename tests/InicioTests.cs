@@ -40,6 +40,24 @@ public class InicioTests
 	}
 
 	[Fact]
+	public void DefaultPictureThatFailedToDownloadIsFetchedAgainAtTheNextStart()
+	{
+		using (var e = new Escenario(1))
+		{
+			string cache = System.IO.Path.Combine(Application.persistentDataPath, "default.jpg");
+			byte[] imagen = e.almacen.archivos["usuarios/default.jpg"];
+			e.almacen.archivos.Remove("usuarios/default.jpg");
+			e.Arrancar();
+			Assert.False(System.IO.File.Exists(cache));
+
+			e.almacen.archivos["usuarios/default.jpg"] = imagen;
+			Escena.Cargar(e.direccion, 1, Application.persistentDataPath);
+			e.Arrancar();
+			Assert.Equal(imagen, System.IO.File.ReadAllBytes(cache));
+		}
+	}
+
+	[Fact]
 	public void OfflinePanelShowsAfterThreeFailedChecksAndHidesWhenTheServerAnswers()
 	{
 		using (var e = new Escenario(5))
