@@ -128,13 +128,14 @@ public class MenuLanguageSelect : MonoBehaviour
         string selectedLanguage = options[selectedValue].text;
 
         StartCoroutine(updateLanguageDB(selectedValue+1));
-        LoadLanguage(selectedLanguage);
+        LoadLanguage(selectedValue + 1 + string.Empty);
     }
 
     IEnumerator updateLanguageDB(int langId)
     {
         UserData userData = GameObject.Find("User_Control").GetComponent<UserData>();
 
+        userData.idioma = langId + string.Empty;
         PlayerPrefs.SetString("idioma", userData.idioma);
         UnityWebRequest updateLanguage = UnityWebRequest.Get(user.mainPath + "UpdateLanguage?Codigo=" + userData.codigo + "&LangId=" + langId);
         yield return updateLanguage.SendWebRequest();

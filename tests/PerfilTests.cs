@@ -271,6 +271,13 @@ public class PerfilTests
 			e.Hasta(() => agenda.childCount == 5 && Texto(agenda.GetChild(2)) == "Hiking");
 			Transform temas = e.C<FiltroEspecialistasConsultas>().ContainerAfinidadesFiltroConsultas.transform;
 			e.Hasta(() => temas.gameObject.activeSelf && temas.childCount == 5 && Texto(temas.GetChild(2).GetChild(5)) == "Hiking");
+
+			idioma.value = 0;
+			Escenario.Click(idioma.gameObject, () => GameObject.Find("LanguageSystem").GetComponent<MenuLanguageSelect>().loadLanguageDropdown(idioma.transform));
+			Assert.Equal("La contraseña debe tener más de 5 caracteres", Texto(Escenario.O("ContrasenaCorta").transform));
+			Assert.Equal("1", e.user.idioma);
+			Assert.Equal("1", PlayerPrefs.GetString("idioma"));
+			e.Hasta(() => Sesion(e, 1).GetProperty("idioma").GetString() == "1");
 		}
 	}
 
