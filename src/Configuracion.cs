@@ -207,7 +207,9 @@ public class Configuracion : MonoBehaviour
             }
             if(ondo)
             {
-                UnityWebRequest wCambiarContrasena = UnityWebRequest.Get(user.mainPath + "Update_Pass?codUsuario=" + user.codigo + "&pass=" + Uri.EscapeDataString(pass));
+                WWWForm formContrasena = new WWWForm();
+                formContrasena.AddField("pass", pass);
+                UnityWebRequest wCambiarContrasena = UnityWebRequest.Post(user.mainPath + "Update_Pass?codUsuario=" + user.codigo, formContrasena);
                 yield return wCambiarContrasena.SendWebRequest();
                 temp = wCambiarContrasena.downloadHandler.text;
                 UnityWebRequest wGuardarConfiguracion = UnityWebRequest.Get(user.mainPath + "Update_User_Conf?codUsuario=" + user.codigo + "&notificaciones=" + notificaciones + "&soloamigos=" + soloamigos + "&idioma=" + idioma);

@@ -214,6 +214,7 @@ public class PerfilTests
 			l.GetChild(5).GetComponent<InputField>().text = "nueva123";
 			Escenario.Click(Escenario.Boton("bGuardar"), e.C<Configuracion>().OnClick);
 			e.Hasta(() => Escenario.O("DatosCorrecto").activeSelf);
+			Assert.Equal("nueva123", e.almacen.Usuario(1).pass);
 			Assert.Equal("False", Sesion(e, 1).GetProperty("notificaciones").GetString());
 			Assert.Equal("True", Sesion(e, 1).GetProperty("soloamigos").GetString());
 			e.Hasta(() => !Escenario.O("PanelConfiguracionUsu").activeSelf);

@@ -1,6 +1,7 @@
 // Stand-in for UnityWebRequest and WWW: real HTTP through HttpClient, with outside hosts mapped to
 // this machine by Player.HostMap so that no run leaves it.
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -27,15 +28,16 @@ namespace UnityEngine
 			return uri;
 		}
 
-		/// <summary>Starts a GET; the callback gets the status (0 when no answer), the body and the error text.</summary>
-		internal static Task Get(string url, int timeoutSeconds, Action<long, byte[], string> done)
+		/// <summary>Starts a GET, or a POST of the form where there is one; the callback gets the status (0 when no answer), the body and the error text.</summary>
+		internal static Task Get(string url, int timeoutSeconds, Action<long, byte[], string> done, WWWForm form = null)
 		{
 			Task task = Task.Run(async () =>
 			{
 				try
 				{
 					using (var cts = new CancellationTokenSource(timeoutSeconds > 0 ? TimeSpan.FromSeconds(timeoutSeconds) : Timeout.InfiniteTimeSpan))
-					using (HttpResponseMessage resp = await client.GetAsync(Map(url), cts.Token))
+					using (HttpResponseMessage resp = form == null ? await client.GetAsync(Map(url), cts.Token)
+						: await client.PostAsync(Map(url), new FormUrlEncodedContent(form.campos), cts.Token))
 					{
 						byte[] body = await resp.Content.ReadAsByteArrayAsync();
 						int code = (int)resp.StatusCode;
@@ -48,6 +50,13 @@ namespace UnityEngine
 			Player.pendingWeb.Add(task);
 			return task;
 		}
+	}
+
+	/// <summary>Form fields that a POST sends url-encoded in its body.</summary>
+	public class WWWForm
+	{
+		internal readonly List<KeyValuePair<string, string>> campos = new List<KeyValuePair<string, string>>();
+		public void AddField(string fieldName, string value) { campos.Add(new KeyValuePair<string, string>(fieldName, value)); }
 	}
 }
 
@@ -76,7 +85,10 @@ namespace UnityEngine.Networking
 		public bool isHttpError { get { return responseCode >= 400; } }
 		public bool isDone { get; private set; }
 
+		private WWWForm form;
+
 		public static UnityWebRequest Get(string uri) { return new UnityWebRequest { url = uri }; }
+		public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest { url = uri, method = "POST", form = formData }; }
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
@@ -88,7 +100,7 @@ namespace UnityEngine.Networking
 				error = err;
 				isNetworkError = code == 0;
 				isDone = true;
-			});
+			}, form);
 			return op;
 		}
 

@@ -111,11 +111,12 @@ namespace Servicio
 				return Respuesta.D(0);
 			});
 
-			app.MapGet("/Update_Pass", (HttpRequest q) =>
+			// The new password travels in the POST body, not in the address.
+			app.MapPost("/Update_Pass", async (HttpRequest q) =>
 			{
 				Usuario u = almacen.Usuario(q.QI("codUsuario"));
 				if (u == null) return Respuesta.D(-1);
-				u.pass = q.Q("pass");
+				u.pass = (await q.ReadFormAsync())["pass"].ToString();
 				return Respuesta.D(0);
 			});
 
