@@ -133,12 +133,12 @@ public class Principal : MonoBehaviour
 
 	public void PanelCargandoTrueNotificaciones()
 	{
-		PanelCargando.SetActive(true);
+		PanelCargandoNotificaciones.SetActive(true);
 	}
 
 	public void PanelCargandoFalseNotificaciones()
 	{
-		PanelCargando.SetActive(false);
+		PanelCargandoNotificaciones.SetActive(false);
 	}
 
 	public void PanelCargandoTrueDatos()
