@@ -54,6 +54,7 @@ public class Bienvenida : MonoBehaviour
         yield return wKategoria.SendWebRequest();
 
         string temp = wKategoria.downloadHandler.text;
+        wKategoria.Dispose();
         temp = temp.Replace("ComIlla", "\"");
 
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
@@ -152,6 +153,7 @@ public class Bienvenida : MonoBehaviour
         yield return wSetVistoBienvenida.SendWebRequest();
 
         string temp = wSetVistoBienvenida.downloadHandler.text;
+        wSetVistoBienvenida.Dispose();
         temp = temp.Replace("ComIlla", "\"");
     }
 
@@ -161,6 +163,7 @@ public class Bienvenida : MonoBehaviour
         yield return wSetVistoBienvenida.SendWebRequest();
 
         string temp = wSetVistoBienvenida.downloadHandler.text;
+        wSetVistoBienvenida.Dispose();
         temp = temp.Replace("ComIlla", "\"");
 
         // Any response containing "true" anywhere counts as already seen.

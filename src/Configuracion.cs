@@ -212,9 +212,11 @@ public class Configuracion : MonoBehaviour
                 UnityWebRequest wCambiarContrasena = UnityWebRequest.Post(user.mainPath + "Update_Pass?codUsuario=" + user.codigo, formContrasena);
                 yield return wCambiarContrasena.SendWebRequest();
                 temp = wCambiarContrasena.downloadHandler.text;
+                wCambiarContrasena.Dispose();
                 UnityWebRequest wGuardarConfiguracion = UnityWebRequest.Get(user.mainPath + "Update_User_Conf?codUsuario=" + user.codigo + "&notificaciones=" + notificaciones + "&soloamigos=" + soloamigos + "&idioma=" + idioma);
                 yield return wGuardarConfiguracion.SendWebRequest();
                 string temp1 = wGuardarConfiguracion.downloadHandler.text;
+                wGuardarConfiguracion.Dispose();
                 if (temp.Contains("-1") || temp1.Contains("-1"))
                 {
                     ErrorGuardar.gameObject.SetActive(true);
@@ -245,6 +247,7 @@ public class Configuracion : MonoBehaviour
             UnityWebRequest wGuardarConfiguracion = UnityWebRequest.Get(user.mainPath + "Update_User_Conf?codUsuario=" + user.codigo + "&notificaciones=" + notificaciones + "&soloamigos=" + soloamigos + "&idioma=" + idioma);
             yield return wGuardarConfiguracion.SendWebRequest();
             string temp1 = wGuardarConfiguracion.downloadHandler.text;
+            wGuardarConfiguracion.Dispose();
             if ( temp1.Contains("-1"))
             {
                 ErrorGuardar.gameObject.SetActive(true);
@@ -288,6 +291,7 @@ public class Configuracion : MonoBehaviour
         UnityWebRequest wloadComentarios = UnityWebRequest.Get(user.mainPath + "datos_usuario?codusuario=" + user.codigo);
         yield return wloadComentarios.SendWebRequest();
         string temp = wloadComentarios.downloadHandler.text;
+        wloadComentarios.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -305,6 +309,7 @@ public class Configuracion : MonoBehaviour
         UnityWebRequest wloadEnviados = UnityWebRequest.Get(user.mainPath + "set_idioma?codigo=" + user.codigo + "&idioma=" + idioma + string.Empty);
         yield return wloadEnviados.SendWebRequest();
         string temp2 = wloadEnviados.downloadHandler.text;
+        wloadEnviados.Dispose();
         string[] obtenido = getDataToGame(temp2);
         try
         {

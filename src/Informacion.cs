@@ -58,6 +58,7 @@ public class Informacion : MonoBehaviour
 		yield return wloadInformacion.SendWebRequest();
 
 		string temp = wloadInformacion.downloadHandler.text;
+		wloadInformacion.Dispose();
 
 		temp = principal.DecodeEncodedNonAsciiCharacters(temp);
 		temp = principal.StripHTML(temp);

@@ -139,6 +139,7 @@ public class MenuLanguageSelect : MonoBehaviour
         PlayerPrefs.SetString("idioma", userData.idioma);
         UnityWebRequest updateLanguage = UnityWebRequest.Get(user.mainPath + "UpdateLanguage?Codigo=" + userData.codigo + "&LangId=" + langId);
         yield return updateLanguage.SendWebRequest();
+        updateLanguage.Dispose();
 
     }
 

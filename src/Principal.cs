@@ -101,6 +101,7 @@ public class Principal : MonoBehaviour
 			panelSinConexion.SetActive(false);
 			countSinConexion = 0;
 		}
+		wloadSolicitudes.Dispose();
 		
 		yield return null;
 	}
