@@ -101,6 +101,7 @@ public class Principal : MonoBehaviour
 			panelSinConexion.SetActive(false);
 			countSinConexion = 0;
 		}
+		wloadSolicitudes.Dispose();
 		
 		yield return null;
 	}
@@ -133,12 +134,12 @@ public class Principal : MonoBehaviour
 
 	public void PanelCargandoTrueNotificaciones()
 	{
-		PanelCargando.SetActive(true);
+		PanelCargandoNotificaciones.SetActive(true);
 	}
 
 	public void PanelCargandoFalseNotificaciones()
 	{
-		PanelCargando.SetActive(false);
+		PanelCargandoNotificaciones.SetActive(false);
 	}
 
 	public void PanelCargandoTrueDatos()
@@ -191,7 +192,8 @@ public class Principal : MonoBehaviour
 			}
 
 			byte[] bytes = textureDefault.EncodeToPNG();
-			File.WriteAllBytes(Application.persistentDataPath + "/default.jpg", bytes);
+			if (wwwDefault.error == null)
+				File.WriteAllBytes(Application.persistentDataPath + "/default.jpg", bytes);
 			spriteToUseDefault = Sprite.Create(textureDefault, new Rect(0, 0, textureDefault.width, textureDefault.height), new Vector2(0, 0), 100.0f);
 		}
 		

@@ -111,11 +111,12 @@ namespace Servicio
 				return Respuesta.D(0);
 			});
 
-			app.MapGet("/Update_Pass", (HttpRequest q) =>
+			// The new password travels in the POST body, not in the address.
+			app.MapPost("/Update_Pass", async (HttpRequest q) =>
 			{
 				Usuario u = almacen.Usuario(q.QI("codUsuario"));
 				if (u == null) return Respuesta.D(-1);
-				u.pass = q.Q("pass");
+				u.pass = (await q.ReadFormAsync())["pass"].ToString();
 				return Respuesta.D(0);
 			});
 
@@ -126,6 +127,15 @@ namespace Servicio
 				if (u == null) return Respuesta.D("-1");
 				u.idioma = q.QI("idioma") == 2 ? 2 : 1;
 				return Respuesta.D("0");
+			});
+
+			// MenuLanguageSelect's language dropdown; its reply is not read.
+			app.MapGet("/UpdateLanguage", (HttpRequest q) =>
+			{
+				Usuario u = almacen.Usuario(q.QI("Codigo"));
+				if (u == null) return Respuesta.D(-1);
+				u.idioma = q.QI("LangId") == 2 ? 2 : 1;
+				return Respuesta.D(0);
 			});
 
 			app.MapGet("/Get_Informacion", () =>
