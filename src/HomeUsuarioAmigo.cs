@@ -309,15 +309,13 @@ public class HomeUsuarioAmigo : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         listComentariosData = JsonUtility.FromJson<DataComentarios>(temp);
 
         yield return listComentariosData;
@@ -624,15 +622,13 @@ public class HomeUsuarioAmigo : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         listUsuarioData = JsonUtility.FromJson<DataUsuario>(temp);
 
         yield return listUsuarioData;
@@ -823,15 +819,13 @@ public class HomeUsuarioAmigo : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         listRespuestasData = JsonUtility.FromJson<DataRespuestas>(temp);
 
         if (listRespuestasData != null)
@@ -1048,14 +1042,12 @@ public class HomeUsuarioAmigo : MonoBehaviour
             yield return wloadCod.SendWebRequest();
             string tempCode = wloadCod.downloadHandler.text;
             tempCode = tempCode.Replace("\r\n", "saltoLinea");
+            tempCode = tempCode.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             tempCode = tempCode.Replace("\r", string.Empty);
             tempCode = tempCode.Replace("\t", "tabulaZioa");
             tempCode = tempCode.Replace("\\", string.Empty);
             tempCode = tempCode.Replace("]\"", "]");
             tempCode = tempCode.Replace("\"[", "[");
-            tempCode = tempCode.Replace("rn ", "saltoLinea");
-            tempCode = tempCode.Replace(" rn", "saltoLinea");
-            tempCode = tempCode.Replace("rnrn", "saltoLinea");
             tempCode = tempCode.Replace("{", string.Empty).Replace("}", string.Empty);
             tempCode = tempCode.Replace("\"", string.Empty).Replace("d:", string.Empty);
             if (tempCode.Contains("null"))
@@ -1070,15 +1062,13 @@ public class HomeUsuarioAmigo : MonoBehaviour
                 temp = principal.DecodeEncodedNonAsciiCharacters(temp);
                 temp = principal.StripHTML(temp);
                 temp = temp.Replace("\r\n", "saltoLinea");
+                temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
                 temp = temp.Replace("\\n", "saltoLinea");
                 temp = temp.Replace("\r", string.Empty);
                 temp = temp.Replace("\t", "tabulaZioa");
                 temp = temp.Replace("\\", string.Empty);
                 temp = temp.Replace("]\"", "]");
                 temp = temp.Replace("\"[", "[");
-                temp = temp.Replace("rn ", "saltoLinea");
-                temp = temp.Replace(" rn", "saltoLinea");
-                temp = temp.Replace("rnrn", "saltoLinea");
                 chats.listMensajesData = JsonUtility.FromJson<Chats.DataMensaje>(temp);
 
                 if (chats.listMensajesData != null)
@@ -1599,14 +1589,12 @@ public class HomeUsuarioAmigo : MonoBehaviour
         tempDatosUnion = principal.DecodeEncodedNonAsciiCharacters(tempDatosUnion);
         tempDatosUnion = principal.StripHTML(tempDatosUnion);
         tempDatosUnion = tempDatosUnion.Replace("\r\n", "saltoLinea");
+        tempDatosUnion = tempDatosUnion.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         tempDatosUnion = tempDatosUnion.Replace("\r", string.Empty);
         tempDatosUnion = tempDatosUnion.Replace("\t", "tabulaZioa");
         tempDatosUnion = tempDatosUnion.Replace("\\", string.Empty);
         tempDatosUnion = tempDatosUnion.Replace("]\"", "]");
         tempDatosUnion = tempDatosUnion.Replace("\"[", "[");
-        tempDatosUnion = tempDatosUnion.Replace("rn ", "saltoLinea");
-        tempDatosUnion = tempDatosUnion.Replace(" rn", "saltoLinea");
-        tempDatosUnion = tempDatosUnion.Replace("rnrn", "saltoLinea");
         DataUsuario usuarioDatos = JsonUtility.FromJson<DataUsuario>(tempDatosUnion);
         yield return usuarioDatos;
 

@@ -65,6 +65,8 @@ public class Informacion : MonoBehaviour
 		// Line breaks become the "saltoLinea" marker so JsonUtility does not fail on raw control
 		// characters; they are turned back into newlines when shown.
 		temp = temp.Replace("\r\n", "saltoLinea");
+		// An escaped "\r\n", its backslashes doubled in a list sent as text, becomes one marker.
+		temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
 		temp = temp.Replace("\\n", "saltoLinea");
 
 		temp = temp.Replace("\r", string.Empty);
@@ -78,10 +80,6 @@ public class Informacion : MonoBehaviour
 		// Unquotes arrays that were delivered as JSON strings so the "d" list can deserialize.
 		temp = temp.Replace("]\"", "]");
 		temp = temp.Replace("\"[", "[");
-
-		// A "\r\n" left as a bare "rn" after a space, or doubled, becomes the line marker.
-		temp = temp.Replace(" rn", "saltoLinea");
-		temp = temp.Replace("rnrn", "saltoLinea");
 
 		listItemInformacion = JsonUtility.FromJson<DataInformacion>(temp);
 

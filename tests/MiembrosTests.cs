@@ -154,7 +154,7 @@ public class MiembrosTests
 			Assert.Equal("bKendu", Hijo(perfil, 0, 0, 3, 0).name);
 			Assert.True(Hijo(perfil, 0, 0, 2, 2).gameObject.activeSelf);
 			e.Hasta(() => Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios).Length == 2);
-			Assert.Contains("Ensayo con la banda esta tarde.", Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios));
+			Assert.Contains("Ensayo con la banda esta tarde." + Environment.NewLine + "Modern jazz night: come and learn with us.", Publicaciones(e.C<HomeUsuarioAmigo>().ContainerComentarios));
 
 			Abrir(e, 10);
 			Assert.Equal("Mikel", Texto(perfil, 0, 0, 1));

@@ -286,6 +286,7 @@ public class PerfilTests
 			Assert.Equal("contacto@example.org", Texto(t.GetChild(0).GetChild(0)));
 			string politica = t.GetChild(2).GetComponent<TMPro.TextMeshProUGUI>().text;
 			Assert.StartsWith("Política de privacidad" + Environment.NewLine + "Tus datos", politica);
+			Assert.Contains("terceros." + Environment.NewLine + "Puedes pedir", politica);
 			Assert.EndsWith("Usamos Internet solo para dar el servicio, como exige el gobierno.", politica);
 
 			Escenario.Click(t.GetChild(0).GetChild(0).gameObject, e.C<Informacion>().OnClick);
