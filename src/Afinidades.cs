@@ -128,6 +128,8 @@ public class Afinidades : MonoBehaviour
         // is replaced before all backslashes are stripped, so line breaks become "saltoLinea"
         // rather than stray letters.
         temp = temp.Replace("\r\n", "saltoLinea");
+        // An escaped "\r\n", its backslashes doubled in a list sent as text, becomes one marker.
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -136,10 +138,6 @@ public class Afinidades : MonoBehaviour
         // "d":[...] and JsonUtility can fill the list.
         temp = temp.Replace("]\"", "]"); //Sino deja uno pequeño
         temp = temp.Replace("\"[", "["); //Sino deja uno pequeño
-        // These catch the "rn" left behind once the backslashes of "\r\n" have been stripped.
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         try
         {
@@ -207,15 +205,13 @@ public class Afinidades : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]"); //Sino deja uno pequeño
         temp = temp.Replace("\"[", "["); //Sino deja uno pequeño
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
         if (listAfinidadesData != null)
@@ -276,15 +272,13 @@ public class Afinidades : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]"); //Sino deja uno pequeño
         temp = temp.Replace("\"[", "["); //Sino deja uno pequeño
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
         if (listAfinidadesData != null)
@@ -323,15 +317,13 @@ public class Afinidades : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]"); //Sino deja uno pequeño
         temp = temp.Replace("\"[", "["); //Sino deja uno pequeño
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         listAfinidadesUsuarioData = JsonUtility.FromJson<DataAfinidadesUsuario>(temp);
         if (listAfinidadesUsuarioData != null)
@@ -365,15 +357,13 @@ public class Afinidades : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]"); //Sino deja uno pequeño
         temp = temp.Replace("\"[", "["); //Sino deja uno pequeño
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         listAfinidadesConsultasEspecialistaData = JsonUtility.FromJson<DataAfinidadesUsuario>(temp);
         if (listAfinidadesConsultasEspecialistaData != null)

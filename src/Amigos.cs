@@ -166,15 +166,13 @@ public class Amigos : MonoBehaviour
             // example, backslashes are removed only after "\n" has been replaced, so the order of
             // these calls matters.
             temp = temp.Replace("\r\n", "saltoLinea");
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace(@"\n", "saltoLinea");
             temp = temp.Replace("\r", "");
             temp = temp.Replace("\t", "tabulaZioa");
             temp = temp.Replace(@"\", "");
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
             // The yield only waits one frame. FromJson itself is synchronous.
             yield return listUsuariosData1 = JsonUtility.FromJson<DataUsuarios>(temp);
 
@@ -309,15 +307,13 @@ public class Amigos : MonoBehaviour
             temp = principal.DecodeEncodedNonAsciiCharacters(temp);
             temp = principal.StripHTML(temp);
             temp = temp.Replace("\r\n", "saltoLinea");
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace(@"\n", "saltoLinea");
             temp = temp.Replace("\r", "");
             temp = temp.Replace("\t", "tabulaZioa");
             temp = temp.Replace(@"\", "");
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
             yield return listUsuariosData1 = JsonUtility.FromJson<DataUsuarios>(temp);
 
             if (listUsuariosData1 != null)
@@ -416,15 +412,13 @@ public class Amigos : MonoBehaviour
             temp = principal.DecodeEncodedNonAsciiCharacters(temp);
             temp = principal.StripHTML(temp);
             temp = temp.Replace("\r\n", "saltoLinea");
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace(@"\n", "saltoLinea");
             temp = temp.Replace("\r", "");
             temp = temp.Replace("\t", "tabulaZioa");
             temp = temp.Replace(@"\", "");
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
             yield return listUsuariosData2 = JsonUtility.FromJson<DataUsuarios>(temp);
 
             if (listUsuariosData2 != null)
@@ -470,14 +464,12 @@ public class Amigos : MonoBehaviour
                     // Unlike the list cleanup, there is no "\n" replacement here, so an escaped
                     // newline only loses its backslash.
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\r\n", "saltoLinea");
+                    tempEgoeraUnion = tempEgoeraUnion.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\r", "");
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\t", "tabulaZioa");
                     tempEgoeraUnion = tempEgoeraUnion.Replace(@"\", "");
                     tempEgoeraUnion = tempEgoeraUnion.Replace("]\"", "]");
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\"[", "[");
-                    tempEgoeraUnion = tempEgoeraUnion.Replace("rn ", "saltoLinea");
-                    tempEgoeraUnion = tempEgoeraUnion.Replace(" rn", "saltoLinea");
-                    tempEgoeraUnion = tempEgoeraUnion.Replace("rnrn", "saltoLinea");
                     DataEgoera usuarioEgoeraUnion = JsonUtility.FromJson<DataEgoera>(tempEgoeraUnion);
                     yield return usuarioEgoeraUnion;
                     // On this first build, a request whose status query returns no rows is not
@@ -570,15 +562,13 @@ public class Amigos : MonoBehaviour
             temp = principal.DecodeEncodedNonAsciiCharacters(temp);
             temp = principal.StripHTML(temp);
             temp = temp.Replace("\r\n", "saltoLinea");
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace(@"\n", "saltoLinea");
             temp = temp.Replace("\r", "");
             temp = temp.Replace("\t", "tabulaZioa");
             temp = temp.Replace(@"\", "");
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
             yield return listUsuariosData2 = JsonUtility.FromJson<DataUsuarios>(temp);
 
             if (listUsuariosData2 != null)
@@ -618,14 +608,12 @@ public class Amigos : MonoBehaviour
                     tempEgoeraUnion = principal.DecodeEncodedNonAsciiCharacters(tempEgoeraUnion);
                     tempEgoeraUnion = principal.StripHTML(tempEgoeraUnion);
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\r\n", "saltoLinea");
+                    tempEgoeraUnion = tempEgoeraUnion.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\r", "");
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\t", "tabulaZioa");
                     tempEgoeraUnion = tempEgoeraUnion.Replace(@"\", "");
                     tempEgoeraUnion = tempEgoeraUnion.Replace("]\"", "]");
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\"[", "[");
-                    tempEgoeraUnion = tempEgoeraUnion.Replace("rn ", "saltoLinea");
-                    tempEgoeraUnion = tempEgoeraUnion.Replace(" rn", "saltoLinea");
-                    tempEgoeraUnion = tempEgoeraUnion.Replace("rnrn", "saltoLinea");
                     DataEgoera usuarioEgoeraUnion = JsonUtility.FromJson<DataEgoera>(tempEgoeraUnion);
                     yield return usuarioEgoeraUnion;
                     // On later rebuilds, a request without status rows is still shown, but its

@@ -63,6 +63,8 @@ public class Bienvenida : MonoBehaviour
         // Line breaks become the "saltoLinea" marker so the later backslash removal does not eat
         // them; the marker turns into Environment.NewLine only when the text is shown.
         temp = temp.Replace("\r\n", "saltoLinea");
+        // An escaped "\r\n", its backslashes doubled in a list sent as text, becomes one marker.
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -71,11 +73,6 @@ public class Bienvenida : MonoBehaviour
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        // Catches "rn" left behind once backslashes are gone, e.g. "a rn b" becomes "asaltoLinea
-        // b". Any ordinary word ending in "rn" before a space is also replaced.
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         // Removes the {"d":"..."} wrapper of the response, leaving only its string content.
         string textua = temp.Replace("{\"d\":\"", string.Empty).Replace("\"}", string.Empty);

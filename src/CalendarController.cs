@@ -152,6 +152,7 @@ public class CalendarController : MonoBehaviour
 		temp = principal.StripHTML(temp);
 
 		temp = temp.Replace("\r\n", "saltoLinea");
+		temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
 		temp = temp.Replace("\\n", "saltoLinea");
 		temp = temp.Replace("\r", string.Empty);
 		temp = temp.Replace("\t", "tabulaZioa");
@@ -159,9 +160,6 @@ public class CalendarController : MonoBehaviour
 		temp = temp.Replace("]\"", "]");
 		temp = temp.Replace("\"[", "[");
 
-		temp = temp.Replace("rn ", "saltoLinea");
-		temp = temp.Replace(" rn", "saltoLinea");
-		temp = temp.Replace("rnrn", "saltoLinea");
 		return temp;
 	}
 }

@@ -289,15 +289,13 @@ public class Configuracion : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", "");
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", "");
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         this.usuarioDatos = JsonUtility.FromJson<DatosUsuario.DataUsuario>(temp);
         int idioma = hizkuntzaDD.value + 1 ;
         UnityWebRequest wloadEnviados = UnityWebRequest.Get(user.mainPath + "set_idioma?codigo=" + user.codigo + "&idioma=" + idioma + string.Empty);

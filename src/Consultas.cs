@@ -235,6 +235,7 @@ public class Consultas : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -242,9 +243,6 @@ public class Consultas : MonoBehaviour
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
         //respuestas vacias del json
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         especialistaDatos = JsonUtility.FromJson<DataEspecialista>(temp);
 
@@ -305,6 +303,7 @@ public class Consultas : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -312,9 +311,6 @@ public class Consultas : MonoBehaviour
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
         //respuestas vacias del json
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         listChatData = JsonUtility.FromJson<DataConsulta>(temp);
 
@@ -653,6 +649,7 @@ public class Consultas : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -660,9 +657,6 @@ public class Consultas : MonoBehaviour
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
         //respuestas vacias del json
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         listChatData = JsonUtility.FromJson<DataConsulta>(temp);
         bool igabe = false;
@@ -868,6 +862,7 @@ public class Consultas : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -875,9 +870,6 @@ public class Consultas : MonoBehaviour
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
         //respuestas vacias del json
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         usuarioDatos = JsonUtility.FromJson<DataUsuario>(temp);
         string avatar = string.Empty;
@@ -1111,15 +1103,13 @@ public class Consultas : MonoBehaviour
         yield return wloadCod.SendWebRequest();
         string tempCode = wloadCod.downloadHandler.text;
         tempCode = tempCode.Replace("\r\n", "saltoLinea");
+        tempCode = tempCode.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         tempCode = tempCode.Replace("\r", string.Empty);
         tempCode = tempCode.Replace("\t", "tabulaZioa");
         tempCode = tempCode.Replace("\\", string.Empty);
         tempCode = tempCode.Replace("]\"", "]");
         tempCode = tempCode.Replace("\"[", "[");
         //respuestas vacias del json
-        tempCode = tempCode.Replace("rn ", "saltoLinea");
-        tempCode = tempCode.Replace(" rn", "saltoLinea");
-        tempCode = tempCode.Replace("rnrn", "saltoLinea");
 
         // quitamos la estructura
         tempCode = tempCode.Replace("{", string.Empty).Replace("}", string.Empty);
@@ -1137,6 +1127,7 @@ public class Consultas : MonoBehaviour
             tempc = principal.DecodeEncodedNonAsciiCharacters(tempc);
             tempc = principal.StripHTML(tempc);
             tempc = tempc.Replace("\r\n", "saltoLinea");
+            tempc = tempc.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             tempc = tempc.Replace("\\n", "saltoLinea");
             tempc = tempc.Replace("\r", string.Empty);
             tempc = tempc.Replace("\t", "tabulaZioa");
@@ -1144,9 +1135,6 @@ public class Consultas : MonoBehaviour
             tempc = tempc.Replace("]\"", "]");
             tempc = tempc.Replace("\"[", "[");
             //respuestas vacias del json
-            tempc = tempc.Replace("rn ", "saltoLinea");
-            tempc = tempc.Replace(" rn", "saltoLinea");
-            tempc = tempc.Replace("rnrn", "saltoLinea");
 
             listMensajesData = JsonUtility.FromJson<DataMensaje>(tempc);
             if (listMensajesData != null)
@@ -1401,15 +1389,13 @@ public class Consultas : MonoBehaviour
             string tempTiempoRespuesta = wloadTiempoRespuesta.downloadHandler.text;
 
             tempTiempoRespuesta = tempTiempoRespuesta.Replace("\r\n", "saltoLinea");
+            tempTiempoRespuesta = tempTiempoRespuesta.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             tempTiempoRespuesta = tempTiempoRespuesta.Replace("\r", string.Empty);
             tempTiempoRespuesta = tempTiempoRespuesta.Replace("\t", "tabulaZioa");
             tempTiempoRespuesta = tempTiempoRespuesta.Replace("\\", string.Empty);
             tempTiempoRespuesta = tempTiempoRespuesta.Replace("]\"", "]");
             tempTiempoRespuesta = tempTiempoRespuesta.Replace("\"[", "[");
             //respuestas vacias del json
-            tempTiempoRespuesta = tempTiempoRespuesta.Replace("rn ", "saltoLinea");
-            tempTiempoRespuesta = tempTiempoRespuesta.Replace(" rn", "saltoLinea");
-            tempTiempoRespuesta = tempTiempoRespuesta.Replace("rnrn", "saltoLinea");
 
             tempTiempoRespuesta = tempTiempoRespuesta.Replace("{", string.Empty).Replace("}", string.Empty);
             tempTiempoRespuesta = tempTiempoRespuesta.Replace("\"", string.Empty).Replace("d:", string.Empty);
@@ -1946,6 +1932,7 @@ public class Consultas : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -1953,9 +1940,6 @@ public class Consultas : MonoBehaviour
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
         //respuestas vacias del json
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         listChatData = JsonUtility.FromJson<DataConsulta>(temp);
         //igabe si la lista tiene mensajes sin leer

@@ -206,6 +206,7 @@ public class DatosServicioOnline : MonoBehaviour {
             temp = principal.DecodeEncodedNonAsciiCharacters(temp);
             temp = principal.StripHTML(temp);
             temp = temp.Replace("\r\n", "saltoLinea");
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace("\\n", "saltoLinea");
             temp = temp.Replace("\r", string.Empty);
             temp = temp.Replace("\t", "tabulaZioa");
@@ -214,9 +215,6 @@ public class DatosServicioOnline : MonoBehaviour {
             // can read d as a list.
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
 
             // Any parse or UI error ends up treated as service off. aceptaCondiciones keeps
             // whatever value it had before.

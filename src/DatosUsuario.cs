@@ -183,6 +183,8 @@ public class DatosUsuario : MonoBehaviour {
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        // An escaped "\r\n", its backslashes doubled in a list sent as text, becomes one marker.
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -191,12 +193,6 @@ public class DatosUsuario : MonoBehaviour {
         // be read as a list.
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-
-        // Once the backslashes are gone, "\r\n" leaves behind a bare "rn", which is swapped for
-        // the line marker. This also hits real words that start or end with "rn" next to a space.
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         usuarioDatos = JsonUtility.FromJson<DataUsuario>(temp);
         // If the response is empty or cannot be parsed, the form keeps its old contents and
@@ -1121,15 +1117,12 @@ public class DatosUsuario : MonoBehaviour {
 		emaitza = principal.DecodeEncodedNonAsciiCharacters(emaitza);
 		emaitza = principal.StripHTML(emaitza);
 		emaitza = emaitza.Replace("\r\n", "saltoLinea");
+		emaitza = emaitza.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
 		emaitza = emaitza.Replace("\r", string.Empty);
 		emaitza = emaitza.Replace("\t", "tabulaZioa");
 		emaitza = emaitza.Replace("\\", string.Empty);
 		emaitza = emaitza.Replace("]\"", "]");
 		emaitza = emaitza.Replace("\"[", "[");
-
-		emaitza = emaitza.Replace("rn ", "saltoLinea");
-		emaitza = emaitza.Replace(" rn", "saltoLinea");
-		emaitza = emaitza.Replace("rnrn", "saltoLinea");
 
 		probintzia = string.Empty;
 		estatua = string.Empty;
@@ -1179,14 +1172,12 @@ public class DatosUsuario : MonoBehaviour {
         emaitza = principal.DecodeEncodedNonAsciiCharacters(emaitza);
         emaitza = principal.StripHTML(emaitza);
         emaitza = emaitza.Replace("\r\n", "saltoLinea");
+        emaitza = emaitza.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         emaitza = emaitza.Replace("\r", string.Empty);
         emaitza = emaitza.Replace("\t", "tabulaZioa");
         emaitza = emaitza.Replace("\\", string.Empty);
         emaitza = emaitza.Replace("]\"", "]");
         emaitza = emaitza.Replace("\"[", "[");
-        emaitza = emaitza.Replace("rn ", "saltoLinea");
-        emaitza = emaitza.Replace(" rn", "saltoLinea");
-        emaitza = emaitza.Replace("rnrn", "saltoLinea");
 
         listResultadosData = JsonUtility.FromJson<DataResultados>(emaitza);
 

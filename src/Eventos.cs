@@ -194,16 +194,13 @@ public class Eventos : MonoBehaviour
         temp = principal.StripHTML(temp);
 
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         var firstDayCE = _dateTimeCE.AddDays(-(_dateTimeCE.Day - 1));
         int indexCE = GetDays(firstDayCE.DayOfWeek);
@@ -252,6 +249,7 @@ public class Eventos : MonoBehaviour
         v_tempa = principal.StripHTML(v_tempa);
         
         v_tempa = v_tempa.Replace("\r\n", "saltoLinea");
+        v_tempa = v_tempa.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         v_tempa = v_tempa.Replace("\\n", "saltoLinea");
         v_tempa = v_tempa.Replace("\r", string.Empty);
         v_tempa = v_tempa.Replace("\t", "tabulaZioa");
@@ -259,10 +257,6 @@ public class Eventos : MonoBehaviour
         v_tempa = v_tempa.Replace("]\"", "]");
         v_tempa = v_tempa.Replace("\"[", "[");
         
-        v_tempa = v_tempa.Replace("rn ", "saltoLinea");
-        v_tempa = v_tempa.Replace(" rn", "saltoLinea");
-        v_tempa = v_tempa.Replace("rnrn", "saltoLinea");
-
         DataAfinidades listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(v_tempa);
 
         if (listAfinidadesData != null && cambiomesanyo == false)
@@ -398,6 +392,7 @@ public class Eventos : MonoBehaviour
         temp = principal.StripHTML(temp);
 
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -405,9 +400,6 @@ public class Eventos : MonoBehaviour
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
 
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         listaDetalleEventos listaDetalleEventCE;
 
         if (!temp.Contains("-1"))
@@ -483,6 +475,7 @@ public class Eventos : MonoBehaviour
         v_tempa = principal.StripHTML(v_tempa);
         
         v_tempa = v_tempa.Replace("\r\n", "saltoLinea");
+        v_tempa = v_tempa.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         v_tempa = v_tempa.Replace("\\n", "saltoLinea");
         v_tempa = v_tempa.Replace("\r", string.Empty);
         v_tempa = v_tempa.Replace("\t", "tabulaZioa");
@@ -490,10 +483,6 @@ public class Eventos : MonoBehaviour
         v_tempa = v_tempa.Replace("]\"", "]");
         v_tempa = v_tempa.Replace("\"[", "[");
         
-        v_tempa = v_tempa.Replace("rn ", "saltoLinea");
-        v_tempa = v_tempa.Replace(" rn", "saltoLinea");
-        v_tempa = v_tempa.Replace("rnrn", "saltoLinea");
-
         DataAfinidades listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(v_tempa);
 
         UnityWebRequest wloadAfinidadese = UnityWebRequest.Get(user.mainPath + "CargarAfinidadesByEvento?codEvento=" + codEvento + "&idioma=" + user.idioma);
@@ -504,6 +493,7 @@ public class Eventos : MonoBehaviour
         tempe = principal.StripHTML(tempe);
         
         tempe = tempe.Replace("\r\n", "saltoLinea");
+        tempe = tempe.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         tempe = tempe.Replace("\\n", "saltoLinea");
         tempe = tempe.Replace("\r", string.Empty);
         tempe = tempe.Replace("\t", "tabulaZioa");
@@ -511,10 +501,6 @@ public class Eventos : MonoBehaviour
         tempe = tempe.Replace("]\"", "]");
         tempe = tempe.Replace("\"[", "[");
         
-        tempe = tempe.Replace("rn ", "saltoLinea");
-        tempe = tempe.Replace(" rn", "saltoLinea");
-        tempe = tempe.Replace("rnrn", "saltoLinea");
-
         DataAfinidades listAfinidadesDataE = new DataAfinidades();
         listAfinidadesDataE = JsonUtility.FromJson<DataAfinidades>(tempe);
 
@@ -1351,16 +1337,13 @@ public class Eventos : MonoBehaviour
         emaitza = principal.StripHTML(emaitza);
         
         emaitza = emaitza.Replace("\r\n", "saltoLinea");
+        emaitza = emaitza.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         emaitza = emaitza.Replace("\r", string.Empty);
         emaitza = emaitza.Replace("\t", "tabulaZioa");
         emaitza = emaitza.Replace("\\", string.Empty);
         emaitza = emaitza.Replace("]\"", "]");
         emaitza = emaitza.Replace("\"[", "[");
 
-        emaitza = emaitza.Replace("rn ", "saltoLinea");
-        emaitza = emaitza.Replace(" rn", "saltoLinea");
-        emaitza = emaitza.Replace("rnrn", "saltoLinea");
-        
         listResultadosData = JsonUtility.FromJson<DataResultados>(emaitza);
 
         dropD.ClearOptions();
@@ -1398,15 +1381,12 @@ public class Eventos : MonoBehaviour
         emaitza = principal.StripHTML(emaitza);
 
         emaitza = emaitza.Replace("\r\n", "saltoLinea");
+        emaitza = emaitza.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         emaitza = emaitza.Replace("\r", string.Empty);
         emaitza = emaitza.Replace("\t", "tabulaZioa");
         emaitza = emaitza.Replace("\\", string.Empty);
         emaitza = emaitza.Replace("]\"", "]");
         emaitza = emaitza.Replace("\"[", "[");
-
-        emaitza = emaitza.Replace("rn ", "saltoLinea");
-        emaitza = emaitza.Replace(" rn", "saltoLinea");
-        emaitza = emaitza.Replace("rnrn", "saltoLinea");
 
         herria = listResultadosData.predictions[i].description.Split(',')[0];
         if (emaitza.Contains("formatted_address"))

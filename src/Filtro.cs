@@ -127,6 +127,7 @@ public class Filtro : MonoBehaviour
         // their marker. Every backslash is removed further down, so the escaped "\n" must also be
         // turned into "saltoLinea" before that step.
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace(@"\n", "saltoLinea");
         temp = temp.Replace("\r", "");
         temp = temp.Replace("\t", "tabulaZioa");
@@ -135,9 +136,6 @@ public class Filtro : MonoBehaviour
         // array.
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         // Strips the JSON wrapper so only the value of "d" is left, then splits it on '-'. Only
         // the first two pieces are read below, and resetPanel reads them again later.
         tempData = temp.Replace("\"", "").Replace("{d:", "").Replace("}", "").Split('-');
@@ -184,15 +182,13 @@ public class Filtro : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace(@"\n", "saltoLinea");
         temp = temp.Replace("\r", "");
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace(@"\", "");
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         // A null result skips the list, and the panel stays hidden.
         yield return listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
@@ -419,14 +415,12 @@ public class Filtro : MonoBehaviour
         // Same clean-up as for the server replies, applied before JsonUtility parses the
         // predictions.
         emaitza = emaitza.Replace("\r\n", "saltoLinea");
+        emaitza = emaitza.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         emaitza = emaitza.Replace("\r", "");
         emaitza = emaitza.Replace("\t", "tabulaZioa");
         emaitza = emaitza.Replace(@"\", "");
         emaitza = emaitza.Replace("]\"", "]");
         emaitza = emaitza.Replace("\"[", "[");
-        emaitza = emaitza.Replace("rn ", "saltoLinea");
-        emaitza = emaitza.Replace(" rn", "saltoLinea");
-        emaitza = emaitza.Replace("rnrn", "saltoLinea");
 
         listResultadosDataProvincias = JsonUtility.FromJson<DataResultados>(emaitza);
 
@@ -477,14 +471,12 @@ public class Filtro : MonoBehaviour
         emaitza = principal.DecodeEncodedNonAsciiCharacters(emaitza);
         emaitza = principal.StripHTML(emaitza);
         emaitza = emaitza.Replace("\r\n", "saltoLinea");
+        emaitza = emaitza.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         emaitza = emaitza.Replace("\r", "");
         emaitza = emaitza.Replace("\t", "tabulaZioa");
         emaitza = emaitza.Replace(@"\", "");
         emaitza = emaitza.Replace("]\"", "]");
         emaitza = emaitza.Replace("\"[", "[");
-        emaitza = emaitza.Replace("rn ", "saltoLinea");
-        emaitza = emaitza.Replace(" rn", "saltoLinea");
-        emaitza = emaitza.Replace("rnrn", "saltoLinea");
         listResultadosDataProvincias = JsonUtility.FromJson<DataResultados>(emaitza);
 
         dropD.ClearOptions();
@@ -530,14 +522,12 @@ public class Filtro : MonoBehaviour
         emaitza = principal.DecodeEncodedNonAsciiCharacters(emaitza);
         emaitza = principal.StripHTML(emaitza);
         emaitza = emaitza.Replace("\r\n", "saltoLinea");
+        emaitza = emaitza.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         emaitza = emaitza.Replace("\r", "");
         emaitza = emaitza.Replace("\t", "tabulaZioa");
         emaitza = emaitza.Replace(@"\", "");
         emaitza = emaitza.Replace("]\"", "]");
         emaitza = emaitza.Replace("\"[", "[");
-        emaitza = emaitza.Replace("rn ", "saltoLinea");
-        emaitza = emaitza.Replace(" rn", "saltoLinea");
-        emaitza = emaitza.Replace("rnrn", "saltoLinea");
 
         int kont = 0;
 

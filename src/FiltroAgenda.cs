@@ -56,6 +56,7 @@ public class FiltroAgenda : MonoBehaviour
         // marker words and backslashes are dropped. The order matters: "\r\n" must be replaced
         // before the lone "\r" is stripped.
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -64,9 +65,6 @@ public class FiltroAgenda : MonoBehaviour
         // real list.
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         DataAfinidades listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
         if (listAfinidadesData != null)
         {
@@ -303,14 +301,12 @@ public class FiltroAgenda : MonoBehaviour
         emaitza = principal.DecodeEncodedNonAsciiCharacters(emaitza);
         emaitza = principal.StripHTML(emaitza);
         emaitza = emaitza.Replace("\r\n", "saltoLinea");
+        emaitza = emaitza.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         emaitza = emaitza.Replace("\r", string.Empty);
         emaitza = emaitza.Replace("\t", "tabulaZioa");
         emaitza = emaitza.Replace("\\", string.Empty);
         emaitza = emaitza.Replace("]\"", "]");
         emaitza = emaitza.Replace("\"[", "[");
-        emaitza = emaitza.Replace("rn ", "saltoLinea");
-        emaitza = emaitza.Replace(" rn", "saltoLinea");
-        emaitza = emaitza.Replace("rnrn", "saltoLinea");
         listResultadosData = JsonUtility.FromJson<DataResultados>(emaitza);
         dropD.ClearOptions();
         if (listResultadosData != null)
@@ -343,14 +339,12 @@ public class FiltroAgenda : MonoBehaviour
             emaitza = principal.DecodeEncodedNonAsciiCharacters(emaitza);
             emaitza = principal.StripHTML(emaitza);
             emaitza = emaitza.Replace("\r\n", "saltoLinea");
+            emaitza = emaitza.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             emaitza = emaitza.Replace("\r", string.Empty);
             emaitza = emaitza.Replace("\t", "tabulaZioa");
             emaitza = emaitza.Replace("\\", string.Empty);
             emaitza = emaitza.Replace("]\"", "]");
             emaitza = emaitza.Replace("\"[", "[");
-            emaitza = emaitza.Replace("rn ", "saltoLinea");
-            emaitza = emaitza.Replace(" rn", "saltoLinea");
-            emaitza = emaitza.Replace("rnrn", "saltoLinea");
             // The city is the text before the first comma of the prediction, e.g. "Bilbao,
             // Vizcaya, España" gives "Bilbao".
             herria = listResultadosData.predictions[i].description.Split(',')[0];

@@ -48,15 +48,13 @@ public class FiltroEspecialistasConsultas : MonoBehaviour
 		temp = principal.DecodeEncodedNonAsciiCharacters(temp);
 		temp = principal.StripHTML(temp);
 		temp = temp.Replace("\r\n", "saltoLinea");
+		temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
 		temp = temp.Replace(@"\n", "saltoLinea");
 		temp = temp.Replace("\r", "");
 		temp = temp.Replace("\t", "tabulaZioa");
 		temp = temp.Replace(@"\", "");
 		temp = temp.Replace("]\"", "]");
 		temp = temp.Replace("\"[", "[");
-		temp = temp.Replace("rn ", "saltoLinea");
-		temp = temp.Replace(" rn", "saltoLinea");
-		temp = temp.Replace("rnrn", "saltoLinea");
 
 		listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
 

@@ -264,7 +264,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 			string tempCode = wloadCod.downloadHandler.text;
 			// The reply is reduced to the bare conversation code: braces, quotes and the "d:" key
 			// are removed, so a response that holds the word null means there is no conversation.
-			tempCode = tempCode.Replace("\r\n", "saltoLinea").Replace("\r", string.Empty).Replace("\t", "tabulaZioa").Replace("\\", string.Empty).Replace("]\"", "]").Replace("\"[", "[").Replace("rn ", "saltoLinea").Replace(" rn", "saltoLinea").Replace("rnrn", "saltoLinea");
+			tempCode = tempCode.Replace("\r\n", "saltoLinea").Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea").Replace("\r", string.Empty).Replace("\t", "tabulaZioa").Replace("\\", string.Empty).Replace("]\"", "]").Replace("\"[", "[");
             tempCode = tempCode.Replace("{", string.Empty).Replace("}", string.Empty).Replace("\"", string.Empty).Replace("d:", string.Empty);
 			if(tempCode.Contains("null")){
 			} else{
@@ -273,7 +273,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 				string temp = wloadConversacion.downloadHandler.text;
 				temp = principal.DecodeEncodedNonAsciiCharacters(temp);
 				temp = principal.StripHTML(temp);
-				temp = temp.Replace("\r\n", "saltoLinea").Replace("\\n", "saltoLinea").Replace("\r", string.Empty).Replace("\t", "tabulaZioa").Replace("\\", string.Empty).Replace("]\"", "]").Replace("\"[", "[").Replace("rn ", "saltoLinea").Replace(" rn", "saltoLinea").Replace("rnrn", "saltoLinea");
+				temp = temp.Replace("\r\n", "saltoLinea").Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea").Replace("\\n", "saltoLinea").Replace("\r", string.Empty).Replace("\t", "tabulaZioa").Replace("\\", string.Empty).Replace("]\"", "]").Replace("\"[", "[");
 				chats.listMensajesData = JsonUtility.FromJson<UTNotifications.Chats.DataMensaje>(temp);
 				if(chats.listMensajesData!=null){
                     GameObject instMensaje;
@@ -530,7 +530,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 				string tempdu = wloadusuario.downloadHandler.text;
 				tempdu = principal.DecodeEncodedNonAsciiCharacters (tempdu);
 				tempdu = principal.StripHTML (tempdu);
-				tempdu = tempdu.Replace ("\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+				tempdu = tempdu.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
 				Consultas.DataUsuario usuarioDatos = JsonUtility.FromJson<Consultas.DataUsuario> (tempdu);
 				if (usuarioDatos != null) {
 					string avatar = usuarioDatos.d[0].avatar;
@@ -622,7 +622,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 					UnityWebRequest wloadCod = UnityWebRequest.Get (user.mainPath + "Get_cod_consulta?codUsuario=" + user.codigo + "&codEspecialista=" + listUsuarioData.d[0].codigo);  
 					yield return wloadCod.SendWebRequest ();
 					string tempCode = wloadCod.downloadHandler.text;
-					tempCode = tempCode.Replace ("\r\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+					tempCode = tempCode.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
 					tempCode = tempCode.Replace ("{", string.Empty).Replace ("}", string.Empty).Replace ("\"", string.Empty).Replace ("d:", string.Empty);
 					if (tempCode.Contains ("null")) {
 					} else {
@@ -631,7 +631,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 						string temp = wloadConversacion.downloadHandler.text;
 						temp = principal.DecodeEncodedNonAsciiCharacters (temp);
 						temp = principal.StripHTML (temp);
-						temp = temp.Replace ("\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+						temp = temp.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
 						consultas.listMensajesData = JsonUtility.FromJson<Consultas.DataMensaje> (temp);
 						if (consultas.listMensajesData != null) {
 							for (int i = 0; i < consultas.listMensajesData.d.Count; i++) {
@@ -734,7 +734,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 					string tiemporespuesta = wloadtiemporespuesta.downloadHandler.text;
 					tiemporespuesta = principal.DecodeEncodedNonAsciiCharacters (tiemporespuesta);
 					tiemporespuesta = principal.StripHTML (tiemporespuesta);
-					tiemporespuesta = tiemporespuesta.Replace ("\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+					tiemporespuesta = tiemporespuesta.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
 					tiemporespuesta = tiemporespuesta.Replace ("{", string.Empty).Replace ("}", string.Empty).Replace ("\"", string.Empty).Replace ("d:", string.Empty);
 					// The service replies -1 when there is no response time; the label is then
 					// left empty.
@@ -785,7 +785,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		string temp = wloadComentarios.downloadHandler.text;
 		temp = principal.DecodeEncodedNonAsciiCharacters(temp);
 		temp = principal.StripHTML(temp);
-		temp = temp.Replace ("\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+		temp = temp.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
         // Yielding the assignment just waits one frame; listComentariosData is already set at this
         // point.
         yield return listComentariosData=JsonUtility.FromJson<DataComentarios>(temp);
@@ -1033,7 +1033,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		string tempAfinidades = wloadAfinidadesUsuario.downloadHandler.text;
 		tempAfinidades = principal.DecodeEncodedNonAsciiCharacters (tempAfinidades);
 		tempAfinidades = principal.StripHTML (tempAfinidades);
-		tempAfinidades= tempAfinidades.Replace("\r\n", "saltoLinea").Replace("\r", string.Empty).Replace("\t", "tabulaZioa").Replace("\\", string.Empty).Replace("]\"", "]").Replace("\"[", "[").Replace("rn ", "saltoLinea").Replace(" rn", "saltoLinea").Replace("rnrn", "saltoLinea");
+		tempAfinidades= tempAfinidades.Replace("\r\n", "saltoLinea").Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea").Replace("\r", string.Empty).Replace("\t", "tabulaZioa").Replace("\\", string.Empty).Replace("]\"", "]").Replace("\"[", "[");
 		listAfinidadesUsuarioData=JsonUtility.FromJson<DataAfinidadesUsuario>(tempAfinidades);
 		if (listAfinidadesUsuarioData!=null){
 			for (int i = 0; i < listAfinidadesUsuarioData.d.Count; i++) {
@@ -1052,7 +1052,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		string temp1 = wloadinformacion.downloadHandler.text;
 		temp1 = principal.DecodeEncodedNonAsciiCharacters(temp1);
 		temp1 = principal.StripHTML(temp1);
-		temp1 = temp1.Replace ("\r\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+		temp1 = temp1.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
 		temp1 = temp1.Replace("{\"d\":\"",string.Empty).Replace("\"}",string.Empty).Replace("ComIlla","\"").Replace("saltoLinea",System.Environment.NewLine);
 		PanelEspecialistaAmigo.transform.GetChild(2).GetChild(0).GetChild(1).GetChild(0).GetComponent<TextMeshProUGUI>().SetText(temp1);
 
@@ -1061,7 +1061,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		string temp = wloadUsuarioDatos.downloadHandler.text;
 		temp = principal.DecodeEncodedNonAsciiCharacters(temp);
 		temp = principal.StripHTML(temp);
-		temp = temp.Replace ("\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+		temp = temp.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
 		yield return listUsuarioData=JsonUtility.FromJson<DataUsuario>(temp);
 		if (listUsuarioData != null&& listUsuarioData.d.Count>0) {
 			PanelEspecialistaAmigo.transform.GetChild(0).GetChild(0).GetChild(2).GetComponent<Text>().text = listUsuarioData.d[0].nombre.Replace ("ComIlla", "\"");
@@ -1220,7 +1220,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		string tempPuntos = wloadPuntosByUser.downloadHandler.text;
 		tempPuntos = principal.DecodeEncodedNonAsciiCharacters(tempPuntos);
 		tempPuntos = principal.StripHTML (tempPuntos);
-		tempPuntos = tempPuntos.Replace ("\r\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+		tempPuntos = tempPuntos.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
 		yield return listPuntosDatosData = JsonUtility.FromJson<DataPuntosDatos>(tempPuntos);
 	}
 
@@ -1247,7 +1247,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		string temp = wloadComentarios.downloadHandler.text;
 		temp = principal.DecodeEncodedNonAsciiCharacters(temp);
 		temp = principal.StripHTML(temp);
-		temp = temp.Replace ("\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+		temp = temp.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
         listRespuestasData=JsonUtility.FromJson<DataRespuestas>(temp);
 		if(listRespuestasData!=null){
 			// Old replies under comment k are cleared before the new list is built, so reloading
@@ -1587,7 +1587,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		string tempDatosUnion = wloadUsuarioDatos.downloadHandler.text;
 		tempDatosUnion = principal.DecodeEncodedNonAsciiCharacters(tempDatosUnion);
 		tempDatosUnion = principal.StripHTML(tempDatosUnion);
-		tempDatosUnion = tempDatosUnion.Replace ("\r\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[").Replace ("rn ", "saltoLinea").Replace (" rn", "saltoLinea").Replace ("rnrn", "saltoLinea");
+		tempDatosUnion = tempDatosUnion.Replace ("\r\n", "saltoLinea").Replace (@"\\r\\n", "saltoLinea").Replace (@"\r\n", "saltoLinea").Replace ("\r", string.Empty).Replace ("\t", "tabulaZioa").Replace ("\\", string.Empty).Replace ("]\"", "]").Replace ("\"[", "[");
 		DataUsuario usuarioDatos = JsonUtility.FromJson<DataUsuario>(tempDatosUnion);
 		yield return usuarioDatos;
 

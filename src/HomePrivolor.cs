@@ -480,6 +480,8 @@ public class HomePrivolor : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        // An escaped "\r\n", its backslashes doubled in a list sent as text, becomes one marker.
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -487,12 +489,6 @@ public class HomePrivolor : MonoBehaviour
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
 
-        // After the backslashes are gone, an escaped CRLF is left as the letters "rn". These three
-        // replacements turn the remaining "rn" runs that touch a space, or are doubled, into line
-        // breaks. Text containing those letters next to a space is changed too.
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         // Yielding the parsed object pauses for one frame before the items are built.
         yield return listComentariosData = JsonUtility.FromJson<DataComentarios>(temp);
         if (listComentariosData != null)
@@ -925,6 +921,7 @@ public class HomePrivolor : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -934,9 +931,6 @@ public class HomePrivolor : MonoBehaviour
         temp = temp.Replace("\"[", "[");
 
         
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         yield return listComentariosDataTodos = JsonUtility.FromJson<DataComentarios>(temp);
         if (listComentariosDataTodos != null)
         {
@@ -1372,6 +1366,7 @@ public class HomePrivolor : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -1381,9 +1376,6 @@ public class HomePrivolor : MonoBehaviour
         temp = temp.Replace("\"[", "[");
 
 
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         listRespuestasData = JsonUtility.FromJson<DataRespuestas>(temp);
         if (listRespuestasData != null)
         {

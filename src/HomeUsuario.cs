@@ -313,6 +313,8 @@ public class HomeUsuario : MonoBehaviour
         // or line breaks would be lost. Escaped "\n" sequences must be turned into the marker
         // before every backslash is removed.
         temp = temp.Replace("\r\n", "saltoLinea");
+        // An escaped "\r\n", its backslashes doubled in a list sent as text, becomes one marker.
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace(@"\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
@@ -322,11 +324,6 @@ public class HomeUsuario : MonoBehaviour
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        // After the backslashes are gone, leftover "rn" fragments next to spaces or doubled are
-        // also treated as line breaks.
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         // JsonUtility only fills public fields of the [Serializable] types, matched by name. The
         // list field must therefore be named d, like the server's wrapper key.
         yield return listComentariosData = JsonUtility.FromJson<DataComentarios>(temp);
@@ -960,15 +957,13 @@ public class HomeUsuario : MonoBehaviour
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace(@"\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
         // The same cleaning as in loadComentarios. The reply JSON comes in the same shape.
         listRespuestasData = JsonUtility.FromJson<DataRespuestas>(temp);
 

@@ -61,12 +61,12 @@ public class UnionAlmica : MonoBehaviour
         tempUnion1 = principal.DecodeEncodedNonAsciiCharacters(tempUnion1);
         tempUnion1 = principal.StripHTML(tempUnion1);
         tempUnion1 = tempUnion1.Replace("\r\n", "saltoLinea");
+        tempUnion1 = tempUnion1.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         tempUnion1 = tempUnion1.Replace("\r", string.Empty);
         tempUnion1 = tempUnion1.Replace("\t", "tabulaZioa");
         tempUnion1 = tempUnion1.Replace("\\", string.Empty);
         tempUnion1 = tempUnion1.Replace("]\"", "]");
         tempUnion1 = tempUnion1.Replace("\"[", "[");
-        tempUnion1 = tempUnion1.Replace("rnrn", "saltoLinea");
         yield return usuarioDatos = JsonUtility.FromJson<DataUsuario>(tempUnion1);
 
         if (usuarioDatos != null)
@@ -92,14 +92,12 @@ public class UnionAlmica : MonoBehaviour
                 tempUnion = principal.DecodeEncodedNonAsciiCharacters(tempUnion);
                 tempUnion = principal.StripHTML(tempUnion);
                 tempUnion = tempUnion.Replace("\r\n", "saltoLinea");
+                tempUnion = tempUnion.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
                 tempUnion = tempUnion.Replace("\r", string.Empty);
                 tempUnion = tempUnion.Replace("\t", "tabulaZioa");
                 tempUnion = tempUnion.Replace("\\", string.Empty);
                 tempUnion = tempUnion.Replace("]\"", "]");
                 tempUnion = tempUnion.Replace("\"[", "[");
-                tempUnion = tempUnion.Replace("rn ", "saltoLinea");
-                tempUnion = tempUnion.Replace(" rn", "saltoLinea");
-                tempUnion = tempUnion.Replace("rnrn", "saltoLinea");
                 yield return usuarioDatos = JsonUtility.FromJson<DataUsuario>(tempUnion);
 
                 if (usuarioDatos != null && usuarioDatos.d.Count > 0) {

@@ -115,15 +115,13 @@ public class Usuarios: MonoBehaviour {
         // tabs become placeholder words, escape backslashes are dropped and quoted arrays are
         // unquoted. The order matters: "\r\n" must be replaced before the lone "\r" is removed.
         temp = temp.Replace("\r\n", "saltoLinea");
+        temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
         temp = temp.Replace("\\n", "saltoLinea");
         temp = temp.Replace("\r", string.Empty);
         temp = temp.Replace("\t", "tabulaZioa");
         temp = temp.Replace("\\", string.Empty);
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
-        temp = temp.Replace("rn ", "saltoLinea");
-        temp = temp.Replace(" rn", "saltoLinea");
-        temp = temp.Replace("rnrn", "saltoLinea");
 
         yield return listUsuariosData = JsonUtility.FromJson<DataUsuarios>(temp);
         if (listUsuariosData != null)

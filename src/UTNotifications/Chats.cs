@@ -403,6 +403,8 @@ namespace UTNotifications
             // The order matters. "\r\n" and the escaped "\n" become markers before backslashes are
             // stripped. Otherwise "\n" would collapse to a bare "n" and the line break would be
             // lost.
+            // An escaped "\r\n", its backslashes doubled in a list sent as text, becomes one marker.
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace("\r\n", "saltoLinea").Replace("\\n", "saltoLinea");
             temp = temp.Replace("\r", string.Empty);
             temp = temp.Replace("\t", "tabulaZioa");
@@ -411,13 +413,6 @@ namespace UTNotifications
             temp = temp.Replace(@"\", string.Empty);
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            // After the backslashes are gone, an escaped "\r\n" shows up as the letters "rn".
-            // These three replacements turn it into the line-break marker. The match needs a
-            // neighbouring space or a doubled "rnrn", so that words merely containing "rn" are
-            // left as they are.
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
             // The parsed result is both stored and yielded, which waits one frame before it is
             // used.
             yield return ultimoMensaje = JsonUtility.FromJson<DataChat>(temp);
@@ -503,15 +498,13 @@ namespace UTNotifications
             temp = principal.DecodeEncodedNonAsciiCharacters(temp);
             temp = principal.StripHTML(temp);
 
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace("\r\n", "saltoLinea").Replace("\\n", "saltoLinea");
             temp = temp.Replace("\r", string.Empty);
             temp = temp.Replace("\t", "tabulaZioa");
             temp = temp.Replace(@"\", string.Empty);
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
             yield return listChatsNotificaciones = JsonUtility.FromJson<DataChatNotificacion>(temp);
 
 
@@ -626,15 +619,13 @@ namespace UTNotifications
             temp = principal.DecodeEncodedNonAsciiCharacters(temp);
             temp = principal.StripHTML(temp);
 
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace("\r\n", "saltoLinea").Replace("\\n", "saltoLinea");
             temp = temp.Replace("\r", string.Empty);
             temp = temp.Replace("\t", "tabulaZioa");
             temp = temp.Replace(@"\", string.Empty);
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
             yield return listMensajesDataUltimos = JsonUtility.FromJson<DataMensaje>(temp);
 
             if (listMensajesDataUltimos != null)
@@ -769,15 +760,13 @@ namespace UTNotifications
             temp = principal.DecodeEncodedNonAsciiCharacters(temp);
             temp = principal.StripHTML(temp);
 
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace("\r\n", "saltoLinea").Replace("\\n", "saltoLinea");
             temp = temp.Replace("\r", string.Empty);
             temp = temp.Replace("\t", "tabulaZioa");
             temp = temp.Replace(@"\", string.Empty);
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
             listChatData = JsonUtility.FromJson<DataChat>(temp);
 
             bool igabe = false;
@@ -1085,15 +1074,13 @@ namespace UTNotifications
                 temp = principal.DecodeEncodedNonAsciiCharacters(temp);
                 temp = principal.StripHTML(temp);
 
+                temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
                 temp = temp.Replace("\r\n", "saltoLinea").Replace("\\n", "saltoLinea");
                 temp = temp.Replace("\r", string.Empty);
                 temp = temp.Replace("\t", "tabulaZioa");
                 temp = temp.Replace(@"\", string.Empty);
                 temp = temp.Replace("]\"", "]");
                 temp = temp.Replace("\"[", "[");
-                temp = temp.Replace("rn ", "saltoLinea");
-                temp = temp.Replace(" rn", "saltoLinea");
-                temp = temp.Replace("rnrn", "saltoLinea");
                 listMensajesData = JsonUtility.FromJson<DataMensaje>(temp);
                 
 
@@ -1947,15 +1934,13 @@ namespace UTNotifications
             temp = principal.DecodeEncodedNonAsciiCharacters(temp);
             temp = principal.StripHTML(temp);
 
+            temp = temp.Replace(@"\\r\\n", "saltoLinea").Replace(@"\r\n", "saltoLinea");
             temp = temp.Replace("\r\n", "saltoLinea").Replace("\\n", "saltoLinea");
             temp = temp.Replace("\r", string.Empty);
             temp = temp.Replace("\t", "tabulaZioa");
             temp = temp.Replace(@"\", string.Empty);
             temp = temp.Replace("]\"", "]");
             temp = temp.Replace("\"[", "[");
-            temp = temp.Replace("rn ", "saltoLinea");
-            temp = temp.Replace(" rn", "saltoLinea");
-            temp = temp.Replace("rnrn", "saltoLinea");
             listChatData = JsonUtility.FromJson<DataChat>(temp);
 
             bool igabe = false;
