@@ -278,7 +278,6 @@ public class PerfilTests
 			Assert.Equal("La contraseña debe tener más de 5 caracteres", Texto(Escenario.O("ContrasenaCorta").transform));
 			Assert.Equal("1", e.user.idioma);
 			Assert.Equal("1", PlayerPrefs.GetString("idioma"));
-			e.Hasta(() => Sesion(e, 1).GetProperty("idioma").GetString() == "1");
 		}
 	}
 

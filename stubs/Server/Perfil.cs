@@ -129,15 +129,6 @@ namespace Servicio
 				return Respuesta.D("0");
 			});
 
-			// MenuLanguageSelect's language dropdown; its reply is not read.
-			app.MapGet("/UpdateLanguage", (HttpRequest q) =>
-			{
-				Usuario u = almacen.Usuario(q.QI("Codigo"));
-				if (u == null) return Respuesta.D(-1);
-				u.idioma = q.QI("LangId") == 2 ? 2 : 1;
-				return Respuesta.D(0);
-			});
-
 			app.MapGet("/Get_Informacion", () =>
 			{
 				var i = almacen.Valor("informacion");
