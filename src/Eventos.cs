@@ -813,9 +813,9 @@ public class Eventos : MonoBehaviour
 
             horaInicioSeleccionada = NativePicker.ConvertToDateTime(val);
 
-            horaFinSeleccionada = horaInicioSeleccionada.AddHours(1);
+            horaFinSeleccionada = horaInicioSeleccionada.Hour < 23 ? horaInicioSeleccionada.AddHours(1) : horaInicioSeleccionada.Date.AddHours(23).AddMinutes(59);
             
-            string FechaFin = (int.Parse(SelectedTimeString1.Split(':')[0])+1) + ":" + SelectedTimeString1.Split(':')[1];
+            string FechaFin = horaFinSeleccionada.ToString("HH:mm");
             
             SelectedTimeString2 = FechaFin;
         }, () => { });

@@ -219,6 +219,9 @@ public class AgendaTests
 			Escenario.Click(Escenario.O("buttonAbrirCalendario"), f.OnClick);
 			Escenario.Click(f._dateItemsCE.First(c => c.activeSelf && c.GetComponentInChildren<Text>().text == Hoy.Day.ToString()), f.OnDateItemClick);
 			Assert.Equal(Hoy.ToString("dd-MM-yyyy"), f.fechaCalendario.text);
+			NativePicker.ChosenTime = Hoy.AddHours(23.25);
+			Escenario.Click(f.inputDesde.gameObject, () => f.desdeTimePicker(f.inputDesde.gameObject));
+			Assert.Equal("23:59", f.inputHasta.text);
 			NativePicker.ChosenTime = Hoy.AddHours(20.5);
 			Escenario.Click(f.inputDesde.gameObject, () => f.desdeTimePicker(f.inputDesde.gameObject));
 			Assert.Equal("21:30", f.inputHasta.text);
