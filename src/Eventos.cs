@@ -918,6 +918,7 @@ public class Eventos : MonoBehaviour
                 buttonMiPerfil.SetActive(false);
                 listCodigos = new List<int>();
                 ciudad.GetComponent<InputField>().text = string.Empty;
+                herria = string.Empty;
                 panelAgenda.transform.GetChild(1).gameObject.SetActive(false);
                 break;
             case "bCancelarUbicacion":
@@ -1053,6 +1054,7 @@ public class Eventos : MonoBehaviour
             DestroyImmediate(ContainerAfinidades.transform.GetChild(i).gameObject);
         }
         ciudad.GetComponent<InputField>().text = string.Empty;
+        herria = string.Empty;
         actualizado = false;
 
         panelAgenda.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<CalendarController>().actualizado = false;

@@ -313,6 +313,8 @@ public class AgendaTests
 			Assert.Equal(JsonValueKind.Undefined, Evento(e, codigo).ValueKind);
 			Assert.True(Agenda.GetChild(4).GetChild(6).gameObject.activeSelf);
 			Assert.DoesNotContain("Paseo por la ría", DelServicio(e, "&codUsuario=1"));
+			Crear(e, "Comida en casa");
+			Assert.Equal(string.Empty, Evento(e, EnCalendario("Comida en casa").name.Split('-')[1]).GetProperty("ubicacion").GetString());
 		}
 	}
 
@@ -407,11 +409,17 @@ public class AgendaTests
 		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
-			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Insertar(e, 1, "Paseo por la ría", "Donostia", "3");
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick, "Paseo por la ría");
 			Crear(e, "Cena de invierno", "Barak");
 			Crear(e, "Comida en casa");
 			Assert.Equal("Barakaldo", Evento(e, EnCalendario("Cena de invierno").name.Split('-')[1]).GetProperty("ubicacion").GetString());
 			Assert.Equal(string.Empty, Evento(e, EnCalendario("Comida en casa").name.Split('-')[1]).GetProperty("ubicacion").GetString());
+			Editar(e, "Paseo por la ría");
+			Escenario.Click(Barra(5, "bAtrasEditarDetalle"), Formulario.OnClick);
+			Escenario.Click(Barra(10, "bAtrasDetalle"), Detalle.OnClick);
+			Crear(e, "Merienda");
+			Assert.Equal(string.Empty, Evento(e, EnCalendario("Merienda").name.Split('-')[1]).GetProperty("ubicacion").GetString());
 		}
 	}
 
