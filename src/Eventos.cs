@@ -976,7 +976,7 @@ public class Eventos : MonoBehaviour
         string ubicacion = principal.tildeak(herria).Replace(" ", "%20").Replace("\n", "%0a");
         string fechaquery = fechaSeleccionada.Day.ToString().PadLeft(2,'0') + "/" + fechaSeleccionada.Month.ToString().PadLeft(2,'0') + "/" + fechaSeleccionada.Year.ToString();
 
-        UnityWebRequest winsertEvento = UnityWebRequest.Get(user.mainPath + "Insert_Evento?codUsuario=" + user.codigo + "&titulo=" + titulo.GetComponent<InputField>().text.Trim().Replace(" ", "%20") + "&data=" + fechaquery + "&horainicio=" + fechaquery + "%20" + SelectedTimeString1 + "&horafin=" + fechaquery + "%20" + SelectedTimeString2 + "&ubicacion=" + ubicacion + "&descripcion=" + descripcion.GetComponent<InputField>().text.ToString().Trim().Replace(" ", "%20").Replace("\n", "%0a") + "&afinidades=" + codsafinidades);
+        UnityWebRequest winsertEvento = UnityWebRequest.Get(user.mainPath + "Insert_Evento?codUsuario=" + user.codigo + "&titulo=" + UnityWebRequest.EscapeURL(titulo.GetComponent<InputField>().text.Trim()) + "&data=" + fechaquery + "&horainicio=" + fechaquery + "%20" + SelectedTimeString1 + "&horafin=" + fechaquery + "%20" + SelectedTimeString2 + "&ubicacion=" + ubicacion + "&descripcion=" + UnityWebRequest.EscapeURL(descripcion.GetComponent<InputField>().text.ToString().Trim()) + "&afinidades=" + codsafinidades);
         yield return winsertEvento.SendWebRequest();
         string temp = winsertEvento.downloadHandler.text;
         temp = temp.Replace("{\"d\":\"", string.Empty).Replace("\"}", string.Empty);
@@ -1022,7 +1022,7 @@ public class Eventos : MonoBehaviour
         string codEvento = panelAgenda.transform.GetChild(1).gameObject.name.Split('-')[1];
         string desc = descripcion.GetComponent<InputField>().text.ToString().Trim().Replace(" ", "%20").Replace("\r\n", "%0a").Replace("\n", "%0a").Replace("\r", string.Empty);
 
-        UnityWebRequest winsertEvento = UnityWebRequest.Get(user.mainPath + "Update_Evento?codEvento=" + codEvento + "&codUsuario=" + user.codigo + "&titulo=" + titulo.GetComponent<InputField>().text.Trim().Replace(" ", "%20") + "&data=" + fechaquery + "&horainicio=" + fechaquery + "%20" + SelectedTimeString1 + "&horafin=" + fechaquery + "%20" + SelectedTimeString2 + "&ubicacion=" + ubicacion + "&descripcion=" + descripcion.GetComponent<InputField>().text.ToString().Trim().Replace(" ", "%20").Replace("\n", "%0a") + "&afinidades=" + codsafinidades);
+        UnityWebRequest winsertEvento = UnityWebRequest.Get(user.mainPath + "Update_Evento?codEvento=" + codEvento + "&codUsuario=" + user.codigo + "&titulo=" + UnityWebRequest.EscapeURL(titulo.GetComponent<InputField>().text.Trim()) + "&data=" + fechaquery + "&horainicio=" + fechaquery + "%20" + SelectedTimeString1 + "&horafin=" + fechaquery + "%20" + SelectedTimeString2 + "&ubicacion=" + ubicacion + "&descripcion=" + UnityWebRequest.EscapeURL(descripcion.GetComponent<InputField>().text.ToString().Trim()) + "&afinidades=" + codsafinidades);
         yield return winsertEvento.SendWebRequest();
         string temp = winsertEvento.downloadHandler.text;
         temp = temp.Replace("{\"d\":\"", string.Empty).Replace("\"}", string.Empty);

@@ -424,6 +424,24 @@ public class AgendaTests
 	}
 
 	[Fact]
+	public void ATitleAndADescriptionWithURLSignsAreSavedAsTyped()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Crear(e, "Cena & baile #1");
+			string codigo = EnCalendario("Cena & baile #1").name.Split('-')[1];
+			Assert.Equal("Cena & baile #1", Evento(e, codigo).GetProperty("titulo").GetString());
+			Editar(e, "Cena & baile #1");
+			Formulario.descripcion.GetComponent<InputField>().text = "Al 50% + postre";
+			Guardar(e);
+			e.Hasta(() => Agenda.GetChild(2).gameObject.activeSelf);
+			Assert.Equal("Al 50% + postre", Evento(e, codigo).GetProperty("descripcion").GetString());
+		}
+	}
+
+	[Fact]
 	public void LeavingTheFormShowsTheFilterButton()
 	{
 		using (var e = new Escenario(1))
