@@ -231,7 +231,7 @@ public class Eventos : MonoBehaviour
                     {
                         if (thatDayCE.Date.Year == selectedyear)
                         {
-                            _dateItemsCE[i].transform.GetChild(0).gameObject.SetActive(false);
+                            _dateItemsCE[i].transform.GetChild(0).gameObject.SetActive(true);
                             _dateItemsCE[i].transform.GetChild(1).GetComponent<Text>().color = new Color32(255, 255, 255, 255);
                             continue;
                         }
@@ -462,7 +462,7 @@ public class Eventos : MonoBehaviour
                     {
                         if (thatDayCE.Date.Year == selectedyear)
                         {
-                            _dateItemsCE[i].transform.GetChild(0).gameObject.SetActive(false);
+                            _dateItemsCE[i].transform.GetChild(0).gameObject.SetActive(true);
                             _dateItemsCE[i].transform.GetChild(1).GetComponent<Text>().color = new Color32(255, 255, 255, 255);
                             continue;
                         }
