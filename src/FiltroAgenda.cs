@@ -186,7 +186,7 @@ public class FiltroAgenda : MonoBehaviour
                     string textNombre = nombre.GetComponent<InputField>().text;
                     if (textNombre.Trim().Length > 0)
                     {
-                        textNombre = principal.tildeak(textNombre);
+                        textNombre = UnityWebRequest.EscapeURL(textNombre);
                     }
                     string ubicacion = "%20";
                     if (herria.Trim().Length > 0)
