@@ -228,7 +228,7 @@ public class Eventos : MonoBehaviour
                     {
                         if (thatDayCE.Date.Year == selectedyear)
                         {
-                            _dateItemsCE[i].transform.GetChild(0).gameObject.SetActive(false);
+                            _dateItemsCE[i].transform.GetChild(0).gameObject.SetActive(true);
                             _dateItemsCE[i].transform.GetChild(1).GetComponent<Text>().color = new Color32(255, 255, 255, 255);
                             continue;
                         }
@@ -454,7 +454,7 @@ public class Eventos : MonoBehaviour
                     {
                         if (thatDayCE.Date.Year == selectedyear)
                         {
-                            _dateItemsCE[i].transform.GetChild(0).gameObject.SetActive(false);
+                            _dateItemsCE[i].transform.GetChild(0).gameObject.SetActive(true);
                             _dateItemsCE[i].transform.GetChild(1).GetComponent<Text>().color = new Color32(255, 255, 255, 255);
                             continue;
                         }
@@ -799,9 +799,9 @@ public class Eventos : MonoBehaviour
 
             horaInicioSeleccionada = NativePicker.ConvertToDateTime(val);
 
-            horaFinSeleccionada = horaInicioSeleccionada.AddHours(1);
+            horaFinSeleccionada = horaInicioSeleccionada.Hour < 23 ? horaInicioSeleccionada.AddHours(1) : horaInicioSeleccionada.Date.AddHours(23).AddMinutes(59);
             
-            string FechaFin = (int.Parse(SelectedTimeString1.Split(':')[0])+1) + ":" + SelectedTimeString1.Split(':')[1];
+            string FechaFin = horaFinSeleccionada.ToString("HH:mm");
             
             SelectedTimeString2 = FechaFin;
         }, () => { });
@@ -904,6 +904,7 @@ public class Eventos : MonoBehaviour
                 buttonMiPerfil.SetActive(false);
                 listCodigos = new List<int>();
                 ciudad.GetComponent<InputField>().text = string.Empty;
+                herria = string.Empty;
                 panelAgenda.transform.GetChild(1).gameObject.SetActive(false);
                 break;
             case "bCancelarUbicacion":
@@ -961,7 +962,7 @@ public class Eventos : MonoBehaviour
         string ubicacion = principal.tildeak(herria).Replace(" ", "%20").Replace("\n", "%0a");
         string fechaquery = fechaSeleccionada.Day.ToString().PadLeft(2,'0') + "/" + fechaSeleccionada.Month.ToString().PadLeft(2,'0') + "/" + fechaSeleccionada.Year.ToString();
 
-        UnityWebRequest winsertEvento = UnityWebRequest.Get(user.mainPath + "Insert_Evento?codUsuario=" + user.codigo + "&titulo=" + titulo.GetComponent<InputField>().text.Trim().Replace(" ", "%20") + "&data=" + fechaquery + "&horainicio=" + fechaquery + "%20" + SelectedTimeString1 + "&horafin=" + fechaquery + "%20" + SelectedTimeString2 + "&ubicacion=" + ubicacion + "&descripcion=" + descripcion.GetComponent<InputField>().text.ToString().Trim().Replace(" ", "%20").Replace("\n", "%0a") + "&afinidades=" + codsafinidades);
+        UnityWebRequest winsertEvento = UnityWebRequest.Get(user.mainPath + "Insert_Evento?codUsuario=" + user.codigo + "&titulo=" + UnityWebRequest.EscapeURL(titulo.GetComponent<InputField>().text.Trim()) + "&data=" + fechaquery + "&horainicio=" + fechaquery + "%20" + SelectedTimeString1 + "&horafin=" + fechaquery + "%20" + SelectedTimeString2 + "&ubicacion=" + ubicacion + "&descripcion=" + UnityWebRequest.EscapeURL(descripcion.GetComponent<InputField>().text.ToString().Trim()) + "&afinidades=" + codsafinidades);
         yield return winsertEvento.SendWebRequest();
         string temp = winsertEvento.downloadHandler.text;
         temp = temp.Replace("{\"d\":\"", string.Empty).Replace("\"}", string.Empty);
@@ -1007,7 +1008,7 @@ public class Eventos : MonoBehaviour
         string codEvento = panelAgenda.transform.GetChild(1).gameObject.name.Split('-')[1];
         string desc = descripcion.GetComponent<InputField>().text.ToString().Trim().Replace(" ", "%20").Replace("\r\n", "%0a").Replace("\n", "%0a").Replace("\r", string.Empty);
 
-        UnityWebRequest winsertEvento = UnityWebRequest.Get(user.mainPath + "Update_Evento?codEvento=" + codEvento + "&codUsuario=" + user.codigo + "&titulo=" + titulo.GetComponent<InputField>().text.Trim().Replace(" ", "%20") + "&data=" + fechaquery + "&horainicio=" + fechaquery + "%20" + SelectedTimeString1 + "&horafin=" + fechaquery + "%20" + SelectedTimeString2 + "&ubicacion=" + ubicacion + "&descripcion=" + descripcion.GetComponent<InputField>().text.ToString().Trim().Replace(" ", "%20").Replace("\n", "%0a") + "&afinidades=" + codsafinidades);
+        UnityWebRequest winsertEvento = UnityWebRequest.Get(user.mainPath + "Update_Evento?codEvento=" + codEvento + "&codUsuario=" + user.codigo + "&titulo=" + UnityWebRequest.EscapeURL(titulo.GetComponent<InputField>().text.Trim()) + "&data=" + fechaquery + "&horainicio=" + fechaquery + "%20" + SelectedTimeString1 + "&horafin=" + fechaquery + "%20" + SelectedTimeString2 + "&ubicacion=" + ubicacion + "&descripcion=" + UnityWebRequest.EscapeURL(descripcion.GetComponent<InputField>().text.ToString().Trim()) + "&afinidades=" + codsafinidades);
         yield return winsertEvento.SendWebRequest();
         string temp = winsertEvento.downloadHandler.text;
         temp = temp.Replace("{\"d\":\"", string.Empty).Replace("\"}", string.Empty);
@@ -1039,6 +1040,7 @@ public class Eventos : MonoBehaviour
             DestroyImmediate(ContainerAfinidades.transform.GetChild(i).gameObject);
         }
         ciudad.GetComponent<InputField>().text = string.Empty;
+        herria = string.Empty;
         actualizado = false;
 
         panelAgenda.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<CalendarController>().actualizado = false;

@@ -219,6 +219,9 @@ public class AgendaTests
 			Escenario.Click(Escenario.O("buttonAbrirCalendario"), f.OnClick);
 			Escenario.Click(f._dateItemsCE.First(c => c.activeSelf && c.GetComponentInChildren<Text>().text == Hoy.Day.ToString()), f.OnDateItemClick);
 			Assert.Equal(Hoy.ToString("dd-MM-yyyy"), f.fechaCalendario.text);
+			NativePicker.ChosenTime = Hoy.AddHours(23.25);
+			Escenario.Click(f.inputDesde.gameObject, () => f.desdeTimePicker(f.inputDesde.gameObject));
+			Assert.Equal("23:59", f.inputHasta.text);
 			NativePicker.ChosenTime = Hoy.AddHours(20.5);
 			Escenario.Click(f.inputDesde.gameObject, () => f.desdeTimePicker(f.inputDesde.gameObject));
 			Assert.Equal("21:30", f.inputHasta.text);
@@ -310,6 +313,8 @@ public class AgendaTests
 			Assert.Equal(JsonValueKind.Undefined, Evento(e, codigo).ValueKind);
 			Assert.True(Agenda.GetChild(4).GetChild(6).gameObject.activeSelf);
 			Assert.DoesNotContain("Paseo por la ría", DelServicio(e, "&codUsuario=1"));
+			Crear(e, "Comida en casa");
+			Assert.Equal(string.Empty, Evento(e, EnCalendario("Comida en casa").name.Split('-')[1]).GetProperty("ubicacion").GetString());
 		}
 	}
 
@@ -404,11 +409,35 @@ public class AgendaTests
 		using (var e = new Escenario(1))
 		{
 			e.Arrancar();
-			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Insertar(e, 1, "Paseo por la ría", "Donostia", "3");
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick, "Paseo por la ría");
 			Crear(e, "Cena de invierno", "Barak");
 			Crear(e, "Comida en casa");
 			Assert.Equal("Barakaldo", Evento(e, EnCalendario("Cena de invierno").name.Split('-')[1]).GetProperty("ubicacion").GetString());
 			Assert.Equal(string.Empty, Evento(e, EnCalendario("Comida en casa").name.Split('-')[1]).GetProperty("ubicacion").GetString());
+			Editar(e, "Paseo por la ría");
+			Escenario.Click(Barra(5, "bAtrasEditarDetalle"), Formulario.OnClick);
+			Escenario.Click(Barra(10, "bAtrasDetalle"), Detalle.OnClick);
+			Crear(e, "Merienda");
+			Assert.Equal(string.Empty, Evento(e, EnCalendario("Merienda").name.Split('-')[1]).GetProperty("ubicacion").GetString());
+		}
+	}
+
+	[Fact]
+	public void ATitleAndADescriptionWithURLSignsAreSavedAsTyped()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Arrancar();
+			AbrirDesde(e, e.C<HomeUsuario>().OnClick);
+			Crear(e, "Cena & baile #1");
+			string codigo = EnCalendario("Cena & baile #1").name.Split('-')[1];
+			Assert.Equal("Cena & baile #1", Evento(e, codigo).GetProperty("titulo").GetString());
+			Editar(e, "Cena & baile #1");
+			Formulario.descripcion.GetComponent<InputField>().text = "Al 50% + postre";
+			Guardar(e);
+			e.Hasta(() => Agenda.GetChild(2).gameObject.activeSelf);
+			Assert.Equal("Al 50% + postre", Evento(e, codigo).GetProperty("descripcion").GetString());
 		}
 	}
 

@@ -89,6 +89,7 @@ namespace UnityEngine.Networking
 
 		public static UnityWebRequest Get(string uri) { return new UnityWebRequest { url = uri }; }
 		public static UnityWebRequest Post(string uri, WWWForm formData) { return new UnityWebRequest { url = uri, method = "POST", form = formData }; }
+		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
