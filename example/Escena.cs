@@ -116,8 +116,10 @@ public static class Escena
 		MyIAPManager iap = principal.AddComponent<MyIAPManager>();
 		principal.AddComponent<Informacion>();
 		principal.AddComponent<IAPDemo>();
+		// Chats and Consultas each hold their own list and link field.
 		chats.ContainerLista = new GameObject("ContainerLista");
 		consultas.ContainerLista = new GameObject("ContainerLista");
+		consultas.linkBerria = new GameObject("linkBerria").AddComponent<InputField>();
 		filtro.dropD = new GameObject("dropD").AddComponent<Dropdown>();
 		// The member filter's age slider: its handles at the ends of the app's range (16 to 100), their values shown in its two labels.
 		var edades = UnityEngine.Scene.Object("MaxMinSlider").AddComponent<CustomUiElements.MinMaxSlider>();

@@ -1540,7 +1540,8 @@ public class Consultas : MonoBehaviour
                     string link = string.Empty;
                     string video = string.Empty;
 
-                    link = string.Empty;
+                    link = linkBerria.text;
+                    string imagen = irudiBerria;
                     video = bideoBerria;
 
                     //----
@@ -1568,7 +1569,7 @@ public class Consultas : MonoBehaviour
                         instMensaje.transform.SetParent(ContainerMensajes.transform, false);
                     }
                     //enviar bidea
-                    UnityWebRequest wenviarMensaje = UnityWebRequest.Get(user.mainPath + "Insert_Mensaje_Consulta" + "?codConsulta=" + codConsulta + "&codUsuario=" + user.codigo + "&codAmigo=" + codAmigo + "&mensaje=" + principal.tildeak(mezua.Replace(" ", "%20").Replace("\n", "%0a")) + "&link=" + principal.tildeak(link.Replace(" ", "%20").Replace("\n", "%0a")) + "&imagen=" + irudiBerria + "&video=" + video);
+                    UnityWebRequest wenviarMensaje = UnityWebRequest.Get(user.mainPath + "Insert_Mensaje_Consulta" + "?codConsulta=" + codConsulta + "&codUsuario=" + user.codigo + "&codAmigo=" + codAmigo + "&mensaje=" + UnityWebRequest.EscapeURL(mezua) + "&link=" + UnityWebRequest.EscapeURL(link) + "&imagen=" + imagen + "&video=" + video);
                     yield return wenviarMensaje.SendWebRequest();
                     string temp = wenviarMensaje.downloadHandler.text;
                     irudiBerria = string.Empty;

@@ -202,6 +202,15 @@ public class ConsultasTests
 			Assert.Equal("(2", TokensEnPantalla());
 			e.Hasta(() => e.Get("IniciarSesion?codigo=8").Contains("\"tokens\":2"));
 			Assert.Equal(string.Empty, Consultas().mezuBerria.text);
+
+			// A text and a link, each with query characters.
+			Consultas().mezuBerria.text = "La ficha & el plan";
+			Consultas().linkBerria.text = "www.example.org/ficha?dia=jueves&hora=5#plan";
+			Pulsar("bEnviar", Consultas().OnClick);
+			e.Hasta(() => e.almacen.Tabla<RutasChats.Mensaje>("mensajesConsulta").Last().codUsuario == 8 && e.almacen.Tabla<RutasChats.Mensaje>("mensajesConsulta").Last().mensaje != "Nos vemos el jueves");
+			RutasChats.Mensaje enviado = e.almacen.Tabla<RutasChats.Mensaje>("mensajesConsulta").Last();
+			Assert.Equal(("La ficha & el plan", "www.example.org/ficha?dia=jueves&hora=5#plan"), (enviado.mensaje, enviado.link));
+			Assert.Equal(string.Empty, Consultas().linkBerria.text);
 			SinErrores();
 		}
 	}
