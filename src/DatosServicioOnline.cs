@@ -323,25 +323,23 @@ public class DatosServicioOnline : MonoBehaviour {
     }
 
     /// <summary>
-    /// Sends every field as a GET query. Spaces become %20 and newlines become %0a. Only names,
-    /// address, city, country and response time pass through tildeak; ID, phone, email and account
-    /// are sent with only those two replacements.
+    /// Sends every field as a GET query, each value URL-escaped.
     /// </summary>
     IEnumerator guardarDatos()
     {
 
         // The field indices 0 to 10 must match the order used in CargarDatos and CamposVacios.
-        string nombre = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(0).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string apellido1 = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string apellido2 = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(2).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string dniPas = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(3).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string domicilio = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(4).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string ciudad = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(5).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string pais = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(6).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string telefono = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(7).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string email = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(8).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string numCuenta = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(9).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string tiempoRespuesta = PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(10).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string nombre = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(0).GetComponent<InputField>().text);
+        string apellido1 = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(1).GetComponent<InputField>().text);
+        string apellido2 = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(2).GetComponent<InputField>().text);
+        string dniPas = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(3).GetComponent<InputField>().text);
+        string domicilio = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(4).GetComponent<InputField>().text);
+        string ciudad = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(5).GetComponent<InputField>().text);
+        string pais = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(6).GetComponent<InputField>().text);
+        string telefono = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(7).GetComponent<InputField>().text);
+        string email = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(8).GetComponent<InputField>().text);
+        string numCuenta = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(9).GetComponent<InputField>().text);
+        string tiempoRespuesta = UnityEngine.Networking.UnityWebRequest.EscapeURL(PanelDatosServicioOnline.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetChild(10).GetComponent<InputField>().text);
         int iServicioOnline = 0;
         if (servicioOnline)
         {
@@ -353,7 +351,7 @@ public class DatosServicioOnline : MonoBehaviour {
             iAceptaCondiciones = 1;
         }
 
-        using (UnityEngine.Networking.UnityWebRequest wGuardarDatos = UnityEngine.Networking.UnityWebRequest.Get(user.mainPath + "Update_datos_fact?codUsuario=" + user.codigo + "&nombre=" + principal.tildeak(nombre) + "&apellido1=" + principal.tildeak(apellido1) + "&apellido2=" + principal.tildeak(apellido2) + "&dniPas=" + dniPas + "&domicilio=" + principal.tildeak(domicilio) + "&ciudad=" + principal.tildeak(ciudad) + "&pais=" + principal.tildeak(pais) + "&telefono=" + telefono + "&email=" + email + "&numCuenta=" + numCuenta + "&tiempoRespuesta=" + principal.tildeak(tiempoRespuesta) +"&servicioOnline="+iServicioOnline+ "&aceptaCondiciones=" +iAceptaCondiciones))
+        using (UnityEngine.Networking.UnityWebRequest wGuardarDatos = UnityEngine.Networking.UnityWebRequest.Get(user.mainPath + "Update_datos_fact?codUsuario=" + user.codigo + "&nombre=" + nombre + "&apellido1=" + apellido1 + "&apellido2=" + apellido2 + "&dniPas=" + dniPas + "&domicilio=" + domicilio + "&ciudad=" + ciudad + "&pais=" + pais + "&telefono=" + telefono + "&email=" + email + "&numCuenta=" + numCuenta + "&tiempoRespuesta=" + tiempoRespuesta +"&servicioOnline="+iServicioOnline+ "&aceptaCondiciones=" +iAceptaCondiciones))
         {
             yield return wGuardarDatos.SendWebRequest();
 

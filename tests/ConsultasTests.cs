@@ -376,6 +376,9 @@ public class ConsultasTests
 			Assert.Equal("bNoTogleServicioOnline", interruptor.name);
 			Assert.True(Formulario(e).GetChild(1).gameObject.activeSelf);
 			Campo(e, 2).text = "Ruiz";
+			Campo(e, 4).text = "Calle Nueva 12 #3";
+			Campo(e, 7).text = "+34 600 111 222";
+			Campo(e, 8).text = "oscar+citas@example.org";
 			Pulsar("bGuardar", d.OnClick);
 			Assert.True(d.CampoVacio.gameObject.activeSelf);
 			Campo(e, 10).text = "6 h";
@@ -391,6 +394,8 @@ public class ConsultasTests
 			string guardado = e.Get("GetDatosFacturacion?codUsuario=12");
 			Assert.Contains("\\\"servicioOnline\\\":true,\\\"aceptaCondiciones\\\":true", guardado);
 			Assert.Contains("\\\"apellido2\\\":\\\"Ruiz\\\"", guardado);
+			Assert.Contains("\\\"domicilio\\\":\\\"Calle Nueva 12 #3\\\"", guardado);
+			Assert.Contains("\\\"telefono\\\":\\\"+34 600 111 222\\\",\\\"email\\\":\\\"oscar+citas@example.org\\\"", guardado);
 			Assert.Contains("Óscar", e.Get("GetEspecialistas"));
 
 			Escena.Cargar(e.direccion, 12, System.IO.Directory.CreateTempSubdirectory().FullName);
@@ -399,6 +404,7 @@ public class ConsultasTests
 			Assert.Equal("bNoTogleServicioOnline", Formulario(e).GetChild(0).GetChild(1).name);
 			Assert.Equal("bNoTogleCondicionesCobro", Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1).name);
 			Assert.Equal("6 h", Campo(e, 10).text);
+			Assert.Equal("+34 600 111 222", Campo(e, 7).text);
 			SinErrores();
 		}
 	}
