@@ -356,9 +356,9 @@ public class DatosServicioOnline : MonoBehaviour {
             yield return wGuardarDatos.SendWebRequest();
 
             var temp = wGuardarDatos.downloadHandler.text;
-            // A response containing "-1" anywhere counts as failure. In that case no popup appears
-            // and the page does not change.
-            if (!temp.Contains("-1"))
+            // A failed request or a response containing "-1" anywhere counts as failure. In that
+            // case no popup appears and the page does not change.
+            if (wGuardarDatos.error == null && !temp.Contains("-1"))
             {
                 servicioOnlineInicio = servicioOnline;
                 DatosCorrecto.gameObject.SetActive(true);

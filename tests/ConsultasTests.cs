@@ -431,6 +431,14 @@ public class ConsultasTests
 			e.Hasta(() => d.DatosCorrecto.gameObject.activeSelf);
 			Assert.Contains("\\\"servicioOnline\\\":false", e.Get("GetDatosFacturacion?codUsuario=12"));
 			Assert.DoesNotContain("Óscar", e.Get("GetEspecialistas"));
+
+			// A save that gets no answer shows no success.
+			e.Hasta(() => !d.DatosCorrecto.gameObject.activeSelf);
+			e.servidor.StopAsync().GetAwaiter().GetResult();
+			Escenario.Click(interruptor, d.OnClick);
+			Pulsar("bGuardar", d.OnClick);
+			Player.RunFrames(30);
+			Assert.False(d.DatosCorrecto.gameObject.activeSelf);
 			SinErrores();
 		}
 	}
