@@ -232,15 +232,15 @@ public class ChatsTests : IDisposable
 			Assert.Equal("Nos vemos a las diez", Mensajes(chats).Last());
 			Assert.Equal(string.Empty, chats.mezuBerria.text);
 
-			chats.mezuBerria.text = "El mapa";
-			chats.linkBerria.text = "www.example.org/mapa";
+			chats.mezuBerria.text = "El mapa & la ruta";
+			chats.linkBerria.text = "www.example.org/mapa?zona=norte&vista=1#cima";
 			Pulsar(chats, "bEnviar");
-			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("link").GetString() == "www.example.org/mapa");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("codUsuario").GetInt32() == 1 && Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("link").GetString() != string.Empty);
 			JsonElement ultimo = Datos(e, "Get_conversacion?codConversacion=1")[0];
-			Assert.Equal("El mapa", ultimo.GetProperty("mensaje").GetString());
-			Assert.Equal(1, ultimo.GetProperty("codUsuario").GetInt32());
+			Assert.Equal("www.example.org/mapa?zona=norte&vista=1#cima", ultimo.GetProperty("link").GetString());
+			Assert.Equal("El mapa & la ruta", ultimo.GetProperty("mensaje").GetString());
 			Transform burbuja = chats.ContainerMensajes.transform.GetChild(chats.ContainerMensajes.transform.childCount - 1);
-			Assert.Equal("www.example.org/mapa", burbuja.GetChild(0).GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal("www.example.org/mapa?zona=norte&vista=1#cima", burbuja.GetChild(0).GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text);
 			Assert.Equal(string.Empty, chats.linkBerria.text);
 		}
 	}

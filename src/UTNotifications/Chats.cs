@@ -1740,9 +1740,9 @@ namespace UTNotifications
                                 instMensaje.transform.SetParent(ContainerMensajes.transform, false);
                             }
 
-                            // Spaces and newlines in the text are escaped by hand before tildeak.
-                            // Link, image and video values are appended as they are.
-                            UnityWebRequest wenviarMensaje = UnityWebRequest.Get(user.mainPath + "Insert_Mensaje?codConversacion=" + codConversacion + "&codUsuario=" + user.codigo + "&codAmigo=" + codAmigo + "&mensaje=" + principal.tildeak(mezua.Replace(" ", "%20").Replace("\n", "%0a")) + "&link=" + link + "&imagen=" + irudiBerria + "&video=" + video);
+                            // The text and the link are URL-escaped. Image and video values are the
+                            // server's file names and are appended as they are.
+                            UnityWebRequest wenviarMensaje = UnityWebRequest.Get(user.mainPath + "Insert_Mensaje?codConversacion=" + codConversacion + "&codUsuario=" + user.codigo + "&codAmigo=" + codAmigo + "&mensaje=" + UnityWebRequest.EscapeURL(mezua) + "&link=" + UnityWebRequest.EscapeURL(link) + "&imagen=" + irudiBerria + "&video=" + video);
                             yield return wenviarMensaje.SendWebRequest();
                             string temp = wenviarMensaje.downloadHandler.text;
                             // Cleared again after sending, because the upload set irudiBerria
