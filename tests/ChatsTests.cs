@@ -287,10 +287,15 @@ public class ChatsTests : IDisposable
 			GameObject miFoto = chats.ContainerMensajes.transform.Cast<Transform>().Last(t => t.name == "bFoto").gameObject;
 			Assert.Equal(2, miFoto.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().sprite.texture.height);
 
+			// Two videos picked at once, the second a .3gp, as the browser's filter allows: each is sent.
+			string otro = Path.Combine(Application.persistentDataPath, "playa.3gp");
+			File.WriteAllBytes(otro, new byte[] { 0, 0, 0, 20, 102, 116, 121, 112, 51, 103 });
+			SkywardFileBrowser.ChosenFiles = new[] { video, otro };
 			Pulsar(chats, "bBideo");
-			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString() != string.Empty);
-			string nombre = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString();
-			Assert.Equal(File.ReadAllBytes(video), Archivo(e, "idcontent/chat/" + nombre));
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1").Take(2).All(m => m.GetProperty("video").GetString() != string.Empty));
+			string[] nombres = Datos(e, "Get_conversacion?codConversacion=1").Take(2).Select(m => m.GetProperty("video").GetString()).ToArray();
+			Assert.Equal(new[] { File.ReadAllBytes(otro), File.ReadAllBytes(video) }, nombres.Select(n => Archivo(e, "idcontent/chat/" + n)));
+			string nombre = nombres[1];
 
 			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "bIrekiLink-"));
 			Assert.Equal("http://www.example.org/rutas", Application.OpenedUrls.Last());

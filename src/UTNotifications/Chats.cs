@@ -230,6 +230,9 @@ namespace UTNotifications
         /// </summary>
         IEnumerator igoBideoa(string path)
         {
+            // Another chosen video still pending in bideoBerria goes first, so none overwrites it.
+            while (bideoBerria != string.Empty)
+                yield return null;
             string strFile = Path.GetFileName(path);
 
             byte[] bytearray = null;
@@ -294,7 +297,8 @@ namespace UTNotifications
 
 
         /// <summary>
-        /// Each chosen file gets its own upload and send coroutine, and these run in parallel.
+        /// Each chosen file gets its own upload and send coroutine; each waits until the video
+        /// before it has been taken by its send.
         /// </summary>
         void Output(string[] output)
         {
