@@ -284,10 +284,14 @@ namespace UTNotifications
             catch (WebException ex)
             {
                 WebResponse errorResponse = ex.Response;
-                using (Stream responseStream = errorResponse.GetResponseStream())
+                // A timeout or a lost connection carries no response.
+                if (errorResponse != null)
                 {
-                    StreamReader reader = new StreamReader(responseStream);
-                    string errorText = reader.ReadToEnd();
+                    using (Stream responseStream = errorResponse.GetResponseStream())
+                    {
+                        StreamReader reader = new StreamReader(responseStream);
+                        string errorText = reader.ReadToEnd();
+                    }
                 }
             }
             // The send runs even if the upload failed. In that case bideoBerria is still empty.
