@@ -428,6 +428,8 @@ public class ChatsTests : IDisposable
 			Escenario.Click(O("bAtras"), () => { chats.PanelConversacion.SetActive(false); chats.OnClick(); });
 			e.Hasta(() => !O("PanelCargando").activeSelf);
 			Pulsar(chats, "bBilatu");
+			// The closed conversation is no longer polled, so no list reload closes the search bar.
+			Sondeo(e);
 			Assert.Equal(-200, chats.listScroll.offsetMax.y);
 			chats.inputBilaketa.text = "ar";
 			Pulsar(chats, "bBuscar");

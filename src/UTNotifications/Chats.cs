@@ -481,8 +481,8 @@ namespace UTNotifications
                 }
 
 
-                // index is -1 until a chat has been opened in loadChatAmigo. Before that, nothing
-                // is appended.
+                // index is -1 until a chat has been opened in loadChatAmigo, and again once it is
+                // closed (bAtras). Meanwhile nothing is appended.
                 if (index != -1)
                 {
                     // The repeating poll is stopped while the append and the list reload are
@@ -2172,6 +2172,7 @@ namespace UTNotifications
                     OpenFileBrowser(SfbMode.Open, GetAndroidExternalStoragePath(), Output, ClosedWindow, extensions);
                     break;
                 case "bAtras":
+                    index = -1;
                     principal.PanelCargandoTrue();
                     StartCoroutine(homeUsuario.probaChat(true));
                     break;
