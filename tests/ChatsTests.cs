@@ -232,15 +232,15 @@ public class ChatsTests : IDisposable
 			Assert.Equal("Nos vemos a las diez", Mensajes(chats).Last());
 			Assert.Equal(string.Empty, chats.mezuBerria.text);
 
-			chats.mezuBerria.text = "El mapa";
-			chats.linkBerria.text = "www.example.org/mapa";
+			chats.mezuBerria.text = "El mapa & la ruta";
+			chats.linkBerria.text = "www.example.org/mapa?zona=norte&vista=1#cima";
 			Pulsar(chats, "bEnviar");
-			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("link").GetString() == "www.example.org/mapa");
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("codUsuario").GetInt32() == 1 && Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("link").GetString() != string.Empty);
 			JsonElement ultimo = Datos(e, "Get_conversacion?codConversacion=1")[0];
-			Assert.Equal("El mapa", ultimo.GetProperty("mensaje").GetString());
-			Assert.Equal(1, ultimo.GetProperty("codUsuario").GetInt32());
+			Assert.Equal("www.example.org/mapa?zona=norte&vista=1#cima", ultimo.GetProperty("link").GetString());
+			Assert.Equal("El mapa & la ruta", ultimo.GetProperty("mensaje").GetString());
 			Transform burbuja = chats.ContainerMensajes.transform.GetChild(chats.ContainerMensajes.transform.childCount - 1);
-			Assert.Equal("www.example.org/mapa", burbuja.GetChild(0).GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text);
+			Assert.Equal("www.example.org/mapa?zona=norte&vista=1#cima", burbuja.GetChild(0).GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text);
 			Assert.Equal(string.Empty, chats.linkBerria.text);
 		}
 	}
@@ -287,10 +287,15 @@ public class ChatsTests : IDisposable
 			GameObject miFoto = chats.ContainerMensajes.transform.Cast<Transform>().Last(t => t.name == "bFoto").gameObject;
 			Assert.Equal(2, miFoto.transform.GetChild(0).GetChild(0).GetChild(0).GetComponent<Image>().sprite.texture.height);
 
+			// Two videos picked at once, the second a .3gp, as the browser's filter allows: each is sent.
+			string otro = Path.Combine(Application.persistentDataPath, "playa.3gp");
+			File.WriteAllBytes(otro, new byte[] { 0, 0, 0, 20, 102, 116, 121, 112, 51, 103 });
+			SkywardFileBrowser.ChosenFiles = new[] { video, otro };
 			Pulsar(chats, "bBideo");
-			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString() != string.Empty);
-			string nombre = Datos(e, "Get_conversacion?codConversacion=1")[0].GetProperty("video").GetString();
-			Assert.Equal(File.ReadAllBytes(video), Archivo(e, "idcontent/chat/" + nombre));
+			e.Hasta(() => Datos(e, "Get_conversacion?codConversacion=1").Take(2).All(m => m.GetProperty("video").GetString() != string.Empty));
+			string[] nombres = Datos(e, "Get_conversacion?codConversacion=1").Take(2).Select(m => m.GetProperty("video").GetString()).ToArray();
+			Assert.Equal(new[] { File.ReadAllBytes(otro), File.ReadAllBytes(video) }, nombres.Select(n => Archivo(e, "idcontent/chat/" + n)));
+			string nombre = nombres[1];
 
 			Escenario.Click(Escenario.Boton(chats.ContainerMensajes, "bIrekiLink-"));
 			Assert.Equal("http://www.example.org/rutas", Application.OpenedUrls.Last());
@@ -423,6 +428,8 @@ public class ChatsTests : IDisposable
 			Escenario.Click(O("bAtras"), () => { chats.PanelConversacion.SetActive(false); chats.OnClick(); });
 			e.Hasta(() => !O("PanelCargando").activeSelf);
 			Pulsar(chats, "bBilatu");
+			// The closed conversation is no longer polled, so no list reload closes the search bar.
+			Sondeo(e);
 			Assert.Equal(-200, chats.listScroll.offsetMax.y);
 			chats.inputBilaketa.text = "ar";
 			Pulsar(chats, "bBuscar");

@@ -202,6 +202,15 @@ public class ConsultasTests
 			Assert.Equal("(2", TokensEnPantalla());
 			e.Hasta(() => e.Get("IniciarSesion?codigo=8").Contains("\"tokens\":2"));
 			Assert.Equal(string.Empty, Consultas().mezuBerria.text);
+
+			// A text and a link, each with query characters.
+			Consultas().mezuBerria.text = "La ficha & el plan";
+			Consultas().linkBerria.text = "www.example.org/ficha?dia=jueves&hora=5#plan";
+			Pulsar("bEnviar", Consultas().OnClick);
+			e.Hasta(() => e.almacen.Tabla<RutasChats.Mensaje>("mensajesConsulta").Last().codUsuario == 8 && e.almacen.Tabla<RutasChats.Mensaje>("mensajesConsulta").Last().mensaje != "Nos vemos el jueves");
+			RutasChats.Mensaje enviado = e.almacen.Tabla<RutasChats.Mensaje>("mensajesConsulta").Last();
+			Assert.Equal(("La ficha & el plan", "www.example.org/ficha?dia=jueves&hora=5#plan"), (enviado.mensaje, enviado.link));
+			Assert.Equal(string.Empty, Consultas().linkBerria.text);
 			SinErrores();
 		}
 	}
@@ -367,6 +376,9 @@ public class ConsultasTests
 			Assert.Equal("bNoTogleServicioOnline", interruptor.name);
 			Assert.True(Formulario(e).GetChild(1).gameObject.activeSelf);
 			Campo(e, 2).text = "Ruiz";
+			Campo(e, 4).text = "Calle Nueva 12 #3";
+			Campo(e, 7).text = "+34 600 111 222";
+			Campo(e, 8).text = "oscar+citas@example.org";
 			Pulsar("bGuardar", d.OnClick);
 			Assert.True(d.CampoVacio.gameObject.activeSelf);
 			Campo(e, 10).text = "6 h";
@@ -382,6 +394,8 @@ public class ConsultasTests
 			string guardado = e.Get("GetDatosFacturacion?codUsuario=12");
 			Assert.Contains("\\\"servicioOnline\\\":true,\\\"aceptaCondiciones\\\":true", guardado);
 			Assert.Contains("\\\"apellido2\\\":\\\"Ruiz\\\"", guardado);
+			Assert.Contains("\\\"domicilio\\\":\\\"Calle Nueva 12 #3\\\"", guardado);
+			Assert.Contains("\\\"telefono\\\":\\\"+34 600 111 222\\\",\\\"email\\\":\\\"oscar+citas@example.org\\\"", guardado);
 			Assert.Contains("Óscar", e.Get("GetEspecialistas"));
 
 			Escena.Cargar(e.direccion, 12, System.IO.Directory.CreateTempSubdirectory().FullName);
@@ -390,6 +404,7 @@ public class ConsultasTests
 			Assert.Equal("bNoTogleServicioOnline", Formulario(e).GetChild(0).GetChild(1).name);
 			Assert.Equal("bNoTogleCondicionesCobro", Formulario(e).GetChild(1).GetChild(11).GetChild(1).GetChild(1).name);
 			Assert.Equal("6 h", Campo(e, 10).text);
+			Assert.Equal("+34 600 111 222", Campo(e, 7).text);
 			SinErrores();
 		}
 	}
@@ -416,6 +431,14 @@ public class ConsultasTests
 			e.Hasta(() => d.DatosCorrecto.gameObject.activeSelf);
 			Assert.Contains("\\\"servicioOnline\\\":false", e.Get("GetDatosFacturacion?codUsuario=12"));
 			Assert.DoesNotContain("Óscar", e.Get("GetEspecialistas"));
+
+			// A save that gets no answer shows no success.
+			e.Hasta(() => !d.DatosCorrecto.gameObject.activeSelf);
+			e.servidor.StopAsync().GetAwaiter().GetResult();
+			Escenario.Click(interruptor, d.OnClick);
+			Pulsar("bGuardar", d.OnClick);
+			Player.RunFrames(30);
+			Assert.False(d.DatosCorrecto.gameObject.activeSelf);
 			SinErrores();
 		}
 	}

@@ -230,6 +230,9 @@ namespace UTNotifications
         /// </summary>
         IEnumerator igoBideoa(string path)
         {
+            // Another chosen video still pending in bideoBerria goes first, so none overwrites it.
+            while (bideoBerria != string.Empty)
+                yield return null;
             string strFile = Path.GetFileName(path);
 
             byte[] bytearray = null;
@@ -281,10 +284,14 @@ namespace UTNotifications
             catch (WebException ex)
             {
                 WebResponse errorResponse = ex.Response;
-                using (Stream responseStream = errorResponse.GetResponseStream())
+                // A timeout or a lost connection carries no response.
+                if (errorResponse != null)
                 {
-                    StreamReader reader = new StreamReader(responseStream);
-                    string errorText = reader.ReadToEnd();
+                    using (Stream responseStream = errorResponse.GetResponseStream())
+                    {
+                        StreamReader reader = new StreamReader(responseStream);
+                        string errorText = reader.ReadToEnd();
+                    }
                 }
             }
             // The send runs even if the upload failed. In that case bideoBerria is still empty.
@@ -294,7 +301,8 @@ namespace UTNotifications
 
 
         /// <summary>
-        /// Each chosen file gets its own upload and send coroutine, and these run in parallel.
+        /// Each chosen file gets its own upload and send coroutine; each waits until the video
+        /// before it has been taken by its send.
         /// </summary>
         void Output(string[] output)
         {
@@ -468,8 +476,8 @@ namespace UTNotifications
                 }
 
 
-                // index is -1 until a chat has been opened in loadChatAmigo. Before that, nothing
-                // is appended.
+                // index is -1 until a chat has been opened in loadChatAmigo, and again once it is
+                // closed (bAtras). Meanwhile nothing is appended.
                 if (index != -1)
                 {
                     // The repeating poll is stopped while the append and the list reload are
@@ -1727,9 +1735,9 @@ namespace UTNotifications
                                 instMensaje.transform.SetParent(ContainerMensajes.transform, false);
                             }
 
-                            // Spaces and newlines in the text are escaped by hand before tildeak.
-                            // Link, image and video values are appended as they are.
-                            UnityWebRequest wenviarMensaje = UnityWebRequest.Get(user.mainPath + "Insert_Mensaje?codConversacion=" + codConversacion + "&codUsuario=" + user.codigo + "&codAmigo=" + codAmigo + "&mensaje=" + principal.tildeak(mezua.Replace(" ", "%20").Replace("\n", "%0a")) + "&link=" + link + "&imagen=" + irudiBerria + "&video=" + video);
+                            // The text and the link are URL-escaped. Image and video values are the
+                            // server's file names and are appended as they are.
+                            UnityWebRequest wenviarMensaje = UnityWebRequest.Get(user.mainPath + "Insert_Mensaje?codConversacion=" + codConversacion + "&codUsuario=" + user.codigo + "&codAmigo=" + codAmigo + "&mensaje=" + UnityWebRequest.EscapeURL(mezua) + "&link=" + UnityWebRequest.EscapeURL(link) + "&imagen=" + irudiBerria + "&video=" + video);
                             yield return wenviarMensaje.SendWebRequest();
                             string temp = wenviarMensaje.downloadHandler.text;
                             // Cleared again after sending, because the upload set irudiBerria
@@ -2149,6 +2157,7 @@ namespace UTNotifications
                     OpenFileBrowser(SfbMode.Open, GetAndroidExternalStoragePath(), Output, ClosedWindow, extensions);
                     break;
                 case "bAtras":
+                    index = -1;
                     principal.PanelCargandoTrue();
                     StartCoroutine(homeUsuario.probaChat(true));
                     break;
