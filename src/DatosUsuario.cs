@@ -675,10 +675,10 @@ public class DatosUsuario : MonoBehaviour {
             StartCoroutine(SubirFotoByWS(filepath, 1));
         }
 
-        // Only spaces and newlines are escaped by hand. Other reserved characters, such as "&",
-        // are sent as they are in the query string.
-        string nombre = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(0).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string apellidos = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        // The texts are escaped where the query is built, so reserved characters such as "&",
+        // "+" or "#" reach the backend as typed.
+        string nombre = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(0).GetComponent<InputField>().text;
+        string apellidos = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetComponent<InputField>().text;
         string telefono = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(5).GetComponent<InputField>().text;
         int sexo = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(6).GetComponent<Dropdown>().value;
         string fechaNacimiento = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(7).GetComponent<InputField>().text;
@@ -698,15 +698,15 @@ public class DatosUsuario : MonoBehaviour {
         // specialist update.
         if (especialista) {
 
-            string descripcionEsp = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(1).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-            string descripcionIng = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(3).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+            string descripcionEsp = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(1).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text;
+            string descripcionIng = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(3).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text;
 
             string latitud = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(5).GetChild(1).GetComponent<Text>().text;
             string longitud = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(6).GetChild(1).GetComponent<Text>().text;
             user.latitud = latitud;
             user.longitud = longitud;
 
-            UnityWebRequest wGuardarDatosEspecialista = UnityWebRequest.Get(user.mainPath + "Update_User_Especialista?codUsuario=" + user.codigo + "&descripcion1=" + descripcionEsp + "&descripcion2=" + descripcionIng + "&latitud=" + latitud + "&longitud=" + longitud + "&idioma=" + user.idioma + string.Empty);
+            UnityWebRequest wGuardarDatosEspecialista = UnityWebRequest.Get(user.mainPath + "Update_User_Especialista?codUsuario=" + user.codigo + "&descripcion1=" + UnityWebRequest.EscapeURL(descripcionEsp) + "&descripcion2=" + UnityWebRequest.EscapeURL(descripcionIng) + "&latitud=" + latitud + "&longitud=" + longitud + "&idioma=" + user.idioma + string.Empty);
             yield return wGuardarDatosEspecialista.SendWebRequest();
 
             string temp1 = wGuardarDatosEspecialista.downloadHandler.text;
@@ -719,8 +719,8 @@ public class DatosUsuario : MonoBehaviour {
         }
 
         UnityWebRequest wGuardarDatos = UnityWebRequest.Get(user.mainPath + "Update_User?codUsuario=" + user.codigo
-                        + "&nombre=" + principal.tildeak(nombre) + "&apellidos=" + principal.tildeak(apellidos) + "&telefono=" + telefono
-                        + "&pueblo=" + principal.tildeak(herria).Replace(" ", "%20").Replace("\n", "%0a") + "&provincia=" + principal.tildeak(probintzia).Replace(" ", "%20").Replace("\n", "%0a") + "&estado=" + principal.tildeak(estatua).Replace(" ", "%20").Replace("\n", "%0a")
+                        + "&nombre=" + UnityWebRequest.EscapeURL(nombre) + "&apellidos=" + UnityWebRequest.EscapeURL(apellidos) + "&telefono=" + UnityWebRequest.EscapeURL(telefono)
+                        + "&pueblo=" + UnityWebRequest.EscapeURL(herria) + "&provincia=" + UnityWebRequest.EscapeURL(probintzia) + "&estado=" + UnityWebRequest.EscapeURL(estatua)
                         + "&sexo=" + sexo + "&fechaNacimiento=" + strFechaNacimiento + "&role=" + role + string.Empty);
         yield return wGuardarDatos.SendWebRequest();
 
@@ -731,7 +731,7 @@ public class DatosUsuario : MonoBehaviour {
         if (!temp.Contains("-1")) {
             // Keeps the text of the date field so CargarDatos can split it again.
             user.fechaNacimiento = fechaNacimiento;
-            user.nombre = nombre.Replace("%20", " ");
+            user.nombre = nombre;
 
             // Swaps to the layout that matches the new role and tells the other page scripts to do
             // the same, before the reload fills the new PanelDatos.

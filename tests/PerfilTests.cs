@@ -37,8 +37,8 @@ public class PerfilTests
 			e.Arrancar();
 			Transform f = Ajustes(e, "PanelConfiguracionUsu");
 			f.GetChild(0).GetComponent<InputField>().text = "Ana María";
-			f.GetChild(1).GetComponent<InputField>().text = "García Sanz";
-			f.GetChild(5).GetComponent<InputField>().text = "611222333";
+			f.GetChild(1).GetComponent<InputField>().text = "García & Sanz";
+			f.GetChild(5).GetComponent<InputField>().text = "+34 611222333";
 			f.GetChild(6).GetComponent<Dropdown>().value = 1;
 			f.GetChild(7).GetComponent<InputField>().text = "04/07/1991";
 			f.GetChild(8).GetComponent<InputField>().text = "Bizkaia";
@@ -53,8 +53,8 @@ public class PerfilTests
 
 			JsonElement d = Datos(e, 1);
 			Assert.Equal("Ana María", d.GetProperty("nombre").GetString());
-			Assert.Equal("García Sanz", d.GetProperty("apellidos").GetString());
-			Assert.Equal("611222333", d.GetProperty("telefono").GetString());
+			Assert.Equal("García & Sanz", d.GetProperty("apellidos").GetString());
+			Assert.Equal("+34 611222333", d.GetProperty("telefono").GetString());
 			Assert.Equal(1, d.GetProperty("sexo").GetInt32());
 			Assert.Equal("04/07/1991", d.GetProperty("fechaNacimiento").GetString());
 			Assert.Equal(new[] { "Barakaldo", "Bizkaia", "España" }, new[] { "pueblo", "provincia", "estado" }.Select(k => d.GetProperty(k).GetString()));
