@@ -1057,10 +1057,10 @@ public class DatosUsuario : MonoBehaviour {
                 for (int i = 0; i < objetosDesactivar.Length; i++) {
                     objetosDesactivar[i].SetActive(true);
                 }
-                // Reads the last map position as text in the current culture, so the decimal
-                // separator depends on the device locale.
-                strlat = UnitySlippyMap.Input.MapInput.lastlat.ToString();
-                strlon = UnitySlippyMap.Input.MapInput.lastlon.ToString();
+                // Reads the last map position as text with a decimal point, whatever the device
+                // locale.
+                strlat = UnitySlippyMap.Input.MapInput.lastlat.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                strlon = UnitySlippyMap.Input.MapInput.lastlon.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(5).GetChild(1).GetComponent<Text>().text = strlat;
                 PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(6).GetChild(1).GetComponent<Text>().text = strlon;
                 break;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -158,19 +159,29 @@ public class PerfilTests
 		{
 			e.Arrancar();
 			Transform f = Ajustes(e, "PanelConfiguracionEsp");
-			Escenario.Click(Escenario.Boton("bUbicacion"), e.C<DatosUsuario>().OnClick);
-			Assert.True(Escenario.O("popUpMapa").activeSelf);
-			Assert.NotNull(Escenario.O("popUpMapa").GetComponents<TestMap>().FirstOrDefault());
-			UnitySlippyMap.Input.MapInput.lastlat = 43.5;
-			UnitySlippyMap.Input.MapInput.lastlon = -2.25;
-			Escenario.Click(Escenario.Boton("bAceptarMapa"), e.C<DatosUsuario>().OnClick);
-			Assert.False(Escenario.O("popUpMapa").activeSelf);
-			Assert.Equal(43.5.ToString(), Texto(f.GetChild(11).GetChild(5).GetChild(1)));
-			Assert.Equal((-2.25).ToString(), Texto(f.GetChild(11).GetChild(6).GetChild(1)));
-			Guardar(e);
+			// A phone whose locale writes a decimal comma.
+			CultureInfo cultura = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+			try
+			{
+				Escenario.Click(Escenario.Boton("bUbicacion"), e.C<DatosUsuario>().OnClick);
+				Assert.True(Escenario.O("popUpMapa").activeSelf);
+				Assert.NotNull(Escenario.O("popUpMapa").GetComponents<TestMap>().FirstOrDefault());
+				UnitySlippyMap.Input.MapInput.lastlat = 43.5;
+				UnitySlippyMap.Input.MapInput.lastlon = -2.25;
+				Escenario.Click(Escenario.Boton("bAceptarMapa"), e.C<DatosUsuario>().OnClick);
+				Assert.False(Escenario.O("popUpMapa").activeSelf);
+				Assert.Equal("43.5", Texto(f.GetChild(11).GetChild(5).GetChild(1)));
+				Assert.Equal("-2.25", Texto(f.GetChild(11).GetChild(6).GetChild(1)));
+				Guardar(e);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = cultura;
+			}
 			JsonElement s = Sesion(e, 2);
-			Assert.Equal(43.5.ToString(), s.GetProperty("latitud").GetString());
-			Assert.Equal((-2.25).ToString(), s.GetProperty("longitud").GetString());
+			Assert.Equal("43.5", s.GetProperty("latitud").GetString());
+			Assert.Equal("-2.25", s.GetProperty("longitud").GetString());
 		}
 	}
 
