@@ -275,10 +275,10 @@ public class DatosUsuario : MonoBehaviour {
             PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(5).GetChild(1).GetComponent<Text>().text = user.latitud;
             PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(6).GetChild(1).GetComponent<Text>().text = user.longitud;
 
-            // After a save, the images are read straight from persistentDataPath. A missing file
-            // throws an exception here, because no existence check is made.
+            // After a save, the images are read straight from persistentDataPath. A picture the
+            // phone holds no copy of is left as the form shows it.
             if (recienguardado) { //CAMBIA AL AVATAR NUEVO 
-                if (user.avatar != string.Empty) {
+                if (user.avatar != string.Empty && File.Exists(Application.persistentDataPath + "/" + user.avatar)) {
                     byte[] pngBytes = System.IO.File.ReadAllBytes(Application.persistentDataPath + "/" + user.avatar);
                     Texture2D texture = new Texture2D(8, 8);
                     texture.LoadImage(pngBytes);
@@ -286,7 +286,7 @@ public class DatosUsuario : MonoBehaviour {
                     PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(3).GetChild(3).GetComponent<Image>().sprite = sprite;
                     PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(3).GetChild(3).GetComponent<Image>().preserveAspect = true;
                 }
-                if (user.fondo != string.Empty) {
+                if (user.fondo != string.Empty && File.Exists(Application.persistentDataPath + "/" + user.fondo)) {
                     byte[] pngBytes = System.IO.File.ReadAllBytes(Application.persistentDataPath + "/" + user.fondo);
                     Texture2D texture = new Texture2D(8, 8);
                     texture.LoadImage(pngBytes);

@@ -74,6 +74,8 @@ public class PerfilTests
 	{
 		using (var e = new Escenario(1))
 		{
+			// My background's picture cannot be downloaded, so the phone keeps no copy of it.
+			e.almacen.archivos.Remove("usuarios/ana-fondo.jpg");
 			e.Arrancar();
 			Transform f = Ajustes(e, "PanelConfiguracionUsu");
 			Escenario.Click(f.GetChild(10).GetChild(1).gameObject, e.C<DatosUsuario>().OnClick);
