@@ -73,6 +73,7 @@ public class DatosUsuario : MonoBehaviour {
     public GameObject PanelAmigos;
     public Text FormatoData;
     public Text CampoVacio;
+    public Text ErrorGuardar;
 
     public Text panelHomeNombreUsu;
     public Text panelHomeNombreEsp;
@@ -583,14 +584,17 @@ public class DatosUsuario : MonoBehaviour {
                 }
             }
             catch (WebException ex) {
-                // On an HTTP error the body is read and discarded. temp stays empty, so the update
-                // call below sends an empty name and user.avatar or user.fondo is cleared.
+                // On an HTTP error the body is read and discarded. The upload failed, so the saved
+                // name is left as it is and no update call is made.
                 WebResponse errorResponse = ex.Response;
-                using (Stream responseStream = errorResponse.GetResponseStream()) {
-                    StreamReader reader = new StreamReader(responseStream);
-                    string text = reader.ReadToEnd();
+                if (errorResponse != null) {
+                    using (Stream responseStream = errorResponse.GetResponseStream()) {
+                        StreamReader reader = new StreamReader(responseStream);
+                        string text = reader.ReadToEnd();
 
+                    }
                 }
+                yield break;
             }
 
             // The stored name is the reply with the {"d":"..."} wrapper removed.
@@ -726,9 +730,9 @@ public class DatosUsuario : MonoBehaviour {
 
         string temp = wGuardarDatos.downloadHandler.text;
 
-        // Any "-1" in the reply is treated as a failure. Then the panels are left as they are and
-        // no message is shown, while the loading panel is still up.
-        if (!temp.Contains("-1")) {
+        // Any "-1" in the reply, or no answer from the backend, is treated as a failure. Then the
+        // panels are left as they are, the loading panel goes and the error message is shown.
+        if (!temp.Contains("-1") && !wGuardarDatos.isNetworkError && !wGuardarDatos.isHttpError) {
             // Keeps the text of the date field so CargarDatos can split it again.
             user.fechaNacimiento = fechaNacimiento;
             user.nombre = nombre;
@@ -758,6 +762,14 @@ public class DatosUsuario : MonoBehaviour {
             PopUp.SetActive(true);
             yield return new WaitForSeconds(3f);
             DatosCorrecto.gameObject.SetActive(false);
+            PopUp.SetActive(false);
+        }
+        else {
+            principal.PanelCargandoFalseDatos();
+            ErrorGuardar.gameObject.SetActive(true);
+            PopUp.SetActive(true);
+            yield return new WaitForSeconds(3f);
+            ErrorGuardar.gameObject.SetActive(false);
             PopUp.SetActive(false);
         }
     }

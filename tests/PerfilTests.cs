@@ -128,6 +128,17 @@ public class PerfilTests
 			Assert.Equal(fondo, Archivo(e, d.GetProperty("fondo").GetString()));
 			Assert.Equal(d.GetProperty("avatar").GetString(), e.user.avatar);
 
+			// The service answers every call with an error: the upload and the save fail, my avatar is kept and the error shows.
+			string ruta = e.user.mainPath, nombre = e.user.avatar;
+			Escenario.Click(Escenario.Boton("bIgo-0"), e.C<DatosUsuario>().OnClick);
+			e.user.mainPath = ruta + "caido/";
+			Escenario.Click(Escenario.Boton("bGuardar"), e.C<DatosUsuario>().OnClick);
+			e.user.mainPath = ruta;
+			e.Hasta(() => Escenario.O("ErrorGuardar").activeSelf);
+			Assert.False(Escenario.O("PanelCargandoDatos").activeSelf);
+			Assert.Equal(nombre, e.user.avatar);
+			e.Hasta(() => !Escenario.O("ErrorGuardar").activeSelf);
+
 			Escenario.Click(Escenario.Boton("bCerrarFoto-0"), e.C<DatosUsuario>().OnClick);
 			Assert.False(f.GetChild(3).GetChild(3).gameObject.activeSelf);
 			Guardar(e);
