@@ -217,7 +217,15 @@ public class Afinidades : MonoBehaviour
         temp = temp.Replace(" rn", "saltoLinea");
         temp = temp.Replace("rnrn", "saltoLinea");
 
-        listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
+        // A reply that is no list leaves the old buttons, and the list is shown again below.
+        try
+        {
+            listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
+        }
+        catch
+        {
+            listAfinidadesData = null;
+        }
         if (listAfinidadesData != null)
         {
             // Destroy only takes effect at the end of the frame, so childCount stays fixed while
@@ -286,7 +294,15 @@ public class Afinidades : MonoBehaviour
         temp = temp.Replace(" rn", "saltoLinea");
         temp = temp.Replace("rnrn", "saltoLinea");
 
-        listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
+        // A reply that is no list leaves the old buttons, and the list is shown again below.
+        try
+        {
+            listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
+        }
+        catch
+        {
+            listAfinidadesData = null;
+        }
         if (listAfinidadesData != null)
         {
             for (int d = 0; d < ContainerAfinidadesConsultas.transform.childCount; d++)
@@ -490,8 +506,8 @@ public class Afinidades : MonoBehaviour
             UnityWebRequest wsetAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "insert_afinidades_usuario?codusuario=" + user.codigo + "&codigos=" + listCods + string.Empty);
             yield return wsetAfinidadesUsuario.SendWebRequest();
             string temp = wsetAfinidadesUsuario.downloadHandler.text.Replace("ComIlla", "\"");
-            // Any '-' in the reply is read as a failure from the service.
-            if (temp.Contains("-"))
+            // Any '-' in the reply, or no answer from the service, is read as a failure.
+            if (temp.Contains("-") || wsetAfinidadesUsuario.isNetworkError || wsetAfinidadesUsuario.isHttpError)
             {
                 errorea = true;
             }
@@ -551,7 +567,7 @@ public class Afinidades : MonoBehaviour
             UnityWebRequest wsetAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "delete_afinidades_usuario?codusuario=" + user.codigo + "&codigos=" + listCods + string.Empty);
             yield return wsetAfinidadesUsuario.SendWebRequest();
             string temp = wsetAfinidadesUsuario.downloadHandler.text.Replace("ComIlla", "\"");
-            if (temp.Contains("-"))
+            if (temp.Contains("-") || wsetAfinidadesUsuario.isNetworkError || wsetAfinidadesUsuario.isHttpError)
             {
                 errorea = true;
             }
@@ -642,7 +658,7 @@ public class Afinidades : MonoBehaviour
             UnityWebRequest wsetAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "delete_afinidades_consultas_especialista?codusuario=" + user.codigo + "&codigos=" + listCods + string.Empty);
             yield return wsetAfinidadesUsuario.SendWebRequest();
             string temp = wsetAfinidadesUsuario.downloadHandler.text.Replace("ComIlla", "\"");
-            if (temp.Contains("-"))
+            if (temp.Contains("-") || wsetAfinidadesUsuario.isNetworkError || wsetAfinidadesUsuario.isHttpError)
             {
                 errorea = true;
             }
@@ -737,7 +753,7 @@ public class Afinidades : MonoBehaviour
             UnityWebRequest wsetAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "insert_afinidades_consultas_especialista?codusuario=" + user.codigo + "&codigos=" + listCods + string.Empty);
             yield return wsetAfinidadesUsuario.SendWebRequest();
             string temp = wsetAfinidadesUsuario.downloadHandler.text.Replace("ComIlla", "\"");
-            if (temp.Contains("-"))
+            if (temp.Contains("-") || wsetAfinidadesUsuario.isNetworkError || wsetAfinidadesUsuario.isHttpError)
             {
                 errorea = true;
             }

@@ -219,6 +219,19 @@ public class PerfilTests
 			e.Hasta(() => lista.childCount == 5 && lista.GetChild(1).name.EndsWith("-bai"));
 			Assert.Equal(new[] { "bSelectAfinidad-1-0-ez", "bDesSelectAfinidad-2-1-bai", "bDesSelectAfinidad-3-2-bai", "bSelectAfinidad-4-3-ez", "bDesSelectAfinidad-5-4-bai" },
 				lista.Cast<Transform>().Select(t => t.name));
+
+			// Without a connection the save shows the error; the reload after it gets a reply that is no list (a picture) and the list shows again.
+			e.Hasta(() => !Escenario.O("PopUp").activeSelf && lista.gameObject.activeSelf && lista.childCount == 5 && lista.GetChild(1).name.EndsWith("-bai"));
+			string ruta = e.user.mainPath;
+			e.user.mainPath = "http://127.0.0.1:1/";
+			Escenario.Click(lista.GetChild(3).gameObject);
+			Escenario.Click(Escenario.Boton("bGuardar"), e.C<Afinidades>().OnClick);
+			e.Hasta(() => Escenario.O("ErrorGuardar").activeSelf);
+			e.user.mainPath = ruta + "idcontent/usuarios/ana.jpg?";
+			e.Hasta(() => !Escenario.O("ErrorGuardar").activeSelf);
+			e.Hasta(() => lista.gameObject.activeSelf);
+			e.user.mainPath = ruta;
+			Assert.Equal(new[] { 2, 3, 5 }, AfinidadesGuardadas(e));
 		}
 	}
 
