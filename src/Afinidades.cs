@@ -122,6 +122,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadComentarios = UnityWebRequest.Get(user.mainPath + "GetDatosFacturacion?codUsuario=" + user.codigo);
         yield return wloadComentarios.SendWebRequest();
         string temp = wloadComentarios.downloadHandler.text;
+        wloadComentarios.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         // The order matters: "\r\n" is replaced before the lone "\r" is removed, and escaped "\\n"
@@ -204,6 +205,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadAfinidades = UnityWebRequest.Get(user.mainPath + "Get_afinidades?idioma=" + user.idioma);
         yield return wloadAfinidades.SendWebRequest();
         string temp = wloadAfinidades.downloadHandler.text;
+        wloadAfinidades.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -281,6 +283,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadAfinidades = UnityWebRequest.Get(user.mainPath + "Get_afinidades?idioma=" + user.idioma);
         yield return wloadAfinidades.SendWebRequest();
         string temp = wloadAfinidades.downloadHandler.text;
+        wloadAfinidades.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -336,6 +339,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "Get_afinidades_usuario?codUsuario=" + user.codigo + "&idioma=" + user.idioma + string.Empty);
         yield return wloadAfinidadesUsuario.SendWebRequest();
         string temp = wloadAfinidadesUsuario.downloadHandler.text;
+        wloadAfinidadesUsuario.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -378,6 +382,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "Get_afinidades_consultas_especialistas?codUsuario=" + user.codigo + "&idioma=" + user.idioma + string.Empty);
         yield return wloadAfinidadesUsuario.SendWebRequest();
         string temp = wloadAfinidadesUsuario.downloadHandler.text;
+        wloadAfinidadesUsuario.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -511,6 +516,7 @@ public class Afinidades : MonoBehaviour
             {
                 errorea = true;
             }
+            wsetAfinidadesUsuario.Dispose();
             yield return null;
         }
     }
@@ -571,6 +577,7 @@ public class Afinidades : MonoBehaviour
             {
                 errorea = true;
             }
+            wsetAfinidadesUsuario.Dispose();
             yield return null;
         }
     }
@@ -662,6 +669,7 @@ public class Afinidades : MonoBehaviour
             {
                 errorea = true;
             }
+            wsetAfinidadesUsuario.Dispose();
             yield return null;
         }
     }
@@ -757,6 +765,7 @@ public class Afinidades : MonoBehaviour
             {
                 errorea = true;
             }
+            wsetAfinidadesUsuario.Dispose();
             yield return null;
         }
     }
