@@ -122,6 +122,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadComentarios = UnityWebRequest.Get(user.mainPath + "GetDatosFacturacion?codUsuario=" + user.codigo);
         yield return wloadComentarios.SendWebRequest();
         string temp = wloadComentarios.downloadHandler.text;
+        wloadComentarios.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         // The order matters: "\r\n" is replaced before the lone "\r" is removed, and escaped "\\n"
@@ -202,6 +203,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadAfinidades = UnityWebRequest.Get(user.mainPath + "Get_afinidades?idioma=" + user.idioma);
         yield return wloadAfinidades.SendWebRequest();
         string temp = wloadAfinidades.downloadHandler.text;
+        wloadAfinidades.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -213,7 +215,15 @@ public class Afinidades : MonoBehaviour
         temp = temp.Replace("]\"", "]"); //Sino deja uno pequeño
         temp = temp.Replace("\"[", "["); //Sino deja uno pequeño
 
-        listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
+        // A reply that is no list leaves the old buttons, and the list is shown again below.
+        try
+        {
+            listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
+        }
+        catch
+        {
+            listAfinidadesData = null;
+        }
         if (listAfinidadesData != null)
         {
             // Destroy only takes effect at the end of the frame, so childCount stays fixed while
@@ -269,6 +279,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadAfinidades = UnityWebRequest.Get(user.mainPath + "Get_afinidades?idioma=" + user.idioma);
         yield return wloadAfinidades.SendWebRequest();
         string temp = wloadAfinidades.downloadHandler.text;
+        wloadAfinidades.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -280,7 +291,15 @@ public class Afinidades : MonoBehaviour
         temp = temp.Replace("]\"", "]"); //Sino deja uno pequeño
         temp = temp.Replace("\"[", "["); //Sino deja uno pequeño
 
-        listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
+        // A reply that is no list leaves the old buttons, and the list is shown again below.
+        try
+        {
+            listAfinidadesData = JsonUtility.FromJson<DataAfinidades>(temp);
+        }
+        catch
+        {
+            listAfinidadesData = null;
+        }
         if (listAfinidadesData != null)
         {
             for (int d = 0; d < ContainerAfinidadesConsultas.transform.childCount; d++)
@@ -314,6 +333,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "Get_afinidades_usuario?codUsuario=" + user.codigo + "&idioma=" + user.idioma + string.Empty);
         yield return wloadAfinidadesUsuario.SendWebRequest();
         string temp = wloadAfinidadesUsuario.downloadHandler.text;
+        wloadAfinidadesUsuario.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -354,6 +374,7 @@ public class Afinidades : MonoBehaviour
         UnityWebRequest wloadAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "Get_afinidades_consultas_especialistas?codUsuario=" + user.codigo + "&idioma=" + user.idioma + string.Empty);
         yield return wloadAfinidadesUsuario.SendWebRequest();
         string temp = wloadAfinidadesUsuario.downloadHandler.text;
+        wloadAfinidadesUsuario.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -480,11 +501,12 @@ public class Afinidades : MonoBehaviour
             UnityWebRequest wsetAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "insert_afinidades_usuario?codusuario=" + user.codigo + "&codigos=" + listCods + string.Empty);
             yield return wsetAfinidadesUsuario.SendWebRequest();
             string temp = wsetAfinidadesUsuario.downloadHandler.text.Replace("ComIlla", "\"");
-            // Any '-' in the reply is read as a failure from the service.
-            if (temp.Contains("-"))
+            // Any '-' in the reply, or no answer from the service, is read as a failure.
+            if (temp.Contains("-") || wsetAfinidadesUsuario.isNetworkError || wsetAfinidadesUsuario.isHttpError)
             {
                 errorea = true;
             }
+            wsetAfinidadesUsuario.Dispose();
             yield return null;
         }
     }
@@ -541,10 +563,11 @@ public class Afinidades : MonoBehaviour
             UnityWebRequest wsetAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "delete_afinidades_usuario?codusuario=" + user.codigo + "&codigos=" + listCods + string.Empty);
             yield return wsetAfinidadesUsuario.SendWebRequest();
             string temp = wsetAfinidadesUsuario.downloadHandler.text.Replace("ComIlla", "\"");
-            if (temp.Contains("-"))
+            if (temp.Contains("-") || wsetAfinidadesUsuario.isNetworkError || wsetAfinidadesUsuario.isHttpError)
             {
                 errorea = true;
             }
+            wsetAfinidadesUsuario.Dispose();
             yield return null;
         }
     }
@@ -632,10 +655,11 @@ public class Afinidades : MonoBehaviour
             UnityWebRequest wsetAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "delete_afinidades_consultas_especialista?codusuario=" + user.codigo + "&codigos=" + listCods + string.Empty);
             yield return wsetAfinidadesUsuario.SendWebRequest();
             string temp = wsetAfinidadesUsuario.downloadHandler.text.Replace("ComIlla", "\"");
-            if (temp.Contains("-"))
+            if (temp.Contains("-") || wsetAfinidadesUsuario.isNetworkError || wsetAfinidadesUsuario.isHttpError)
             {
                 errorea = true;
             }
+            wsetAfinidadesUsuario.Dispose();
             yield return null;
         }
     }
@@ -727,10 +751,11 @@ public class Afinidades : MonoBehaviour
             UnityWebRequest wsetAfinidadesUsuario = UnityWebRequest.Get(user.mainPath + "insert_afinidades_consultas_especialista?codusuario=" + user.codigo + "&codigos=" + listCods + string.Empty);
             yield return wsetAfinidadesUsuario.SendWebRequest();
             string temp = wsetAfinidadesUsuario.downloadHandler.text.Replace("ComIlla", "\"");
-            if (temp.Contains("-"))
+            if (temp.Contains("-") || wsetAfinidadesUsuario.isNetworkError || wsetAfinidadesUsuario.isHttpError)
             {
                 errorea = true;
             }
+            wsetAfinidadesUsuario.Dispose();
             yield return null;
         }
     }

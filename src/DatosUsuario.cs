@@ -73,6 +73,7 @@ public class DatosUsuario : MonoBehaviour {
     public GameObject PanelAmigos;
     public Text FormatoData;
     public Text CampoVacio;
+    public Text ErrorGuardar;
 
     public Text panelHomeNombreUsu;
     public Text panelHomeNombreEsp;
@@ -271,10 +272,10 @@ public class DatosUsuario : MonoBehaviour {
             PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(5).GetChild(1).GetComponent<Text>().text = user.latitud;
             PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(6).GetChild(1).GetComponent<Text>().text = user.longitud;
 
-            // After a save, the images are read straight from persistentDataPath. A missing file
-            // throws an exception here, because no existence check is made.
+            // After a save, the images are read straight from persistentDataPath. A picture the
+            // phone holds no copy of is left as the form shows it.
             if (recienguardado) { //CAMBIA AL AVATAR NUEVO 
-                if (user.avatar != string.Empty) {
+                if (user.avatar != string.Empty && File.Exists(Application.persistentDataPath + "/" + user.avatar)) {
                     byte[] pngBytes = System.IO.File.ReadAllBytes(Application.persistentDataPath + "/" + user.avatar);
                     Texture2D texture = new Texture2D(8, 8);
                     texture.LoadImage(pngBytes);
@@ -282,7 +283,7 @@ public class DatosUsuario : MonoBehaviour {
                     PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(3).GetChild(3).GetComponent<Image>().sprite = sprite;
                     PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(3).GetChild(3).GetComponent<Image>().preserveAspect = true;
                 }
-                if (user.fondo != string.Empty) {
+                if (user.fondo != string.Empty && File.Exists(Application.persistentDataPath + "/" + user.fondo)) {
                     byte[] pngBytes = System.IO.File.ReadAllBytes(Application.persistentDataPath + "/" + user.fondo);
                     Texture2D texture = new Texture2D(8, 8);
                     texture.LoadImage(pngBytes);
@@ -579,14 +580,17 @@ public class DatosUsuario : MonoBehaviour {
                 }
             }
             catch (WebException ex) {
-                // On an HTTP error the body is read and discarded. temp stays empty, so the update
-                // call below sends an empty name and user.avatar or user.fondo is cleared.
+                // On an HTTP error the body is read and discarded. The upload failed, so the saved
+                // name is left as it is and no update call is made.
                 WebResponse errorResponse = ex.Response;
-                using (Stream responseStream = errorResponse.GetResponseStream()) {
-                    StreamReader reader = new StreamReader(responseStream);
-                    string text = reader.ReadToEnd();
+                if (errorResponse != null) {
+                    using (Stream responseStream = errorResponse.GetResponseStream()) {
+                        StreamReader reader = new StreamReader(responseStream);
+                        string text = reader.ReadToEnd();
 
+                    }
                 }
+                yield break;
             }
 
             // The stored name is the reply with the {"d":"..."} wrapper removed.
@@ -671,10 +675,10 @@ public class DatosUsuario : MonoBehaviour {
             StartCoroutine(SubirFotoByWS(filepath, 1));
         }
 
-        // Only spaces and newlines are escaped by hand. Other reserved characters, such as "&",
-        // are sent as they are in the query string.
-        string nombre = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(0).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-        string apellidos = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        // The texts are escaped where the query is built, so reserved characters such as "&",
+        // "+" or "#" reach the backend as typed.
+        string nombre = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(0).GetComponent<InputField>().text;
+        string apellidos = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(1).GetComponent<InputField>().text;
         string telefono = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(5).GetComponent<InputField>().text;
         int sexo = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(6).GetComponent<Dropdown>().value;
         string fechaNacimiento = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(7).GetComponent<InputField>().text;
@@ -694,15 +698,15 @@ public class DatosUsuario : MonoBehaviour {
         // specialist update.
         if (especialista) {
 
-            string descripcionEsp = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(1).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
-            string descripcionIng = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(3).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+            string descripcionEsp = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(1).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text;
+            string descripcionIng = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(3).GetChild(0).GetChild(0).GetChild(0).GetChild(0).GetComponent<InputField>().text;
 
             string latitud = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(5).GetChild(1).GetComponent<Text>().text;
             string longitud = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(6).GetChild(1).GetComponent<Text>().text;
             user.latitud = latitud;
             user.longitud = longitud;
 
-            UnityWebRequest wGuardarDatosEspecialista = UnityWebRequest.Get(user.mainPath + "Update_User_Especialista?codUsuario=" + user.codigo + "&descripcion1=" + descripcionEsp + "&descripcion2=" + descripcionIng + "&latitud=" + latitud + "&longitud=" + longitud + "&idioma=" + user.idioma + string.Empty);
+            UnityWebRequest wGuardarDatosEspecialista = UnityWebRequest.Get(user.mainPath + "Update_User_Especialista?codUsuario=" + user.codigo + "&descripcion1=" + UnityWebRequest.EscapeURL(descripcionEsp) + "&descripcion2=" + UnityWebRequest.EscapeURL(descripcionIng) + "&latitud=" + latitud + "&longitud=" + longitud + "&idioma=" + user.idioma + string.Empty);
             yield return wGuardarDatosEspecialista.SendWebRequest();
 
             string temp1 = wGuardarDatosEspecialista.downloadHandler.text;
@@ -715,19 +719,19 @@ public class DatosUsuario : MonoBehaviour {
         }
 
         UnityWebRequest wGuardarDatos = UnityWebRequest.Get(user.mainPath + "Update_User?codUsuario=" + user.codigo
-                        + "&nombre=" + principal.tildeak(nombre) + "&apellidos=" + principal.tildeak(apellidos) + "&telefono=" + telefono
-                        + "&pueblo=" + principal.tildeak(herria).Replace(" ", "%20").Replace("\n", "%0a") + "&provincia=" + principal.tildeak(probintzia).Replace(" ", "%20").Replace("\n", "%0a") + "&estado=" + principal.tildeak(estatua).Replace(" ", "%20").Replace("\n", "%0a")
+                        + "&nombre=" + UnityWebRequest.EscapeURL(nombre) + "&apellidos=" + UnityWebRequest.EscapeURL(apellidos) + "&telefono=" + UnityWebRequest.EscapeURL(telefono)
+                        + "&pueblo=" + UnityWebRequest.EscapeURL(herria) + "&provincia=" + UnityWebRequest.EscapeURL(probintzia) + "&estado=" + UnityWebRequest.EscapeURL(estatua)
                         + "&sexo=" + sexo + "&fechaNacimiento=" + strFechaNacimiento + "&role=" + role + string.Empty);
         yield return wGuardarDatos.SendWebRequest();
 
         string temp = wGuardarDatos.downloadHandler.text;
 
-        // Any "-1" in the reply is treated as a failure. Then the panels are left as they are and
-        // no message is shown, while the loading panel is still up.
-        if (!temp.Contains("-1")) {
+        // Any "-1" in the reply, or no answer from the backend, is treated as a failure. Then the
+        // panels are left as they are, the loading panel goes and the error message is shown.
+        if (!temp.Contains("-1") && !wGuardarDatos.isNetworkError && !wGuardarDatos.isHttpError) {
             // Keeps the text of the date field so CargarDatos can split it again.
             user.fechaNacimiento = fechaNacimiento;
-            user.nombre = nombre.Replace("%20", " ");
+            user.nombre = nombre;
 
             // Swaps to the layout that matches the new role and tells the other page scripts to do
             // the same, before the reload fills the new PanelDatos.
@@ -754,6 +758,14 @@ public class DatosUsuario : MonoBehaviour {
             PopUp.SetActive(true);
             yield return new WaitForSeconds(3f);
             DatosCorrecto.gameObject.SetActive(false);
+            PopUp.SetActive(false);
+        }
+        else {
+            principal.PanelCargandoFalseDatos();
+            ErrorGuardar.gameObject.SetActive(true);
+            PopUp.SetActive(true);
+            yield return new WaitForSeconds(3f);
+            ErrorGuardar.gameObject.SetActive(false);
             PopUp.SetActive(false);
         }
     }
@@ -1053,10 +1065,10 @@ public class DatosUsuario : MonoBehaviour {
                 for (int i = 0; i < objetosDesactivar.Length; i++) {
                     objetosDesactivar[i].SetActive(true);
                 }
-                // Reads the last map position as text in the current culture, so the decimal
-                // separator depends on the device locale.
-                strlat = UnitySlippyMap.Input.MapInput.lastlat.ToString();
-                strlon = UnitySlippyMap.Input.MapInput.lastlon.ToString();
+                // Reads the last map position as text with a decimal point, whatever the device
+                // locale.
+                strlat = UnitySlippyMap.Input.MapInput.lastlat.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                strlon = UnitySlippyMap.Input.MapInput.lastlon.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(5).GetChild(1).GetComponent<Text>().text = strlat;
                 PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(11).GetChild(6).GetChild(1).GetComponent<Text>().text = strlon;
                 break;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -37,8 +38,8 @@ public class PerfilTests
 			e.Arrancar();
 			Transform f = Ajustes(e, "PanelConfiguracionUsu");
 			f.GetChild(0).GetComponent<InputField>().text = "Ana María";
-			f.GetChild(1).GetComponent<InputField>().text = "García Sanz";
-			f.GetChild(5).GetComponent<InputField>().text = "611222333";
+			f.GetChild(1).GetComponent<InputField>().text = "García & Sanz";
+			f.GetChild(5).GetComponent<InputField>().text = "+34 611222333";
 			f.GetChild(6).GetComponent<Dropdown>().value = 1;
 			f.GetChild(7).GetComponent<InputField>().text = "04/07/1991";
 			f.GetChild(8).GetComponent<InputField>().text = "Bizkaia";
@@ -53,8 +54,8 @@ public class PerfilTests
 
 			JsonElement d = Datos(e, 1);
 			Assert.Equal("Ana María", d.GetProperty("nombre").GetString());
-			Assert.Equal("García Sanz", d.GetProperty("apellidos").GetString());
-			Assert.Equal("611222333", d.GetProperty("telefono").GetString());
+			Assert.Equal("García & Sanz", d.GetProperty("apellidos").GetString());
+			Assert.Equal("+34 611222333", d.GetProperty("telefono").GetString());
 			Assert.Equal(1, d.GetProperty("sexo").GetInt32());
 			Assert.Equal("04/07/1991", d.GetProperty("fechaNacimiento").GetString());
 			Assert.Equal(new[] { "Barakaldo", "Bizkaia", "España" }, new[] { "pueblo", "provincia", "estado" }.Select(k => d.GetProperty(k).GetString()));
@@ -73,6 +74,8 @@ public class PerfilTests
 	{
 		using (var e = new Escenario(1))
 		{
+			// My background's picture cannot be downloaded, so the phone keeps no copy of it.
+			e.almacen.archivos.Remove("usuarios/ana-fondo.jpg");
 			e.Arrancar();
 			Transform f = Ajustes(e, "PanelConfiguracionUsu");
 			Escenario.Click(f.GetChild(10).GetChild(1).gameObject, e.C<DatosUsuario>().OnClick);
@@ -125,6 +128,17 @@ public class PerfilTests
 			Assert.Equal(fondo, Archivo(e, d.GetProperty("fondo").GetString()));
 			Assert.Equal(d.GetProperty("avatar").GetString(), e.user.avatar);
 
+			// The service answers every call with an error: the upload and the save fail, my avatar is kept and the error shows.
+			string ruta = e.user.mainPath, nombre = e.user.avatar;
+			Escenario.Click(Escenario.Boton("bIgo-0"), e.C<DatosUsuario>().OnClick);
+			e.user.mainPath = ruta + "caido/";
+			Escenario.Click(Escenario.Boton("bGuardar"), e.C<DatosUsuario>().OnClick);
+			e.user.mainPath = ruta;
+			e.Hasta(() => Escenario.O("ErrorGuardar").activeSelf);
+			Assert.False(Escenario.O("PanelCargandoDatos").activeSelf);
+			Assert.Equal(nombre, e.user.avatar);
+			e.Hasta(() => !Escenario.O("ErrorGuardar").activeSelf);
+
 			Escenario.Click(Escenario.Boton("bCerrarFoto-0"), e.C<DatosUsuario>().OnClick);
 			Assert.False(f.GetChild(3).GetChild(3).gameObject.activeSelf);
 			Guardar(e);
@@ -158,19 +172,29 @@ public class PerfilTests
 		{
 			e.Arrancar();
 			Transform f = Ajustes(e, "PanelConfiguracionEsp");
-			Escenario.Click(Escenario.Boton("bUbicacion"), e.C<DatosUsuario>().OnClick);
-			Assert.True(Escenario.O("popUpMapa").activeSelf);
-			Assert.NotNull(Escenario.O("popUpMapa").GetComponents<TestMap>().FirstOrDefault());
-			UnitySlippyMap.Input.MapInput.lastlat = 43.5;
-			UnitySlippyMap.Input.MapInput.lastlon = -2.25;
-			Escenario.Click(Escenario.Boton("bAceptarMapa"), e.C<DatosUsuario>().OnClick);
-			Assert.False(Escenario.O("popUpMapa").activeSelf);
-			Assert.Equal(43.5.ToString(), Texto(f.GetChild(11).GetChild(5).GetChild(1)));
-			Assert.Equal((-2.25).ToString(), Texto(f.GetChild(11).GetChild(6).GetChild(1)));
-			Guardar(e);
+			// A phone whose locale writes a decimal comma.
+			CultureInfo cultura = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+			try
+			{
+				Escenario.Click(Escenario.Boton("bUbicacion"), e.C<DatosUsuario>().OnClick);
+				Assert.True(Escenario.O("popUpMapa").activeSelf);
+				Assert.NotNull(Escenario.O("popUpMapa").GetComponents<TestMap>().FirstOrDefault());
+				UnitySlippyMap.Input.MapInput.lastlat = 43.5;
+				UnitySlippyMap.Input.MapInput.lastlon = -2.25;
+				Escenario.Click(Escenario.Boton("bAceptarMapa"), e.C<DatosUsuario>().OnClick);
+				Assert.False(Escenario.O("popUpMapa").activeSelf);
+				Assert.Equal("43.5", Texto(f.GetChild(11).GetChild(5).GetChild(1)));
+				Assert.Equal("-2.25", Texto(f.GetChild(11).GetChild(6).GetChild(1)));
+				Guardar(e);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = cultura;
+			}
 			JsonElement s = Sesion(e, 2);
-			Assert.Equal(43.5.ToString(), s.GetProperty("latitud").GetString());
-			Assert.Equal((-2.25).ToString(), s.GetProperty("longitud").GetString());
+			Assert.Equal("43.5", s.GetProperty("latitud").GetString());
+			Assert.Equal("-2.25", s.GetProperty("longitud").GetString());
 		}
 	}
 
@@ -195,6 +219,19 @@ public class PerfilTests
 			e.Hasta(() => lista.childCount == 5 && lista.GetChild(1).name.EndsWith("-bai"));
 			Assert.Equal(new[] { "bSelectAfinidad-1-0-ez", "bDesSelectAfinidad-2-1-bai", "bDesSelectAfinidad-3-2-bai", "bSelectAfinidad-4-3-ez", "bDesSelectAfinidad-5-4-bai" },
 				lista.Cast<Transform>().Select(t => t.name));
+
+			// Without a connection the save shows the error; the reload after it gets a reply that is no list (a picture) and the list shows again.
+			e.Hasta(() => !Escenario.O("PopUp").activeSelf && lista.gameObject.activeSelf && lista.childCount == 5 && lista.GetChild(1).name.EndsWith("-bai"));
+			string ruta = e.user.mainPath;
+			e.user.mainPath = "http://127.0.0.1:1/";
+			Escenario.Click(lista.GetChild(3).gameObject);
+			Escenario.Click(Escenario.Boton("bGuardar"), e.C<Afinidades>().OnClick);
+			e.Hasta(() => Escenario.O("ErrorGuardar").activeSelf);
+			e.user.mainPath = ruta + "idcontent/usuarios/ana.jpg?";
+			e.Hasta(() => !Escenario.O("ErrorGuardar").activeSelf);
+			e.Hasta(() => lista.gameObject.activeSelf);
+			e.user.mainPath = ruta;
+			Assert.Equal(new[] { 2, 3, 5 }, AfinidadesGuardadas(e));
 		}
 	}
 
