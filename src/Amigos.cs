@@ -298,9 +298,9 @@ public class Amigos : MonoBehaviour
             }
         }
 
-        // Later refreshes only redraw when the text changed. Unresolved avatars fall back to
+        // Later refreshes only redraw when the raw text changed. Unresolved avatars fall back to
         // principal.spriteToUseDefault instead of a new download.
-        string momentukoEmaitza = temp;
+        string momentukoEmaitza = wloadUsuarios.downloadHandler.text;
         if (momentukoEmaitza != emaitzalag)
         {
             emaitzalag = momentukoEmaitza;

@@ -313,6 +313,19 @@ public class MiembrosTests
 	}
 
 	[Fact]
+	public void FriendsListIsBuiltOnceWhileNothingChanges()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Get("SetVistoBienvenida?codigo=1");
+			e.Hasta(() => Fila("ContainerAmistades", 2) != null);
+			GameObject bea = Fila("ContainerAmistades", 2);
+			Player.RunFrames(200);
+			Assert.True(bea);
+		}
+	}
+
+	[Fact]
 	public void UnionRequestedFromBothSidesShowsAsUnion()
 	{
 		using (var e = new Escenario(1))
