@@ -58,7 +58,6 @@ public class Amigos : MonoBehaviour
     public GameObject PrefabSolicitud;
     public GameObject PrefabUsuarioAmistades;
     public GameObject PrefabNoSolicitud;
-    private GameObject instUsuario;
 
     public DataUsuarios listUsuariosData1;
     private DataUsuarios listUsuariosData2;
@@ -187,7 +186,7 @@ public class Amigos : MonoBehaviour
 
                 for (int i = 0; i < listUsuariosData1.d.Count; i++)
                 {
-                    instUsuario = Instantiate(PrefabUsuarioAmistades, transform.position, Quaternion.identity);
+                    GameObject instUsuario = Instantiate(PrefabUsuarioAmistades, transform.position, Quaternion.identity);
                     string esp;
                     // A roleCod of 2 marks a specialist. The tag written into the name decides
                     // which profile panel OnClick opens.
@@ -291,6 +290,13 @@ public class Amigos : MonoBehaviour
                     instUsuario.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => OnClick());
                     // "ComIlla" stands for a double quote in names sent by the server.
                     instUsuario.transform.GetChild(1).GetComponent<Text>().text = listUsuariosData1.d[i].nombre.Replace("ComIlla", "\"");
+                    // A load that started later and got another text rebuilds the list, so this
+                    // one drops its row and stops.
+                    if (emaitzalag != wloadUsuarios.downloadHandler.text)
+                    {
+                        Destroy(instUsuario);
+                        yield break;
+                    }
                     // worldPositionStays is false, so the row takes the container's layout instead
                     // of keeping its spawn position.
                     instUsuario.transform.SetParent(ContainerAmistades.transform, false);
@@ -325,7 +331,7 @@ public class Amigos : MonoBehaviour
 
                 for (int i = 0; i < listUsuariosData1.d.Count; i++)
                 {
-                    instUsuario = Instantiate(PrefabUsuarioAmistades, transform.position, Quaternion.identity);
+                    GameObject instUsuario = Instantiate(PrefabUsuarioAmistades, transform.position, Quaternion.identity);
                     string esp;
                     if (listUsuariosData1.d[i].roleCod == 2)
                     {
@@ -389,6 +395,11 @@ public class Amigos : MonoBehaviour
                     instUsuario.transform.GetChild(0).name = "bKendu-" + i + "-" + listUsuariosData1.d[i].codigo;
                     instUsuario.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => OnClick());
                     instUsuario.transform.GetChild(1).GetComponent<Text>().text = listUsuariosData1.d[i].nombre.Replace("ComIlla", "\"");
+                    if (emaitzalag != momentukoEmaitza)
+                    {
+                        Destroy(instUsuario);
+                        yield break;
+                    }
                     instUsuario.transform.SetParent(ContainerAmistades.transform, false);
                 }
             }

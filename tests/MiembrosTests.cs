@@ -313,7 +313,7 @@ public class MiembrosTests
 	}
 
 	[Fact]
-	public void FriendsListIsBuiltOnceWhileNothingChanges()
+	public void FriendsListIsBuiltOnceAndTwoOverlappingLoadsShowEachFriendOnce()
 	{
 		using (var e = new Escenario(1))
 		{
@@ -322,6 +322,22 @@ public class MiembrosTests
 			GameObject bea = Fila("ContainerAmistades", 2);
 			Player.RunFrames(200);
 			Assert.True(bea);
+			int n = Player.Log.Count;
+
+			// New pictures not on the server yet: each row waits on its download, so the second load (Laura accepted) overlaps the first.
+			foreach (int codigo in new[] { 2, 8, 9, 10 }) e.Get("Update_Avatar_User?codUsuario=" + codigo + "&avatar=nuevo" + codigo + ".jpg");
+			e.Get("set_amigo?codusuario=10&codamigo=1");
+			e.Get("set_amigo?codusuario=1&codamigo=10");
+			Escenario.Click(O("bAmigos"), e.C<HomeUsuario>().OnClick);
+			e.Hasta(() => e.C<Amigos>().listUsuariosData1.d.Count == 4);
+			e.Get("set_amigo?codusuario=1&codamigo=9");
+			Escenario.Click(O("bAmigos"), e.C<HomeUsuario>().OnClick);
+			Player.RunFrames(20);
+			Transform amigos = O("ContainerAmistades").transform;
+			Assert.Equal(new[] { "Bea", "Carlos", "Jon", "Laura", "Mikel" }, amigos.Cast<Transform>().Select(t => Texto(t.gameObject, 1)).ToArray());
+			Assert.Equal(new[] { 2, 3, 8, 9, 10 }, amigos.Cast<Transform>().Select(t => int.Parse(t.name.Split('-')[1])).ToArray());
+			Assert.Equal(5, Resources.FindObjectsOfTypeAll<GameObject>().Count(g => g.name.StartsWith("bKendu-")));
+			SinExcepciones(n);
 		}
 	}
 
