@@ -607,18 +607,22 @@ public class Filtro : MonoBehaviour
             Destroy(ContainerAfinidades.transform.GetChild(childs).gameObject);
         }
 
-        // Chosen interest codes are dropped because the buttons are rebuilt unselected.
+        // Chosen interest codes are dropped because the buttons are rebuilt unselected. Without a
+        // read interest list, as in loadPage, no buttons are built.
         listCodigos = new List<int>();
-        for (int i = 0; i < listAfinidadesData.d.Count; i++)
+        if (listAfinidadesData != null)
         {
-            GameObject instAfinidad = Instantiate(PrefabAfinidad, transform.position, Quaternion.identity);
-            instAfinidad.name = "bSelectAfinidad-" + listAfinidadesData.d[i].codigo + "-" + i;
-            instAfinidad.GetComponent<Text>().text = listAfinidadesData.d[i].texto.Replace("ComIlla", "\"");
-            instAfinidad.transform.GetChild(5).GetComponent<Text>().text = listAfinidadesData.d[i].texto.Replace("ComIlla", "\"");
-            instAfinidad.GetComponent<Button>().onClick.AddListener(() => {
-                GameObject.Find("CargaDatosPrincipal").GetComponent<Filtro>().OnClick();
-            });
-            instAfinidad.transform.SetParent(ContainerAfinidades.transform, false);
+            for (int i = 0; i < listAfinidadesData.d.Count; i++)
+            {
+                GameObject instAfinidad = Instantiate(PrefabAfinidad, transform.position, Quaternion.identity);
+                instAfinidad.name = "bSelectAfinidad-" + listAfinidadesData.d[i].codigo + "-" + i;
+                instAfinidad.GetComponent<Text>().text = listAfinidadesData.d[i].texto.Replace("ComIlla", "\"");
+                instAfinidad.transform.GetChild(5).GetComponent<Text>().text = listAfinidadesData.d[i].texto.Replace("ComIlla", "\"");
+                instAfinidad.GetComponent<Button>().onClick.AddListener(() => {
+                    GameObject.Find("CargaDatosPrincipal").GetComponent<Filtro>().OnClick();
+                });
+                instAfinidad.transform.SetParent(ContainerAfinidades.transform, false);
+            }
         }
         // With every group at -1, desaktibatu clears the highlight on all buttons.
         especialista = -1;

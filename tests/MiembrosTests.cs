@@ -139,6 +139,24 @@ public class MiembrosTests
 	}
 
 	[Fact]
+	public void FilterSearchAndBackCloseWhenTheInterestsCouldNotBeRead()
+	{
+		using (var e = new Escenario(1))
+		{
+			// A bracket in a text spoils the reply's clean-up, so the interest list cannot be read.
+			e.almacen.Tabla<Servicio.RutasAfinidades.Afinidad>("afinidades").Add(new Servicio.RutasAfinidades.Afinidad { codigo = 99, es = "Yoga [nuevo]", en = "Yoga [new]" });
+			int n = Arrancar(e);
+			O("PanelFiltro").SetActive(true);
+			Escenario.Click(O("bBuscar"), e.C<Filtro>().OnClick);
+			e.Hasta(() => !O("PanelFiltro").activeSelf && !O("PanelCargando").activeSelf, 200);
+			O("PanelFiltro").SetActive(true);
+			Escenario.Click(Escenario.Boton("bAtras"), e.C<Filtro>().OnClick);
+			Assert.False(O("PanelFiltro").activeSelf);
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
 	public void MemberProfileShowsTownAgeMatchRelationsAndPosts()
 	{
 		using (var e = new Escenario(1))
