@@ -279,13 +279,13 @@ public class Filtro : MonoBehaviour
         int urMin = int.Parse(IndicatorMax.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
         int urMax = int.Parse(IndicatorMax.GetComponent<Text>().text);
 
-        // The higher age gives the earliest birth year. For example, ages 20 to 40 in year Y give
-        // births from (Y-40)-1-1 up to (Y-20) plus today's month and day.
+        // The higher age gives the earliest birth date. For example, ages 20 to 40 in year Y give
+        // births from the day after today's month and day in (Y-41) up to them in (Y-20).
         int urtMax = date.Year - urMin;
-        int urtMin = date.Year - urMax;
+        DateTime jaiotzaMin = date.AddYears(-urMax - 1).AddDays(1);
 
         string dataMax = urtMax + "-" + date.Month + "-" + date.Day;
-        string dataMin = urtMin + "-" + 1 + "-" + 1;
+        string dataMin = jaiotzaMin.Year + "-" + jaiotzaMin.Month + "-" + jaiotzaMin.Day;
 
         string izena = FiltroP.transform.GetChild(0).GetChild(1).GetComponent<InputField>().text;
 
