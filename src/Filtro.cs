@@ -345,11 +345,11 @@ public class Filtro : MonoBehaviour
             sexVal = -1;
         }
 
-        // Spaces and newlines in the text filters are replaced with their percent codes. Other
-        // characters go only through principal.tildeak.
-        string token = "Get_Usuarios?codUsuario=" + user.codigo + "&nombre=" + principal.tildeak(izena).Replace(" ", "%20").Replace("\n", "%0a")
-            + "&fechaNacimientoMax=" + dataMax + "&fechaNacimientoMin=" + dataMin + "&pueblo=" + principal.tildeak(herria).Replace(" ", "%20").Replace("\n", "%0a")
-            + "&provincia=" + principal.tildeak(probintzia).Replace(" ", "%20").Replace("\n", "%0a") + "&estado=" + principal.tildeak(estatua).Replace(" ", "%20").Replace("\n", "%0a") + "&rolecod=" + espVal + "&bloqueado=" + bloqVal +
+        // The text filters are URL-escaped, so spaces, accents and characters such as "&", "#" or
+        // "+" reach the server as typed.
+        string token = "Get_Usuarios?codUsuario=" + user.codigo + "&nombre=" + UnityWebRequest.EscapeURL(izena)
+            + "&fechaNacimientoMax=" + dataMax + "&fechaNacimientoMin=" + dataMin + "&pueblo=" + UnityWebRequest.EscapeURL(herria)
+            + "&provincia=" + UnityWebRequest.EscapeURL(probintzia) + "&estado=" + UnityWebRequest.EscapeURL(estatua) + "&rolecod=" + espVal + "&bloqueado=" + bloqVal +
             "&sexo=" + sexVal + "&listCodigos=" + list;
 
         // Clears the current result rows before the filtered load fills the container again.
@@ -374,7 +374,7 @@ public class Filtro : MonoBehaviour
     /// </summary>
     public void OnEndEditProbintzia()
     {
-        string s = FiltroP.transform.GetChild(4).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string s = UnityWebRequest.EscapeURL(FiltroP.transform.GetChild(4).GetChild(1).GetComponent<InputField>().text);
         if (s != string.Empty)
         {
             StartCoroutine(bilaketaProbintzia(s));
@@ -383,7 +383,7 @@ public class Filtro : MonoBehaviour
 
     public void OnEndEditHerria()
     {
-        string s = FiltroP.transform.GetChild(3).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string s = UnityWebRequest.EscapeURL(FiltroP.transform.GetChild(3).GetChild(1).GetComponent<InputField>().text);
         if (s != string.Empty)
         {
             StartCoroutine(bilaketaHerria(s));
@@ -392,7 +392,7 @@ public class Filtro : MonoBehaviour
 
     public void OnEndEditEstatua()
     {
-        string s = FiltroP.transform.GetChild(5).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string s = UnityWebRequest.EscapeURL(FiltroP.transform.GetChild(5).GetChild(1).GetComponent<InputField>().text);
         if (s != string.Empty)
         {
             StartCoroutine(bilaketaEstatua(s));
