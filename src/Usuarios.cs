@@ -123,7 +123,9 @@ public class Usuarios: MonoBehaviour {
         temp = temp.Replace("]\"", "]");
         temp = temp.Replace("\"[", "[");
 
-        yield return listUsuariosData = JsonUtility.FromJson<DataUsuarios>(temp);
+        // A failed request (no connection, server error) gives no list, so no rows are added.
+        yield return listUsuariosData = wloadUsuarios.error == null ? JsonUtility.FromJson<DataUsuarios>(temp) : null;
+        wloadUsuarios.Dispose();
         if (listUsuariosData != null)
         {
             // The service returns the whole list each time and this method takes page startIndex
@@ -227,6 +229,7 @@ public class Usuarios: MonoBehaviour {
                                 instUsuario.GetComponent<Image>().sprite = principal.spriteToUseDefault;
                                 instUsuario.GetComponent<Image>().preserveAspect = true;
                             }
+                            www.Dispose();
                         }                        
                         DateTime stop = new DateTime(DateTime.Now.Ticks);
                         batura = batura + stop.Subtract(start).TotalMilliseconds;
@@ -329,6 +332,7 @@ public class Usuarios: MonoBehaviour {
                                 instUsuario.GetComponent<Image>().sprite = principal.spriteToUseDefault;
                                 instUsuario.GetComponent<Image>().preserveAspect = true;
                             }
+                            www.Dispose();
                         }                        
                         DateTime stop = new DateTime(DateTime.Now.Ticks);
                         batura = batura + stop.Subtract(start).TotalMilliseconds;
