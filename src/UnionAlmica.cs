@@ -58,6 +58,7 @@ public class UnionAlmica : MonoBehaviour
         UnityWebRequest wloadUnion1 = UnityWebRequest.Get(user.mainPath + "Get_Union_Datos?codUsuario=" + user.codigo + "&idioma=" + user.idioma);
         yield return wloadUnion1.SendWebRequest();
         string tempUnion1 = wloadUnion1.downloadHandler.text;
+        wloadUnion1.Dispose();
         tempUnion1 = principal.DecodeEncodedNonAsciiCharacters(tempUnion1);
         tempUnion1 = principal.StripHTML(tempUnion1);
         tempUnion1 = tempUnion1.Replace("\r\n", "saltoLinea");
@@ -85,10 +86,12 @@ public class UnionAlmica : MonoBehaviour
                 UnityWebRequest wResetUnion = UnityWebRequest.Get(user.mainPath + "Descartar_Reset?codUsuario=" + user.codigo);
                 yield return wResetUnion.SendWebRequest();
                 string tempResetUnion = wResetUnion.downloadHandler.text;
+                wResetUnion.Dispose();
 
                 UnityWebRequest wloadUnion = UnityWebRequest.Get(user.mainPath + "Get_Union_Datos?codUsuario=" + user.codigo + "&idioma=" + user.idioma);
                 yield return wloadUnion.SendWebRequest();
                 string tempUnion = wloadUnion.downloadHandler.text;
+                wloadUnion.Dispose();
                 tempUnion = principal.DecodeEncodedNonAsciiCharacters(tempUnion);
                 tempUnion = principal.StripHTML(tempUnion);
                 tempUnion = tempUnion.Replace("\r\n", "saltoLinea");
@@ -197,6 +200,7 @@ public class UnionAlmica : MonoBehaviour
                         PanelDefin.transform.GetChild(0).GetChild(3).GetChild(1).GetChild(0).GetComponent<Image>().sprite = principal.spriteToUseDefault;
                         PanelDefin.transform.GetChild(0).GetComponent<Image>().sprite = principal.spriteToUseDefault;
                     }
+                    www.Dispose();
                 }
             }
             else {
@@ -241,6 +245,7 @@ public class UnionAlmica : MonoBehaviour
             UnityWebRequest wDescartarUnion = UnityWebRequest.Get(user.mainPath + "Descartar_Union?codUsuario=" + user.codigo + "&codAmigo=" + usuarioDatos.d[0].codigo);
             yield return wDescartarUnion.SendWebRequest();
             string tempDescarte = wDescartarUnion.downloadHandler.text;
+            wDescartarUnion.Dispose();
         }
 
         yield return StartCoroutine(loadUnionAlmica(false));
