@@ -279,13 +279,13 @@ public class Filtro : MonoBehaviour
         int urMin = int.Parse(IndicatorMax.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
         int urMax = int.Parse(IndicatorMax.GetComponent<Text>().text);
 
-        // The higher age gives the earliest birth year. For example, ages 20 to 40 in year Y give
-        // births from (Y-40)-1-1 up to (Y-20) plus today's month and day.
+        // The higher age gives the earliest birth date. For example, ages 20 to 40 in year Y give
+        // births from the day after today's month and day in (Y-41) up to them in (Y-20).
         int urtMax = date.Year - urMin;
-        int urtMin = date.Year - urMax;
+        DateTime jaiotzaMin = date.AddYears(-urMax - 1).AddDays(1);
 
         string dataMax = urtMax + "-" + date.Month + "-" + date.Day;
-        string dataMin = urtMin + "-" + 1 + "-" + 1;
+        string dataMin = jaiotzaMin.Year + "-" + jaiotzaMin.Month + "-" + jaiotzaMin.Day;
 
         string izena = FiltroP.transform.GetChild(0).GetChild(1).GetComponent<InputField>().text;
 
@@ -345,11 +345,11 @@ public class Filtro : MonoBehaviour
             sexVal = -1;
         }
 
-        // Spaces and newlines in the text filters are replaced with their percent codes. Other
-        // characters go only through principal.tildeak.
-        string token = "Get_Usuarios?codUsuario=" + user.codigo + "&nombre=" + principal.tildeak(izena).Replace(" ", "%20").Replace("\n", "%0a")
-            + "&fechaNacimientoMax=" + dataMax + "&fechaNacimientoMin=" + dataMin + "&pueblo=" + principal.tildeak(herria).Replace(" ", "%20").Replace("\n", "%0a")
-            + "&provincia=" + principal.tildeak(probintzia).Replace(" ", "%20").Replace("\n", "%0a") + "&estado=" + principal.tildeak(estatua).Replace(" ", "%20").Replace("\n", "%0a") + "&rolecod=" + espVal + "&bloqueado=" + bloqVal +
+        // The text filters are URL-escaped, so spaces, accents and characters such as "&", "#" or
+        // "+" reach the server as typed.
+        string token = "Get_Usuarios?codUsuario=" + user.codigo + "&nombre=" + UnityWebRequest.EscapeURL(izena)
+            + "&fechaNacimientoMax=" + dataMax + "&fechaNacimientoMin=" + dataMin + "&pueblo=" + UnityWebRequest.EscapeURL(herria)
+            + "&provincia=" + UnityWebRequest.EscapeURL(probintzia) + "&estado=" + UnityWebRequest.EscapeURL(estatua) + "&rolecod=" + espVal + "&bloqueado=" + bloqVal +
             "&sexo=" + sexVal + "&listCodigos=" + list;
 
         // Clears the current result rows before the filtered load fills the container again.
@@ -374,7 +374,7 @@ public class Filtro : MonoBehaviour
     /// </summary>
     public void OnEndEditProbintzia()
     {
-        string s = FiltroP.transform.GetChild(4).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string s = UnityWebRequest.EscapeURL(FiltroP.transform.GetChild(4).GetChild(1).GetComponent<InputField>().text);
         if (s != string.Empty)
         {
             StartCoroutine(bilaketaProbintzia(s));
@@ -383,7 +383,7 @@ public class Filtro : MonoBehaviour
 
     public void OnEndEditHerria()
     {
-        string s = FiltroP.transform.GetChild(3).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string s = UnityWebRequest.EscapeURL(FiltroP.transform.GetChild(3).GetChild(1).GetComponent<InputField>().text);
         if (s != string.Empty)
         {
             StartCoroutine(bilaketaHerria(s));
@@ -392,7 +392,7 @@ public class Filtro : MonoBehaviour
 
     public void OnEndEditEstatua()
     {
-        string s = FiltroP.transform.GetChild(5).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string s = UnityWebRequest.EscapeURL(FiltroP.transform.GetChild(5).GetChild(1).GetComponent<InputField>().text);
         if (s != string.Empty)
         {
             StartCoroutine(bilaketaEstatua(s));
@@ -607,18 +607,22 @@ public class Filtro : MonoBehaviour
             Destroy(ContainerAfinidades.transform.GetChild(childs).gameObject);
         }
 
-        // Chosen interest codes are dropped because the buttons are rebuilt unselected.
+        // Chosen interest codes are dropped because the buttons are rebuilt unselected. Without a
+        // read interest list, as in loadPage, no buttons are built.
         listCodigos = new List<int>();
-        for (int i = 0; i < listAfinidadesData.d.Count; i++)
+        if (listAfinidadesData != null)
         {
-            GameObject instAfinidad = Instantiate(PrefabAfinidad, transform.position, Quaternion.identity);
-            instAfinidad.name = "bSelectAfinidad-" + listAfinidadesData.d[i].codigo + "-" + i;
-            instAfinidad.GetComponent<Text>().text = listAfinidadesData.d[i].texto.Replace("ComIlla", "\"");
-            instAfinidad.transform.GetChild(5).GetComponent<Text>().text = listAfinidadesData.d[i].texto.Replace("ComIlla", "\"");
-            instAfinidad.GetComponent<Button>().onClick.AddListener(() => {
-                GameObject.Find("CargaDatosPrincipal").GetComponent<Filtro>().OnClick();
-            });
-            instAfinidad.transform.SetParent(ContainerAfinidades.transform, false);
+            for (int i = 0; i < listAfinidadesData.d.Count; i++)
+            {
+                GameObject instAfinidad = Instantiate(PrefabAfinidad, transform.position, Quaternion.identity);
+                instAfinidad.name = "bSelectAfinidad-" + listAfinidadesData.d[i].codigo + "-" + i;
+                instAfinidad.GetComponent<Text>().text = listAfinidadesData.d[i].texto.Replace("ComIlla", "\"");
+                instAfinidad.transform.GetChild(5).GetComponent<Text>().text = listAfinidadesData.d[i].texto.Replace("ComIlla", "\"");
+                instAfinidad.GetComponent<Button>().onClick.AddListener(() => {
+                    GameObject.Find("CargaDatosPrincipal").GetComponent<Filtro>().OnClick();
+                });
+                instAfinidad.transform.SetParent(ContainerAfinidades.transform, false);
+            }
         }
         // With every group at -1, desaktibatu clears the highlight on all buttons.
         especialista = -1;

@@ -139,6 +139,24 @@ public class MiembrosTests
 	}
 
 	[Fact]
+	public void FilterSearchAndBackCloseWhenTheInterestsCouldNotBeRead()
+	{
+		using (var e = new Escenario(1))
+		{
+			// A bracket in a text spoils the reply's clean-up, so the interest list cannot be read.
+			e.almacen.Tabla<Servicio.RutasAfinidades.Afinidad>("afinidades").Add(new Servicio.RutasAfinidades.Afinidad { codigo = 99, es = "Yoga [nuevo]", en = "Yoga [new]" });
+			int n = Arrancar(e);
+			O("PanelFiltro").SetActive(true);
+			Escenario.Click(O("bBuscar"), e.C<Filtro>().OnClick);
+			e.Hasta(() => !O("PanelFiltro").activeSelf && !O("PanelCargando").activeSelf, 200);
+			O("PanelFiltro").SetActive(true);
+			Escenario.Click(Escenario.Boton("bAtras"), e.C<Filtro>().OnClick);
+			Assert.False(O("PanelFiltro").activeSelf);
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
 	public void MemberProfileShowsTownAgeMatchRelationsAndPosts()
 	{
 		using (var e = new Escenario(1))
@@ -308,6 +326,35 @@ public class MiembrosTests
 			e.Hasta(() => amigos.childCount == 2 && Fila("ContainerAmistades", 3) == null);
 			Player.RunFrames(20);
 			Assert.DoesNotContain("Carlos", e.Get("Get_amigos?codUsuario=1"));
+			SinExcepciones(n);
+		}
+	}
+
+	[Fact]
+	public void FriendsListIsBuiltOnceAndTwoOverlappingLoadsShowEachFriendOnce()
+	{
+		using (var e = new Escenario(1))
+		{
+			e.Get("SetVistoBienvenida?codigo=1");
+			e.Hasta(() => Fila("ContainerAmistades", 2) != null);
+			GameObject bea = Fila("ContainerAmistades", 2);
+			Player.RunFrames(200);
+			Assert.True(bea);
+			int n = Player.Log.Count;
+
+			// New pictures not on the server yet: each row waits on its download, so the second load (Laura accepted) overlaps the first.
+			foreach (int codigo in new[] { 2, 8, 9, 10 }) e.Get("Update_Avatar_User?codUsuario=" + codigo + "&avatar=nuevo" + codigo + ".jpg");
+			e.Get("set_amigo?codusuario=10&codamigo=1");
+			e.Get("set_amigo?codusuario=1&codamigo=10");
+			Escenario.Click(O("bAmigos"), e.C<HomeUsuario>().OnClick);
+			e.Hasta(() => e.C<Amigos>().listUsuariosData1.d.Count == 4);
+			e.Get("set_amigo?codusuario=1&codamigo=9");
+			Escenario.Click(O("bAmigos"), e.C<HomeUsuario>().OnClick);
+			Player.RunFrames(20);
+			Transform amigos = O("ContainerAmistades").transform;
+			Assert.Equal(new[] { "Bea", "Carlos", "Jon", "Laura", "Mikel" }, amigos.Cast<Transform>().Select(t => Texto(t.gameObject, 1)).ToArray());
+			Assert.Equal(new[] { 2, 3, 8, 9, 10 }, amigos.Cast<Transform>().Select(t => int.Parse(t.name.Split('-')[1])).ToArray());
+			Assert.Equal(5, Resources.FindObjectsOfTypeAll<GameObject>().Count(g => g.name.StartsWith("bKendu-")));
 			SinExcepciones(n);
 		}
 	}
