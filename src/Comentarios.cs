@@ -162,7 +162,7 @@ public class Comentarios : MonoBehaviour
             catch (WebException we)
             {
                 WebResponse tmp = we.Response;
-                using (Stream stream = tmp.GetResponseStream())
+                using (Stream stream = tmp == null ? Stream.Null : tmp.GetResponseStream())
                 {
                     StreamReader reader = new StreamReader(stream);
                     string text = reader.ReadToEnd();
@@ -170,7 +170,7 @@ public class Comentarios : MonoBehaviour
             }
 
             // This runs after the catch as well. On a WebException htmlResult is still empty, so
-            // comentarioFoto becomes empty.
+            // comentarioFoto becomes empty and comentarioNuevo sends no post.
             string hmtl2 = htmlResult.Replace("{\"d\":\"", string.Empty).Replace("\"}", string.Empty);
             comentarioFoto = hmtl2;
 
@@ -225,36 +225,47 @@ public class Comentarios : MonoBehaviour
 
             rutaCompleta = CambiarFormato(rutaCompleta);
 
-            // comentarioFoto is read further down when building the insert URL. It only holds the
-            // uploaded name if EnviarFoto has already finished by that point.
+            // EnviarFoto runs to its end within this call, so comentarioFoto already holds the
+            // uploaded name, or is empty when the upload failed; then the post is not sent.
             StartCoroutine(SubirFotoByWS(rutaCompleta));           
+            if (comentarioFoto == string.Empty)
+            {
+                principal.PanelCargandoFalse();
+                ErrorEnviar.gameObject.SetActive(true);
+                PopUp.SetActive(true);
+                yield return new WaitForSeconds(3);
+                ErrorEnviar.gameObject.SetActive(false);
+                PopUp.SetActive(false);
+                homeUsuario.cargaMuro();
+                yield break;
+            }
         }
 
         string textunormal = Comentario.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text;
-        // Spaces and newlines are hand-encoded for the query string and the rest passes through
-        // principal.tildeak. The display copy keeps the raw text in textunormal.
-        string textu = Comentario.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20");
+        // The text is URL-escaped for the query string, spaces, newlines and accents included, so
+        // the next two lines find nothing left. The display copy keeps the raw text in textunormal.
+        string textu = UnityWebRequest.EscapeURL(Comentario.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text);
         textu = textu.Replace("\n", "%0a");
         textu = principal.tildeak(textu);
 
         if (textu != string.Empty)
         {
-            // After the %0a replacement above, textu holds no "\n", so these two replacements have
-            // nothing left to act on.
+            // The escaped textu holds no "\n", so these two replacements have nothing left to act
+            // on.
             textu = textu.Replace("\n", "saltoLinea");
             textu = textu.Replace("saltoLinea", System.Environment.NewLine);
 
-            // Every value is concatenated into the query string. Only the text gets encoded; the
-            // link and the image name are sent as typed.
-            UnityWebRequest winsertComentario = UnityWebRequest.Get(user.mainPath + "Insert_Comentario?codUsuario=" + user.codigo + "&texto=" + textu + "&imagen=" + comentarioFoto + "&link=" + link + "&notificado=" + notificado + "&privolor=" + privolor);
+            // Every value is concatenated into the query string. The text and the link are escaped;
+            // the image name is the one the server gave.
+            UnityWebRequest winsertComentario = UnityWebRequest.Get(user.mainPath + "Insert_Comentario?codUsuario=" + user.codigo + "&texto=" + textu + "&imagen=" + comentarioFoto + "&link=" + UnityWebRequest.EscapeURL(link) + "&notificado=" + notificado + "&privolor=" + privolor);
             yield return winsertComentario.SendWebRequest();
 
             var temp = winsertComentario.downloadHandler.text;
             temp = temp.Replace("{\"d\":\"", string.Empty).Replace("\"}", string.Empty);
 
-            // The response is taken as the new post code. Any '-' in it, such as a negative code,
-            // is treated as a failed insert.
-            if (!temp.Contains("-"))
+            // The response is taken as the new post code. A request error, or any '-' in it, such
+            // as a negative code, is treated as a failed insert.
+            if (winsertComentario.error == null && !temp.Contains("-"))
             {
                 {
                     principal.PanelCargandoTrue();
@@ -457,8 +468,8 @@ public class Comentarios : MonoBehaviour
     {
         try
         {
-            // The path is stored before loading. Even if the preview load fails silently, the
-            // photo is still uploaded on submit.
+            // The path is stored before loading, and dropped again when the file cannot be read,
+            // so submit does not try to upload it.
             nombreFoto = filepath;
             // Remote paths load through a coroutine, while local files are read synchronously
             // here.
@@ -482,7 +493,7 @@ public class Comentarios : MonoBehaviour
                 foto.color = c;
             }
         }
-        catch (Exception) { }
+        catch (Exception) { nombreFoto = string.Empty; }
     }
     
     public Texture2D LoadTexture(string FilePath)

@@ -145,10 +145,22 @@ public class MuroTests
 			using (var http = new HttpClient())
 				Assert.Equal(File.ReadAllBytes(foto), http.GetByteArrayAsync(e.direccion.TrimEnd('/') + "/idcontent/comentarios/" + guardado.GetProperty("Imagen").GetString()).Result);
 
-			// The next post's composer opens the photo bar with one tap.
+			// The next post's composer opens the photo bar with one tap. A picked photo that cannot be
+			// read is left out; the text and the link keep their & # + =.
 			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
 			Escenario.Click(barra.GetChild(1).gameObject, comentarios.OnClick);
 			Assert.True(Escenario.O("TitleBarFoto").activeSelf);
+			CornFlex.MobileKit.GalleryImage = foto + ".borrada";
+			Escenario.Click(Escenario.Boton("bIgo"), comentarios.OnClick);
+			Escenario.Click(barra.GetChild(0).gameObject, comentarios.OnClick);
+			Escenario.O("TitleBarLink").transform.GetChild(0).GetComponent<InputField>().text = "https://example.org/?a=1&b=2#fin";
+			Escenario.Click(Escenario.Boton("bAceptarLink"), comentarios.OnClick);
+			Publicar(e, "Tú & yo: 1 + 1 = 2 #monte");
+			e.Hasta(() => MisPosts.childCount == 5 && !Escenario.O("PanelCargando").activeSelf);
+			guardado = Lista(e, "Get_comentarios?codigo=1&codUsuario=1")[0];
+			Assert.Equal("Tú & yo: 1 + 1 = 2 #monte", guardado.GetProperty("Comentario").GetString());
+			Assert.Equal("https://example.org/?a=1&b=2#fin", guardado.GetProperty("Link").GetString());
+			Assert.Equal(string.Empty, guardado.GetProperty("Imagen").GetString());
 		}
 	}
 
@@ -202,6 +214,13 @@ public class MuroTests
 			Assert.True(Escenario.O("PopUp").activeSelf);
 			e.Hasta(() => !Escenario.O("PopUp").activeSelf);
 			Assert.Equal(21, Lista(e, "Get_comentarios_todos?codUsuario=1").Length);
+			Assert.Equal(new[] { 17, 11, 6 }, Codigos(MisPosts));
+
+			// A post that never reaches the server shows the error and adds nothing.
+			e.servidor.StopAsync().GetAwaiter().GetResult();
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
+			Publicar(e, "Sin red");
+			e.Hasta(() => Escenario.O("ErrorEnviar").activeSelf);
 			Assert.Equal(new[] { 17, 11, 6 }, Codigos(MisPosts));
 		}
 	}

@@ -77,6 +77,7 @@ namespace UnityEngine.Networking
 		public bool isDone { get; private set; }
 
 		public static UnityWebRequest Get(string uri) { return new UnityWebRequest { url = uri }; }
+		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
