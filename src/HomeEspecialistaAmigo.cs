@@ -1344,9 +1344,9 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 
     IEnumerator respuestaNueva(int codComentario, string nondik)
     {
-        // Spaces and newlines are percent-encoded by hand before the text goes into the query
+        // The text is URL-escaped, spaces and newlines included, before it goes into the query
         // string.
-        string textu = Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string textu = UnityWebRequest.EscapeURL(Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text);
 		comentarios.ResetRespuesta ();
         if (textu != string.Empty) {
 			UnityWebRequest winsertComentario = UnityWebRequest.Get (user.mainPath + "Insert_Respuesta?codUsuario=" + user.codigo + "&codComentario=" + codComentario + "&texto=" + principal.tildeak (textu) + "&notifikazioa=0");  

@@ -1117,9 +1117,9 @@ public class HomeUsuario : MonoBehaviour
     /// </summary>
     IEnumerator respuestaNueva(int codComentario, string nondik, string codUsuario)
     {
-        // Spaces and newlines are percent-encoded by hand because the text is sent in a GET query
+        // The text is URL-escaped, spaces and newlines included, because it is sent in a GET query
         // string.
-        string textu = Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string textu = UnityWebRequest.EscapeURL(Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text);
         textu = textu.Replace("\n", "%0a");
         // The input is reset before the request. The text has already been copied into textu.
         comentarios.ResetRespuesta();

@@ -952,7 +952,7 @@ public class HomeUsuarioAmigo : MonoBehaviour
     {
         if (listUsuarioData != null)
         {
-            string textu = Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+            string textu = UnityWebRequest.EscapeURL(Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text);
 
             comentarios.ResetRespuesta();
             if (textu != string.Empty)

@@ -290,13 +290,13 @@ public class MuroTests
 			Responder(e, Post(MisPosts, 11), "Por Artxanda");
 			e.Hasta(() => Respuestas(MisPosts, 11) == "1" && !Escenario.O("PanelNuevaRespuesta").activeSelf);
 			Transform miembro = Perfil(e, 15, false);
-			Responder(e, Post(miembro, 4), "¡Suerte!");
+			Responder(e, Post(miembro, 4), "¡Suerte & 1+1 = #2!");
 			e.Hasta(() => Respuestas(miembro, 4) == "1" && !Escenario.O("PanelNuevaRespuesta").activeSelf);
 			Transform especialista = Perfil(e, 13, true);
 			Responder(e, Post(especialista, 13), "Lo haré");
 			e.Hasta(() => Respuestas(especialista, 13) == "3" && !Escenario.O("PanelNuevaRespuesta").activeSelf);
 
-			foreach (var (codigo, texto) in new[] { (21, "Buena semana"), (11, "Por Artxanda"), (4, "¡Suerte!"), (13, "Lo haré") })
+			foreach (var (codigo, texto) in new[] { (21, "Buena semana"), (11, "Por Artxanda"), (4, "¡Suerte & 1+1 = #2!"), (13, "Lo haré") })
 				Assert.Equal(texto, Lista(e, "Get_respuestas?codigo=" + codigo + "&codUsuario=1").Last().GetProperty("Respuesta").GetString());
 		}
 	}
