@@ -491,12 +491,12 @@ public class HomeUsuario : MonoBehaviour
                     //Irudia
                     if (listComentariosData.d[a].Imagen != string.Empty)
                     {
-                        // In this branch the full Imagen value is the cache key, while the branch
-                        // above uses only its last path segment.
+                        // As in the branch above, only the last path segment of Imagen is the
+                        // cache key.
                         argazki2 = user.mainPathImagenes + "idcontent/comentarios/" + listComentariosData.d[a].Imagen.Replace("ComIlla", "\"");
                         instComentario.transform.GetChild(0).GetChild(0).gameObject.SetActive(true);
 
-                        string lokala = RutaLocal(listComentariosData.d[a].Imagen.Replace("ComIlla", "\""));
+                        string lokala = RutaLocal(Path.GetFileName(listComentariosData.d[a].Imagen.Replace("ComIlla", "\"")));
                         if (lokala != null && File.Exists(lokala))
                         {
                             byte[] bytes = File.ReadAllBytes(lokala);

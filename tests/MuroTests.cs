@@ -419,7 +419,9 @@ public class MuroTests
 	{
 		using (var e = new Escenario(1))
 		{
+			e.Get("Insert_Comentario?codUsuario=1&texto=Atardecer&imagen=proba/mar.jpg&link=&notificado=true&privolor=false");
 			e.Arrancar();
+			Assert.NotNull(Post(MisPosts, 22).transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite);
 			Escenario.Click(En(Post(Muro, 16), "bLink"));
 			Escenario.Click(En(Post(MisPosts, 17), "bLink"));
 			Assert.Equal(new[] { "https://example.org/encuesta", "https://example.org/taller" }, Application.OpenedUrls);
