@@ -1150,6 +1150,12 @@ public class HomeUsuarioAmigo : MonoBehaviour
                                         }
                                     }
                                 }
+                                else if (chats.listMensajesData.d[j].video != string.Empty)
+                                {
+                                    instMensaje = Instantiate(chats.PrefabChatUsuarioVideo, transform.position, Quaternion.identity);
+                                    instMensaje.GetComponent<Button>().onClick.AddListener(() => { OnClick(); });
+                                    instMensaje.name = "irekiBideoa-" + chats.listMensajesData.d[j].video.Replace("ComIlla", "\"");
+                                }
                                 else
                                 {
                                     instMensaje = Instantiate(chats.PrefabChatUsuario, transform.position, Quaternion.identity);

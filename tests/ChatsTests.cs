@@ -197,6 +197,17 @@ public class ChatsTests : IDisposable
 			Assert.Equal("Bea", chats.PanelConversacion.transform.GetChild(0).GetChild(1).GetComponent<Text>().text);
 			Assert.Equal(4, O("PanelGeneral").transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage);
 		}
+		using (var e = new Escenario(17))
+		{
+			// A conversation of more than 30 messages whose newest is my video.
+			e.Get("Insert_Mensaje?codConversacion=3&codUsuario=17&codAmigo=9&mensaje=&link=&imagen=&video=ruta.mp4");
+			e.Arrancar();
+			Chats chats = e.C<Chats>();
+			Perfil(e, 9);
+			Escenario.Click(O("bChat"), e.C<HomeUsuarioAmigo>().OnClick);
+			e.Hasta(() => chats.PanelConversacion.activeSelf && chats.PanelConversacion.name == "Conversacion-3-9");
+			Assert.Equal("irekiBideoa-ruta.mp4", chats.ContainerMensajes.transform.GetChild(chats.ContainerMensajes.transform.childCount - 1).name);
+		}
 	}
 
 	[Fact]
