@@ -1009,6 +1009,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 				PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (4).GetChild (4).name = "bKenduUnion";
 			} else {
 				PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (4).GetChild (4).GetChild (0).GetComponent<Image> ().overrideSprite = Resources.Load<Sprite> ("union");
+				PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (4).GetChild (4).name = "bUnion";
 			}
 		} else if (uni == "lagunaUnion") {
 			PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (3).GetChild (2).gameObject.SetActive (true);

@@ -331,6 +331,12 @@ public class MiembrosTests
 			Abrir(e, 7);
 			Assert.Equal("bKenduUnion", union.name);
 			Assert.True(Hijo(O("PanelEspecialistaAmigo"), 0, 0, 3, 2).gameObject.activeSelf);
+
+			// A friend without a union is offered one, and the tap asks for it.
+			Abrir(e, 2);
+			Assert.Equal("bUnion", union.name);
+			Escenario.Click(union, e.C<HomeEspecialistaAmigo>().OnClick);
+			e.Hasta(() => e.Get("lagun_egoera_Union?codUsuario=1&codAmigo=2").Contains("eskaeraUnion"), 300);
 			SinExcepciones(n);
 		}
 	}
