@@ -814,9 +814,9 @@ public class HomePrivolor : MonoBehaviour
 
                         // The last-page branch caches post photos under their image name and reads
                         // them back on later loads.
-                        if (File.Exists(RutaLocal(listComentariosData.d[i].Imagen.Replace("ComIlla", "\""))))
+                        if (File.Exists(RutaLocal(Path.GetFileName(listComentariosData.d[i].Imagen.Replace("ComIlla", "\"")))))
                         {
-                            byte[] pngBytes = File.ReadAllBytes(RutaLocal(listComentariosData.d[i].Imagen.Replace("ComIlla", "\"")));
+                            byte[] pngBytes = File.ReadAllBytes(RutaLocal(Path.GetFileName(listComentariosData.d[i].Imagen.Replace("ComIlla", "\""))));
                             var tex = new Texture2D(8, 8);
                             // Load data into the texture. 
                             ImageConversion.LoadImage(tex, pngBytes);
@@ -842,7 +842,7 @@ public class HomePrivolor : MonoBehaviour
                                     }
                                     catch { tex = new Texture2D(www.texture.width, www.texture.height, TextureFormat.ARGB32, false); www.LoadImageIntoTexture(tex); }
                                     byte[] bytes = tex.EncodeToPNG();
-                                    GuardarLocal(listComentariosData.d[i].Imagen.Replace("ComIlla", "\""), bytes);
+                                    GuardarLocal(Path.GetFileName(listComentariosData.d[i].Imagen.Replace("ComIlla", "\"")), bytes);
                                     www.Dispose();
                                     www = null;
                                     Sprite sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0), 100.0f);
@@ -1052,9 +1052,9 @@ public class HomePrivolor : MonoBehaviour
                         {
                             argKomunezIzen = user.mainPathImagenes + "idcontent/comentarios/" + listComentariosDataTodos.d[i].Imagen.Replace("ComIlla", "\"");
                             instComentario.transform.GetChild(0).GetChild(1).GetChild(0).gameObject.SetActive(true);
-                            if (File.Exists(RutaLocal(listComentariosDataTodos.d[i].Imagen.Replace("ComIlla", "\""))))
+                            if (File.Exists(RutaLocal(Path.GetFileName(listComentariosDataTodos.d[i].Imagen.Replace("ComIlla", "\"")))))
                             {
-                                byte[] pngBytes = File.ReadAllBytes(RutaLocal(listComentariosDataTodos.d[i].Imagen.Replace("ComIlla", "\"")));
+                                byte[] pngBytes = File.ReadAllBytes(RutaLocal(Path.GetFileName(listComentariosDataTodos.d[i].Imagen.Replace("ComIlla", "\""))));
                                 var tex = new Texture2D(8, 8);
                                 // Load data into the texture. 
                                 ImageConversion.LoadImage(tex, pngBytes);
@@ -1080,7 +1080,7 @@ public class HomePrivolor : MonoBehaviour
                                         }
                                         catch { tex = new Texture2D(www.texture.width, www.texture.height, TextureFormat.ARGB32, false); www.LoadImageIntoTexture(tex); }
                                         byte[] bytes = tex.EncodeToPNG();
-                                        GuardarLocal(listComentariosDataTodos.d[i].Imagen.Replace("ComIlla", "\""), bytes);
+                                        GuardarLocal(Path.GetFileName(listComentariosDataTodos.d[i].Imagen.Replace("ComIlla", "\"")), bytes);
                                         www.Dispose();
                                         www = null;
                                         Sprite sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0), 100.0f);
@@ -1236,12 +1236,12 @@ public class HomePrivolor : MonoBehaviour
                     {
                         argKomunezIzen = user.mainPathImagenes + "idcontent/comentarios/" + listComentariosDataTodos.d[i].Imagen.Replace("ComIlla", "\"");
                         instComentario.transform.GetChild(0).GetChild(1).GetChild(0).gameObject.SetActive(true);
-                        // The cache lookup here uses the raw image name. The other places first
+                        // The cache lookup here uses the raw image's file name. The other places first
                         // replace "ComIlla" with a quote, so names containing that marker map to a
                         // different cache file.
-                        if (File.Exists(RutaLocal(listComentariosDataTodos.d[i].Imagen)))
+                        if (File.Exists(RutaLocal(Path.GetFileName(listComentariosDataTodos.d[i].Imagen))))
                         {
-                            byte[] pngBytes = File.ReadAllBytes(RutaLocal(listComentariosDataTodos.d[i].Imagen));
+                            byte[] pngBytes = File.ReadAllBytes(RutaLocal(Path.GetFileName(listComentariosDataTodos.d[i].Imagen)));
                             var tex = new Texture2D(8, 8);
                             // Load data into the texture. 
                             ImageConversion.LoadImage(tex, pngBytes);
@@ -1268,7 +1268,7 @@ public class HomePrivolor : MonoBehaviour
                                     }
                                     catch { tex = new Texture2D(www.texture.width, www.texture.height, TextureFormat.ARGB32, false); www.LoadImageIntoTexture(tex); }
                                     byte[] bytes = tex.EncodeToPNG();
-                                    GuardarLocal(listComentariosDataTodos.d[i].Imagen, bytes);
+                                    GuardarLocal(Path.GetFileName(listComentariosDataTodos.d[i].Imagen), bytes);
                                     www.Dispose();
                                     www = null;
                                     Sprite sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0), 100.0f);

@@ -343,7 +343,7 @@ public class HomeUsuarioAmigo : MonoBehaviour
                     if (listComentariosData.d[k].Imagen != string.Empty)
                     {
                         argazki2 = user.mainPathImagenes + "idcontent/comentarios/" + listComentariosData.d[k].Imagen.Replace("ComIlla", "\"");
-                        string rutaLocal = RutaLocal(listComentariosData.d[k].Imagen.Replace("ComIlla", "\""));
+                        string rutaLocal = RutaLocal(Path.GetFileName(listComentariosData.d[k].Imagen.Replace("ComIlla", "\"")));
                         instComentario.transform.GetChild(0).GetChild(0).gameObject.SetActive(true);
                         if (rutaLocal != null && File.Exists(rutaLocal))
                         {
@@ -449,7 +449,7 @@ public class HomeUsuarioAmigo : MonoBehaviour
                     if (listComentariosData.d[k].Imagen != string.Empty)
                     {
                         argazki2 = user.mainPathImagenes + "idcontent/comentarios/" + listComentariosData.d[k].Imagen.Replace("ComIlla", "\"");
-                        string rutaLocal = RutaLocal(listComentariosData.d[k].Imagen.Replace("ComIlla", "\""));
+                        string rutaLocal = RutaLocal(Path.GetFileName(listComentariosData.d[k].Imagen.Replace("ComIlla", "\"")));
                         instComentario.transform.GetChild(0).GetChild(0).gameObject.SetActive(true);
                         if (rutaLocal != null && File.Exists(rutaLocal))
                         {

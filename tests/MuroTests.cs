@@ -419,9 +419,12 @@ public class MuroTests
 	{
 		using (var e = new Escenario(1))
 		{
-			e.Get("Insert_Comentario?codUsuario=1&texto=Atardecer&imagen=proba/mar.jpg&link=&notificado=true&privolor=false");
+			// Posts whose picture is stored under a subfolder, in my profile, the feed and a member's profile.
+			foreach (int autor in new[] { 1, 3 })
+				e.Get("Insert_Comentario?codUsuario=" + autor + "&texto=Atardecer&imagen=proba/mar.jpg&link=&notificado=true&privolor=false");
 			e.Arrancar();
 			Assert.NotNull(Post(MisPosts, 22).transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite);
+			Assert.NotNull(Post(Todos, 23).transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().sprite);
 			Escenario.Click(En(Post(Muro, 16), "bLink"));
 			Escenario.Click(En(Post(MisPosts, 17), "bLink"));
 			Assert.Equal(new[] { "https://example.org/encuesta", "https://example.org/taller" }, Application.OpenedUrls);
@@ -435,6 +438,7 @@ public class MuroTests
 			Assert.False(panel.transform.GetChild(2).gameObject.activeSelf);
 			Assert.NotNull(panel.transform.GetChild(1).GetComponent<Image>().sprite);
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "encuentro.jpgproba")));
+			Assert.NotNull(Post(Perfil(e, 23, false), 23).transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite);
 		}
 	}
 
