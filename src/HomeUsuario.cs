@@ -488,12 +488,12 @@ public class HomeUsuario : MonoBehaviour
                     //Irudia
                     if (listComentariosData.d[a].Imagen != string.Empty)
                     {
-                        // In this branch the full Imagen value is the cache key, while the branch
-                        // above uses only its last path segment.
+                        // As in the branch above, only the last path segment of Imagen is the
+                        // cache key.
                         argazki2 = user.mainPathImagenes + "idcontent/comentarios/" + listComentariosData.d[a].Imagen.Replace("ComIlla", "\"");
                         instComentario.transform.GetChild(0).GetChild(0).gameObject.SetActive(true);
 
-                        string lokala = RutaLocal(listComentariosData.d[a].Imagen.Replace("ComIlla", "\""));
+                        string lokala = RutaLocal(Path.GetFileName(listComentariosData.d[a].Imagen.Replace("ComIlla", "\"")));
                         if (lokala != null && File.Exists(lokala))
                         {
                             byte[] bytes = File.ReadAllBytes(lokala);
@@ -1112,9 +1112,9 @@ public class HomeUsuario : MonoBehaviour
     /// </summary>
     IEnumerator respuestaNueva(int codComentario, string nondik, string codUsuario)
     {
-        // Spaces and newlines are percent-encoded by hand because the text is sent in a GET query
+        // The text is URL-escaped, spaces and newlines included, because it is sent in a GET query
         // string.
-        string textu = Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string textu = UnityWebRequest.EscapeURL(Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text);
         textu = textu.Replace("\n", "%0a");
         // The input is reset before the request. The text has already been copied into textu.
         comentarios.ResetRespuesta();

@@ -341,7 +341,7 @@ public class HomeUsuarioAmigo : MonoBehaviour
                     if (listComentariosData.d[k].Imagen != string.Empty)
                     {
                         argazki2 = user.mainPathImagenes + "idcontent/comentarios/" + listComentariosData.d[k].Imagen.Replace("ComIlla", "\"");
-                        string rutaLocal = RutaLocal(listComentariosData.d[k].Imagen.Replace("ComIlla", "\""));
+                        string rutaLocal = RutaLocal(Path.GetFileName(listComentariosData.d[k].Imagen.Replace("ComIlla", "\"")));
                         instComentario.transform.GetChild(0).GetChild(0).gameObject.SetActive(true);
                         if (rutaLocal != null && File.Exists(rutaLocal))
                         {
@@ -447,7 +447,7 @@ public class HomeUsuarioAmigo : MonoBehaviour
                     if (listComentariosData.d[k].Imagen != string.Empty)
                     {
                         argazki2 = user.mainPathImagenes + "idcontent/comentarios/" + listComentariosData.d[k].Imagen.Replace("ComIlla", "\"");
-                        string rutaLocal = RutaLocal(listComentariosData.d[k].Imagen.Replace("ComIlla", "\""));
+                        string rutaLocal = RutaLocal(Path.GetFileName(listComentariosData.d[k].Imagen.Replace("ComIlla", "\"")));
                         instComentario.transform.GetChild(0).GetChild(0).gameObject.SetActive(true);
                         if (rutaLocal != null && File.Exists(rutaLocal))
                         {
@@ -946,7 +946,7 @@ public class HomeUsuarioAmigo : MonoBehaviour
     {
         if (listUsuarioData != null)
         {
-            string textu = Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+            string textu = UnityWebRequest.EscapeURL(Respuesta.transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<InputField>().text);
 
             comentarios.ResetRespuesta();
             if (textu != string.Empty)
@@ -1139,6 +1139,12 @@ public class HomeUsuarioAmigo : MonoBehaviour
                                             instMensaje.transform.GetChild(0).GetChild(0).GetChild(0).name = "bIrekiFoto-";
                                         }
                                     }
+                                }
+                                else if (chats.listMensajesData.d[j].video != string.Empty)
+                                {
+                                    instMensaje = Instantiate(chats.PrefabChatUsuarioVideo, transform.position, Quaternion.identity);
+                                    instMensaje.GetComponent<Button>().onClick.AddListener(() => { OnClick(); });
+                                    instMensaje.name = "irekiBideoa-" + chats.listMensajesData.d[j].video.Replace("ComIlla", "\"");
                                 }
                                 else
                                 {

@@ -145,10 +145,22 @@ public class MuroTests
 			using (var http = new HttpClient())
 				Assert.Equal(File.ReadAllBytes(foto), http.GetByteArrayAsync(e.direccion.TrimEnd('/') + "/idcontent/comentarios/" + guardado.GetProperty("Imagen").GetString()).Result);
 
-			// The next post's composer opens the photo bar with one tap.
+			// The next post's composer opens the photo bar with one tap. A picked photo that cannot be
+			// read is left out; the text and the link keep their & # + =.
 			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
 			Escenario.Click(barra.GetChild(1).gameObject, comentarios.OnClick);
 			Assert.True(Escenario.O("TitleBarFoto").activeSelf);
+			CornFlex.MobileKit.GalleryImage = foto + ".borrada";
+			Escenario.Click(Escenario.Boton("bIgo"), comentarios.OnClick);
+			Escenario.Click(barra.GetChild(0).gameObject, comentarios.OnClick);
+			Escenario.O("TitleBarLink").transform.GetChild(0).GetComponent<InputField>().text = "https://example.org/?a=1&b=2#fin";
+			Escenario.Click(Escenario.Boton("bAceptarLink"), comentarios.OnClick);
+			Publicar(e, "Tú & yo: 1 + 1 = 2 #monte");
+			e.Hasta(() => MisPosts.childCount == 5 && !Escenario.O("PanelCargando").activeSelf);
+			guardado = Lista(e, "Get_comentarios?codigo=1&codUsuario=1")[0];
+			Assert.Equal("Tú & yo: 1 + 1 = 2 #monte", guardado.GetProperty("Comentario").GetString());
+			Assert.Equal("https://example.org/?a=1&b=2#fin", guardado.GetProperty("Link").GetString());
+			Assert.Equal(string.Empty, guardado.GetProperty("Imagen").GetString());
 		}
 	}
 
@@ -202,6 +214,13 @@ public class MuroTests
 			Assert.True(Escenario.O("PopUp").activeSelf);
 			e.Hasta(() => !Escenario.O("PopUp").activeSelf);
 			Assert.Equal(21, Lista(e, "Get_comentarios_todos?codUsuario=1").Length);
+			Assert.Equal(new[] { 17, 11, 6 }, Codigos(MisPosts));
+
+			// A post that never reaches the server shows the error and adds nothing.
+			e.servidor.StopAsync().GetAwaiter().GetResult();
+			Escenario.Click(Escenario.Boton("bComentario"), e.C<HomeUsuario>().OnClick);
+			Publicar(e, "Sin red");
+			e.Hasta(() => Escenario.O("ErrorEnviar").activeSelf);
 			Assert.Equal(new[] { 17, 11, 6 }, Codigos(MisPosts));
 		}
 	}
@@ -271,13 +290,13 @@ public class MuroTests
 			Responder(e, Post(MisPosts, 11), "Por Artxanda");
 			e.Hasta(() => Respuestas(MisPosts, 11) == "1" && !Escenario.O("PanelNuevaRespuesta").activeSelf);
 			Transform miembro = Perfil(e, 15, false);
-			Responder(e, Post(miembro, 4), "¡Suerte!");
+			Responder(e, Post(miembro, 4), "¡Suerte & 1+1 = #2!");
 			e.Hasta(() => Respuestas(miembro, 4) == "1" && !Escenario.O("PanelNuevaRespuesta").activeSelf);
 			Transform especialista = Perfil(e, 13, true);
 			Responder(e, Post(especialista, 13), "Lo haré");
 			e.Hasta(() => Respuestas(especialista, 13) == "3" && !Escenario.O("PanelNuevaRespuesta").activeSelf);
 
-			foreach (var (codigo, texto) in new[] { (21, "Buena semana"), (11, "Por Artxanda"), (4, "¡Suerte!"), (13, "Lo haré") })
+			foreach (var (codigo, texto) in new[] { (21, "Buena semana"), (11, "Por Artxanda"), (4, "¡Suerte & 1+1 = #2!"), (13, "Lo haré") })
 				Assert.Equal(texto, Lista(e, "Get_respuestas?codigo=" + codigo + "&codUsuario=1").Last().GetProperty("Respuesta").GetString());
 		}
 	}
@@ -400,7 +419,12 @@ public class MuroTests
 	{
 		using (var e = new Escenario(1))
 		{
+			// Posts whose picture is stored under a subfolder, in my profile, the feed and a member's profile.
+			foreach (int autor in new[] { 1, 3 })
+				e.Get("Insert_Comentario?codUsuario=" + autor + "&texto=Atardecer&imagen=proba/mar.jpg&link=&notificado=true&privolor=false");
 			e.Arrancar();
+			Assert.NotNull(Post(MisPosts, 22).transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite);
+			Assert.NotNull(Post(Todos, 23).transform.GetChild(0).GetChild(1).GetChild(0).GetComponent<Image>().sprite);
 			Escenario.Click(En(Post(Muro, 16), "bLink"));
 			Escenario.Click(En(Post(MisPosts, 17), "bLink"));
 			Assert.Equal(new[] { "https://example.org/encuesta", "https://example.org/taller" }, Application.OpenedUrls);
@@ -414,6 +438,7 @@ public class MuroTests
 			Assert.False(panel.transform.GetChild(2).gameObject.activeSelf);
 			Assert.NotNull(panel.transform.GetChild(1).GetComponent<Image>().sprite);
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "encuentro.jpgproba")));
+			Assert.NotNull(Post(Perfil(e, 23, false), 23).transform.GetChild(0).GetChild(0).GetComponent<Image>().sprite);
 		}
 	}
 
