@@ -1927,7 +1927,7 @@ public class Consultas : MonoBehaviour
 
         string strizena = " ";
         if (izena.Trim().Length > 0) { strizena = izena; }
-        UnityWebRequest wloadlistaChat = UnityWebRequest.Get(user.mainPath + "Get_Lista_Consultas_Filtro?codUsuario=" + user.codigo + "&nombre=" + strizena.Replace(" ", "%20"));
+        UnityWebRequest wloadlistaChat = UnityWebRequest.Get(user.mainPath + "Get_Lista_Consultas_Filtro?codUsuario=" + user.codigo + "&nombre=" + UnityWebRequest.EscapeURL(strizena));
         yield return wloadlistaChat.SendWebRequest();
         string temp = wloadlistaChat.downloadHandler.text;
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
@@ -2183,7 +2183,7 @@ public class Consultas : MonoBehaviour
             {
                 tipo = "2";
             }
-            motivo = Denuncia.text.Replace(" ", "%20").Replace("\n", "%0a");
+            motivo = UnityWebRequest.EscapeURL(Denuncia.text);
             motivo = principal.tildeak(motivo);
             UnityWebRequest wDenuncia = UnityWebRequest.Get(user.mainPath + "Insert_Denuncia_consulta?codUsuario=" + user.codigo + "&codAmigo=" + PanelConsulta.name.Split('-')[2] + "&motivo=" +
                 motivo + "&tipo=" + tipo + "&codConversacion=" + PanelConsulta.name.Split('-')[1]);

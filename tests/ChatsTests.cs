@@ -368,7 +368,7 @@ public class ChatsTests : IDisposable
 			Pulsar(chats, cabecera);
 			Assert.True(chats.PopUpBloquear.activeSelf);
 			Toggle[] opciones = Enumerable.Range(0, 3).Select(i => chats.Toggles.transform.GetChild(i).GetComponent<Toggle>()).ToArray();
-			chats.Denuncia.text = "Mensajes molestos";
+			chats.Denuncia.text = "Mensajes molestos & spam #2";
 			Pulsar(chats, "bAceptarBloquear");
 			e.Hasta(() => chats.PanelBloqueado.activeSelf && !chats.PopUpBloquear.activeSelf);
 			Assert.Equal("bDesbloquear-3", cabecera.name);
@@ -388,7 +388,7 @@ public class ChatsTests : IDisposable
 			Assert.Contains("True", e.Get("Comprobar_Usuario?codUsuario=1&codAmigo=3"));
 			// Only the first block filed a report.
 			RutasChats.Denuncia denuncia = e.almacen.Tabla<RutasChats.Denuncia>("denuncias").Single();
-			Assert.Equal((1, 3, 1, "1", "Mensajes molestos"), (denuncia.codUsuario, denuncia.codAmigo, denuncia.codConversacion, denuncia.tipo, denuncia.motivo));
+			Assert.Equal((1, 3, 1, "1", "Mensajes molestos & spam #2"), (denuncia.codUsuario, denuncia.codAmigo, denuncia.codConversacion, denuncia.tipo, denuncia.motivo));
 		}
 	}
 

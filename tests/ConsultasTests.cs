@@ -301,14 +301,14 @@ public class ConsultasTests
 			Assert.Equal("bBloquear-7", boton.name);
 			Escenario.Click(boton, c.OnClick);
 			Assert.True(c.PopUpBloquear.activeSelf);
-			c.Denuncia.text = "Me insulta";
+			c.Denuncia.text = "Me insulta & amenaza";
 			Pulsar("bAceptarBloquear", c.OnClick);
 			e.Hasta(() => c.PanelBloqueado.activeSelf);
 			Assert.Equal("bDesbloquear-7", boton.name);
 			Assert.False(c.PopUpBloquear.activeSelf);
 			Assert.Contains("True", e.Get("Comprobar_Usuario_consulta?codUsuario=8&codAmigo=7"));
 			RutasChats.Denuncia denuncia = Assert.Single(Denuncias(e, 8));
-			Assert.Equal("Me insulta", denuncia.motivo);
+			Assert.Equal("Me insulta & amenaza", denuncia.motivo);
 			Assert.Equal("1", denuncia.tipo);
 
 			Escenario.Click(boton, c.OnClick);

@@ -1876,9 +1876,8 @@ namespace UTNotifications
                 {
                     tipo = "2";
                 }
-                // The reason text is escaped the same way as a message: spaces become %20 and
-                // newlines become %0a, then tildeak is applied.
-                motivo = Denuncia.text.Replace(" ", "%20").Replace("\n", "%0a");
+                // The reason text is URL-escaped as a message is, then tildeak is applied.
+                motivo = UnityWebRequest.EscapeURL(Denuncia.text);
                 motivo = principal.tildeak(motivo);
 
                 UnityWebRequest wDenuncia = UnityWebRequest.Get(user.mainPath + "Insert_Denuncia?codUsuario=" + user.codigo + "&codAmigo=" + PanelConversacion.name.Split('-')[2] + "&motivo=" + motivo + "&tipo=" + tipo + "&codConversacion=" + PanelConversacion.name.Split('-')[1]);
@@ -1935,7 +1934,7 @@ namespace UTNotifications
         {
             perfilIrudiLista.Clear();
 
-            UnityWebRequest wloadlistaChat = UnityWebRequest.Get(user.mainPath + "Get_Lista_chats_filtro?codUsuario=" + user.codigo + "&nombre=" + izena);
+            UnityWebRequest wloadlistaChat = UnityWebRequest.Get(user.mainPath + "Get_Lista_chats_filtro?codUsuario=" + user.codigo + "&nombre=" + UnityWebRequest.EscapeURL(izena));
             yield return wloadlistaChat.SendWebRequest();
             string temp = wloadlistaChat.downloadHandler.text;
 
