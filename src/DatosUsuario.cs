@@ -1164,10 +1164,10 @@ public class DatosUsuario : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Runs the autocomplete search with the typed town, with spaces and newlines escaped.
+	/// Runs the autocomplete search with the typed town, URL-escaped.
 	/// </summary>
 	public void OnEndEdit() {
-        string s = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(8).GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string s = UnityWebRequest.EscapeURL(PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(8).GetComponent<InputField>().text);
         StartCoroutine(bilaketa(s));
     }
     /// <summary>

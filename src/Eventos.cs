@@ -1324,7 +1324,7 @@ public class Eventos : MonoBehaviour
 
     public void OnEndEdit()
     {
-        string miltxo = ciudad.GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+        string miltxo = UnityWebRequest.EscapeURL(ciudad.GetComponent<InputField>().text);
         StartCoroutine(bilaketa(miltxo)); 
     }
 

@@ -277,9 +277,8 @@ public class FiltroAgenda : MonoBehaviour
     {
         if (ciudad.GetComponent<InputField>().text.Trim().Length > 0)
         {
-            // Spaces and newlines are escaped by hand; other reserved characters are passed
-            // through as typed.
-            string sBilatzailea = ciudad.GetComponent<InputField>().text.Replace(" ", "%20").Replace("\n", "%0a");
+            // The typed text is URL-escaped, reserved characters included.
+            string sBilatzailea = UnityWebRequest.EscapeURL(ciudad.GetComponent<InputField>().text);
             // Set before the request returns so that pressing search during the lookup is ignored
             // until a place is accepted or cancelled.
             seleccionandoCiudad = true; // Por si ha aceptado antes de que acabe la primera busqueda
