@@ -284,12 +284,6 @@ public class Amigos : MonoBehaviour
                         instUsuario.GetComponent<Image>().sprite = spriteToUse;
                         instUsuario.GetComponent<Image>().preserveAspect = true;
                     }
-                    // This name is "bKendu-<row index>-<user code>". OnClick stores the user code
-                    // (words[2]) in the popup's name for the later confirmation.
-                    instUsuario.transform.GetChild(0).name = "bKendu-" + i + "-" + listUsuariosData1.d[i].codigo;
-                    instUsuario.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => OnClick());
-                    // "ComIlla" stands for a double quote in names sent by the server.
-                    instUsuario.transform.GetChild(1).GetComponent<Text>().text = listUsuariosData1.d[i].nombre.Replace("ComIlla", "\"");
                     // A load that started later and got another text rebuilds the list, so this
                     // one drops its row and stops.
                     if (emaitzalag != wloadUsuarios.downloadHandler.text)
@@ -297,6 +291,12 @@ public class Amigos : MonoBehaviour
                         Destroy(instUsuario);
                         yield break;
                     }
+                    // This name is "bKendu-<row index>-<user code>". OnClick stores the user code
+                    // (words[2]) in the popup's name for the later confirmation.
+                    instUsuario.transform.GetChild(0).name = "bKendu-" + i + "-" + listUsuariosData1.d[i].codigo;
+                    instUsuario.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => OnClick());
+                    // "ComIlla" stands for a double quote in names sent by the server.
+                    instUsuario.transform.GetChild(1).GetComponent<Text>().text = listUsuariosData1.d[i].nombre.Replace("ComIlla", "\"");
                     // worldPositionStays is false, so the row takes the container's layout instead
                     // of keeping its spawn position.
                     instUsuario.transform.SetParent(ContainerAmistades.transform, false);
@@ -392,14 +392,14 @@ public class Amigos : MonoBehaviour
                     {
                         instUsuario.GetComponent<Image>().sprite = principal.spriteToUseDefault;
                     }
-                    instUsuario.transform.GetChild(0).name = "bKendu-" + i + "-" + listUsuariosData1.d[i].codigo;
-                    instUsuario.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => OnClick());
-                    instUsuario.transform.GetChild(1).GetComponent<Text>().text = listUsuariosData1.d[i].nombre.Replace("ComIlla", "\"");
                     if (emaitzalag != momentukoEmaitza)
                     {
                         Destroy(instUsuario);
                         yield break;
                     }
+                    instUsuario.transform.GetChild(0).name = "bKendu-" + i + "-" + listUsuariosData1.d[i].codigo;
+                    instUsuario.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(() => OnClick());
+                    instUsuario.transform.GetChild(1).GetComponent<Text>().text = listUsuariosData1.d[i].nombre.Replace("ComIlla", "\"");
                     instUsuario.transform.SetParent(ContainerAmistades.transform, false);
                 }
             }
@@ -483,6 +483,13 @@ public class Amigos : MonoBehaviour
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\"[", "[");
                     DataEgoera usuarioEgoeraUnion = JsonUtility.FromJson<DataEgoera>(tempEgoeraUnion);
                     yield return usuarioEgoeraUnion;
+                    // A load that started later and got another text rebuilds the list, so this
+                    // one drops its row and stops.
+                    if (emaitzasol != momentukoEmaitza)
+                    {
+                        Destroy(instSolicitud);
+                        yield break;
+                    }
                     // On this first build, a request whose status query returns no rows is not
                     // added to the list.
                     if (usuarioEgoeraUnion != null)
@@ -552,6 +559,11 @@ public class Amigos : MonoBehaviour
                             else
                             {
                                 instSolicitud.transform.GetChild(0).GetComponent<Image>().sprite = principal.spriteToUseDefault;
+                            }
+                            if (emaitzasol != momentukoEmaitza)
+                            {
+                                Destroy(instSolicitud);
+                                yield break;
                             }
                             instSolicitud.transform.GetChild(0).GetChild(0).GetComponent<Text>().text = listUsuariosData2.d[i].nombre.Replace("ComIlla", "\"");
                             // Cancel and accept buttons carry "<prefix>-<user code>-<row index>".
@@ -627,6 +639,11 @@ public class Amigos : MonoBehaviour
                     tempEgoeraUnion = tempEgoeraUnion.Replace("\"[", "[");
                     DataEgoera usuarioEgoeraUnion = JsonUtility.FromJson<DataEgoera>(tempEgoeraUnion);
                     yield return usuarioEgoeraUnion;
+                    if (emaitzasol != momentukoEmaitza)
+                    {
+                        Destroy(instSolicitud);
+                        yield break;
+                    }
                     // On later rebuilds, a request without status rows is still shown, but its
                     // profile button keeps its prefab name and gets no click handler.
                     if (usuarioEgoeraUnion != null && usuarioEgoeraUnion.d.Count > 0)
@@ -693,6 +710,11 @@ public class Amigos : MonoBehaviour
                     else
                     {
                         instSolicitud.transform.GetChild(0).GetComponent<Image>().sprite = principal.spriteToUseDefault;
+                    }
+                    if (emaitzasol != momentukoEmaitza)
+                    {
+                        Destroy(instSolicitud);
+                        yield break;
                     }
                     instSolicitud.transform.GetChild(0).GetChild(0).GetComponent<Text>().text = listUsuariosData2.d[i].nombre.Replace("ComIlla", "\"");
                     instSolicitud.transform.GetChild(1).GetChild(0).name = "bCancelarSolicitud-" + listUsuariosData2.d[i].codigo + "-" + i + "";

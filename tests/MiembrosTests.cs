@@ -270,6 +270,15 @@ public class MiembrosTests
 			Assert.DoesNotContain("Laura", e.Get("Get_solicitudes?codusuario=1"));
 			Assert.DoesNotContain("Laura", e.Get("Get_amigos?codUsuario=1"));
 			Assert.Contains("\\\"EGOERA\\\":\\\"ezlaguna\\\"", e.Get("Get_datos_Usuario?codUsuario=1&codAmigo=9"));
+
+			// A later load with a shorter list (the last request withdrawn) lands while the first one waits on a download.
+			e.Get("Update_Avatar_User?codUsuario=4&avatar=nuevo4.jpg");
+			Escenario.Click(O("bMiPerfil"), e.C<HomeUsuario>().OnClick);
+			e.Hasta(() => solicitudes.childCount == 0);
+			e.Get("Eliminar_amigo?codUsuario=4&codAmigo=1");
+			Escenario.Click(O("bMiPerfil"), e.C<HomeUsuario>().OnClick);
+			Player.RunFrames(40);
+			Assert.Equal(1, solicitudes.childCount);
 			SinExcepciones(n);
 		}
 	}
@@ -355,6 +364,16 @@ public class MiembrosTests
 			Assert.Equal(new[] { "Bea", "Carlos", "Jon", "Laura", "Mikel" }, amigos.Cast<Transform>().Select(t => Texto(t.gameObject, 1)).ToArray());
 			Assert.Equal(new[] { 2, 3, 8, 9, 10 }, amigos.Cast<Transform>().Select(t => int.Parse(t.name.Split('-')[1])).ToArray());
 			Assert.Equal(5, Resources.FindObjectsOfTypeAll<GameObject>().Count(g => g.name.StartsWith("bKendu-")));
+
+			// A later load with a shorter list (every friend removed) lands while the first one waits on a download.
+			foreach (int codigo in new[] { 2, 8, 9, 10 }) e.Get("Update_Avatar_User?codUsuario=" + codigo + "&avatar=otro" + codigo + ".jpg");
+			object antes = e.C<Amigos>().listUsuariosData1;
+			Escenario.Click(O("bAmigos"), e.C<HomeUsuario>().OnClick);
+			e.Hasta(() => e.C<Amigos>().listUsuariosData1 != antes);
+			foreach (int codigo in new[] { 2, 3, 8, 9, 10 }) { e.Get("Eliminar_amigo?codUsuario=1&codAmigo=" + codigo); e.Get("Eliminar_amigo?codUsuario=" + codigo + "&codAmigo=1"); }
+			Escenario.Click(O("bAmigos"), e.C<HomeUsuario>().OnClick);
+			Player.RunFrames(40);
+			Assert.Empty(amigos.Cast<Transform>());
 			SinExcepciones(n);
 		}
 	}
