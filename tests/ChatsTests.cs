@@ -91,7 +91,7 @@ public class ChatsTests : IDisposable
 		return Datos(e, "Get_Lista_chats?codUsuario=" + usuario).First(f => f.GetProperty("codAmigo").GetInt32() == amigo);
 	}
 
-	/// <summary>Opens a member's profile from the member list, as issue 5's rows do.</summary>
+	/// <summary>Opens a member's profile by tapping their row in the member list.</summary>
 	private static void Perfil(Escenario e, int codigo)
 	{
 		Escenario.Click(O("ContainerUsuarios").transform.Cast<Transform>().Select(t => t.gameObject).First(g => g.name.StartsWith("bUsuario-" + codigo + "-")));
