@@ -68,7 +68,6 @@ public class Consultas : MonoBehaviour
 
     public int cod = 0;
     public int codEsp = 0;
-    private static Dictionary<string, int> ni;
     private string irudiBerria = string.Empty;
     private string bideoBerria = string.Empty;
     private void Start()
@@ -140,8 +139,6 @@ public class Consultas : MonoBehaviour
 
     private void LateUpdate()
     {
-        var activo = PanelConsulta.activeSelf;
-
         if (PanelGeneral.transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 1 && consultasLista && !PanelConsulta.activeSelf)
         {
             StartCoroutine(KargatuGehiago());
@@ -158,7 +155,6 @@ public class Consultas : MonoBehaviour
             //chat
             ContainerMensajes.GetComponent<VerticalLayoutGroup>().childForceExpandHeight = true;
             ContainerMensajes.GetComponent<VerticalLayoutGroup>().childForceExpandHeight = false;
-            float height = ContainerMensajes.GetComponent<RectTransform>().rect.height;
             if (ContainerMensajes.GetComponent<RectTransform>().rect.height < 982)
             {
                 //modo egkerdi1
