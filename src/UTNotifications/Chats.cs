@@ -188,7 +188,6 @@ namespace UTNotifications
 
         void LateUpdate ()
         {
-            bool LA = PanelConversacion.activeSelf;
             // Page 4 of the main snap scroll is the chat list. Infinite paging is checked only
             // there, and only while no conversation is open.
             if(PanelGeneral.transform.GetChild(0).GetComponent<ScrollSnapRect>()._currentPage == 4 && !PanelConversacion.activeSelf)
@@ -208,7 +207,6 @@ namespace UTNotifications
                 // dirty, so the message container is rebuilt every frame.
                 ContainerMensajes.GetComponent<VerticalLayoutGroup>().childForceExpandHeight = true;
                 ContainerMensajes.GetComponent<VerticalLayoutGroup>().childForceExpandHeight = false;
-                float f = ContainerMensajes.GetComponent<RectTransform>().rect.height;
                 // While the messages are shorter than 982 units they hang from the top. Beyond
                 // that the pivot moves to the bottom, so growth pushes older messages upward and
                 // the latest stay in view.
@@ -536,8 +534,8 @@ namespace UTNotifications
                             
                             // The item is marked notified right after posting, so later polls do
                             // not raise it again.
-                            UnityWebRequest wamigoBloqueado = UnityWebRequest.Get(user.mainPath + "setNotificado?cod=" + listChatsNotificaciones.d[i].codigo);
-                            yield return wamigoBloqueado.SendWebRequest();
+                            UnityWebRequest wsetNotificado = UnityWebRequest.Get(user.mainPath + "setNotificado?cod=" + listChatsNotificaciones.d[i].codigo);
+                            yield return wsetNotificado.SendWebRequest();
                     
                         }
                     
