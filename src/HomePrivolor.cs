@@ -660,7 +660,7 @@ public class HomePrivolor : MonoBehaviour
                         Destroy(instComentario.transform.GetChild(0).GetChild(1).GetChild(0).gameObject);
                     }
 
-                    ((TMP_Text)instComentario.transform.GetChild(0).GetChild(1).GetChild(instComentario.transform.GetChild(0).GetChild(1).childCount - 1).GetComponent<TextMeshProUGUI>()).SetText(listComentariosData.d[i].Comentario.Replace("ComIlla", "'").Replace("saltoLinea", Environment.NewLine));
+                    instComentario.transform.GetChild(0).GetChild(1).GetChild(instComentario.transform.GetChild(0).GetChild(1).childCount - 1).GetComponent<TextMeshProUGUI>().SetText(listComentariosData.d[i].Comentario.Replace("ComIlla", "'").Replace("saltoLinea", Environment.NewLine));
 
 
                     // The link button name holds the list index i, and OnClick reads the URL from
@@ -668,7 +668,7 @@ public class HomePrivolor : MonoBehaviour
                     // listComentariosData still holds the list this post was built from.
                     if (listComentariosData.d[i].Link != string.Empty)
                     {
-                        ((TMP_Text)instComentario.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<TextMeshProUGUI>()).SetText(listComentariosData.d[i].Link.Replace("ComIlla", "\""));
+                        instComentario.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<TextMeshProUGUI>().SetText(listComentariosData.d[i].Link.Replace("ComIlla", "\""));
                         instComentario.transform.GetChild(0).GetChild(2).GetComponent<Button>().onClick.AddListener(delegate { OnClick(); });
                         // The link button carries the list index, not the post code.
                         instComentario.transform.GetChild(0).GetChild(2).name = "bLink-" + i;
@@ -865,12 +865,12 @@ public class HomePrivolor : MonoBehaviour
                         Destroy(instComentario.transform.GetChild(0).GetChild(1).GetChild(0).gameObject);
                     }
 
-                    ((TMP_Text)instComentario.transform.GetChild(0).GetChild(1).GetChild(instComentario.transform.GetChild(0).GetChild(1).childCount - 1).GetComponent<TextMeshProUGUI>()).SetText(listComentariosData.d[i].Comentario.Replace("ComIlla", "'").Replace("saltoLinea", Environment.NewLine));
+                    instComentario.transform.GetChild(0).GetChild(1).GetChild(instComentario.transform.GetChild(0).GetChild(1).childCount - 1).GetComponent<TextMeshProUGUI>().SetText(listComentariosData.d[i].Comentario.Replace("ComIlla", "'").Replace("saltoLinea", Environment.NewLine));
 
 
                     if (listComentariosData.d[i].Link != string.Empty)
                     {
-                        ((TMP_Text)instComentario.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<TextMeshProUGUI>()).SetText(listComentariosData.d[i].Link.Replace("ComIlla", "\""));
+                        instComentario.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<TextMeshProUGUI>().SetText(listComentariosData.d[i].Link.Replace("ComIlla", "\""));
                         instComentario.transform.GetChild(0).GetChild(2).GetComponent<Button>().onClick.AddListener(delegate { OnClick(); });
                         instComentario.transform.GetChild(0).GetChild(2).name = "bLink-" + i;
                     }
@@ -1098,12 +1098,12 @@ public class HomePrivolor : MonoBehaviour
                             Destroy(instComentario.transform.GetChild(0).GetChild(1).GetChild(0).gameObject);
                         }
 
-                        ((TMP_Text)instComentario.transform.GetChild(0).GetChild(1).GetChild(instComentario.transform.GetChild(0).GetChild(1).childCount - 1).GetComponent<TextMeshProUGUI>()).SetText(listComentariosDataTodos.d[i].Comentario.Replace("ComIlla", "'").Replace("saltoLinea", Environment.NewLine));
+                        instComentario.transform.GetChild(0).GetChild(1).GetChild(instComentario.transform.GetChild(0).GetChild(1).childCount - 1).GetComponent<TextMeshProUGUI>().SetText(listComentariosDataTodos.d[i].Comentario.Replace("ComIlla", "'").Replace("saltoLinea", Environment.NewLine));
 
 
                         if (listComentariosDataTodos.d[i].Link != string.Empty)
                         {
-                            ((TMP_Text)instComentario.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<TextMeshProUGUI>()).SetText(listComentariosDataTodos.d[i].Link.Replace("ComIlla", "\""));
+                            instComentario.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<TextMeshProUGUI>().SetText(listComentariosDataTodos.d[i].Link.Replace("ComIlla", "\""));
                             instComentario.transform.GetChild(0).GetChild(2).GetComponent<Button>().onClick.AddListener(delegate { OnClick(); });
                             instComentario.transform.GetChild(0).GetChild(2).name = "bLinkTodos-" + i;
                         }
@@ -1290,12 +1290,12 @@ public class HomePrivolor : MonoBehaviour
                         Destroy(instComentario.transform.GetChild(0).GetChild(1).GetChild(0).gameObject);
                     }
 
-                    ((TMP_Text)instComentario.transform.GetChild(0).GetChild(1).GetChild(instComentario.transform.GetChild(0).GetChild(1).childCount - 1).GetComponent<TextMeshProUGUI>()).SetText(listComentariosDataTodos.d[i].Comentario.Replace("ComIlla", "'").Replace("saltoLinea", Environment.NewLine));
+                    instComentario.transform.GetChild(0).GetChild(1).GetChild(instComentario.transform.GetChild(0).GetChild(1).childCount - 1).GetComponent<TextMeshProUGUI>().SetText(listComentariosDataTodos.d[i].Comentario.Replace("ComIlla", "'").Replace("saltoLinea", Environment.NewLine));
 
 
                     if (listComentariosDataTodos.d[i].Link != string.Empty)
                     {
-                        ((TMP_Text)instComentario.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<TextMeshProUGUI>()).SetText(listComentariosDataTodos.d[i].Link.Replace("ComIlla", "\""));
+                        instComentario.transform.GetChild(0).GetChild(2).GetChild(0).GetComponent<TextMeshProUGUI>().SetText(listComentariosDataTodos.d[i].Link.Replace("ComIlla", "\""));
                         instComentario.transform.GetChild(0).GetChild(2).GetComponent<Button>().onClick.AddListener(delegate { OnClick(); });
                         instComentario.transform.GetChild(0).GetChild(2).name = "bLinkTodos-" + i;
                     }
@@ -1401,7 +1401,7 @@ public class HomePrivolor : MonoBehaviour
                     instRespuesta = Instantiate(PrefabRespuesta, transform.position, Quaternion.identity);
                 }
 
-                ((TMP_Text)instRespuesta.transform.GetChild(0).GetComponent<TextMeshProUGUI>()).SetText(listRespuestasData.d[i].Respuesta.Replace("ComIlla", "\"").Replace("saltoLinea", Environment.NewLine));
+                instRespuesta.transform.GetChild(0).GetComponent<TextMeshProUGUI>().SetText(listRespuestasData.d[i].Respuesta.Replace("ComIlla", "\"").Replace("saltoLinea", Environment.NewLine));
                 string role = string.Empty;
                 if (listRespuestasData.d[i].rolecod == 2)
                 {
