@@ -488,5 +488,4 @@ public class Configuracion : MonoBehaviour
         }
     }
 
-    private static Dictionary<string, int> nh;
 }
