@@ -336,7 +336,7 @@ public class HomeUsuario : MonoBehaviour
             {
                 for (int a = startIndex * 10; a < (startIndex * 10) + 10; a++)
                 {
-                    instComentario = Instantiate(PrefabComentarioEliminar, transform.position, Quaternion.identity) as GameObject;
+                    instComentario = Instantiate(PrefabComentarioEliminar, transform.position, Quaternion.identity);
                     // The name carries the post code so the hierarchy can be searched by post.
                     instComentario.name = "Comentario-" + listComentariosData.d[a].Codigo;
                     string argazki2 = string.Empty;
@@ -482,7 +482,7 @@ public class HomeUsuario : MonoBehaviour
             {
                 for (int a = startIndex * 10; a < listComentariosData.d.Count; a++)
                 {
-                    instComentario = Instantiate(PrefabComentarioEliminar, transform.position, Quaternion.identity) as GameObject;
+                    instComentario = Instantiate(PrefabComentarioEliminar, transform.position, Quaternion.identity);
                     instComentario.name = "Comentario-" + listComentariosData.d[a].Codigo;
                     string argazki2 = string.Empty;
                     //Irudia
@@ -647,7 +647,6 @@ public class HomeUsuario : MonoBehaviour
 		homePrivolor.PopUpTxikia.SetActive(false);
         var wEliminarComentario = UnityWebRequest.Get(user.mainPath + "Delete_Comentario" + "?codigo=" + post + "&codComentario=" + codComentario);
         yield return wEliminarComentario.SendWebRequest();
-        string temp = wEliminarComentario.downloadHandler.text;
 
 		// Started without waiting. The counter and visibility changes below run in the same frame,
 		// before the new replies arrive.
@@ -984,13 +983,13 @@ public class HomeUsuario : MonoBehaviour
                 // "bEzabatuRespuesta-reply-k-post" feeds the delete popup.
                 if (listRespuestasData.d[i].codUsuario + string.Empty == user.codigo)
                 {
-                    instRespuesta = Instantiate(PrefabRespuestaEliminar, transform.position, Quaternion.identity) as GameObject;
+                    instRespuesta = Instantiate(PrefabRespuestaEliminar, transform.position, Quaternion.identity);
                     instRespuesta.transform.GetChild(0).GetChild(2).name = "bEzabatuRespuesta-" + listRespuestasData.d[i].codigo + "-" + k + "-" + codigo;
                     instRespuesta.transform.GetChild(0).GetChild(2).GetComponent<Button>().onClick.AddListener(() => { OnClick(); });
                 }
                 else
                 {
-                    instRespuesta = Instantiate(PrefabRespuesta, transform.position, Quaternion.identity) as GameObject;
+                    instRespuesta = Instantiate(PrefabRespuesta, transform.position, Quaternion.identity);
                 }
 
                 instRespuesta.transform.GetChild(0).GetComponent<TextMeshProUGUI>().SetText(listRespuestasData.d[i].Respuesta.Replace("ComIlla", "\"").Replace("saltoLinea", Environment.NewLine));
@@ -1084,7 +1083,6 @@ public class HomeUsuario : MonoBehaviour
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_MeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
 
-        string temp = wsetMegusta.downloadHandler.text;
         ((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).GetChild(((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).childCount - 1)).GetChild(0).GetChild(0)).name = "bNoMeGusta-" + codigo + "-" + comentario;
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).childCount - 1)).GetChild(0).GetChild(0).GetChild(1).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("bihotza02");
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).childCount - 1)).GetChild(0).GetChild(0).GetChild(0).GetComponent<Text>().text = (int.Parse(ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).childCount - 1)).GetChild(0).GetChild(0).GetChild(0).GetComponent<Text>().text) + 1) + string.Empty;
@@ -1100,7 +1098,6 @@ public class HomeUsuario : MonoBehaviour
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_NoMeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
 
-        string temp = wsetMegusta.downloadHandler.text;
         ((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).GetChild(((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).childCount - 1)).GetChild(0).GetChild(0)).name = "bMeGusta-" + codigo + "-" + comentario;
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).childCount - 1)).GetChild(0).GetChild(0).GetChild(1).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("bihotza01");
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).childCount - 1)).GetChild(0).GetChild(0).GetChild(0).GetComponent<Text>().text = (int.Parse(ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(((ContainerComentarios.transform.GetChild(int.Parse(comentario))).transform.GetChild(0).childCount - 1)).GetChild(0).GetChild(0).GetChild(0).GetComponent<Text>().text) - 1) + string.Empty;
@@ -1211,9 +1208,9 @@ public class HomeUsuario : MonoBehaviour
     {
 		try
 		{
-			Manager VARNotificationManager;
-			VARNotificationManager = Manager.Instance;
-			VARNotificationManager.SetPushNotificationsEnabled(true);
+			Manager notificationControl;
+			notificationControl = Manager.Instance;
+			notificationControl.SetPushNotificationsEnabled(true);
 			// Every click resets the chat code before the action runs.
 			chats.cod = 0;
 
