@@ -50,11 +50,11 @@ public class Bienvenida : MonoBehaviour
 
     IEnumerator loadBienvenidaText()
     {
-        UnityWebRequest wKategoria = UnityWebRequest.Get(user.mainPath + "Get_bienvenida?idioma=" + user.idioma);
-        yield return wKategoria.SendWebRequest();
+        UnityWebRequest wloadBienvenidaText = UnityWebRequest.Get(user.mainPath + "Get_bienvenida?idioma=" + user.idioma);
+        yield return wloadBienvenidaText.SendWebRequest();
 
-        string temp = wKategoria.downloadHandler.text;
-        wKategoria.Dispose();
+        string temp = wloadBienvenidaText.downloadHandler.text;
+        wloadBienvenidaText.Dispose();
         temp = temp.Replace("ComIlla", "\"");
 
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
