@@ -155,7 +155,6 @@ public class HomeUsuarioAmigo : MonoBehaviour
         public string rolecod;
     }
 
-    static Dictionary<string, int> ob;
 
     private void Start()
     {
@@ -1612,17 +1611,17 @@ public class HomeUsuarioAmigo : MonoBehaviour
 
             PanelUnion.transform.GetChild(0).GetChild(3).GetChild(1).GetChild(1).GetComponent<Text>().text = listUsuarioData.d[0].nombre.Replace("ComIlla", "\"");
             PanelUnion.transform.GetChild(0).GetChild(3).GetChild(1).GetChild(2).GetComponent<TextMeshProUGUI>().SetText(usuarioDatos.d[0].compatibilidad);
-            string izze;
+            string text;
             if (user.idioma == "1")
             {
-                izze = " años";
+                text = " años";
             }
             else
             {
-                izze = " years old";
+                text = " years old";
             }
 
-            PanelUnion.transform.GetChild(0).GetChild(2).GetChild(0).GetChild(2).GetComponent<Text>().text = string.Empty + principal.lortuUrteak(principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Day + "/" + principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Month + "/" + principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Year) + izze;
+            PanelUnion.transform.GetChild(0).GetChild(2).GetChild(0).GetChild(2).GetComponent<Text>().text = string.Empty + principal.lortuUrteak(principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Day + "/" + principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Month + "/" + principal.DateTimeParse(usuarioDatos.d[0].fechaNacimiento).Year) + text;
             PanelUnion.transform.GetChild(0).GetChild(2).GetChild(0).GetChild(3).GetChild(0).GetComponent<Text>().text = listUsuarioData.d[0].senderoNatal + string.Empty;
 
             if(spriteToUseArg != null)
