@@ -171,13 +171,13 @@ public class DatosServicioOnline : MonoBehaviour {
                 if (a == currentPag)
                 {
                     PanelConfiguracion.transform.GetChild(0).GetChild(a).GetChild(0).GetComponent<Text>().font = fontNegrita;
-                    PanelConfiguracion.transform.GetChild(1).GetChild(a).GetComponent<Image>().color = new Color32((byte)255, (byte)255, (byte)255, (byte)255);
+                    PanelConfiguracion.transform.GetChild(1).GetChild(a).GetComponent<Image>().color = new Color32(255, 255, 255, 255);
 
                 }
                 else
                 {
                     PanelConfiguracion.transform.GetChild(0).GetChild(a).GetChild(0).GetComponent<Text>().font = fontNormala;
-                    PanelConfiguracion.transform.GetChild(1).GetChild(a).GetComponent<Image>().color = new Color32((byte)255, (byte)255, (byte)255, (byte)150);
+                    PanelConfiguracion.transform.GetChild(1).GetChild(a).GetComponent<Image>().color = new Color32(255, 255, 255, 150);
 
                 }
 
