@@ -380,7 +380,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 							instMensaje.transform.SetAsFirstSibling ();
 						}
                         // Siguiente
-                        instSiguiente = (GameObject)Instantiate(PrefabSiguiente, this.transform.position, Quaternion.identity);
+                        instSiguiente = Instantiate(PrefabSiguiente, this.transform.position, Quaternion.identity);
                         // The button name holds the next page index and ind; the
                         // bSiguienteMensajes case reads them back in swapped order as (ind,
                         // startIndex).
@@ -789,13 +789,12 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
         // Yielding the assignment just waits one frame; listComentariosData is already set at this
         // point.
         yield return listComentariosData=JsonUtility.FromJson<DataComentarios>(temp);
-		System.TimeSpan start = new System.TimeSpan(System.DateTime.Now.Ticks);
         if (listComentariosData!=null){
             // Pages hold 10 comments: startIndex 1 covers items 10 to 19. This branch runs when
             // items remain after the page, and the else branch takes whatever is left.
             if (listComentariosData.d.Count > startIndex * 10 + 10) {
                 for (int i = startIndex * 10; i < startIndex * 10 + 10; i++) {
-					instComentario = (GameObject)Instantiate (PrefabComentario, this.transform.position, Quaternion.identity);
+					instComentario = Instantiate (PrefabComentario, this.transform.position, Quaternion.identity);
 					// The comment code is kept in the name; the button names below also hold the
 					// index i, which OnClick uses both as a list index and as a child index in
 					// ContainerComentarios. This only lines up while the container holds these
@@ -884,7 +883,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 				}
 			} else {
                 for (int i = startIndex * 10; i < listComentariosData.d.Count; i++) {
-					instComentario = (GameObject)Instantiate (PrefabComentario, this.transform.position, Quaternion.identity);
+					instComentario = Instantiate (PrefabComentario, this.transform.position, Quaternion.identity);
 					instComentario.name = "Comentario-" + listComentariosData.d[i].Codigo;
 					string argazki2 = string.Empty;
 					if (listComentariosData.d [i].Imagen != string.Empty) {
@@ -1038,7 +1037,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		listAfinidadesUsuarioData=JsonUtility.FromJson<DataAfinidadesUsuario>(tempAfinidades);
 		if (listAfinidadesUsuarioData!=null){
 			for (int i = 0; i < listAfinidadesUsuarioData.d.Count; i++) {
-				GameObject instAfinidad = (GameObject)Instantiate (PrefabAfinidad, this.transform.position, Quaternion.identity);
+				GameObject instAfinidad = Instantiate (PrefabAfinidad, this.transform.position, Quaternion.identity);
 				instAfinidad.GetComponent<Text> ().text = listAfinidadesUsuarioData.d [i].texto.Replace ("ComIlla", "\"");
 				instAfinidad.GetComponent<Text> ().fontSize = 40;
 				instAfinidad.transform.GetChild (5).GetComponent<Text> ().text = listAfinidadesUsuarioData.d [i].texto.Replace ("ComIlla", "\"");
@@ -1260,13 +1259,13 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 				// The user's own replies use the prefab with a delete button, whose name holds the
 				// reply code, the row index k and the comment code.
 				if (listRespuestasData.d [i].codUsuario + string.Empty == user.codigo) {
-					instRespuesta = (GameObject)Instantiate (PrefabRespuestaEliminar, this.transform.position, Quaternion.identity);
+					instRespuesta = Instantiate (PrefabRespuestaEliminar, this.transform.position, Quaternion.identity);
 					instRespuesta.transform.GetChild (0).GetChild (2).name = "bEzabatuRespuesta-" + listRespuestasData.d [i].codigo + "-" + k + "-" + codigo;
 					instRespuesta.transform.GetChild (0).GetChild (2).GetComponent<Button> ().onClick.AddListener (() => {
 						OnClick ();
 					});
 				} else {
-					instRespuesta = (GameObject)Instantiate (PrefabRespuesta, this.transform.position, Quaternion.identity);
+					instRespuesta = Instantiate (PrefabRespuesta, this.transform.position, Quaternion.identity);
 				}
                 instRespuesta.transform.GetChild(0).GetComponent<TextMeshProUGUI>().SetText(listRespuestasData.d[i].Respuesta.Replace ("ComIlla", "\"").Replace ("saltoLinea", System.Environment.NewLine));
 				string role=string.Empty;
