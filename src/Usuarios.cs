@@ -104,7 +104,6 @@ public class Usuarios: MonoBehaviour {
         {
             skrolZenb = 1;
         }
-        DateTime startDena = new DateTime(DateTime.Now.Ticks);
         batura = 0;
         UnityWebRequest wloadUsuarios = UnityWebRequest.Get(user.mainPath + v);
         yield return wloadUsuarios.SendWebRequest();
@@ -349,7 +348,6 @@ public class Usuarios: MonoBehaviour {
         }
         // Counts finished loads, whether the parse gave data or not.
         amaituta = amaituta + 1;
-        DateTime stopDena = new DateTime(DateTime.Now.Ticks);
     }
     
     /// <summary>
@@ -382,8 +380,8 @@ public class Usuarios: MonoBehaviour {
 
         // The row's listener is the only route here, so the selected object is the clicked row
         // button and its name holds the member data.
-        string parent = EventSystem.current.currentSelectedGameObject.name;
-        string[] data = parent.Split('-');
+        string buttonName = EventSystem.current.currentSelectedGameObject.name;
+        string[] data = buttonName.Split('-');
         switch (data[0])
         {
             case "bUsuario":
