@@ -114,7 +114,7 @@ public class Eventos : MonoBehaviour
         _dateItemsCE.Add(_itemCE);
         for (int a = 1; a < _totalDateNum; a++)
         {
-            var itemCE = Instantiate(_itemCE) as GameObject;
+            var itemCE = Instantiate(_itemCE);
             itemCE.name = "ItemCE-" + a;
             itemCE.transform.SetParent(_itemCE.transform.parent);
             itemCE.transform.localScale = Vector3.one * 1.7f;
@@ -1032,7 +1032,6 @@ public class Eventos : MonoBehaviour
 
         UnityWebRequest wBorrarEvento = UnityWebRequest.Get(user.mainPath + "Delete_Evento?codEvento=" + evento);
         yield return wBorrarEvento.SendWebRequest();
-        string temp = wBorrarEvento.downloadHandler.text;
 
         for (int i = ContainerAfinidades.transform.childCount - 1; i >= 0; i--)
         {
@@ -1324,8 +1323,8 @@ public class Eventos : MonoBehaviour
 
     public void OnEndEdit()
     {
-        string miltxo = UnityWebRequest.EscapeURL(ciudad.GetComponent<InputField>().text);
-        StartCoroutine(bilaketa(miltxo)); 
+        string sBilatzailea = UnityWebRequest.EscapeURL(ciudad.GetComponent<InputField>().text);
+        StartCoroutine(bilaketa(sBilatzailea)); 
     }
 
     public IEnumerator bilaketa(string s)
