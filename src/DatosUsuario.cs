@@ -605,8 +605,6 @@ public class DatosUsuario : MonoBehaviour {
 
             yield return wSaveFoto.SendWebRequest();
 
-            string temp1 = wSaveFoto.downloadHandler.text;
-
             // The uploaded bytes are copied under the server name, so CargarDatos(true) can read
             // them from persistentDataPath.
             if (val == 0) {
@@ -639,8 +637,6 @@ public class DatosUsuario : MonoBehaviour {
             }
 
             yield return wSaveFoto.SendWebRequest();
-
-            string temp1 = wSaveFoto.downloadHandler.text;
 
             if (val == 0) {
                 user.avatar = string.Empty;
@@ -709,7 +705,6 @@ public class DatosUsuario : MonoBehaviour {
             UnityWebRequest wGuardarDatosEspecialista = UnityWebRequest.Get(user.mainPath + "Update_User_Especialista?codUsuario=" + user.codigo + "&descripcion1=" + UnityWebRequest.EscapeURL(descripcionEsp) + "&descripcion2=" + UnityWebRequest.EscapeURL(descripcionIng) + "&latitud=" + latitud + "&longitud=" + longitud + "&idioma=" + user.idioma + string.Empty);
             yield return wGuardarDatosEspecialista.SendWebRequest();
 
-            string temp1 = wGuardarDatosEspecialista.downloadHandler.text;
             role = 2;
             user.roleCod = "2";
         }
@@ -926,7 +921,7 @@ public class DatosUsuario : MonoBehaviour {
                 
                 name = PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(0).GetComponent<InputField>().text;
                 puebloG = herria;
-                bool emailIna = false;
+                bool fechaVacia = false;
                 bool formatoFechaIn = true;
                 string fech = string.Empty;
                 estadoG = estatua;
@@ -934,7 +929,7 @@ public class DatosUsuario : MonoBehaviour {
                 // An empty date is reported with the empty-field message. The last child of the
                 // date field is its error marker.
                 if (PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(7).GetComponent<InputField>().text == string.Empty) {
-                    emailIna = true;
+                    fechaVacia = true;
                     PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(7).GetChild(PanelDatos.transform.GetChild(1).GetChild(1).GetChild(0).GetChild(7).childCount - 1).gameObject.SetActive(true);
                 }
                 else {
@@ -990,8 +985,8 @@ public class DatosUsuario : MonoBehaviour {
                         StartCoroutine(MostrarPopUpFormatoFecha());
                     }
                 }
-                if (emailIna || (!formatoFechaIn)) {
-                    if (emailIna) {
+                if (fechaVacia || (!formatoFechaIn)) {
+                    if (fechaVacia) {
                         principal.PanelCargandoFalseDatos();
                         StartCoroutine(MostrarPopUpVacio());
                     }
