@@ -347,7 +347,7 @@ public class Filtro : MonoBehaviour
 
         // The text filters are URL-escaped, so spaces, accents and characters such as "&", "#" or
         // "+" reach the server as typed.
-        string token = "Get_Usuarios?codUsuario=" + user.codigo + "&nombre=" + UnityWebRequest.EscapeURL(izena)
+        string kontsulta = "Get_Usuarios?codUsuario=" + user.codigo + "&nombre=" + UnityWebRequest.EscapeURL(izena)
             + "&fechaNacimientoMax=" + dataMax + "&fechaNacimientoMin=" + dataMin + "&pueblo=" + UnityWebRequest.EscapeURL(herria)
             + "&provincia=" + UnityWebRequest.EscapeURL(probintzia) + "&estado=" + UnityWebRequest.EscapeURL(estatua) + "&rolecod=" + espVal + "&bloqueado=" + bloqVal +
             "&sexo=" + sexVal + "&listCodigos=" + list;
@@ -357,10 +357,10 @@ public class Filtro : MonoBehaviour
         {
             Destroy(usuarios.ContainerUsuarios.transform.GetChild(childs).gameObject);
         }
-        yield return StartCoroutine(usuarios.loadUsuarios(token, 0));
+        yield return StartCoroutine(usuarios.loadUsuarios(kontsulta, 0));
         // The query is stored only after loading has finished, and then the filter panel is reset
         // and closed.
-        usuarios.kontsulta = token;
+        usuarios.kontsulta = kontsulta;
         resetPanel();
         PanelFiltro.SetActive(false);
         principal.PanelCargandoFalse();
