@@ -137,7 +137,6 @@ public class Comentarios : MonoBehaviour
             {
                 using (response = request.GetResponse() as HttpWebResponse)
                 {
-                    var code = (int)((HttpWebResponse)response).StatusCode;
                     StreamReader reader = new StreamReader(response.GetResponseStream());
                     htmlResult = reader.ReadToEnd();
 
@@ -155,8 +154,6 @@ public class Comentarios : MonoBehaviour
                     // covering indices 6 to 23. A response with no ".jpg" gives IndexOf = -1 and a
                     // negative length, so Substring throws.
                     string fitxategiIzena = htmlResult.Substring(6, (htmlResult.IndexOf(".jpg") + 4) - (6));
-                    string cadenaEscribir = string.Empty;
-                    cadenaEscribir = cadenaEscribir + "&adjunto=" + fitxategiIzena;
                 }
             }
             catch (WebException we)
@@ -316,7 +313,7 @@ public class Comentarios : MonoBehaviour
 
     private IEnumerator gehituComent(string non, string codigo, string textu, string foto, string link)
     {
-        GameObject instComentario = Instantiate(homeUsuario.PrefabComentarioEliminar, this.transform.position, Quaternion.identity) as GameObject;
+        GameObject instComentario = Instantiate(homeUsuario.PrefabComentarioEliminar, this.transform.position, Quaternion.identity);
         instComentario.name = "Comentario-" + codigo;
 
         string argazki2 = string.Empty;
