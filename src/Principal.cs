@@ -81,10 +81,6 @@ public class Principal : MonoBehaviour
 		wloadSolicitudes.timeout = 3;
 		yield return wloadSolicitudes.SendWebRequest();
 
-		string temp = wloadSolicitudes.downloadHandler.text;
-		String momentukoEmaitza;
-		momentukoEmaitza = temp;
-
 		if(wloadSolicitudes.isNetworkError)
 		{
 			countSinConexion++;
