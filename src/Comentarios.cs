@@ -109,7 +109,6 @@ public class Comentarios : MonoBehaviour
         // An empty path skips the upload, leaving comentarioFoto unchanged.
         if (filepath != string.Empty)
         {
-            string f = Path.GetFileName(filepath);
             byte[] bytes = null;
             using (Stream input = new FileStream(filepath, FileMode.Open, FileAccess.Read))
             {

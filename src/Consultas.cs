@@ -276,7 +276,6 @@ public class Consultas : MonoBehaviour
             bMiPerfil.SetActive(true);
         }
 
-        var start = new TimeSpan(DateTime.Now.Ticks);
         double batura = 0.0;
 
         if (startIndex == 0) { skrolZenb = 1; }
@@ -633,7 +632,6 @@ public class Consultas : MonoBehaviour
 
     public IEnumerator loadListaConsulta(int startIndex)
     {
-        var start = new TimeSpan(DateTime.Now.Ticks);
         double batura = 0.0;
 
         perfilIrudiLista.Clear();
@@ -843,7 +841,6 @@ public class Consultas : MonoBehaviour
         }
 
         amaituta = amaituta + 1;
-        var stop = new TimeSpan(DateTime.Now.Ticks);
     }
 
     private IEnumerator loadConsultaEspecialistaUsu(string codEspecialista, string nombreEspecialista, int startIndex)
@@ -1415,13 +1412,11 @@ public class Consultas : MonoBehaviour
                 // se pone todos los mensajes vistos
                 UnityWebRequest wsetVisto = UnityWebRequest.Get(user.mainPath + "Set_visto_consulta?codConsulta=" + tempCode + "&codUsuario=" + user.codigo);
                 yield return wsetVisto.SendWebRequest();
-                string tempVisto = wsetVisto.downloadHandler.text;
             }
             //cogemos codigo cansoulata para ponerla visualizada y quitar el redondo amarillo de la lista
             UnityWebRequest wUpdateConv = UnityWebRequest.Get(user.mainPath + "update_consulta_leido?codConsulta=" + tempCode + string.Empty);
             yield return wUpdateConv.SendWebRequest();
 
-            string tempUpd = wUpdateConv.downloadHandler.text;
             if (listMensajesData != null)
             {
                 for (int k = 0; k < ContainerLista.transform.childCount; k++)
@@ -1553,12 +1548,10 @@ public class Consultas : MonoBehaviour
                     //enviar bidea
                     UnityWebRequest wenviarMensaje = UnityWebRequest.Get(user.mainPath + "Insert_Mensaje_Consulta" + "?codConsulta=" + codConsulta + "&codUsuario=" + user.codigo + "&codAmigo=" + codAmigo + "&mensaje=" + UnityWebRequest.EscapeURL(mezua) + "&link=" + UnityWebRequest.EscapeURL(link) + "&imagen=" + imagen + "&video=" + video);
                     yield return wenviarMensaje.SendWebRequest();
-                    string temp = wenviarMensaje.downloadHandler.text;
                     irudiBerria = string.Empty;
                     //actualizar conversacion
                     UnityWebRequest wUpdateConversacion = UnityWebRequest.Get(user.mainPath + "Update_Consulta" + "?codConsulta=" + codConsulta + "&codUsuario=" + user.codigo);
                     yield return wUpdateConversacion.SendWebRequest();
-                    string temp2 = wUpdateConversacion.downloadHandler.text;
 
                     // volver a cargar la lista del especialista
                     yield return StartCoroutine(loadListaConsulta(0));
@@ -2184,13 +2177,10 @@ public class Consultas : MonoBehaviour
             UnityWebRequest wDenuncia = UnityWebRequest.Get(user.mainPath + "Insert_Denuncia_consulta?codUsuario=" + user.codigo + "&codAmigo=" + PanelConsulta.name.Split('-')[2] + "&motivo=" +
                 motivo + "&tipo=" + tipo + "&codConversacion=" + PanelConsulta.name.Split('-')[1]);
             yield return wDenuncia.SendWebRequest();
-            string tempDenuncia = wDenuncia.downloadHandler.text;
         }
         //bloqueamos al amigo
         UnityWebRequest wBloquearAmigo = UnityWebRequest.Get(user.mainPath + "Bloquear_Usuario_consulta?codUsuario=" + user.codigo + "&codAmigo=" + PanelConsulta.name.Split('-')[2]);
         yield return wBloquearAmigo.SendWebRequest();
-
-        string temp = wBloquearAmigo.downloadHandler.text;
 
         //cambiamos el boton de bloquear a desbloquear, pero sin cambiar la funcion de bloquear a la de desbloquear por si lo vuelve a pulsar
         PanelConsulta.transform.GetChild(1).GetChild(2).gameObject.SetActive(true);
@@ -2211,8 +2201,6 @@ public class Consultas : MonoBehaviour
     {
         UnityWebRequest wDesbloquearAmigo = UnityWebRequest.Get(user.mainPath + "Desbloquear_Usuario_consulta?codUsuario=" + user.codigo + "&codAmigo=" + PanelConsulta.name.Split('-')[2]);
         yield return wDesbloquearAmigo.SendWebRequest();
-
-        string temp = wDesbloquearAmigo.downloadHandler.text;
 
         //cambiamos el boton de desbloquear a bloquear
         PanelConsulta.transform.GetChild(1).GetChild(2).GetComponent<Image>().color = new Color32(255, 255, 255, 255);

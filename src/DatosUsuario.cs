@@ -520,9 +520,6 @@ public class DatosUsuario : MonoBehaviour {
     //metodo de subir foto 
     public IEnumerator EnviarFoto(string filepath, int val) {
         if (filepath != string.Empty) {
-            //Path completo con nombre de archivo  
-            string strFile = Path.GetFileName(filepath);
-
             byte[] bytearray = null;
             // The whole file is read into memory byte by byte. The stream is never closed.
             Stream stream = new FileStream(filepath, FileMode.Open, FileAccess.Read);

@@ -1469,14 +1469,13 @@ public class HomePrivolor : MonoBehaviour
 
     /// <summary>
     /// Likes a post and then updates the button in the organisation feed. comentario is both the
-    /// list index and the sibling index in ContainerComentarios. The server response is read but
-    /// not checked, so the UI always shows the like.
+    /// list index and the sibling index in ContainerComentarios. The server response is not
+    /// checked, so the UI always shows the like.
     /// </summary>
     private IEnumerator setMegusta(string codigo, string comentario)
     {
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_MeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
-        string temp = wsetMegusta.downloadHandler.text;
         // The action row is the last child of the post body. Its child 0 is the like button: child
         // 0 of that is the count text, child 1 the heart.
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).name = "bNoMeGusta-" + codigo + "-" + comentario;
@@ -1490,7 +1489,6 @@ public class HomePrivolor : MonoBehaviour
     {
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_MeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
-        string temp = wsetMegusta.downloadHandler.text;
         ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).name = "bNoMeGustaTodos-" + codigo + "-" + comentario;
         ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).GetChild(1).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("bihotza02");
         ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).GetChild(0).GetComponent<Text>().text = (int.Parse(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).GetChild(0).GetComponent<Text>().text) + 1) + string.Empty;
@@ -1504,7 +1502,6 @@ public class HomePrivolor : MonoBehaviour
     {
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_NoMeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
-        string temp = wsetMegusta.downloadHandler.text;
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).name = "bMeGusta-" + codigo + "-" + comentario;
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).GetChild(1).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("bihotza01");
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).GetChild(0).GetComponent<Text>().text = (int.Parse(ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).GetChild(0).GetComponent<Text>().text) - 1) + string.Empty;
@@ -1515,7 +1512,6 @@ public class HomePrivolor : MonoBehaviour
     {
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_NoMeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
-        string temp = wsetMegusta.downloadHandler.text;
         ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).name = "bMeGustaTodos-" + codigo + "-" + comentario;
         ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).GetChild(1).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("bihotza01");
         ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).GetChild(0).GetComponent<Text>().text = (int.Parse(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentariosTodos.transform.GetChild(int.Parse(comentario)).GetChild(0).childCount - 1).GetChild(0).GetChild(0).GetComponent<Text>().text) - 1) + string.Empty;
@@ -1867,7 +1863,6 @@ public class HomePrivolor : MonoBehaviour
         
         UnityWebRequest wEliminarPost = UnityWebRequest.Get(user.mainPath + "Delete_Post?codigo=" + post);
         yield return wEliminarPost.SendWebRequest();
-        string temp = wEliminarPost.downloadHandler.text;
         // The item is destroyed whether or not the server call succeeded.
         Destroy(cont.transform.GetChild(i).gameObject);
         if (non == "hbc")
@@ -1918,7 +1913,6 @@ public class HomePrivolor : MonoBehaviour
 
         UnityWebRequest wEliminarComentario = UnityWebRequest.Get(user.mainPath + "Delete_Comentario?codigo=" + post + "&codComentario=" + codComentario);
         yield return wEliminarComentario.SendWebRequest();
-        string temp = wEliminarComentario.downloadHandler.text;
         StartCoroutine(loadRespuestas(codComentario,k, non));
         if (non == "privolor")
         {

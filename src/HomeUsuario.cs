@@ -1526,13 +1526,10 @@ public class HomeUsuario : MonoBehaviour
     }
 
     /// <summary>
-    /// Reloads the chat list and clears clicked when done. The TimeSpan values are taken but not
-    /// used.
+    /// Reloads the chat list and clears clicked when done.
     /// </summary>
     public IEnumerator probaChat(bool bukatu)
     {
-        TimeSpan start = new TimeSpan(DateTime.Now.Ticks);
-
         // Yields a bool: one frame of delay, no wait on the condition.
         yield return principal != null;
         chats.amaituta = 0;
@@ -1545,8 +1542,6 @@ public class HomeUsuario : MonoBehaviour
             principal.PanelCargandoFalse();
         }
         clicked = false;
-
-        TimeSpan stop = new TimeSpan(DateTime.Now.Ticks);
     }
 
     public IEnumerator probaUnion(bool bukatu)

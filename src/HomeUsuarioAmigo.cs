@@ -923,7 +923,6 @@ public class HomeUsuarioAmigo : MonoBehaviour
     {
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_MeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
-        string temp = wsetMegusta.downloadHandler.text;
 
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).transform.GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).transform.GetChild(0).childCount-1).GetChild(0).GetChild(0).name = "bNoMeGusta-" + codigo + "-" + comentario;
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).transform.GetChild(0).childCount-1).GetChild(0).GetChild(0).GetChild(1).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("bihotza02");
@@ -934,7 +933,6 @@ public class HomeUsuarioAmigo : MonoBehaviour
     {
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_NoMeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
-        string temp = wsetMegusta.downloadHandler.text;
 
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).transform.GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).transform.GetChild(0).childCount-1).GetChild(0).GetChild(0).name = "bMeGusta-" + codigo + "-" + comentario;
         ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).transform.GetChild(0).childCount-1).GetChild(0).GetChild(0).GetChild(1).GetComponent<Image>().overrideSprite = Resources.Load<Sprite>("bihotza01");
@@ -997,13 +995,11 @@ public class HomeUsuarioAmigo : MonoBehaviour
         {
             UnityWebRequest wsetAmigo1 = UnityWebRequest.Get(user.mainPath + "set_amigo?codusuario=" + user.codigo + "&codamigo=" + lag + string.Empty);
             yield return wsetAmigo1.SendWebRequest();
-            string temp1 = wsetAmigo1.downloadHandler.text;
         }
         else
         {
             UnityWebRequest wsetAmigo1 = UnityWebRequest.Get(user.mainPath + "set_amigo_no_notificado?codusuario=" + user.codigo + "&codamigo=" + lag + string.Empty);
             yield return wsetAmigo1.SendWebRequest();
-            string temp1 = wsetAmigo1.downloadHandler.text;
         }
 
         if (t)
@@ -1018,11 +1014,9 @@ public class HomeUsuarioAmigo : MonoBehaviour
     {
         UnityWebRequest wsetAmigo1 = UnityWebRequest.Get(user.mainPath + "Eliminar_amigo?codusuario=" + user.codigo + "&codamigo=" + lag + string.Empty);
         yield return wsetAmigo1.SendWebRequest();
-        string temp1 = wsetAmigo1.downloadHandler.text;
 
         UnityWebRequest wsetAmigo2 = UnityWebRequest.Get(user.mainPath + "Eliminar_amigo?codusuario=" + lag + "&codamigo=" + user.codigo + string.Empty);
         yield return wsetAmigo2.SendWebRequest();
-        string temp2 = wsetAmigo2.downloadHandler.text;
 
         StartCoroutine(amigos.loadAmigos());
     }
@@ -1383,7 +1377,6 @@ public class HomeUsuarioAmigo : MonoBehaviour
 
             UnityWebRequest wAbrirConversacion = UnityWebRequest.Get(user.mainPath + "abrir_conversacion?codusuario=" + user.codigo + "&codAmigo=" + listUsuarioData.d[0].codigo);
             yield return wAbrirConversacion.SendWebRequest();
-            string tAbrirConversacion = wAbrirConversacion.downloadHandler.text;
 
             PanelGeneral.transform.GetChild(0).GetComponent<ScrollSnapRect>().SetPage(4);
             if (bMiPerfil.activeSelf)
@@ -1397,7 +1390,6 @@ public class HomeUsuarioAmigo : MonoBehaviour
     {
         UnityWebRequest wsetAmigo1 = UnityWebRequest.Get(user.mainPath + "set_amigo_union?codusuario=" + user.codigo + "&codamigo=" + listUsuarioData.d[0].codigo + string.Empty);
         yield return wsetAmigo1.SendWebRequest();
-        string temp1 = wsetAmigo1.downloadHandler.text;
     }
 
     public void OnClick()
@@ -1567,7 +1559,6 @@ public class HomeUsuarioAmigo : MonoBehaviour
 
         UnityWebRequest wEliminarComentario = UnityWebRequest.Get(user.mainPath + "Delete_Comentario?codigo=" + post + "&codComentario=" + codComentario);
         yield return wEliminarComentario.SendWebRequest();
-        string temp = wEliminarComentario.downloadHandler.text;
 
         StartCoroutine(loadRespuestas(codComentario, k));
         container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount-1).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetComponent<Text>().text = (int.Parse(container.transform.GetChild(k).GetChild(0).GetChild(container.transform.GetChild(k).transform.GetChild(0).childCount-1).GetChild(0).GetChild(2).GetChild(0).GetChild(0).GetComponent<Text>().text) - 1) + string.Empty;

@@ -85,7 +85,6 @@ public class UnionAlmica : MonoBehaviour
             {
                 UnityWebRequest wResetUnion = UnityWebRequest.Get(user.mainPath + "Descartar_Reset?codUsuario=" + user.codigo);
                 yield return wResetUnion.SendWebRequest();
-                string tempResetUnion = wResetUnion.downloadHandler.text;
                 wResetUnion.Dispose();
 
                 UnityWebRequest wloadUnion = UnityWebRequest.Get(user.mainPath + "Get_Union_Datos?codUsuario=" + user.codigo + "&idioma=" + user.idioma);
@@ -244,7 +243,6 @@ public class UnionAlmica : MonoBehaviour
         {
             UnityWebRequest wDescartarUnion = UnityWebRequest.Get(user.mainPath + "Descartar_Union?codUsuario=" + user.codigo + "&codAmigo=" + usuarioDatos.d[0].codigo);
             yield return wDescartarUnion.SendWebRequest();
-            string tempDescarte = wDescartarUnion.downloadHandler.text;
             wDescartarUnion.Dispose();
         }
 

@@ -231,7 +231,6 @@ namespace UTNotifications
             // Another chosen video still pending in bideoBerria goes first, so none overwrites it.
             while (bideoBerria != string.Empty)
                 yield return null;
-            string strFile = Path.GetFileName(path);
 
             byte[] bytearray = null;
             Stream stream =
@@ -558,8 +557,6 @@ namespace UTNotifications
 
                 UnityWebRequest wsetVisto = UnityWebRequest.Get(user.mainPath + "Set_visto?codConversacion=" + PanelConversacion.name.Split('-')[1] + "&codUsuario=" + user.codigo);
                 yield return wsetVisto.SendWebRequest();
-                string tempVisto = wsetVisto.downloadHandler.text;
-
             }
 
             string hila = string.Empty;
@@ -729,8 +726,6 @@ namespace UTNotifications
                 // After appending, the whole conversation is flagged read on the server.
                 UnityWebRequest wUpdateConv = UnityWebRequest.Get(user.mainPath + "update_conversacion_leido?codConversacion=" + PanelConversacion.name.Split('-')[1] + string.Empty);
                 yield return wUpdateConv.SendWebRequest();
-                string tempUpd = wUpdateConv.downloadHandler.text;
-
             }
         }
 
@@ -806,7 +801,6 @@ namespace UTNotifications
                         // The last-page path below checks the raw value.
                         if (listChatData.d[i].avatar.Replace("ComIlla", "\"") != string.Empty)
                         {
-                            System.TimeSpan startarg = new System.TimeSpan(System.DateTime.Now.Ticks);
                             argazki = user.mainPathImagenes + "idcontent/usuarios/" + listChatData.d[i].avatar.Replace("ComIlla", "\"");
 
                             if (File.Exists(RutaLocal(listChatData.d[i].avatar.Replace("ComIlla", "\""))))
@@ -855,8 +849,6 @@ namespace UTNotifications
                                     instChat.transform.GetChild(0).GetComponent<Image>().preserveAspect = true;
                                 }
                             }
-
-                            System.TimeSpan stoparg = new System.TimeSpan(System.DateTime.Now.Ticks);
                         }
                         else
                         {
@@ -1401,12 +1393,10 @@ namespace UTNotifications
                     {
                         UnityWebRequest wsetVisto = UnityWebRequest.Get(user.mainPath + "Set_visto?codConversacion=" + listChatData.d[index].codConversacion + "&codUsuario=" + user.codigo);
                         yield return wsetVisto.SendWebRequest();
-                        string tempVisto = wsetVisto.downloadHandler.text;
                     }
 
                     UnityWebRequest wUpdateConv = UnityWebRequest.Get(user.mainPath + "update_conversacion_leido?codConversacion=" + listChatData.d[ind].codConversacion + string.Empty);
                     yield return wUpdateConv.SendWebRequest();
-                    string tempUpd = wUpdateConv.downloadHandler.text;
 
                     // The list reload is started without waiting. cod is set afterwards, which
                     // enables the unread poll and excludes this conversation from notifications.
@@ -1475,7 +1465,6 @@ namespace UTNotifications
         {
             if (filepath != string.Empty)
             {
-                string strFile = Path.GetFileName(filepath);
 
                 // The file is read one byte at a time into a buffer as long as the stream.
                 byte[] bytearray = null;
@@ -1737,7 +1726,6 @@ namespace UTNotifications
                             // server's file names and are appended as they are.
                             UnityWebRequest wenviarMensaje = UnityWebRequest.Get(user.mainPath + "Insert_Mensaje?codConversacion=" + codConversacion + "&codUsuario=" + user.codigo + "&codAmigo=" + codAmigo + "&mensaje=" + UnityWebRequest.EscapeURL(mezua) + "&link=" + UnityWebRequest.EscapeURL(link) + "&imagen=" + irudiBerria + "&video=" + video);
                             yield return wenviarMensaje.SendWebRequest();
-                            string temp = wenviarMensaje.downloadHandler.text;
                             // Cleared again after sending, because the upload set irudiBerria
                             // after the earlier reset.
                             irudiBerria = string.Empty;
@@ -1746,7 +1734,6 @@ namespace UTNotifications
                             // reloads the list from page 0.
                             UnityWebRequest wUpdateConversacion = UnityWebRequest.Get(user.mainPath + "Update_conversacion?codConversacion=" + codConversacion + "&codUsuario=" + user.codigo);
                             yield return wUpdateConversacion.SendWebRequest();
-                            string temp2 = wUpdateConversacion.downloadHandler.text;
 
                             yield return StartCoroutine(loadListaChat(0));
                         }
@@ -1880,7 +1867,6 @@ namespace UTNotifications
 
                 UnityWebRequest wDenuncia = UnityWebRequest.Get(user.mainPath + "Insert_Denuncia?codUsuario=" + user.codigo + "&codAmigo=" + PanelConversacion.name.Split('-')[2] + "&motivo=" + motivo + "&tipo=" + tipo + "&codConversacion=" + PanelConversacion.name.Split('-')[1]);
                 yield return wDenuncia.SendWebRequest();
-                string tempDenuncia = wDenuncia.downloadHandler.text;
             }
 
 
@@ -1888,7 +1874,6 @@ namespace UTNotifications
             // mode whatever the server replied.
             UnityWebRequest wBloquearAmigo = UnityWebRequest.Get(user.mainPath + "Bloquear_Usuario?codUsuario=" + user.codigo + "&codAmigo=" + PanelConversacion.name.Split('-')[2]);
             yield return wBloquearAmigo.SendWebRequest();
-            string temp = wBloquearAmigo.downloadHandler.text;
 
             PanelConversacion.transform.GetChild(0).GetChild(2).gameObject.SetActive(true);
             PanelConversacion.transform.GetChild(0).GetChild(2).GetComponent<Image>().color = new Color32(242, 152, 153, 255);
@@ -1906,7 +1891,6 @@ namespace UTNotifications
         {
             UnityWebRequest wDesbloquearAmigo = UnityWebRequest.Get(user.mainPath + "Desbloquear_Usuario?codUsuario=" + user.codigo + "&codAmigo=" + PanelConversacion.name.Split('-')[2]);
             yield return wDesbloquearAmigo.SendWebRequest();
-            string temp = wDesbloquearAmigo.downloadHandler.text;
 
             PanelConversacion.transform.GetChild(0).GetChild(2).GetComponent<Image>().color = new Color32(255, 255, 255, 255);
             PanelConversacion.transform.GetChild(0).GetChild(2).name = "bBloquear-" + PanelConversacion.name.Split('-')[2];
