@@ -285,12 +285,12 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 							// user.codigo must hold an integer, or int.Parse throws here.
 							if (chats.listMensajesData.d[i].codUsuario == int.Parse(user.codigo)) {
 								if (chats.listMensajesData.d[i].link != string.Empty) {
-									instMensaje = Instantiate (chats.PrefabChatUsuarioLink, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatUsuarioLink, this.transform.position, Quaternion.identity);
 									instMensaje.transform.GetChild (0).GetChild (0).GetChild(0).GetComponent<TextMeshProUGUI> ().SetText (chats.listMensajesData.d[i].link.Replace ("ComIlla", "\""));
 									instMensaje.transform.GetChild (0).GetChild (0).GetChild(0).name = "bIrekiLink-" + chats.listMensajesData.d[i].link.Replace ("ComIlla", "\"");
 									instMensaje.transform.GetChild (0).GetChild (0).GetChild(0).GetComponent<Button> ().onClick.AddListener (() => {OnClick ();});
 								} else if (chats.listMensajesData.d [i].imagen != string.Empty) {
-									instMensaje = Instantiate (chats.PrefabChatUsuarioFoto, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatUsuarioFoto, this.transform.position, Quaternion.identity);
 									string argazki = user.mainPathImagenes + "idcontent/chat/" + chats.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"");
                                     if (File.Exists(RutaLocal(chats.listMensajesData.d[i].imagen))){
 										byte[] fileData = File.ReadAllBytes (RutaLocal(chats.listMensajesData.d [i].imagen));
@@ -323,17 +323,17 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
                                         }
                                     }
 								} else {
-									instMensaje = Instantiate (chats.PrefabChatUsuario, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatUsuario, this.transform.position, Quaternion.identity);
 									instMensaje.transform.GetChild (0).GetChild (0).GetChild(0).GetComponent<Text>().text = chats.listMensajesData.d[i].mensaje.Replace ("ComIlla", "\"");
 								}
 							}  else {
 								if (chats.listMensajesData.d [i].link != string.Empty) {
-									instMensaje = Instantiate (chats.PrefabChatAmigoLink, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatAmigoLink, this.transform.position, Quaternion.identity);
 									instMensaje.transform.GetChild (0).GetChild (1).GetChild(0).GetComponent<TextMeshProUGUI>().text = chats.listMensajesData.d[i].link.Replace ("ComIlla", "\"");
 									instMensaje.transform.GetChild (0).GetChild (1).GetChild(0).name = "bIrekiLink-" + chats.listMensajesData.d[i].link.Replace ("ComIlla", "\"");
 									instMensaje.transform.GetChild (0).GetChild (1).GetChild(0).GetComponent<Button> ().onClick.AddListener (() => {OnClick ();});
 								} else if (chats.listMensajesData.d [i].imagen != string.Empty) {
-									instMensaje = Instantiate (chats.PrefabChatAmigoFoto, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatAmigoFoto, this.transform.position, Quaternion.identity);
 									string argazki = user.mainPathImagenes + "idcontent/chat/" + chats.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"");
                                     if (File.Exists(RutaLocal(chats.listMensajesData.d[i].imagen))){
 										byte[] fileData = File.ReadAllBytes (RutaLocal(chats.listMensajesData.d [i].imagen));
@@ -366,11 +366,11 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
                                         }
                                     }
 								} else if (chats.listMensajesData.d [i].video != string.Empty) {
-									instMensaje = Instantiate (chats.PrefabChatAmigoVideo, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatAmigoVideo, this.transform.position, Quaternion.identity);
 									instMensaje.GetComponent<Button> ().onClick.AddListener (() => {OnClick ();});
 									instMensaje.name = "irekiBideoa-" + chats.listMensajesData.d [i].video.Replace ("ComIlla", "\"");
 								}else {
-									instMensaje = Instantiate (chats.PrefabChatAmigo, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatAmigo, this.transform.position, Quaternion.identity);
 									instMensaje.transform.GetChild (0).GetChild (1).GetChild(0).GetComponent<Text>().text = chats.listMensajesData.d[i].mensaje.Replace ("ComIlla", "\"");
 								}
 							}
@@ -394,12 +394,12 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 							
 							if (chats.listMensajesData.d[i].codUsuario == int.Parse(user.codigo)) {
 								if (chats.listMensajesData.d [i].link != string.Empty) {
-									instMensaje = Instantiate (chats.PrefabChatUsuarioLink, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatUsuarioLink, this.transform.position, Quaternion.identity);
 									instMensaje.transform.GetChild (0).GetChild (0).GetChild(0).GetComponent<TextMeshProUGUI> ().SetText (chats.listMensajesData.d[i].link.Replace ("ComIlla", "\""));
 									instMensaje.transform.GetChild (0).GetChild (0).GetChild(0).name = "bIrekiLink-" + chats.listMensajesData.d[i].link.Replace ("ComIlla", "\"");
 									instMensaje.transform.GetChild (0).GetChild (0).GetChild(0).GetComponent<Button> ().onClick.AddListener (() => {OnClick ();});
 								} else if (chats.listMensajesData.d [i].imagen != string.Empty) {
-									instMensaje = Instantiate (chats.PrefabChatUsuarioFoto, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatUsuarioFoto, this.transform.position, Quaternion.identity);
 									string argazki = user.mainPathImagenes + "idcontent/chat/" + chats.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"");
                                     if (File.Exists(RutaLocal(chats.listMensajesData.d[i].imagen.Replace("ComIlla", "\"")))){
 										byte[] fileData = File.ReadAllBytes (RutaLocal(chats.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"")));
@@ -434,20 +434,20 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 										}
 									}
 								} else if (chats.listMensajesData.d [i].video != string.Empty) {
-									instMensaje = Instantiate (chats.PrefabChatUsuarioVideo, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatUsuarioVideo, this.transform.position, Quaternion.identity);
 									instMensaje.GetComponent<Button> ().onClick.AddListener (() => {OnClick ();});
 									instMensaje.name = "irekiBideoa-" + chats.listMensajesData.d [i].video.Replace ("ComIlla", "\"");
 								} else {
-									instMensaje = Instantiate (chats.PrefabChatUsuario, this.transform.position, Quaternion.identity) as GameObject;
+									instMensaje = Instantiate (chats.PrefabChatUsuario, this.transform.position, Quaternion.identity);
 									instMensaje.transform.GetChild (0).GetChild (0).GetChild(0).GetComponent<Text>().text = chats.listMensajesData.d[i].mensaje.Replace ("ComIlla", "'");
 								}
 							}else if (chats.listMensajesData.d [i].link != string.Empty) {
-								instMensaje = Instantiate (chats.PrefabChatAmigoLink, this.transform.position, Quaternion.identity) as GameObject;
+								instMensaje = Instantiate (chats.PrefabChatAmigoLink, this.transform.position, Quaternion.identity);
 								instMensaje.transform.GetChild (0).GetChild (1).GetChild(0).GetComponent<TextMeshProUGUI>().text = chats.listMensajesData.d[i].link.Replace ("ComIlla", "\"");
 								instMensaje.transform.GetChild (0).GetChild (1).GetChild(0).name = "bIrekiLink-" + chats.listMensajesData.d[i].link.Replace ("ComIlla", "\"");
 								instMensaje.transform.GetChild (0).GetChild (1).GetChild(0).GetComponent<Button> ().onClick.AddListener (() => {OnClick ();});
 							} else if (chats.listMensajesData.d [i].imagen != string.Empty) {
-								instMensaje = Instantiate (chats.PrefabChatAmigoFoto, this.transform.position, Quaternion.identity) as GameObject;
+								instMensaje = Instantiate (chats.PrefabChatAmigoFoto, this.transform.position, Quaternion.identity);
 								string argazki = user.mainPathImagenes + "idcontent/chat/" + chats.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"");
                                 if (File.Exists(RutaLocal(chats.listMensajesData.d[i].imagen.Replace("ComIlla", "\"")))){
 									byte[] fileData = File.ReadAllBytes (RutaLocal(chats.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"")));
@@ -482,11 +482,11 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 									}
 								}
 							} else if (chats.listMensajesData.d [i].video != string.Empty) {
-								instMensaje = Instantiate (chats.PrefabChatAmigoVideo, this.transform.position, Quaternion.identity) as GameObject;
+								instMensaje = Instantiate (chats.PrefabChatAmigoVideo, this.transform.position, Quaternion.identity);
 								instMensaje.GetComponent<Button> ().onClick.AddListener (() => {OnClick ();});
 								instMensaje.name = "irekiBideoa-" + chats.listMensajesData.d [i].video.Replace ("ComIlla", "\"");
 							} else {
-								instMensaje = Instantiate (chats.PrefabChatAmigo, this.transform.position, Quaternion.identity) as GameObject;
+								instMensaje = Instantiate (chats.PrefabChatAmigo, this.transform.position, Quaternion.identity);
 								instMensaje.transform.GetChild (0).GetChild (1).GetChild(0).GetComponent<Text>().text = chats.listMensajesData.d[i].mensaje.Replace ("ComIlla", "'");
 							}
 							instMensaje.transform.SetParent(chats.ContainerMensajes.transform, false);
@@ -504,7 +504,6 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 				chats.PanelChat.SetActive(true);
 				UnityWebRequest wAbrirConversacion=UnityWebRequest.Get(user.mainPath+"abrir_conversacion?codusuario="+user.codigo+"&codAmigo="+listUsuarioData.d[0].codigo);  
 				yield return wAbrirConversacion.SendWebRequest();
-				string tAbrirConversacion = wAbrirConversacion.downloadHandler.text;
 			}
 		}
 		// Page 4 of the snap scroll shows the chat view.
@@ -639,14 +638,14 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 									
 								if (consultas.listMensajesData.d[i].codUsuario == int.Parse (user.codigo)) {
 									if (consultas.listMensajesData.d [i].link != string.Empty) {
-										instMensaje = Instantiate (consultas.PrefabConsultaUsuarioLink, this.transform.position, Quaternion.identity) as GameObject;
+										instMensaje = Instantiate (consultas.PrefabConsultaUsuarioLink, this.transform.position, Quaternion.identity);
 										instMensaje.transform.GetChild (0).GetChild (0).GetChild (0).GetComponent<TextMeshProUGUI> ().SetText (consultas.listMensajesData.d [i].link.Replace ("ComIlla", "\""));
 										instMensaje.transform.GetChild (0).GetChild (0).GetChild (0).name = "bIrekiLink-" + consultas.listMensajesData.d [i].link.Replace ("ComIlla", "\"");
 										instMensaje.transform.GetChild (0).GetChild (0).GetChild (0).GetComponent<Button> ().onClick.AddListener (() => {
 											OnClick ();
 										});
 									} else if (consultas.listMensajesData.d [i].imagen != string.Empty) {
-										instMensaje = Instantiate (consultas.PrefabConsultaUsuarioFoto, this.transform.position, Quaternion.identity) as GameObject;
+										instMensaje = Instantiate (consultas.PrefabConsultaUsuarioFoto, this.transform.position, Quaternion.identity);
 										string argazkiConsulta = user.mainPathImagenes + "idcontent/chat/" + consultas.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"");
 										if (File.Exists (RutaLocal(consultas.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"")))) {	
 											byte[] fileData = File.ReadAllBytes (RutaLocal(consultas.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"")));
@@ -677,19 +676,19 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 											}
 										}
 									} else {
-										instMensaje = Instantiate (consultas.PrefabConsultaUsuario, this.transform.position, Quaternion.identity) as GameObject;
+										instMensaje = Instantiate (consultas.PrefabConsultaUsuario, this.transform.position, Quaternion.identity);
 										instMensaje.transform.GetChild (0).GetChild (0).GetChild (0).GetComponent<Text> ().text = consultas.listMensajesData.d [i].mensaje.Replace ("ComIlla", "\"");
 									}
 								} else {
 									if (consultas.listMensajesData.d [i].link != string.Empty) {
-										instMensaje = Instantiate (consultas.PrefabConsultaAmigoLink, this.transform.position, Quaternion.identity) as GameObject;
+										instMensaje = Instantiate (consultas.PrefabConsultaAmigoLink, this.transform.position, Quaternion.identity);
 										instMensaje.transform.GetChild (0).GetChild (1).GetChild (0).GetComponent<TextMeshProUGUI> ().text = consultas.listMensajesData.d [i].link.Replace ("ComIlla", "\"");
 										instMensaje.transform.GetChild (0).GetChild (1).GetChild (0).name = "bIrekiLink-" + consultas.listMensajesData.d [i].link.Replace ("ComIlla", "\"");
 										instMensaje.transform.GetChild (0).GetChild (1).GetChild (0).GetComponent<Button> ().onClick.AddListener (() => {
 											OnClick ();
 										});
 									} else if (consultas.listMensajesData.d [i].imagen != string.Empty) {
-										instMensaje = Instantiate (consultas.PrefabConsultaAmigoFoto, this.transform.position, Quaternion.identity) as GameObject;
+										instMensaje = Instantiate (consultas.PrefabConsultaAmigoFoto, this.transform.position, Quaternion.identity);
 										string argazkidu = user.mainPathImagenes + "idcontent/chat/" + consultas.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"");
 										if (File.Exists (RutaLocal(consultas.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"")))) {	
 											byte[] fileData = File.ReadAllBytes (RutaLocal(consultas.listMensajesData.d [i].imagen.Replace ("ComIlla", "\"")));
@@ -720,7 +719,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 											}
 										}
 									} else {
-										instMensaje = Instantiate (consultas.PrefabConsultaAmigo, this.transform.position, Quaternion.identity) as GameObject;
+										instMensaje = Instantiate (consultas.PrefabConsultaAmigo, this.transform.position, Quaternion.identity);
 										instMensaje.transform.GetChild (0).GetChild (1).GetChild (0).GetComponent<Text> ().text = consultas.listMensajesData.d [i].mensaje.Replace ("ComIlla", "\"");
 									}
 								}
@@ -754,11 +753,9 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 						if (consultas.PanelConsulta.activeSelf) {
 							UnityWebRequest wsetVisto = UnityWebRequest.Get (user.mainPath + "Set_visto_consulta?codConsulta=" + tempCode + "&codUsuario=" + user.codigo);  
 							yield return wsetVisto.SendWebRequest ();
-							string tempVisto = wsetVisto.downloadHandler.text;
 						}
 						UnityWebRequest wUpdateConv = UnityWebRequest.Get (user.mainPath + "update_consulta_leido?codConsulta=" + tempCode + string.Empty);  
 						yield return wUpdateConv.SendWebRequest ();
-						string tempUpd = wUpdateConv.downloadHandler.text;
 
 						for (int n = 0; n < consultas.ContainerLista.transform.childCount; n++) {
 							Destroy (consultas.ContainerLista.transform.GetChild (n).gameObject);
@@ -1067,7 +1064,7 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 			PanelEspecialistaAmigo.transform.GetChild(0).GetChild(0).GetChild(2).GetComponent<Text>().text = listUsuarioData.d[0].nombre.Replace ("ComIlla", "\"");
 			// The match percentage becomes a 0 to 1 fill amount rounded to two places: 87 gives
 			// 0.87. It is kept in dec for the Union panel.
-			dec = System.Math.Round((decimal)listUsuarioData.d[0].porcentaje /(decimal)100,2);
+			dec = System.Math.Round((decimal)listUsuarioData.d[0].porcentaje /100,2);
 			PanelEspecialistaAmigo.transform.GetChild (0).GetChild (1).GetComponent<Image> ().fillAmount = (float)dec;
 			PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (0).GetChild (0).GetComponent<Text> ().text = listUsuarioData.d[0].pueblo;
 			PanelEspecialistaAmigo.transform.GetChild (0).GetChild (0).GetChild (0).GetChild (1).GetComponent<Text> ().text = listUsuarioData.d[0].estado;
@@ -1325,7 +1322,6 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
     {
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_MeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
-		string temp = wsetMegusta.downloadHandler.text;
 		// The like count is changed on screen by parsing the current label and adding 1, not by
 		// reading the server reply, so the label must hold an integer.
 		ContainerComentarios.transform.GetChild (int.Parse (comentario)).transform.GetChild (0).GetChild (ContainerComentarios.transform.GetChild (int.Parse (comentario)).transform.GetChild (0).childCount - 1).GetChild (0).GetChild (0).name = "bNoMeGusta-"+codigo+"-"+comentario;
@@ -1336,7 +1332,6 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
     {
         UnityWebRequest wsetMegusta = UnityWebRequest.Get(user.mainPath + "Set_NoMeGusta?codUsuario=" + user.codigo + "&codComentario=" + codigo + string.Empty);
         yield return wsetMegusta.SendWebRequest();
-		string temp = wsetMegusta.downloadHandler.text;
 		ContainerComentarios.transform.GetChild (int.Parse (comentario)).transform.GetChild (0).GetChild (ContainerComentarios.transform.GetChild (int.Parse (comentario)).transform.GetChild (0).childCount - 1).GetChild (0).GetChild (0).name = "bMeGusta-"+codigo+"-"+comentario;
 		ContainerComentarios.transform.GetChild (int.Parse (comentario)).GetChild (0).GetChild (ContainerComentarios.transform.GetChild (int.Parse (comentario)).transform.GetChild (0).childCount - 1).GetChild (0).GetChild (0).GetChild (1).GetComponent<Image> ().overrideSprite = Resources.Load<Sprite> ("bihotza01");
 		ContainerComentarios.transform.GetChild (int.Parse (comentario)).GetChild (0).GetChild (ContainerComentarios.transform.GetChild (int.Parse (comentario)).transform.GetChild (0).childCount - 1).GetChild (0).GetChild (0).GetChild (0).GetComponent<Text> ().text = (int.Parse(ContainerComentarios.transform.GetChild(int.Parse(comentario)).GetChild(0).GetChild(ContainerComentarios.transform.GetChild(int.Parse(comentario)).transform.GetChild(0).childCount-1).GetChild(0).GetChild(0).GetChild(0).GetComponent<Text>().text)-1)+string.Empty;
@@ -1391,7 +1386,6 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 			wSetPuntosByUser = UnityWebRequest.Get (user.mainPath + "Update_Puntos_Especialista_ByUser?codEspecialista=" + listUsuarioData.d[0].codigo + "&codUsuario=" + user.codigo + "&puntuak=" + puntuak);  
 		}
 		yield return wSetPuntosByUser.SendWebRequest();
-		string tempPuntos = wSetPuntosByUser.downloadHandler.text;
 		yield return StartCoroutine (loadDatosPuntos (listUsuarioData.d [0].codigo));
 		Media.text = listPuntosDatosData.d[0].media + string.Empty;
 		ZenbatPuntu.text = listPuntosDatosData.d[0].votos + string.Empty;
@@ -1416,7 +1410,6 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 	IEnumerator enviarNotificacionUnion(){
 		UnityWebRequest wsetAmigo1=UnityWebRequest.Get(user.mainPath+"set_amigo_union?codusuario="+user.codigo+"&codamigo="+listUsuarioData.d[0].codigo+string.Empty);  
 		yield return wsetAmigo1.SendWebRequest();
-		string temp = wsetAmigo1.downloadHandler.text;
 	}
 
     public void OnClick()
@@ -1569,7 +1562,6 @@ public class HomeEspecialistaAmigo : MonoBehaviour {
 		homePrivolor.PopUpTxikia.SetActive (false);
 		UnityWebRequest wEliminarComentario = UnityWebRequest.Get(user.mainPath + "Delete_Comentario?codigo=" + post+"&codComentario="+ codComentario);  
 		yield return wEliminarComentario.SendWebRequest();
-		string temp = wEliminarComentario.downloadHandler.text;
 		// The reload is started without waiting, so the count and name changes below happen before
 		// it ends.
 		StartCoroutine(loadRespuestas (codComentario, k));
