@@ -553,8 +553,6 @@ public class DatosUsuario : MonoBehaviour {
             // response.
             try {
                 using (HttpWebResponse response = request.GetResponse() as HttpWebResponse) {
-                    // resonse code.
-                    int statusCode = (int)response.StatusCode;
                     // read data.
                     StreamReader reader = new StreamReader(response.GetResponseStream());
                     temp = reader.ReadToEnd();

@@ -1214,8 +1214,8 @@ public class HomeUsuario : MonoBehaviour
 			// Every click resets the chat code before the action runs.
 			chats.cod = 0;
 
-			GameObject parent = EventSystem.current.currentSelectedGameObject;
-			string[] kod = parent.name.Split('-');
+			GameObject boton = EventSystem.current.currentSelectedGameObject;
+			string[] kod = boton.name.Split('-');
 			switch (kod[0])
 			{
 				case "bLink":

@@ -259,7 +259,6 @@ namespace UTNotifications
             {
                 using (var response = http.GetResponse() as HttpWebResponse)
                 {
-                    var statusCode = (int)response.StatusCode;
                     StreamReader reader2 = new StreamReader(response.GetResponseStream());
                     temp = reader2.ReadToEnd();
                     temp = temp.Replace(@"\", string.Empty);
@@ -1498,7 +1497,6 @@ namespace UTNotifications
                     {
                         using (var response = http.GetResponse() as HttpWebResponse)
                         {
-                            var statusCode = (int)response.StatusCode;
                             StreamReader reader2 = new StreamReader(response.GetResponseStream());
                             temp = reader2.ReadToEnd();
                             temp = temp.Replace(@"\", string.Empty);
@@ -1556,7 +1554,6 @@ namespace UTNotifications
                         {
                             using (var response = http.GetResponse() as HttpWebResponse)
                             {
-                                var statusCode = (int)response.StatusCode;
                                 StreamReader reader2 = new StreamReader(response.GetResponseStream());
                                 temp = reader2.ReadToEnd();
                                 temp = temp.Replace(@"\", string.Empty);
