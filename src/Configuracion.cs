@@ -288,10 +288,10 @@ public class Configuracion : MonoBehaviour
     private IEnumerator CambiarIdioma()
     {
 
-        UnityWebRequest wloadComentarios = UnityWebRequest.Get(user.mainPath + "datos_usuario?codusuario=" + user.codigo);
-        yield return wloadComentarios.SendWebRequest();
-        string temp = wloadComentarios.downloadHandler.text;
-        wloadComentarios.Dispose();
+        UnityWebRequest wloadUsuarioDatos = UnityWebRequest.Get(user.mainPath + "datos_usuario?codusuario=" + user.codigo);
+        yield return wloadUsuarioDatos.SendWebRequest();
+        string temp = wloadUsuarioDatos.downloadHandler.text;
+        wloadUsuarioDatos.Dispose();
         temp = principal.DecodeEncodedNonAsciiCharacters(temp);
         temp = principal.StripHTML(temp);
         temp = temp.Replace("\r\n", "saltoLinea");
@@ -304,10 +304,10 @@ public class Configuracion : MonoBehaviour
         temp = temp.Replace("\"[", "[");
         this.usuarioDatos = JsonUtility.FromJson<DatosUsuario.DataUsuario>(temp);
         int idioma = hizkuntzaDD.value + 1 ;
-        UnityWebRequest wloadEnviados = UnityWebRequest.Get(user.mainPath + "set_idioma?codigo=" + user.codigo + "&idioma=" + idioma + string.Empty);
-        yield return wloadEnviados.SendWebRequest();
-        string temp2 = wloadEnviados.downloadHandler.text;
-        wloadEnviados.Dispose();
+        UnityWebRequest wsetIdioma = UnityWebRequest.Get(user.mainPath + "set_idioma?codigo=" + user.codigo + "&idioma=" + idioma + string.Empty);
+        yield return wsetIdioma.SendWebRequest();
+        string temp2 = wsetIdioma.downloadHandler.text;
+        wsetIdioma.Dispose();
         string[] obtenido = getDataToGame(temp2);
         try
         {

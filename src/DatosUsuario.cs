@@ -174,9 +174,9 @@ public class DatosUsuario : MonoBehaviour {
     /// </summary>
     public IEnumerator CargarDatos(bool recienguardado) {
         
-        UnityWebRequest wloadComentarios = UnityWebRequest.Get(user.mainPath + "datos_usuario?codusuario=" + user.codigo);
-        yield return wloadComentarios.SendWebRequest();
-        string temp = wloadComentarios.downloadHandler.text;
+        UnityWebRequest wloadUsuarioDatos = UnityWebRequest.Get(user.mainPath + "datos_usuario?codusuario=" + user.codigo);
+        yield return wloadUsuarioDatos.SendWebRequest();
+        string temp = wloadUsuarioDatos.downloadHandler.text;
 
         // The response is JSON wrapped in a string. Decoding, HTML stripping and removing
         // backslashes unwrap it so JsonUtility can parse it. Line breaks and tabs become the
